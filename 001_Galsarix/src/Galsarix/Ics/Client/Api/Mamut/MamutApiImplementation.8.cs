@@ -1,0 +1,16 @@
+using System.ServiceModel.Channels;
+using Galsarix.Ics.Client.Core;
+using Galsarix.Ics.ServiceContracts;
+using iizy.Integration.Client.Core;
+using iizy.Integration.Client.Files;
+using log4net;
+using System.Net.Http;
+using Newtonsoft.Json;
+using Galsarix.Ics.FileFormats;
+
+namespace Galsarix.Ics.Client.Api.Mamut
+{
+	public partial class MamutApiImplementation : IBookTransactions<MamutApiSettings> 
+	{
+	}
+}

@@ -1,0 +1,43 @@
+namespace Ics.Clients {
+    using System.Diagnostics;
+    using System.Xml.Serialization;
+    using System.Xml.Schema;
+    using System.ComponentModel;
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Advanced)]
+    [System.ServiceModel.MessageContractAttribute(WrapperName="RegisterPayment", WrapperNamespace="urn:AWSBLAccgiro_v1-IAWSBLAccgiro_v1", IsWrapped=true)]
+    public class RegisterPaymentRequest {
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=0)]
+        public Ics.Clients.TAWSROBLAccgiro_v1 AWSROBLAccgiro;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=1)]
+        public string PaymentType;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=2)]
+        public int Amount;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=3)]
+        public string UserID;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=4)]
+        public string UserInit;
+        
+        [System.ServiceModel.MessageBodyMemberAttribute(Namespace="", Order=5)]
+        public Ics.Clients.TAuthObj AuthObj;
+        
+        public RegisterPaymentRequest() {
+        }
+        
+        public RegisterPaymentRequest(Ics.Clients.TAWSROBLAccgiro_v1 AWSROBLAccgiro, string PaymentType, int Amount, string UserID, string UserInit, Ics.Clients.TAuthObj AuthObj) {
+            this.AWSROBLAccgiro = AWSROBLAccgiro;
+            this.PaymentType = PaymentType;
+            this.Amount = Amount;
+            this.UserID = UserID;
+            this.UserInit = UserInit;
+            this.AuthObj = AuthObj;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace Galsarix.Ics.Client.Core
+{
+  using System;
+
+  using Galsarix.Ics.ServiceContracts;
+  using Galsarix.Ics.FileFormats;
+  using Galsarix.Ics.Contracts;
+
+  public interface IExecuteSqlCommands<TSystemSettings>
+    where TSystemSettings : SystemSettings
+  {
+    DatabaseQueryResultInfo ExecuteSqlCommand(ExecuteSqlCommand command);
+    DatabaseServer GetDatabaseServerInformation(String databaseQuery);
+    DatabaseObjectInformation GetDatabaseObjectInformation(GetDatabaseObjectInformationCommand command);
+  }
+}

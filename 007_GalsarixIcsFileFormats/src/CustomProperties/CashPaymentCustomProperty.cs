@@ -1,0 +1,10 @@
+namespace Galsarix.Ics.FileFormats.CustomProperties
+{
+    public static class CashPaymentCustomProperty
+    {
+        /// <summary>
+        /// This is a key into ICashPayment.Properties.
+        /// </summary>
+        public const string SourceEntryId = "CashPayment.SourceEntryId";
+    }
+}

@@ -1,0 +1,9 @@
+namespace Galsarix.Ics.FileFormats.DanskBetalingsservice.Records
+{
+    class DeliveryEndRecord : DanishPaymentRecordWrapperBase
+    {
+        public DeliveryEndRecord(IDanishPaymentFileRecord record) : base(record)
+        {
+        }
+    }
+}

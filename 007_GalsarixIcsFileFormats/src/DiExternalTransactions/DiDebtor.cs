@@ -1,0 +1,13 @@
+using System.CodeDom.Compiler;
+using Galsarix.Ics.FileFormats.Hermes;
+
+namespace Galsarix.Ics.FileFormats.DiExternalTransactions
+{
+	/// <summary>
+	/// Adds the account's default currency to the shared debtor shape.
+	/// </summary>
+	public class DiDebtor : Debtor
+	{
+		public string DefaultCurrency { get; set; }
+	}
+}

@@ -1,0 +1,38 @@
+using System.CodeDom.Compiler;
+using System;
+using System.Xml.Serialization;
+namespace Galsarix.Ics.FileFormats.E2B.Models.XMLSchema
+{
+    [Serializable]
+    [GeneratedCode("XmlSchemaClassGenerator", "2.0.502.0")]
+    [XmlType("BusinessCodeType", Namespace = "http://www.e2b.no/XMLSchema")]
+    public enum BusinessCodeType
+    {
+        [XmlEnum("1")]
+        Item1,
+
+        [XmlEnum("2")]
+        Item2,
+
+        [XmlEnum("3")]
+        Item3,
+
+        [XmlEnum("4")]
+        Item4,
+
+        [XmlEnum("5")]
+        Item5,
+
+        [XmlEnum("6")]
+        Item6,
+
+        [XmlEnum("7")]
+        Item7,
+
+        [XmlEnum("8")]
+        Item8,
+
+        [XmlEnum("9")]
+        Item9,
+    }
+}

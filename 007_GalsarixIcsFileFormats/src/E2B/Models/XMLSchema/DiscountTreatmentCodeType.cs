@@ -1,0 +1,16 @@
+using System.CodeDom.Compiler;
+using System;
+using System.Xml.Serialization;
+namespace Galsarix.Ics.FileFormats.E2B.Models.XMLSchema
+{
+    [Serializable]
+    [GeneratedCode("XmlSchemaClassGenerator", "2.0.502.0")]
+    [XmlType("DiscountTreatmentCodeType", Namespace = "http://www.e2b.no/XMLSchema")]
+    public enum DiscountTreatmentCodeType
+    {
+        UN,
+        UG,
+        TN,
+        TG,
+    }
+}

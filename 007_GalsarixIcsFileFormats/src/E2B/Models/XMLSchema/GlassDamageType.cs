@@ -1,0 +1,21 @@
+namespace Galsarix.Ics.FileFormats.E2B.Models.XMLSchema {
+    using System.Xml.Serialization;
+    using System.Diagnostics;
+    using System;
+    using System.CodeDom.Compiler;
+    using System.ComponentModel;
+    using System.ComponentModel.DataAnnotations;
+    
+    
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.502.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("GlassDamageType", Namespace="http://www.e2b.no/XMLSchema")]
+    [DescriptionAttribute("SubType - GlassDamage-details")]
+    public class GlassDamageType {
+        
+        [XmlElementAttribute("ClassificationOfDamage")]
+        public string ClassificationOfDamage { get; set; }
+    }
+}

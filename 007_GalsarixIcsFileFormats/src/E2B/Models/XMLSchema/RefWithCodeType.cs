@@ -1,0 +1,32 @@
+namespace Galsarix.Ics.FileFormats.E2B.Models.XMLSchema {
+    using System.Xml.Serialization;
+    using System.Xml.Schema;
+    using System.ComponentModel;
+    using System.ComponentModel.DataAnnotations;
+    using System;
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.502.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute("RefWithCodeType", Namespace="http://www.e2b.no/XMLSchema")]
+    [System.ComponentModel.DescriptionAttribute("Sub-type - Reference with code")]
+    public partial class RefWithCodeType {
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("Code")]
+        [Required()]
+        public string Code {
+            get;
+            set;
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlElementAttribute("Text")]
+        public string Text {
+            get;
+            set;
+        }
+        
+    }
+}

@@ -1,0 +1,29 @@
+namespace Galsarix.Ics.FileFormats.E2B.Models.XMLSchema {
+    using System.Xml.Serialization;
+    using System.Xml.Schema;
+    using System.ComponentModel;
+    using System.ComponentModel.DataAnnotations;
+    using System;
+    
+    /// <remarks/>
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.502.0")]
+    [System.SerializableAttribute()]
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.ComponentModel.DesignerCategoryAttribute("code")]
+    [System.Xml.Serialization.XmlTypeAttribute("ResponseCodeType", Namespace="http://www.e2b.no/XMLSchema")]
+    public partial class ResponseCodeType {
+        /// <remarks/>
+        [System.Xml.Serialization.XmlTextAttribute()]
+        public string Value {
+            get;
+            set;
+        }
+        
+        /// <remarks/>
+        [System.Xml.Serialization.XmlAttributeAttribute("codetext")]
+        public string Codetext {
+            get;
+            set;
+        }
+    }
+}

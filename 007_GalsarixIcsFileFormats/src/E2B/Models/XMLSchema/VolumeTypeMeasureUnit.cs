@@ -1,0 +1,13 @@
+using System.CodeDom.Compiler;
+using System;
+using System.Xml.Serialization;
+namespace Galsarix.Ics.FileFormats.E2B.Models.XMLSchema
+{
+    [Serializable]
+    [GeneratedCode("XmlSchemaClassGenerator", "2.0.502.0")]
+    [XmlType("VolumeTypeMeasureUnit", Namespace = "http://www.e2b.no/XMLSchema", AnonymousType = true)]
+    public enum VolumeTypeMeasureUnit
+    {
+        MTQ,
+    }
+}

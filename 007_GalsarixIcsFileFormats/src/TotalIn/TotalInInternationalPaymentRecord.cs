@@ -1,0 +1,33 @@
+namespace Galsarix.Ics.FileFormats.TotalIn
+{
+    /// <summary>
+    /// International payment record, code "70"; the parameterless constructor sets no transaction
+    /// code.
+    /// </summary>
+    public class TotalInInternationalPaymentRecord : TotalInRecord
+    {
+        public TotalInInternationalPaymentRecord(string record, int lineNumber) : base(record, lineNumber)
+        {
+            if (TransactionCode != "70")
+                throw new System.Exception("Invalid transaction code" + TransactionCode);
+        }
+
+        public TotalInInternationalPaymentRecord()
+        {
+        }
+
+        public decimal CostsOtherBanks { get => GetAmount(3, 17, 2); set => SetAmount(3, 17, value, 2); }
+        /// <summary>
+        /// This reads the same columns 3 to 17 as CostsOtherBanks, so setting either one overwrites
+        /// the other.
+        /// </summary>
+        public string CostsOtherBanksCurrency { get => GetField(3, 17); set => SetField(3, 17, value); }
+        public decimal AmountFromSendingBank { get => GetAmount(39, 53, 2); set => SetAmount(39, 53, value, 2); }
+        public string AmountFromSendingBankCurrency { get => GetField(54, 56); set => SetField(54, 56, value); }
+        /// <summary>
+        /// The exchange rate carries four implied decimals, so 123456 in the field reads as
+        /// 12.3456.
+        /// </summary>
+        public decimal NordeaExchangeRate { get => GetAmount(57, 68, 4); set => SetAmount(57, 68, value, 4); }
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+
+namespace Galsarix.Ics.FileFormats.TotalIn
+{
+    /// <summary>
+    /// Sender address line, transaction code 62 when parsed.
+    /// </summary>
+    public class TotalInSenderAddressRecord : TotalInRecord
+    {
+        public TotalInSenderAddressRecord(string record, int lineNumber) : base(record, lineNumber)
+        {
+            if (TransactionCode != "62") throw new Exception("Invalid transaction code" + TransactionCode);
+        }
+        /// <summary>
+        /// Unlike most record types, this constructor sets no transaction code.
+        /// </summary>
+        public TotalInSenderAddressRecord()
+        {
+        }
+
+        public string Address1 { get { return GetField(3, 37); } set { SetField(3, 37, value); } }
+
+        public string Address2 { get { return GetField(38, 72); } set { SetField(38, 72, value); } }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Runtime.Serialization;
+
+namespace Galsarix.Ics.ServiceContracts
+{
+    [DataContract]
+    public class DaTaxFaktura2000Settings : SqlSettings
+    {
+        /// <summary>
+        /// Client number selecting the company inside the database.
+        /// </summary>
+        [DataMember]
+        public int ClientNumber { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Runtime.Serialization;
+
+namespace Galsarix.Ics.ServiceContracts
+{
+	/// <summary>
+	/// Settings used when integrating against Crux (OfficeLine)
+	/// </summary>
+	[DataContract]
+	[System.Obsolete]
+	public class DiOfficeSettings : SqlSettings
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace Galsarix.Ics.ServiceContracts
+{
+    /// <summary>
+    /// Adds nothing to SqlSettings but gives this system its own contract type.
+    /// </summary>
+    [DataContract]
+    public class PdsSettings : SqlSettings
+    { }
+}

@@ -1,0 +1,14 @@
+namespace System.Diagnostics.CodeAnalysis
+{
+    /// <summary>Specifies that a method that will never return under any circumstance.</summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    [ExcludeFromCodeCoverage]
+    internal sealed class DoesNotReturnAttribute : Attribute
+    {
+        /// <summary>
+        /// Gives the nullable analysis this attribute on .NET Standard 2.0, which does not include
+        /// it.
+        /// </summary>
+        public DoesNotReturnAttribute() { }
+    }
+}
