@@ -44,6 +44,8 @@ namespace Galsarix.Ics.Library.Translation
 			var other => other.ToString().Translate(),
 		};
 
+		public static string Translate(this LedgerType ledgerType) => ((LedgerType?)ledgerType).Translate();
+
 		public static string Translate(this VoucherType voucherType) => voucherType switch
 		{
 			VoucherType.LedgerTransaction => Translations.Voucher,

@@ -1,0 +1,8 @@
+namespace Galsarix.Ics.Contracts
+{
+    public enum DebtorType
+    {
+        Customer,
+        Supplier
+    }
+}

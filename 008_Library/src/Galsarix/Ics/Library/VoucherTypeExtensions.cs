@@ -1,0 +1,48 @@
+namespace Galsarix.Ics.Library
+{
+    public static class VoucherTypeExtensions
+    {
+        /// <summary>
+        /// True for the invoice types, whatever name the source system gives them; credit notes
+        /// and payments are not invoices.
+        /// </summary>
+        public static bool IsInvoice(this VoucherType voucherType) => voucherType switch
+        {
+            VoucherType.Invoice => true,
+            VoucherType.invoice => true,
+            VoucherType.Faktura => true,
+            VoucherType.SalesInvoice => true,
+            VoucherType.CustomerInvoice => true,
+            VoucherType.CustomerInterimInvoice => true,
+            VoucherType.NaturalPersonInvoice => true,
+            VoucherType.InvoiceWithoutMonitoring => true,
+            VoucherType.ForwardedInvoice => true,
+            _ => false
+        };
+
+        /// <summary>
+        /// A voucher of unspecified type is handled as an invoice.
+        /// </summary>
+        public static bool IsInvoiceOrUnspecified(this VoucherType voucherType)
+            => voucherType == VoucherType.Unspecified || voucherType.IsInvoice();
+
+        /// <summary>
+        /// True for the supplier side: supplier (purchase) invoices and credit notes.
+        /// </summary>
+        public static bool IsSupplier(this VoucherType voucherType) => voucherType switch
+        {
+            VoucherType.Supplier => true,
+            VoucherType.SupplierInvoice => true,
+            VoucherType.SupplierCreditNote => true,
+            VoucherType.SupplierCredit => true,
+            VoucherType.Purchase => true,
+            VoucherType.PurchaseInvoice => true,
+            VoucherType.PurchaseCreditnote => true,
+            VoucherType.PurchaseCreditInvoice => true,
+            VoucherType.IncomingInvoice => true,
+            VoucherType.IncomingCreditMemo => true,
+            VoucherType.DebitSupplierInvoice => true,
+            _ => false
+        };
+    }
+}
