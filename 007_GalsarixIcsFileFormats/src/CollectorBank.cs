@@ -4,7 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.FileFormats.Asix;
 
 namespace Galsarix.Ics.FileFormats {
     /// <summary>

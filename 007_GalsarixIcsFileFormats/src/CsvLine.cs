@@ -35,7 +35,7 @@ namespace Galsarix.Ics.FileFormats
             _csv = line == null
                 ? new List<CsvColumn>()
                 : line
-                    .SplitCsv(regexColumnDelimiter, columnDelimiter, stripUnquotedQualifier: true, qualifier: qualifier?.Single())
+                    .SplitCsv(regexColumnDelimiter, columnDelimiter, trim: true, qualifier: qualifier?.Single())
                     .Select((c, i) => new CsvColumn(i, c))
                     .ToList();
             _stringValue = line;

@@ -13,6 +13,12 @@ namespace Galsarix.Ics.FileFormats
         Report,
         Test,
         Json,
-        Edi
+        Edi,
+        IcsInvoiceBatch_JSON,
+        /// <summary>
+        /// Other names for Unspecified, used by the reader factories.
+        /// </summary>
+        NotSpecified = Unspecified,
+        Undefined = Unspecified
     }
 }

@@ -1,4 +1,4 @@
-using Excel;
+using ExcelDataReader;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Library.Translation;
@@ -11,7 +11,7 @@ using System.Text;
 namespace Galsarix.Ics.FileFormats
 {
     [FileFormatType(FileFormatType.Excel)]
-    public class GenericExcel2007DebtorFileReader : GenericExcelFileReaderBase, IDebtorFileReader
+    public class GenericExcel2007DebtorFileReader : ExcelDataReaderGenericExcelFileReaderBase, IDebtorFileReader
     {
         public GenericExcel2007DebtorFileReader(AddressExtractor addressExtractor)
             : base(addressExtractor) { }

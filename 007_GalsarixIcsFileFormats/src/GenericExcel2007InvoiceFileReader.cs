@@ -810,7 +810,7 @@ namespace Galsarix.Ics.FileFormats
                         var voucher = ToVoucher(invoiceNumber, reader);
                         MapAdditionalColumnsToVoucher(reader, voucher);
                         var numberFormatted = GetNumberFormatted != null ? GetNumberFormatted(reader, voucherNumber, invoiceNumber) : voucherNumber.GetValueOrDefault(invoiceNumber);
-                        voucher.SetNumberFormatted(numberFormatted, setNumberIfMissing: !IncludeEmptyInvoiceNumbers);
+                        voucher.SetNumberFormatted(numberFormatted, requireValidNumber: !IncludeEmptyInvoiceNumbers);
 
                         // A row whose customer number is not in Debtors, or a null Debtors list,
                         // gets a debtor built from the row itself.
@@ -955,7 +955,7 @@ namespace Galsarix.Ics.FileFormats
             if (!result.NetUnitPrice.HasValue && result.NetAmount.HasValue)
                 result.NetUnitPrice = result.GetNetUnitPrice();
             if (!result.NetAmount.HasValue)
-                result.NetAmount = result.NetUnitPrice * result.Quantity - result.GetNetDiscountAmount(inclusive: true);
+                result.NetAmount = result.NetUnitPrice * result.Quantity - result.GetNetDiscountAmount(round: true);
             // A zero amount is treated like a missing one. Example: net 100 and VAT 25 give an
             // amount of 125.
             if (result.Amount.GetValueOrDefault() == 0)

@@ -9,7 +9,7 @@ using System.Linq;
 namespace Galsarix.Ics.FileFormats
 {
     [FileFormatType(FileFormatType.Excel)]
-    public class GenericExcelProductSalesFileReader : GenericExcelFileReaderBase, IInvoiceFileReader
+    public class GenericExcelProductSalesFileReader : InfragisticsGenericExcelFileReaderBase, IInvoiceFileReader
     {
         public GenericExcelProductSalesFileReader(AddressExtractor addressExtractor)
             : base(addressExtractor) { }

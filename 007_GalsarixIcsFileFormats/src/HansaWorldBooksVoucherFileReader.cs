@@ -9,7 +9,6 @@ namespace Galsarix.Ics.FileFormats
 
     using Contracts;
     using Library;
-    using Contact;
 
 
     /// <summary>

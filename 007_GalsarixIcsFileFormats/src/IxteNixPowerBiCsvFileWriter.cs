@@ -25,7 +25,7 @@ namespace Galsarix.Ics.FileFormats
 
             string[] columnNames = { "AccountNumber", "AccountId", "Date", "VoucherNumber", "VoucherType", "Description", "Avdeling", "CostCenter", "VAT", "Valuta", "NetPostingAmount", "Saldo", "AccountingYear", "PeriodNumber", "MainBranch", "Source", "Country", "Supplier", "ID", "CreateDate", "URL" };
             // Header row with 21 names, matching FieldCount in the record class.
-            file.Add(new CsvLine(1, columnNames, separator:';'));
+            file.Add(new CsvLine(1, columnNames, columnDelimiter:';'));
             var ranges = GeneralLedgerAccountRanges.ParseRanges();
             foreach (var v in vouchers)
             {

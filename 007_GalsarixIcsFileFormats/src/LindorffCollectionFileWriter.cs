@@ -60,7 +60,7 @@ namespace Galsarix.Ics.FileFormats
                         // across 9 digits, so 12.34 is written as 000001234. An amount that
                         // overflows is written as all nines.
                         writer.Write(PadNumberSafe(FormatDecimal(Math.Abs(v.Amount)), 9, true));
-                        writer.Write((v.VoucherType == VoucherType.Payment ? Translation.Translations.Payment[0] + v.NumberFormatted : v.NumberFormatted).PadRight(10).MaxLength(10));
+                        writer.Write((v.VoucherType == VoucherType.Payment ? Library.Translation.Translations.Payment[0] + v.NumberFormatted : v.NumberFormatted).PadRight(10).MaxLength(10));
                         writer.Write(v.Kid);
                         writer.WriteLine();
                         if (v.Remainder != null)

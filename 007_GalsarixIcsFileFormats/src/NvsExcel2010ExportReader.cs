@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlTypes;
 using System.IO;
 using System.Text;
-using Excel;
+using ExcelDataReader;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.Library;
 

@@ -14,7 +14,7 @@ namespace Galsarix.Ics.FileFormats
     /// Reads fixed-length customer, invoice and credit note records, possibly spread over several
     /// files, and joins each voucher to its customer by debtor number.
     /// </summary>
-    [FileFormatType(Contracts.FileFormatType.FixedFieldLength)]
+    [FileFormatType(FileFormatType.FixedFieldLength)]
     public class SgFinansFileReader : IMultipleInvoicesFileReader, IInvoiceFileReader
     {
         private readonly Encoding _encoding;
@@ -106,7 +106,7 @@ namespace Galsarix.Ics.FileFormats
                 Number = customerRecord.DebtorNumber,
                 FirstName = customerRecord.FirstName,
                 LastName = customerRecord.Name,
-                Address = new Library.Address
+                Address = new Address
                 {
                     Address1 = customerRecord.Name2.Append(customerRecord.Address, true),
                     ZipCode = customerRecord.ZipCode,

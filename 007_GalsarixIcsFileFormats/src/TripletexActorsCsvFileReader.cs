@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Galsarix.Ics.Contracts;
 using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats

@@ -7,7 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using Address = Galsarix.Ics.Contracts.Address;
+using Address = Galsarix.Ics.FileFormats.Address;
 
 namespace Galsarix.Ics.FileFormats
 {

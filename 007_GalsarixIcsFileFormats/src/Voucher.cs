@@ -64,7 +64,7 @@ namespace Galsarix.Ics.FileFormats
         /// Keeps both fields in step; GetNumber decides whether an unparsable string throws, per
         /// requireValidNumber.
         /// </summary>
-        public void SetNumberFormatted(string value, bool requireValidNumber)
+        public void SetNumberFormatted(string value, bool requireValidNumber = true)
         {
             _numberFormatted = value;
             _number = value.GetNumber(requireValidNumber);

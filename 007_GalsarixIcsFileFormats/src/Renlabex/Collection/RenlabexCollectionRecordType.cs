@@ -20,6 +20,10 @@ namespace Galsarix.Ics.FileFormats.Renlabex.Collection
         EndRecord_SumRecord = 99,
         BatchEndRecord = 100,
         DirectPayment = 200,
-        PrincipalAmountCorrection = 300
+        PrincipalAmountCorrection = 300,
+        /// <summary>
+        /// A record whose type field is blank.
+        /// </summary>
+        NotSet = EmptyRecord
     }
 }

@@ -26,6 +26,11 @@ namespace Galsarix.Ics.Library
         /// </summary>
         public long ChunkIndex { get; }
 
+        /// <summary>
+        /// One for the first chunk.
+        /// </summary>
+        public long ChunkNumber => ChunkIndex + 1;
+
         public int Count => _items.Count;
 
         public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();

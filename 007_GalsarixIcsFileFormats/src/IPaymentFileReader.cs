@@ -1,0 +1,9 @@
+namespace Galsarix.Ics.FileFormats
+{
+    /// <summary>
+    /// A reader whose vouchers are payments.
+    /// </summary>
+    public interface IPaymentFileReader : IInvoiceFileReader
+    {
+    }
+}

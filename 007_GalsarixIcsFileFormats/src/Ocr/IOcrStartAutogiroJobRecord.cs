@@ -1,0 +1,9 @@
+namespace Galsarix.Ics.FileFormats.Ocr
+{
+    /// <summary>
+    /// The record that opens an Autogiro job.
+    /// </summary>
+    public interface IOcrStartAutogiroJobRecord : IOcrStartJobRecord
+    {
+    }
+}
