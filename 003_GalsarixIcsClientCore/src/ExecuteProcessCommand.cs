@@ -39,6 +39,21 @@ namespace Galsarix.Ics.Client.Core
 			_commandProcessor = commandProcessor;
 		}
 
+		protected override void OnExecute(Client client, Galsarix.Ics.ServiceContracts.ExecuteProcessCommand clientCommand)
+		{
+			Execute(clientCommand.ExecutablePath, clientCommand.Arguments, clientCommand.WorkingDirectory, null, null, null, client, clientCommand.Timeout ?? clientCommand.CommandTimeout, s => Log.Debug(s), clientCommand.ScheduleId, clientCommand.CommandId);
+
+			// Commands made by the client itself have no command id and are not finished at the server.
+			if (clientCommand.CommandId != 0)
+			{
+				Galsarix.Ics.ServiceContracts.ClientCommand nextCommand = null;
+
+				client.Run(c => { nextCommand = c.Service.CommandFinished(c.Session.SessionData.Id, clientCommand.ScheduleId, clientCommand.CommandId); });
+
+				_commandProcessor.ProcessCommand(nextCommand);
+			}
+		}
+
 		protected static void Execute(
 			string executablePath,
 			string arguments,

@@ -1,7 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
@@ -97,7 +98,7 @@ namespace Galsarix.Ics.Client.Core
 
 			        var wcfInvoices =
 			            invoices.Select(
-			                i => i.AsWcfVoucher(includePdf: true, includeReferences: true)).ToArray();
+			                i => i.AsWcfVoucher(true, true)).ToArray();
 
 			        position = FetchingPosition.Posting;
 

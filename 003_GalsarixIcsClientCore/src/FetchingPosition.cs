@@ -8,5 +8,12 @@ namespace Galsarix.Ics.Client.Core
     Read,
     Posting,
     Posted,
+
+    // Names the connectors compare against: each is reached once the batch is posted, so readers keep their
+    // state and mails are deleted only after the server has the batch.
+    Processing = Posted,
+    Downloaded = Posted,
+    AfterInvoicesFetched = Posted,
+    FinishingBatch = Posted,
   }
 }

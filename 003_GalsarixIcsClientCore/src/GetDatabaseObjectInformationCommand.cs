@@ -1,6 +1,6 @@
 using System;
 using System.ServiceModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using Galsarix.Ics.ServiceContracts;
 
 namespace Galsarix.Ics.Client.Core

@@ -1,5 +1,5 @@
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 using Galsarix.Ics.ServiceContracts;
 
 namespace Galsarix.Ics.Client.Core

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.ServiceModel;
-using Microsoft.Practices.Unity;
+using Unity;
+using Galsarix.Ics.ServiceContracts;
 using Galsarix.Ics.ServiceContracts.FileManager;
 using File = Galsarix.Ics.ServiceContracts.FileManager.File;
 

@@ -1,7 +1,8 @@
 using System;
 using System.Linq;
 using System.ServiceModel;
-using Microsoft.Practices.Unity;
+using Unity;
+using Galsarix.Ics.ServiceContracts;
 using Galsarix.Ics.ServiceContracts.FileManager;
 
 namespace Galsarix.Ics.Client.Core

@@ -9,8 +9,8 @@ namespace Galsarix.Ics.Client.Core
   public interface IExecuteSqlCommands<TSystemSettings>
     where TSystemSettings : SystemSettings
   {
-    DatabaseQueryResultInfo ExecuteSqlCommand(ExecuteSqlCommand command);
+    DatabaseQueryResultInfo ExecuteSqlCommand(ServiceContracts.ExecuteSqlCommand command);
     DatabaseServer GetDatabaseServerInformation(String databaseQuery);
-    DatabaseObjectInformation GetDatabaseObjectInformation(GetDatabaseObjectInformationCommand command);
+    DatabaseObjectInformation GetDatabaseObjectInformation(ServiceContracts.GetDatabaseObjectInformationCommand command);
   }
 }

@@ -9,7 +9,7 @@ using Galsarix.Ics.ServiceContracts;
 
   public interface IFetchInvoiceRangesExtender
   {
-    void OnInitialize(FetchInvoiceRangeCommand clientCommand, Client client, List<Range> ranges);
-    ICollection<IVoucher> OnInvoicesRead(ICollection<IVoucher> vouchers, FetchInvoiceRangeCommand clientCommand, Client client, List<Range> ranges);
+    void OnInitialize(ServiceContracts.FetchInvoiceRangeCommand clientCommand, Client client, List<Range> ranges);
+    ICollection<IVoucher> OnInvoicesRead(ICollection<IVoucher> vouchers, ServiceContracts.FetchInvoiceRangeCommand clientCommand, Client client, List<Range> ranges);
   }
 }

@@ -124,7 +124,7 @@ namespace Galsarix.Ics.Client.Core
       {
         using (var ndpKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\"))
         {
-          return ndpKey != null;
+          return ndpKey != null || Environment.Version.Major >= 4;
         }
       }
       catch (Exception ex)

@@ -8,6 +8,7 @@ using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 namespace Galsarix.Ics.Client.Sql
 {
@@ -32,9 +33,9 @@ namespace Galsarix.Ics.Client.Sql
       return base.FetchInvoiceRanges(ranges, exportOpenOnly);
     }
 
-    protected override Invoice GetInvoice(IDataReader reader, Debtor debtor, Range range)
+    protected override Invoice GetInvoice(IDataReader reader, Debtor debtor, Range range, bool exportOpenOnly)
     {
-      var invoice = base.GetInvoice(reader, debtor, range);
+      var invoice = base.GetInvoice(reader, debtor, range, exportOpenOnly);
 
       // When neither zip code nor city is set, both are taken from the combined postal address
       // text.

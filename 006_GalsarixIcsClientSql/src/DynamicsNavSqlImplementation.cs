@@ -4,12 +4,12 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using Galsarix.Ics;
-using Galsarix.Ics.Client.Api.Extenders;
 using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
 
 namespace Galsarix.Ics.Client.Sql
@@ -71,7 +71,7 @@ namespace Galsarix.Ics.Client.Sql
             return base.FetchPaymentRanges(ranges);
         }
 
-        protected override Invoice[] FetchWcfInvoices(Range range, bool exportOpenOnly, IDbConnection connection,
+        protected override IReadOnlyCollection<Invoice> FetchWcfInvoices(Range range, bool exportOpenOnly, IDbConnection connection,
             IDbTransaction transaction)
         {
             if (_queryBuilder == null)
@@ -136,9 +136,9 @@ namespace Galsarix.Ics.Client.Sql
             return base.FetchWcfPaymentRange(range, connection, transaction);
         }
 
-        protected override Invoice GetInvoice(IDataReader reader, Debtor debtor, Range range)
+        protected override Invoice GetInvoice(IDataReader reader, Debtor debtor, Range range, bool exportOpenOnly)
         {
-            var invoice = base.GetInvoice(reader, debtor, range);
+            var invoice = base.GetInvoice(reader, debtor, range, exportOpenOnly);
             if (Settings.UseTransactions)
             {
                 var documentType = reader.ReadInt("DocumentType");
@@ -200,7 +200,7 @@ namespace Galsarix.Ics.Client.Sql
         }
 
         protected override void OnInvoiceRead(IDataReader reader, Invoice invoice,
-            IList<InvoiceProperty> properties,
+            List<InvoiceProperty> properties,
             Range range)
         {
             var reminderTermsCode = ReadString(reader, "ReminderTermsCode");
@@ -336,7 +336,7 @@ namespace Galsarix.Ics.Client.Sql
             }
             else
             {
-                command.CommandText = _queryBuilder.BuildInvoiceSql(exportOpenOnly, range, connection.Database, _creditNoteMode);
+                command.CommandText = _queryBuilder.BuildInvoiceSql(range, connection.Database, _creditNoteMode);
             }
             return command;
         }
@@ -367,7 +367,7 @@ namespace Galsarix.Ics.Client.Sql
         }
 
         protected override void FetchInvoiceLinesForInvoices(IDbConnection connection, IDbTransaction transaction,
-            Invoice[] invoices)
+            IReadOnlyCollection<Invoice> invoices)
         {
             // Credit-note lines go first, with the lines flag set, so the line query is built in
             // credit-note mode; the flag is cleared before the invoice batch. Vouchers of any
@@ -411,7 +411,7 @@ namespace Galsarix.Ics.Client.Sql
             {
                 return null;
             }
-            var sql = _queryBuilder.BuildInvoiceLineSql(connection.Database, invoices, _linesCreditNoteMode);
+            var sql = _queryBuilder.BuildInvoiceLineSql(connection.Database, invoices.Select(i => i.NumberFormatted), _linesCreditNoteMode);
             // An empty query, for example from an empty invoice batch, means no lines are fetched
             // for this batch.
             if (sql.IsNullOrEmpty())

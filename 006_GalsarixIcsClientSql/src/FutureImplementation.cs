@@ -4,6 +4,9 @@ namespace Galsarix.Ics.Client.Sql
     using Galsarix.Ics.Library;
     using Galsarix.Ics.Library.Translation;
     using Galsarix.Ics.ServiceContracts;
+    using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
+    using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+    using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
     using System;
     using System.Collections.Generic;
     using System.Data;
@@ -42,9 +45,9 @@ namespace Galsarix.Ics.Client.Sql
 
         #region Protected Methods
 
-        protected override Invoice GetInvoice(IDataReader reader, Debtor debtor, Range range)
+        protected override Invoice GetInvoice(IDataReader reader, Debtor debtor, Range range, bool exportOpenOnly)
         {
-            var invoice = base.GetInvoice(reader, debtor, range);
+            var invoice = base.GetInvoice(reader, debtor, range, exportOpenOnly);
             var carRegistrationNo = ReadString(reader, "CarRegNo");
             if (!carRegistrationNo.IsNullOrWhiteSpace())
             {
@@ -70,7 +73,7 @@ namespace Galsarix.Ics.Client.Sql
             return invoice;
         }
 
-        protected override void OnInvoiceRead(IDataReader reader, Invoice invoice, IList<InvoiceProperty> properties, Range range)
+        protected override void OnInvoiceRead(IDataReader reader, Invoice invoice, List<InvoiceProperty> properties, Range range)
         {
             // Passes the payment terms' BT_OPPKRAV value on as an invoice property.
             properties.Add("BETALINGSBETINGELSE.BT_OPPKRAV", ReadString(reader, "BT_OPPKRAV"));
@@ -216,7 +219,7 @@ namespace Galsarix.Ics.Client.Sql
             return command;
         }
 
-        protected override void AddLinesToInvoice(IList<InvoiceLine> lines, Invoice invoice)
+        protected override void AddLinesToInvoice(List<InvoiceLine> lines, Invoice invoice)
         {
             var futureInvoice = _invoices[invoice.NumberFormatted];
             // The work amount is added as its own line only when it is present and non-zero.

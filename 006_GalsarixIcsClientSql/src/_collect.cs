@@ -1,6 +1,7 @@
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -182,6 +183,7 @@ namespace Galsarix.Ics.Client.Sql
         }
     }
 
+#if SQLEXTENSIONS_006 // other copy: 012's SqlExtensions.cs builds
     static class SqlExtensions
     {
         /// <summary>
@@ -226,4 +228,5 @@ namespace Galsarix.Ics.Client.Sql
             try { return Convert.ToBoolean(record[name]); } catch { return null; }
         }
     }
+#endif
 }

@@ -7,22 +7,22 @@ using Infragistics.Documents.Excel;
 namespace Galsarix.Ics.FileFormats
 {
     /// <summary>
-    /// Reading and writing worksheet cells by column index. A missing column (null index) or an
-    /// empty cell reads as null.
+    /// Reading and writing worksheet cells by column index.
     /// </summary>
     public static class ExcelExtensions
     {
         /// <summary>
         /// The cell's value as text; with a format mode, the text as Excel shows it (for example a
-        /// zip code kept as a number with leading zeros).
+        /// zip code kept as a number with leading zeros). A missing column (null index) or an
+        /// empty cell reads as an empty string, never null.
         /// </summary>
         public static string GetValue(this WorksheetCellCollection cells, int? index, TextFormatMode? mode = null)
         {
             if (index == null)
-                return null;
+                return string.Empty;
             var cell = cells[index.Value];
             if (cell.Value == null)
-                return null;
+                return string.Empty;
             return mode.HasValue ? cell.GetText(mode.Value) : cell.Value.ToString();
         }
 
@@ -31,8 +31,8 @@ namespace Galsarix.Ics.FileFormats
         public static void SetValue(this WorksheetCellCollection cells, int index, object value) => cells[index].Value = value;
 
         /// <summary>
-        /// A number cell is taken as it is; a text cell is parsed with the format provider, or the
-        /// current culture without one.
+        /// Null for a missing column or an empty cell. A number cell is taken as it is; a text
+        /// cell is parsed with the format provider, or the current culture without one.
         /// </summary>
         public static decimal? GetDecimal(this WorksheetCellCollection cells, int? index, IFormatProvider formatProvider = null)
         {

@@ -10,6 +10,6 @@ namespace Galsarix.Ics.FileFormats
         /// rounded to two decimals; for example 100 at 25 % gives 25.
         /// </summary>
         public static decimal GetVatAmount(this ILedgerTransaction transaction, string countryCode) =>
-            Math.Round(transaction.GetAmount() * VatRateMapping.GetVatRate(transaction.VatClass, transaction.Date, countryCode) / 100m, 2, MidpointRounding.AwayFromZero);
+            Math.Round(transaction.GetAmount() * VatRateMapping.GetVatRate(transaction.VatClass, transaction.Date, countryCode), 2, MidpointRounding.AwayFromZero);
     }
 }

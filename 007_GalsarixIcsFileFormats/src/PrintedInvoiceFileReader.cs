@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using Galsarix.Ics.Library;
 using Galsarix.Ics.Library.Utilities.IO;
 
 namespace Galsarix.Ics.FileFormats

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Text;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.Library;
+using Galsarix.Ics.Library.Translation;
 using Unity;
 
 namespace Galsarix.Ics.FileFormats

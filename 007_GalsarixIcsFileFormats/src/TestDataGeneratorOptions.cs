@@ -57,7 +57,7 @@ namespace Galsarix.Ics.FileFormats
         /// <summary>
         /// Each account is paired with the VAT class its generated lines get.
         /// </summary>
-        public (int Number, VatClass VatClass)[] Accounts { get; set; } = new[]
+        public (int AccountNumber, VatClass VatClass)[] Accounts { get; set; } = new[]
         {
             (1901, VatClass.Tax0),
             (2380, VatClass.Tax0),

@@ -8,7 +8,7 @@ namespace Galsarix.Ics.ServiceContracts
     /// them may be null.
     /// </summary>
     [DataContract]
-    public class BankAccount : IBankAccount
+    public class BankAccount : FileFormats.IBankAccount
     {
         [DataMember]
         public string Owner { get; set; }

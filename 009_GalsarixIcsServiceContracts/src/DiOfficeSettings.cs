@@ -9,5 +9,10 @@ namespace Galsarix.Ics.ServiceContracts
 	[System.Obsolete]
 	public class DiOfficeSettings : SqlSettings
 	{
+		[DataMember]
+		public int? ClientNumber { get; set; }
+
+		[DataMember]
+		public string? PrintedDocumentPathFormat { get; set; }
 	}
 }

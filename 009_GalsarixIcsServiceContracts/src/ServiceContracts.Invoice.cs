@@ -485,7 +485,7 @@ namespace Galsarix.Ics.ServiceContracts
         /// <returns>
         ///     The <see cref="BankAccount" />.
         /// </returns>
-        public static BankAccount AsWcfBankAccount(this Galsarix.Ics.Contracts.IBankAccount b)
+        public static BankAccount AsWcfBankAccount(this Galsarix.Ics.FileFormats.IBankAccount b)
         {
             // Null in, null out, as with addresses.
             if (b == null)

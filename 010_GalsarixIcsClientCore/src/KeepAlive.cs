@@ -87,10 +87,15 @@ namespace Galsarix.Ics.Client.Core
 
                 if (command != null)
                 {
+                    var intervalBeforeCommand = clientInfo.CurrentKeepAliveInterval;
                     this._commandProcessor.ProcessCommand(command);
 
-                    // Make the keep alive interval shorter since we just found a command because there might be more.
-                    this.SetKeepAliveInterval(keepAliveIntervalWhenActive);
+                    // Make the keep alive interval shorter since we just found a command because there might be more,
+                    // unless the command (SetOperationModeCommand) has set the interval.
+                    if (clientInfo.CurrentKeepAliveInterval == intervalBeforeCommand)
+                    {
+                        this.SetKeepAliveInterval(keepAliveIntervalWhenActive);
+                    }
                 }
                 else if (newInterval.HasValue)
                 {

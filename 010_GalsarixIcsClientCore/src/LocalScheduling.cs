@@ -202,7 +202,7 @@ namespace Galsarix.Ics.Client.Core
                     if (numberSeries != null && numberSeries.Ranges.Any())
                     {
                         this._commandProcessor.ProcessCommand(
-                            new FetchInvoiceRangeCommand
+                            new ServiceContracts.FetchInvoiceRangeCommand
                             {
                                 SystemSettings = source.Settings,
                                 BatchName = "Local schedule",

@@ -9,6 +9,8 @@ namespace Galsarix.Ics.Client.Sql
     using Galsarix.Ics.FileFormats;
     using Galsarix.Ics.Library;
     using Galsarix.Ics.ServiceContracts;
+    using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+    using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 
     public class Admin123OleDbImplementation : SqlImplementationBase<Admin123OleDbSettings>
     {

@@ -1,5 +1,8 @@
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.ServiceContracts;
+using Address = Galsarix.Ics.ServiceContracts.Address;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -9,6 +9,9 @@ namespace Galsarix.Ics.Client.Sql
   using FileFormats;
   using Library;
   using ServiceContracts;
+  using Address = Galsarix.Ics.ServiceContracts.Address;
+  using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+  using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 
   public class AlfacImplementation : SqlImplementationBase<AlfacSettings>
   {

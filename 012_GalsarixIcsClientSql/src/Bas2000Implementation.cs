@@ -6,6 +6,8 @@ using System.Linq;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 using static System.Decimal;
 namespace Galsarix.Ics.Client.Sql
 {

@@ -1,5 +1,7 @@
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.ServiceContracts;
+using Address = Galsarix.Ics.ServiceContracts.Address;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using System;
 using System.Data;
 using System.Globalization;

@@ -4,6 +4,7 @@ using System.Linq;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 namespace Galsarix.Ics.Client.Sql
 {

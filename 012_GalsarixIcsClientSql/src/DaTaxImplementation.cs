@@ -5,6 +5,9 @@ using System.Linq;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Address = Galsarix.Ics.ServiceContracts.Address;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 
 namespace Galsarix.Ics.Client.Sql
 {

@@ -2,6 +2,8 @@ using Galsarix.Ics.Client.Sql;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using System;
 using System.Collections.Generic;
 using System.Data;

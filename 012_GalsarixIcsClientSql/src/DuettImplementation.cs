@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq;
-using Galsarix.Ics.Library.Logging;
 using Galsarix.Ics.ServiceContracts;
+using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.FileFormats.Duett;
 using Galsarix.Ics.Library;
-using melvilio.Integration.Client.Core.Models;
 using Invoice = Galsarix.Ics.ServiceContracts.Invoice;
 
 namespace Galsarix.Ics.Client.Sql

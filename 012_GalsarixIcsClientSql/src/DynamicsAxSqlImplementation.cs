@@ -6,6 +6,7 @@ using System.Globalization;
 using System.Linq;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Client.Files;
 

@@ -4,6 +4,7 @@ using System.Data;
 using System.Data.Odbc;
 using System.Linq;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 

@@ -3,6 +3,10 @@ namespace Galsarix.Ics.Client.Sql
     using Galsarix.Ics.FileFormats;
     using Galsarix.Ics.Library;
     using Galsarix.Ics.ServiceContracts;
+    using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
+    using TotalLine = Galsarix.Ics.ServiceContracts.TotalLine;
+    using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+    using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 
     using MySql.Data.MySqlClient;
 
@@ -215,7 +219,7 @@ namespace Galsarix.Ics.Client.Sql
             {
                 var invoice = invoices.Single(i => i.NumberFormatted == item.Key);
                 var nameNote = "Faktura for: " + string.Join(", ", item.Value);
-                invoice.Text = invoice.Text.Append(nameNote, separator: null, newLine: true);
+                invoice.Text = invoice.Text.Append(nameNote, separator: null);
             }
         }
 

@@ -11,6 +11,8 @@ using System.Text;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using Invoice = Galsarix.Ics.ServiceContracts.Invoice;
 
 namespace Galsarix.Ics.Client.Sql
@@ -331,7 +333,7 @@ WHERE p.[Open] = 5 and p.[Referanse] = 'Faktura' ";
             // Get invoice details so we can set debtor number
             var ranges = payments.Select(p => p.InvoiceNumber.ToInt64())
                 .GetRanges(n => n)
-                .Select(r => new Range(r.from, r.to));
+                .Select(r => new Range(r.first, r.last));
             foreach (var range in ranges)
             {
                 // Loads all invoices in the range, not only open ones, since a paid invoice can

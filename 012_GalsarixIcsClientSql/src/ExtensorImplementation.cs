@@ -5,6 +5,8 @@ using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Client.Api;
 using Galsarix.Ics.ServiceContracts;
+using Address = Galsarix.Ics.ServiceContracts.Address;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 namespace Galsarix.Ics.Client.Sql
 {

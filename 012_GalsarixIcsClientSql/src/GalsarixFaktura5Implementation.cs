@@ -6,6 +6,8 @@ using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Client.Api;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 namespace Galsarix.Ics.Client.Sql
 {

@@ -7,6 +7,7 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Client.Files;

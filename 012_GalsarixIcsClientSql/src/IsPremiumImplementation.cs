@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 namespace Galsarix.Ics.Client.Sql
 {

@@ -4,6 +4,8 @@ namespace Galsarix.Ics.Client.Sql
     using Galsarix.Ics.FileFormats;
     using Galsarix.Ics.Library;
     using Galsarix.Ics.ServiceContracts;
+    using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+    using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
     using System;
     using System.Collections.Generic;
     using System.Data;

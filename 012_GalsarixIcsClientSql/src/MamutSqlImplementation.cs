@@ -4,6 +4,11 @@ using Galsarix.Ics.FileFormats.Mamut;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Library.Translation;
 using Galsarix.Ics.ServiceContracts;
+using LedgerTransaction = Galsarix.Ics.ServiceContracts.LedgerTransaction;
+using Address = Galsarix.Ics.ServiceContracts.Address;
+using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -1027,7 +1032,7 @@ c.EMAIL Email
                 try
                 {
                     // Get all open transactions matching the invoice list
-                    result.AddRange(this.FetchInvoices(new Range(null, null), true).Cast<Invoice>().Where(i => i.VoucherType == VoucherType.InterestNote && string.IsNullOrEmpty(i.InvoiceNumber) == false));
+                    result.AddRange(this.FetchInvoices(new Range((long?)null, null), true).Cast<Invoice>().Where(i => i.VoucherType == VoucherType.InterestNote && string.IsNullOrEmpty(i.InvoiceNumber) == false));
                 }
                 finally
                 {
@@ -1196,7 +1201,7 @@ c.EMAIL Email
                 _disableMatching = true;
                 invoices = FetchOpenInvoices(new List<Range>
                 {
-                    new Range(null, null)
+                    new Range((long?)null, null)
                 })
                 .Where(o => invoiceNumbers.Any(invoiceNumber => invoiceNumber == o.InvoiceNumber))
                 .ToArray();

@@ -9,6 +9,10 @@ using System.Text;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
+using LedgerTransaction = Galsarix.Ics.ServiceContracts.LedgerTransaction;
+using TotalLine = Galsarix.Ics.ServiceContracts.TotalLine;
 using Galsarix.Ics.Client.Files;
 using Newtonsoft.Json;
 

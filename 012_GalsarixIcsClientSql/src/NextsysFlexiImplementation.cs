@@ -5,6 +5,7 @@ using System.Globalization;
 using System.Collections.Generic;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using System.Data.SqlClient;
 
 namespace Galsarix.Ics.Client.Sql

@@ -4,6 +4,9 @@ using System.Globalization;
 using System.Linq;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.ServiceContracts;
+using TotalLine = Galsarix.Ics.ServiceContracts.TotalLine;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 
 namespace Galsarix.Ics.Client.Sql
 {

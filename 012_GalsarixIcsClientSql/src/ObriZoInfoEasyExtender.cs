@@ -6,6 +6,7 @@ namespace Galsarix.Ics.Client.Sql
     using Galsarix.Ics.FileFormats;
     using Galsarix.Ics.Library;
     using Galsarix.Ics.ServiceContracts;
+    using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
     using log4net;
     using System.Data;
     using System.Linq;

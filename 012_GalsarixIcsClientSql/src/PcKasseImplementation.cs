@@ -4,6 +4,7 @@ using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Library.Translation;
 using Galsarix.Ics.ServiceContracts;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -20,6 +21,12 @@ namespace Galsarix.Ics.Client.Sql
 		private bool _disableStartDate;
 
 		private readonly VoucherType[] _deliverVoucherTypes;
+
+		public PcKasseImplementation(PcKasseSettings settings, ICurrencyRateProvider currencyRates) : base(settings)
+		{
+			_currencyRates = currencyRates ?? throw new ArgumentNullException("currencyRates");
+			_deliverVoucherTypes = new VoucherType[] { VoucherType.Debit, VoucherType.Credit, VoucherType.InterestDebit, VoucherType.Interest };
+		}
 
 		protected override IEnumerable<IVoucher> FetchInvoiceRanges(List<Range> ranges, bool exportOpenOnly)
 		{

@@ -6,6 +6,7 @@ using System.Globalization;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 namespace Galsarix.Ics.Client.Sql
 {
@@ -45,7 +46,7 @@ namespace Galsarix.Ics.Client.Sql
             // booking line.
             if (!string.IsNullOrEmpty(bookingNumber))
             {
-                invoice.Kid = Kid.GenerateStandardKid("{I:6}{M10}", "", bookingNumber);
+                invoice.Kid = Kid.GenerateStandardKid("{I:6}{M10}", "", bookingNumber, null);
                 invoice.Text += "Booking no. " + bookingNumber + Environment.NewLine;
             }
 

@@ -5,6 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 namespace Galsarix.Ics.Client.Sql
 {

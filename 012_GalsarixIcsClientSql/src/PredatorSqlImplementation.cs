@@ -8,6 +8,8 @@ using Galsarix.Ics.Client.Files;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 
 namespace Galsarix.Ics.Client.Sql
 {

@@ -9,6 +9,9 @@ using System.Text;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using CashPayment = Galsarix.Ics.ServiceContracts.CashPayment;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 
 namespace Galsarix.Ics.Client.Sql
 {

@@ -11,6 +11,7 @@ namespace Galsarix.Ics.Client.Sql
 	using Galsarix.Ics.FileFormats;
 	using Galsarix.Ics.Library;
 	using Galsarix.Ics.ServiceContracts;
+	using Address = Galsarix.Ics.ServiceContracts.Address;
 
 	/// <summary>
 	/// Reads invoices, credit notes and down-payment invoices from one SQL Server company database

@@ -10,6 +10,7 @@ namespace Galsarix.Ics.Client.Sql
 	using Galsarix.Ics.FileFormats;
 	using Galsarix.Ics.Library;
 	using Galsarix.Ics.ServiceContracts;
+	using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 	/// <summary>
 	/// Reads SAP ERP open and cleared customer items over ODBC or SQL Server.

@@ -11,12 +11,18 @@ using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using BankAccount = Galsarix.Ics.ServiceContracts.BankAccount;
+using ValidationException = System.ComponentModel.DataAnnotations.ValidationException;
+using Address = Galsarix.Ics.ServiceContracts.Address;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using ExecuteSqlCommand = Galsarix.Ics.ServiceContracts.ExecuteSqlCommand;
+using GetDatabaseObjectInformationCommand = Galsarix.Ics.ServiceContracts.GetDatabaseObjectInformationCommand;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
+using LedgerTransaction = Galsarix.Ics.ServiceContracts.LedgerTransaction;
+using TotalLine = Galsarix.Ics.ServiceContracts.TotalLine;
 using Galsarix.Ics.ServiceContracts.Exceptions;
 using log4net;
 using Newtonsoft.Json;
-using Galsarix.Ics.Library.Extensions;
-using Galsarix.Ics.ServiceContracts.Extensions;
-using Galsarix.Ics.ServiceContracts.Enumerations;
 using System.Runtime.CompilerServices;
 
 namespace Galsarix.Ics.Client.Sql

@@ -256,7 +256,7 @@ namespace Galsarix.Ics.Client.Sql
 			FbCommand command = new FbCommand("SELECT NEXT VALUE FOR GEN_TMP_API_ID FROM RDB$DATABASE;", connection, transaction);
 
 			// First throws if the select gives no row.
-			return ExecuteQuery(settings, command, reader => reader.ReadBigInt("GEN_ID"), parameters: null).First();
+			return ExecuteQuery(settings, command, reader => reader.ReadBigInt(0), parameters: null).First();
 		}
 
 		public static int ExecuteQuery([NotNull] FbConnection connection, [NotNull] FbTransaction transaction, [NotNull] string queryString, IReadOnlyCollection<FbParameter> parameters = null)

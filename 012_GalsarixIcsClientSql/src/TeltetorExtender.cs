@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.ServiceContracts;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.Client.Sql

@@ -7,7 +7,11 @@ namespace Galsarix.Ics.Client.Sql
     using System.Linq;
     using System.Globalization;
     using Galsarix.Ics.FileFormats;
+    using Galsarix.Ics.Library;
     using Galsarix.Ics.ServiceContracts;
+    using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
+    using TotalLine = Galsarix.Ics.ServiceContracts.TotalLine;
+    using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
     using log4net;
     using System.IO;
 

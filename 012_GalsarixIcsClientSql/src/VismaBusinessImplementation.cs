@@ -12,13 +12,14 @@ using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.Client.Files;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats;
-using Galsarix.Ics.FileFormats.Custom;
 using Galsarix.Ics.FileFormats.CustomProperties;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Library.Translation;
 using Galsarix.Ics.ServiceContracts;
+using Address = Galsarix.Ics.ServiceContracts.Address;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 using Galsarix.Ics.ServiceContracts.Exceptions;
-using Unity.Interception.Utilities;
 using StringProperty = Galsarix.Ics.ServiceContracts.StringProperty;
 
 namespace Galsarix.Ics.Client.Sql
@@ -99,7 +100,7 @@ namespace Galsarix.Ics.Client.Sql
                         .AsWcfVouchers(true, true)
                         .ToReadOnlyCollection();
 
-                    otherVouchers.ForEach(e => e.Remainder = 0);
+                    foreach (var e in otherVouchers) e.Remainder = 0;
 
                     vouchers.AddRange(otherVouchers);
                 }

@@ -2,19 +2,15 @@ using System;
 using System.Collections.Generic;
 
 using Galsarix.Ics.Client.Files;
-using Galsarix.Ics.ClientConfigurationContract;
 using Galsarix.Ics.Client.Api;
-using Galsarix.Ics.ClientState;
-using Galsarix.Ics.Contracts.EnumTypes;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 
 using System.Data;
 using System.Linq;
 using Galsarix.Ics.Client.Core;
-using Galsarix.Ics.Client.Core.Extensions;
-using Galsarix.Ics.Client.Core.Retry;
 
 namespace Galsarix.Ics.Client.Sql
 {

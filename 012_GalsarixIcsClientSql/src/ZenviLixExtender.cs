@@ -3,6 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Attachment = Galsarix.Ics.ServiceContracts.Attachment;
 
 namespace Galsarix.Ics.Client.Sql
 {

@@ -3,6 +3,7 @@ namespace Galsarix.Ics.Client.Sql
     using System;
     using Galsarix.Ics.FileFormats;
     using Galsarix.Ics.ServiceContracts;
+    using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
     using Galsarix.Ics.Client.Files;
     using Galsarix.Ics.Library;
     using Galsarix.Ics.Library.Translation;

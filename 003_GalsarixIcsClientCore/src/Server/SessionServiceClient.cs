@@ -76,7 +76,7 @@ namespace Galsarix.Ics.Client.Core.Server
       return base.Channel.AsyncScheduleCompleted(sessionId, scheduleId);
     }
 
-    public global::Galsarix.Ics.ServiceContracts.ClientCommand CommandFinished(System.Guid sessionId, System.Nullable<long> scheduleId, System.Nullable<long> commandId)
+    public global::Galsarix.Ics.ServiceContracts.ClientCommand CommandFinished(System.Guid sessionId, System.Nullable<long> scheduleId = null, System.Nullable<long> commandId = null)
     {
       return base.Channel.CommandFinished(sessionId, scheduleId, commandId);
     }
@@ -154,6 +154,11 @@ namespace Galsarix.Ics.Client.Core.Server
     public global::Galsarix.Ics.ServiceContracts.ClientCommand RegisterBookPaymentResult(System.Guid sessionId, long batchId, long sourceId, global::Galsarix.Ics.ServiceContracts.BookPaymentsResult result, System.Nullable<long> scheduleId, System.Nullable<long> commandId)
     {
       return base.Channel.RegisterBookPaymentResult(sessionId, batchId, sourceId, result, scheduleId, commandId);
+    }
+
+    public global::Galsarix.Ics.ServiceContracts.ClientCommand ScheduleNow(System.Guid sessionId, long scheduleId)
+    {
+      return base.Channel.ScheduleNow(sessionId, scheduleId);
     }
   }
 }

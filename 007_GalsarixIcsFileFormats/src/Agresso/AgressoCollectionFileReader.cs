@@ -138,7 +138,7 @@ namespace Galsarix.Ics.FileFormats.Agresso
 
                     // The reference, if any, comes first, followed by the remaining comments, one
                     // per line.
-                    newInvoice.Text = invoiceReference.Append(commentsForInvoice.Implode(Environment.NewLine), addSpace:true);
+                    newInvoice.Text = invoiceReference.Append(commentsForInvoice.Implode(Environment.NewLine));
                     invoices.Add(newInvoice);
                 }
                 catch (Exception ex)
@@ -177,7 +177,7 @@ namespace Galsarix.Ics.FileFormats.Agresso
                         Address = new Address
                         {
                             Address1 = debtor.DebtorAddress.Address1,
-                            Address2 = debtor.DebtorAddress.Address2.Append(debtor.DebtorAddress.Address3, " ", addSpace:true).Append(debtor.DebtorAddress.Address4, " ", addSpace:true),
+                            Address2 = debtor.DebtorAddress.Address2.Append(debtor.DebtorAddress.Address3, " ").Append(debtor.DebtorAddress.Address4, " "),
                             City = debtor.DebtorAddressCity,
                             ZipCode = debtor.DebtorAddressZipCode,
                             CountryCode = countryCodeIso2

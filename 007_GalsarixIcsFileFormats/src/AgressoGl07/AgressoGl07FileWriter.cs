@@ -166,7 +166,7 @@ namespace Galsarix.Ics.FileFormats.AgressoGl07
             }
         }
 
-        private decimal Convert(decimal? amount, string fromCurrency, string toCurrency, DateTime? date)
+        private decimal Convert(decimal? amount, string fromCurrency, string toCurrency, DateTime date)
         {
             // A null amount throws here. Only VAT lines call this, and a VAT line can reach it
             // with a null net amount when the voucher is not an invoice.

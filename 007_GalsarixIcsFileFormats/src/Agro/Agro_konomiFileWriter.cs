@@ -9,6 +9,7 @@ using System.Text;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats.Internals;
 using Galsarix.Ics.Library;
+using Range = Galsarix.Ics.FileFormats.Internals.Range;
 
 namespace Galsarix.Ics.FileFormats.Agro
 {

@@ -1,5 +1,4 @@
 using Galsarix.Ics.Contracts;
-using Galsarix.Ics.Contracts.AccountReconciliation;
 using Galsarix.Ics.Library;
 using Newtonsoft.Json;
 using System;

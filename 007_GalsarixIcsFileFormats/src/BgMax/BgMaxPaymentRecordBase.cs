@@ -30,7 +30,7 @@ namespace Galsarix.Ics.FileFormats.BgMax {
         /// Leading zeros are stripped on read and restored on write, so a number like 00001234
         /// reads back as 1234.
         /// </summary>
-        public string PayerBankgiroNumber { get => GetField(3, 12).TrimStart('0'); set => SetField(3, 12, value, true, padChar: '0'); }
+        public string PayerBankgiroNumber { get => GetField(3, 12).TrimStart('0'); set => SetField(3, 12, value, true, paddingCharacter: '0'); }
 
         /// <summary>
         /// Type 2 marks an OCR number; any other type exposes the value as a free reference, so
@@ -48,7 +48,7 @@ namespace Galsarix.Ics.FileFormats.BgMax {
             // Stored as unsigned öre: 12.50 is written as 1250, and the sign on read comes only
             // from IsCreditRecord.
             get => (IsCreditRecord ? 1 : -1) * GetField(38, 55).ToDecimal() / 100;
-            set => SetField(38, 55, (System.Math.Abs(value) * 100).ToString("0"), true, padChar: '0');
+            set => SetField(38, 55, (System.Math.Abs(value) * 100).ToString("0"), true, paddingCharacter: '0');
         }
 
         public string ReferenceCodeType { get => GetField(56, 56); set => SetField(56, 56, value); }
@@ -56,7 +56,7 @@ namespace Galsarix.Ics.FileFormats.BgMax {
         public string OcrNumber => ReferenceCodeType == "2" ? ReferenceCodeValue.Trim() : null;
 
         public string PaymentChannelCode { get => GetField(57, 57); set => SetField(57, 57, value); }
-        public string BankgirotSerialNumber { get => GetField(58, 69).TrimStart('0'); set => SetField(58, 69, value, true, padChar: '0'); }
+        public string BankgirotSerialNumber { get => GetField(58, 69).TrimStart('0'); set => SetField(58, 69, value, true, paddingCharacter: '0'); }
         public string ImageMarking { get => GetField(70, 70); set => SetField(70, 70, value); }
 
         public abstract bool IsCreditRecord { get; }

@@ -48,15 +48,15 @@ namespace Galsarix.Ics.FileFormats.BgMax {
         /// <summary>
         /// Clearing number is included, no separator, padded with zeros.
         /// </summary>
-        public string PayeeBankAccountWithClearingNumber { get => GetField(3, 37).TrimStart('0'); set => SetField(3, 37, value, true, padChar: '0'); }
+        public string PayeeBankAccountWithClearingNumber { get => GetField(3, 37).TrimStart('0'); set => SetField(3, 37, value, true, paddingCharacter: '0'); }
 
         public DateTime PaymentDate { get => GetField(38, 45).ParseDateExact("yyyyMMdd"); set => SetField(38, 45, value.ToString("yyyyMMdd")); }
-        public string DepositSerialNumber { get => GetField(46, 50).TrimStart('0'); set => SetField(46, 50, value, true, padChar: '0'); }
+        public string DepositSerialNumber { get => GetField(46, 50).TrimStart('0'); set => SetField(46, 50, value, true, paddingCharacter: '0'); }
         /// <summary>
         /// Stored as whole öre: 1500.25 is written as 150025. The sign of the value is kept, unlike
         /// the payment amount.
         /// </summary>
-        public decimal DepositAmount { get => GetField(51, 68).ToDecimal() / 100; set => SetField(51, 68, (value * 100).ToString("0"), true, padChar: '0'); }
+        public decimal DepositAmount { get => GetField(51, 68).ToDecimal() / 100; set => SetField(51, 68, (value * 100).ToString("0"), true, paddingCharacter: '0'); }
 
         /// <summary>
         /// 3 characters
@@ -73,7 +73,7 @@ namespace Galsarix.Ics.FileFormats.BgMax {
             }
         }
 
-        public int PaymentCount { get => GetField(72, 79).ToInt32(); set => SetField(72, 79, value.ToString("0"), true, padChar: '0'); }
+        public int PaymentCount { get => GetField(72, 79).ToInt32(); set => SetField(72, 79, value.ToString("0"), true, paddingCharacter: '0'); }
 
         /// <summary>
         /// 1 character

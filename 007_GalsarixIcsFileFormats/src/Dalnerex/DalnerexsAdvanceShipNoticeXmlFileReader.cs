@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.Utilities.Xml;
 using Newtonsoft.Json;
 
 namespace Galsarix.Ics.FileFormats.Dalnerex

@@ -45,7 +45,7 @@ namespace Galsarix.Ics.FileFormats.DiBusinessExchange
 					};
 					// Lines with no more than two filled columns carry only number and name and
 					// get no address or contact data.
-					if (line.Count(c => !string.IsNullOrEmpty(c)) > 2)
+					if (line.Count<string>(c => !string.IsNullOrEmpty(c)) > 2)
 					{
 						// Address lines and the zip/city column are joined with line breaks so the
 						// extractor sees them as separate lines.

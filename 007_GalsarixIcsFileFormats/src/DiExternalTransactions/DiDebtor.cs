@@ -1,5 +1,4 @@
 using System.CodeDom.Compiler;
-using Galsarix.Ics.FileFormats.Hermes;
 
 namespace Galsarix.Ics.FileFormats.DiExternalTransactions
 {

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats.DiExternalTransactions
 {

@@ -45,14 +45,14 @@ namespace Galsarix.Ics.FileFormats.ElconFinans
 		/// <summary>
 		/// Leading zeros are stripped, so "000004711" becomes "4711".
 		/// </summary>
-		public string Number => GetField(positionFromBackend: 10, positionToBackend: 18).TrimStart('0');
-		public string Name => GetField(positionFromBackend: 30, positionToBackend: 64);
+		public string Number => GetField(10, 18).TrimStart('0');
+		public string Name => GetField(30, 64);
 		public string Phone => null;
 		public string OrganisationNumber
 		{
 			get
 			{
-				var number = GetField(positionFromBackend: 19, positionToBackend: 29);
+				var number = GetField(19, 29);
 				// An all-zero or empty number counts as absent and gives null, while other values
 				// keep their leading zeros.
 				return string.IsNullOrEmpty((number ?? "").TrimStart('0')) ? null : number;

@@ -64,7 +64,7 @@ namespace Galsarix.Ics.FileFormats.Elma
             try
             {
 				Log.Debug($"ELMA Registry: Searching for organisation number {key}");
-				using var client = HttpClientUtilities.HttpClientFactory.GetHttpClient();
+				using var client = Library.HttpClientUtilities.HttpClientFactory.GetHttpClient();
 				// A null body or null entries list is turned into an exception so callers always
 				// receive a non-null company array.
 				var result = await client.Get<ElmaCompanyResult>($"https://hotell.difi.no/api/json/difi/elma/participants?identifier={key}").ConfigureAwait() ?? throw new Exception("The JSON object was null");

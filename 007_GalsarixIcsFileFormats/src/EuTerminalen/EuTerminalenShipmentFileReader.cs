@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
@@ -112,7 +113,7 @@ namespace Galsarix.Ics.FileFormats.EuTerminalen
 
 					invoiceline.Properties = invoiceline.Properties
 						.AddOrCreate("Shipment.ShippedQuantity", line.QuantityShipped?.ToString(CultureInfo.InvariantCulture))
-						.AddOrCreate("LineNumberSort", line.PicklistPosition?.ToString(CultureInfo.InvariantCulture));
+						.AddOrCreate("LineNumberSort", line.PicklistPosition?.ToString(CultureInfo.InvariantCulture)).ToImmutableDictionary();
 
 					currentVoucherLines.Add(invoiceline);
 				}

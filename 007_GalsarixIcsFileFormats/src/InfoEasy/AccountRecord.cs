@@ -30,10 +30,10 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		{
 			// Only 'J' counts as an update; any other character or a blank position reads as
 			// false, never null.
-			get => (GetChar(@from: 2) ?? null) == 'J';
+			get => (GetChar(2) ?? null) == 'J';
 			// Writing false or null both clear the position, so false cannot be told apart from
 			// unset.
-			set => SetChar(@from: 2, c: value == true ? 'J' : (char?) null);
+			set => SetChar(2, value == true ? 'J' : (char?) null);
 		}
 
 		/// <summary>
@@ -43,8 +43,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		{
 			// Read from positions 3–8 or from the alternative range 513–521; leading zeros are
 			// stripped, so "000042" reads as "42".
-			get => GetField(@from: 3, to: 8, alternativeFrom: 513, alternativeTo: 521).TrimStart('0');
-			set => SetField(@from: 3, to: 8, alternativeFrom: 513, alternativeTo: 521, value: value);
+			get => GetField(3, 8, 513, 521).TrimStart('0');
+			set => SetField(3, 8, 513, 521, value: value);
 		}
 
 		/// <summary>
@@ -54,13 +54,13 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		{
 			// Name is written to both a 15-character and a 30-character field, each cut to fit, so
 			// the short field holds only the first 15 characters.
-			get => GetField(@from: 9, to: 23, alternativeFrom: 24, alternativeTo: 53);
+			get => GetField(9, 23, 24, 53);
 			set
 			{
 				// Trim cuts an overlong name instead of failing, unlike setters that pass no
 				// behavior.
-				SetField(from: 9, to: 23, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
-				SetField(from: 24, to: 53, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
+				SetField(9, 23, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
+				SetField(24, 53, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
 			}
 		}
 
@@ -69,8 +69,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Reference
 		{
-			get => GetField(from: 54, to: 83, trimmed: true);
-			set => SetField(from: 54, to: 83, value: value);
+			get => GetField(54, 83, true);
+			set => SetField(54, 83, value: value);
 		}
 
 		/// <summary>
@@ -78,8 +78,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Address1
 		{
-			get => GetField(from: 84, to: 113, trimmed: true);
-			set => SetField(from: 84, to: 113, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
+			get => GetField(84, 113, true);
+			set => SetField(84, 113, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
 		}
 
 		/// <summary>
@@ -87,8 +87,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Address2
 		{
-			get => GetField(from: 114, to: 143, trimmed: true);
-			set => SetField(from: 114, to: 143, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
+			get => GetField(114, 143, true);
+			set => SetField(114, 143, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
 		}
 
 		/// <summary>
@@ -96,10 +96,10 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string ZipCode
 		{
-			get => GetField(from: 144, to: 149, trimmed: true);
+			get => GetField(144, 149, true);
 			// Skip is used for zip code and phones, unlike Trim for address and city; a value that
 			// does not fit is not cut to fit.
-			set => SetField(from: 144, to: 149, value: value, RecordBase.FieldSizeExceededBehavior.Skip);
+			set => SetField(144, 149, value: value, RecordBase.FieldSizeExceededBehavior.Skip);
 		}
 
 		/// <summary>
@@ -107,8 +107,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string City
 		{
-			get => GetField(from: 150, to: 172, trimmed: true);
-			set => SetField(from: 150, to: 172, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
+			get => GetField(150, 172, true);
+			set => SetField(150, 172, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
 		}
 
 		/// <summary>
@@ -116,8 +116,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Country
 		{
-			get => GetField(from: 173, to: 195, trimmed: true);
-			set => SetField(from: 173, to: 195, value: value);
+			get => GetField(173, 195, true);
+			set => SetField(173, 195, value: value);
 		}
 
 		/// <summary>
@@ -125,10 +125,10 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Phone
 		{
-			get => GetField(from: 196, to: 208, trimmed: true);
+			get => GetField(196, 208, true);
 			// Unlike Phone2, Telefax and CellPhone, spaces in Phone are kept, so "22 33 44 55"
 			// takes 11 of the 13 positions.
-			set => SetField(from: 196, to: 208, value: value, false, RecordBase.FieldSizeExceededBehavior.Skip);
+			set => SetField(196, 208, value: value, false, RecordBase.FieldSizeExceededBehavior.Skip);
 		}
 
 		/// <summary>
@@ -136,8 +136,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Phone2
 		{
-			get => GetField(from: 209, to: 221, trimmed: true);
-			set => SetField(from: 209, to: 221, value: value?.Replace(" ", ""), RecordBase.FieldSizeExceededBehavior.Skip);
+			get => GetField(209, 221, true);
+			set => SetField(209, 221, value: value?.Replace(" ", ""), RecordBase.FieldSizeExceededBehavior.Skip);
 		}
 
 		/// <summary>
@@ -145,8 +145,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Telefax
 		{
-			get => GetField(from: 222, to: 234, trimmed: true);
-			set => SetField(from: 222, to: 234, value: value?.Replace(" ", ""), RecordBase.FieldSizeExceededBehavior.Skip);
+			get => GetField(222, 234, true);
+			set => SetField(222, 234, value: value?.Replace(" ", ""), RecordBase.FieldSizeExceededBehavior.Skip);
 		}
 
 		/// <summary>
@@ -154,8 +154,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string CellPhone
 		{
-			get => GetField(from: 235, to: 247, trimmed: true);
-			set => SetField(from: 235, to: 247, value: value?.Replace(" ", ""), RecordBase.FieldSizeExceededBehavior.Skip);
+			get => GetField(235, 247, true);
+			set => SetField(235, 247, value: value?.Replace(" ", ""), RecordBase.FieldSizeExceededBehavior.Skip);
 		}
 
 		/// <summary>
@@ -163,10 +163,10 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Email
 		{
-			get => GetField(from: 248, to: 297, trimmed: true);
-			// The value goes through EmailAddress.TryParse before it is stored, so what is stored
+			get => GetField(248, 297, true);
+			// The value goes through Library.EmailAddress.TryParse before it is stored, so what is stored
 			// may differ from what was set.
-			set => SetField(from: 248, to: 297, value: EmailAddress.TryParse(value));
+			set => SetField(248, 297, value: Library.EmailAddress.TryParse(value));
 		}
 
 		/// <summary>
@@ -174,8 +174,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Sorting
 		{
-			get => GetField(from: 298, to: 301, trimmed: true);
-			set => SetField(from: 298, to: 301, value: value);
+			get => GetField(298, 301, true);
+			set => SetField(298, 301, value: value);
 		}
 
 		/// <summary>
@@ -183,8 +183,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string FreeField
 		{
-			get => GetField(from: 302, to: 346, trimmed: true);
-			set => SetField(from: 302, to: 346, value: value);
+			get => GetField(302, 346, true);
+			set => SetField(302, 346, value: value);
 		}
 
 		/// <summary>
@@ -192,10 +192,10 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string OrganisationNumber
 		{
-			get => GetField(from: 347, to: 364, trimmed: true);
+			get => GetField(347, 364, true);
 			// Dots and spaces are removed, so "987 654.321" is stored as "987654321"; null is
 			// stored as an empty value.
-			set => SetField(from: 347, to: 364, value: (value ?? "").Replace(".", "").Replace(" ", ""));
+			set => SetField(347, 364, value: (value ?? "").Replace(".", "").Replace(" ", ""));
 		}
 
 		/// <summary>
@@ -203,8 +203,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string OwnerNumber
 		{
-			get => GetField(from: 365, to: 370, trimmed: true);
-			set => SetField(from: 365, to: 370, value: value);
+			get => GetField(365, 370, true);
+			set => SetField(365, 370, value: value);
 		}
 
 		/// <summary>
@@ -212,8 +212,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public char? GiroType
 		{
-			get => GetChar(@from: 371);
-			set => SetChar(@from: 371, c: value);
+			get => GetChar(371);
+			set => SetChar(371, value);
 		}
 
 		/// <summary>
@@ -221,8 +221,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string GiroNumber
 		{
-			get => GetField(from: 372, to: 384, trimmed: true);
-			set => SetField(from: 372, to: 384, value: value);
+			get => GetField(372, 384, true);
+			set => SetField(372, 384, value: value);
 		}
 
 		/// <summary>
@@ -230,8 +230,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string ContactPerson
 		{
-			get => GetField(from: 385, to: 419, trimmed: true);
-			set => SetField(from: 385, to: 419, value: value);
+			get => GetField(385, 419, true);
+			set => SetField(385, 419, value: value);
 		}
 
 		/// <summary>
@@ -239,8 +239,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public char? DebtorLedgerGroup
 		{
-			get => GetChar(@from: 420);
-			set => SetChar(@from: 420, c: value);
+			get => GetChar(420);
+			set => SetChar(420, value);
 		}
 
 		/// <summary>
@@ -248,8 +248,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string SortCode
 		{
-			get => GetField(from: 421, to: 422, trimmed: true);
-			set => SetField(from: 421, to: 422, value: value);
+			get => GetField(421, 422, true);
+			set => SetField(421, 422, value: value);
 		}
 
 		/// <summary>
@@ -257,8 +257,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public char? CollectionOrRemittanceSetting
 		{
-			get => GetChar(@from: 423);
-			set => SetChar(@from: 423, c: value);
+			get => GetChar(423);
+			set => SetChar(423, value);
 		}
 
 		/// <summary>
@@ -268,8 +268,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		{
 			// The date starts at position 424; the next field begins at 432, leaving positions
 			// 424–431 for it.
-			get => GetDate(@from: 424);
-			set => SetDate(@from: 424, value: value);
+			get => GetDate(424);
+			set => SetDate(424, value: value);
 		}
 
 		/// <summary>
@@ -277,8 +277,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string CardNumber
 		{
-			get => GetField(from: 432, to: 435, trimmed: true);
-			set => SetField(from: 432, to: 435, value: value);
+			get => GetField(432, 435, true);
+			set => SetField(432, 435, value: value);
 		}
 
 		/// <summary>
@@ -286,8 +286,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string PaymentTermCode
 		{
-			get => GetField(from: 436, to: 437, trimmed: true);
-			set => SetField(from: 436, to: 437, value: value);
+			get => GetField(436, 437, true);
+			set => SetField(436, 437, value: value);
 		}
 
 		/// <summary>
@@ -295,8 +295,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string CurrencyCode
 		{
-			get => GetField(from: 438, to: 442, trimmed: true);
-			set => SetField(from: 438, to: 442, value: value);
+			get => GetField(438, 442, true);
+			set => SetField(438, 442, value: value);
 		}
 
 		/// <summary>
@@ -304,8 +304,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public char? DebtorLedgerType
 		{
-			get => GetChar(@from: 443);
-			set => SetChar(@from: 443, c: value);
+			get => GetChar(443);
+			set => SetChar(443, value);
 		}
 
 		/// <summary>
@@ -317,8 +317,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public char? ActiveStatus
 		{
-			get => GetChar(@from: 444);
-			set => SetChar(@from: 444, c: value);
+			get => GetChar(444);
+			set => SetChar(444, value);
 		}
 
 		/// <summary>
@@ -326,8 +326,8 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		/// </summary>
 		public string Gln
 		{
-			get => GetField(from: 533, to: 545, trimmed: true);
-			set => SetField(from: 533, to: 545, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
+			get => GetField(533, 545, true);
+			set => SetField(533, 545, value: value, RecordBase.FieldSizeExceededBehavior.Trim);
 		}
 
 		public string Title => null;
@@ -346,7 +346,7 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 			ZipCode = ZipCode,
 			Country = Country,
 			Name = Name,
-			CountryCode = Contracts.CountryCodes.TryGetCountryCode(Country)
+			CountryCode = Library.CountryCodes.TryGetCountryCode(Country)
 		};
 
 		/// <summary>

@@ -258,7 +258,7 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 				amount = mainRecord.Amount;
 				// If the other customer lines exactly offset the main one, such as 500 against
 				// -500, the sale was settled within the voucher and is treated as cash.
-				var otherRecords = debtorLedgerRecords.Except(mainRecord).ToList();
+				var otherRecords = debtorLedgerRecords.Except(new[] { mainRecord }).ToList();
 				if (otherRecords.Any())
 				{
 					if (otherRecords.Sum(a => a.Amount) == -amount)

@@ -9,7 +9,7 @@ using System.Threading;
 
 namespace Galsarix.Ics.FileFormats.Mamut
 {
-    public class Gbat10FileRecord : CsvLine, ILedgerTransaction
+    public class Gbat10FileRecord : CsvLine, ILedgerTransaction, IVoucher
     {
         [MaybeNull]
         private readonly string _fileIdentification;

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.Countries;
-using Galsarix.Ics.Library.Extract;
 
 namespace Galsarix.Ics.FileFormats.Movex
 {

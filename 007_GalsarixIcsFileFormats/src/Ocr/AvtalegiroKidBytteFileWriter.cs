@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
-using Galsarix.Ics.Contracts.Enums;
 using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats.Ocr

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Galsarix.Ics.Contracts.Enums;
 using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats.Ocr

@@ -99,7 +99,7 @@ namespace Galsarix.Ics.FileFormats.VismaXmlDocument
     {
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("ID")]
-        public uint ID { get; set; }
+        public string ID { get; set; }
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("CompanyNo")]
@@ -185,7 +185,7 @@ namespace Galsarix.Ics.FileFormats.VismaXmlDocument
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("MimeCode")]
-        public byte MimeCode { get; set; }
+        public string MimeCode { get; set; }
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("ContentDescription")]

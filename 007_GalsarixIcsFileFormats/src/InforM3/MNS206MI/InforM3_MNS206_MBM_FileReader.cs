@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using Galsarix.Ics.FileFormats.InforM3.SpecializedExportFormat;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.Configuration;
 using Newtonsoft.Json;
 
 namespace Galsarix.Ics.FileFormats.InforM3.MNS206MI

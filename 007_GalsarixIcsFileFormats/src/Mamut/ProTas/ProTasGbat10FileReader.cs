@@ -9,7 +9,7 @@ namespace Galsarix.Ics.FileFormats.Mamut.ProTas
     /// </summary>
     public class ProTasGbat10FileReader : Gbat10FileReader
     {
-        protected override Gbat10FileRecord CreateGbat10FileRecord(string fileIdentification, Gbat10File.Line line, string[] cols)
+        protected override Gbat10FileRecord CreateGbat10FileRecord(string fileIdentification, Line line, string[] cols)
         {
             return new ProTasGbat10FileRecord(fileIdentification, line.Number, cols, AlwaysUseFileVoucherNumber, CustomerLedgerAccountNumber, false);
         }        

@@ -30,7 +30,7 @@ namespace Galsarix.Ics.Client.Api
 
         public IEnumerable<IVoucher> FetchOpenInvoices(List<Range> ranges)
         {
-            var range = ranges.FirstOrDefault() ?? new Range(1);
+            var range = ranges.FirstOrDefault() ?? new Range(1, null);
             return new[]
                    {
                        new Voucher

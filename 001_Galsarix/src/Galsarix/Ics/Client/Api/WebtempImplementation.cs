@@ -11,6 +11,7 @@ using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.FileFormats.Xml;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Debtor = Galsarix.Ics.FileFormats.Debtor;
 
 namespace Galsarix.Ics.Client.Api
 {

@@ -10,6 +10,7 @@ using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using ExecuteProcessCommand = Galsarix.Ics.ServiceContracts.ExecuteProcessCommand;
 
 namespace Galsarix.Ics.Client.Files
 {
@@ -184,7 +185,7 @@ namespace Galsarix.Ics.Client.Files
             var toOrMaxInt64 = (range.To ?? long.MaxValue).ToString();
             // A new GUID-based name per call, so repeated runs in one folder never overwrite each
             // other's output.
-            var outFilePath = Path.Combine(directory, "Invoices_" + Guid.NewGuid().Replace("-", "") + ".txt");
+            var outFilePath = Path.Combine(directory, "Invoices_" + Guid.NewGuid().ToString().Replace("-", "") + ".txt");
             return arguments.Replace("[From]", rangeFromString).Replace("[To]", rangeToString).Replace("[FromOrMin]", fromOrMin).Replace("[ToOrMax]", toOrMax)
                 .Replace("[ToOrMaxInt64]", toOrMaxInt64).Replace("[OutFile]", outFilePath).Replace("[StartDate:yyyyMMdd]", (startDate ?? DateTime.Today.AddYears(-3)).ToString("yyyyMMdd"));
         }

@@ -116,6 +116,11 @@ namespace Galsarix.Ics.Client.Files
             return ApplyFetchInvoiceRangesFromFilesExtenders(printedDocuments, ranges);
         }
 
+        public IEnumerable<IVoucher> FetchOpenInvoices(List<Range> ranges)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Each file gets its own connection from EnsureConnection so parallel workers don't share
         /// one. The server copy is deleted only after download and unzip succeed; any failure is

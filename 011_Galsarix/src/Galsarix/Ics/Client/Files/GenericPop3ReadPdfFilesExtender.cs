@@ -5,6 +5,7 @@ using System.Linq;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
+using Attachment = Galsarix.Ics.FileFormats.Attachment;
 
 namespace Galsarix.Ics.Client.Files
 {

@@ -12,8 +12,9 @@ using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.Validations;
 using Galsarix.Ics.ServiceContracts;
+using Address = Galsarix.Ics.FileFormats.Address;
+using Debtor = Galsarix.Ics.FileFormats.Debtor;
 using Formatting = Newtonsoft.Json.Formatting;
 using Newtonsoft.Json;
 

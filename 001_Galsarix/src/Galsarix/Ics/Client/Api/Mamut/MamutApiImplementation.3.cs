@@ -8,6 +8,7 @@ using Galsarix.Ics.FileFormats.Mamut;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Library.Translation;
 using Galsarix.Ics.ServiceContracts;
+using LedgerTransaction = Galsarix.Ics.FileFormats.LedgerTransaction;
 using log4net;
 using Microsoft.CSharp.RuntimeBinder;
 
@@ -15,7 +16,6 @@ namespace Galsarix.Ics.Client.Api.Mamut
 {
     public partial class MamutApiImplementation : IBookTransactions<MamutApiSettings>
     {
-        private readonly IMamutBookedInterestNotes _bookedInterestNotes;
 
         /// <summary>
         /// Builds one late-bound posting line from a transaction, setting optional fields only when

@@ -3,7 +3,6 @@ using System.Linq;
 
 using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.Contracts;
-using Galsarix.Ics.FileFormats.Jonas;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
 

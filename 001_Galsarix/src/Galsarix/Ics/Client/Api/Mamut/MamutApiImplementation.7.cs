@@ -1,10 +1,7 @@
 using System;
 using System.ServiceModel;
-using Galsarix.Ics.Client.Api.Mamut.GetInterface;
-using Galsarix.Ics.Client.Api.Mamut.InitInterface;
 using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.Generated;
 using Galsarix.Ics.ServiceContracts;
 using log4net;
 

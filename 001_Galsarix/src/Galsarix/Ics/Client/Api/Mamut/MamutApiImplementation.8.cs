@@ -1,8 +1,6 @@
 using System.ServiceModel.Channels;
 using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.ServiceContracts;
-using iizy.Integration.Client.Core;
-using iizy.Integration.Client.Files;
 using log4net;
 using System.Net.Http;
 using Newtonsoft.Json;

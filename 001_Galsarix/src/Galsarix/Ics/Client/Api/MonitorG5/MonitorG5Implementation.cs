@@ -10,6 +10,10 @@ using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Library.Translation;
 using Galsarix.Ics.ServiceContracts;
+using Address = Galsarix.Ics.FileFormats.Address;
+using Attachment = Galsarix.Ics.FileFormats.Attachment;
+using Debtor = Galsarix.Ics.FileFormats.Debtor;
+using InvoiceLine = Galsarix.Ics.FileFormats.InvoiceLine;
 
 namespace Galsarix.Ics.Client.Api.MonitorG5
 {

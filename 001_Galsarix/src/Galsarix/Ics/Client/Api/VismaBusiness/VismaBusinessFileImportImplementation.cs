@@ -6,6 +6,7 @@ using Galsarix.Ics.Client.Files;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.ServiceContracts;
+using ExecuteProcessCommand = Galsarix.Ics.ServiceContracts.ExecuteProcessCommand;
 
 namespace Galsarix.Ics.Client.Api.VismaBusiness
 {

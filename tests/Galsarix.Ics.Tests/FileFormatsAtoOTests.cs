@@ -1,0 +1,311 @@
+// Tests of the file formats in the FileFormats subfolders Agresso to Ocr: one per format family, on a small sample
+// laid out by the records' own field positions, through the program's own reader or writer.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Galsarix.Ics.FileFormats;
+using Galsarix.Ics.Library;
+using Unity;
+using Unity.Resolution;
+using Xunit;
+
+public class FileFormatsAtoOTests
+{
+    /// <summary>
+    /// A reader reached as the file sources reach it: its configured type name, a FileFormatType, the container.
+    /// </summary>
+    static T Reader<T>() => (T)Reader(typeof(T));
+
+    static IInvoiceFileReader Reader(Type reader)
+    {
+        var type = Type.GetType(reader.FullName + ", Galsarix.Ics.FileFormats", true);
+        Assert.NotEqual(FileFormatType.NotSpecified, type.GetFileFormatType());
+        return (IInvoiceFileReader)new UnityContainer().Resolve(type, new DependencyOverride(typeof(Encoding), Encoding.GetEncoding(1252)));
+    }
+
+    static Stream In(string text) => new MemoryStream(Encoding.GetEncoding(1252).GetBytes(text));
+
+    /// <summary>
+    /// A fixed-width record of the length, with each text at its 1-based position.
+    /// </summary>
+    static string Rec(int length, params object[] fields)
+    {
+        var chars = new string(' ', length).ToCharArray();
+        for (var i = 0; i < fields.Length; i += 2)
+            ((string)fields[i + 1]).CopyTo(0, chars, (int)fields[i] - 1, ((string)fields[i + 1]).Length);
+        return new string(chars);
+    }
+
+    [Fact]
+    public void AgressoCollectionFileGivesInvoicesWithTheirDebtorAndComments()
+    {
+        var reader = Reader<Galsarix.Ics.FileFormats.Agresso.AgressoCollectionFileReader>();
+        reader.KidCommentPrefix = "KID:";
+        var file = string.Join("\r\n",
+            Rec(39, 1, "A01"),
+            Rec(519, 1, "A03C000000042Fjord AS", 64, "Kaia 1", 224, "5003", 264, "Bergen", 344, "NOR", 347, "987654321"),
+            Rec(159, 1, "A04R120260131202602140000NOK", 30, "00000000000000012550", 50, "1001", 100, "X-1001"),
+            Rec(130, 1, "A05X-1001", 34, "000000002", 43, "Second line"),
+            Rec(130, 1, "A05X-1001", 34, "000000001", 43, "KID:0010015"),
+            Rec(159, 1, "A04R120260201202602150000NOKC", 30, "00000000000000005000", 50, "K-9", 100, "X-1002"),
+            Rec(60, 1, "A09"));
+
+        var vouchers = reader.Read(In(file)).ToList();
+
+        Assert.Equal(new[] { ("1001", 125.50m), ("1002", -50m) }, vouchers.Select(v => (v.NumberFormatted, v.Amount)));
+        Assert.Equal(("42", "Fjord AS", "NO", "987654321"), (vouchers[0].Debtor.Number, vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.CountryCode, vouchers[0].Debtor.OrganisationNumber));
+        Assert.Equal(("0010015", "Second line"), (vouchers[0].Kid, vouchers[0].Text));
+        Assert.Equal("K-9", vouchers[1].Text);
+    }
+
+    /// <summary>
+    /// A BgMax file read as payments is written back to the same records from their properties.
+    /// </summary>
+    [Fact]
+    public void BgMaxPaymentsReadAndWriteBackTheSameFile()
+    {
+        var lines = new[]
+        {
+            Rec(80, 1, "01BGMAX", 23, "0120260131103000123456P"),
+            Rec(80, 1, "050009912346", 23, "SEK"),
+            Rec(80, 1, "200003783511", 13, "                    65599000000000000050000210000000001230"),
+            Rec(80, 1, "26Kalle Anka"),
+            Rec(80, 1, "15", 3, "000000000000000000000000000991234562026013100001000000000000050000", 69, "SEK00000001K"),
+            Rec(80, 1, "7000000001000000000000000000000001"),
+        };
+
+        var payments = Reader<Galsarix.Ics.FileFormats.BgMax.BgMaxPaymentFileReader>().Read(In(string.Join("\r\n", lines))).ToList();
+        var payment = Assert.Single(payments);
+        Assert.Equal((-500m, "65599", "Kalle Anka", new DateTime(2026, 1, 31), "SEK"), (payment.Amount, payment.Kid, payment.Debtor.Name, payment.Date, payment.Currency));
+
+        var written = new MemoryStream();
+        new Galsarix.Ics.FileFormats.BgMax.BgMaxPaymentFileWriter().Write(written, payments);
+        Assert.Equal(lines, Encoding.GetEncoding(1252).GetString(written.ToArray()).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+    }
+
+    [Fact]
+    public void ConcordeInvoicesTakeTheirDebtorsFromTheCustomerFilesFolder()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "KUNDER1.WKS"), "10,Fjord AS,Kaia 1,,5003,Bergen,,,,,,,,,,,A,,,,55555555,,99999999\n", Encoding.GetEncoding(850));
+        var reader = Reader<Galsarix.Ics.FileFormats.Concorde.ConcordeInvoiceFileReader>();
+        reader.DebtorFilesFolder = folder;
+
+        var vouchers = reader.Read(In("31.01.26,14.02.26,10,Fjord,1001,,,0,125.50,,,,,,3,,OLA\n31.01.26,14.02.26,11,Ny Kunde,1002,,,0,-50,,,,,,0,,OLA\n")).ToList();
+
+        Assert.Equal(new[] { ("1001", 125.50m, "Fjord AS", "NOK", "3"), ("1002", -50m, "Ny Kunde", "NOK", null) }, vouchers.Select(v => (v.NumberFormatted, v.Amount, v.Debtor.Name, v.Currency, v.DepartmentCode)));
+        Assert.Equal(("Bergen", "A", "99999999"), (vouchers[0].Debtor.Address.City, vouchers[0].Debtor.CustomerGroup, vouchers[0].Debtor.CellPhone));
+    }
+
+    /// <summary>
+    /// The Exchange files as the DI Business connector reads them: voucher kinds and customers first, then
+    /// the open customer ledger entries and the payments.
+    /// </summary>
+    [Fact]
+    public void DiBusinessExchangeFilesGiveOpenEntriesAndPayments()
+    {
+        var kinds = new Galsarix.Ics.FileFormats.DiBusinessExchange.DiBusinessExchangeVoucherKindsFileReader().Read(In("Nr;Navn\n1;Utg. faktura\n5;Bank\n")).ToDictionary(k => k.Number);
+        var debtors = new Galsarix.Ics.FileFormats.DiBusinessExchange.DiBusinessExchangeCustomersFileReader(new AddressExtractor()).Read(In("Kunder\nNr;Navn\n10;Fjord AS\n")).ToDictionary(d => d.Number);
+
+        var open = Reader<Galsarix.Ics.FileFormats.DiBusinessExchange.DiBusinessExchangeOpenTransactionsFileReader>();
+        (open.VoucherKinds, open.Debtors) = (kinds, debtors);
+        var entries = open.Read(In("Konto;Kunde\n1500;10;1;1001;;20260131;20260214;1250,00;250,00;Tekst;'0010015'\n3000;10;1;1001\n1500;11;5;77;1001;20260205;20260205;-1000,00;;;''\n")).ToList();
+
+        Assert.Equal(new[] { (VoucherType.Invoice, "1001", "1001", 1250m, "Fjord AS", "0010015"), (VoucherType.Payment, "77", "1001", -1000m, Galsarix.Ics.Library.Translation.Translations.UnknownDebtor, "") },
+            entries.Select(e => (e.VoucherType, e.NumberFormatted, e.InvoiceNumber, e.Amount, e.Debtor.Name, e.Kid)));
+
+        var transactions = Reader<Galsarix.Ics.FileFormats.DiBusinessExchange.DiBusinessExchangeTransactionsFileReader>();
+        (transactions.VoucherKinds, transactions.Debtors, transactions.ReadPayments) = (kinds, debtors, true);
+        var payment = Assert.Single(transactions.Read(In("Konto;Kunde\n1500;10;;1;1001;20260131;1250,00;Faktura\n1920;10;;5;78;20260205;-1000,00;'1001';;;;;78" + new string(';', 18) + "20260205\n")));
+        Assert.Equal(("78", "1001", -1000m, "Fjord AS"), (payment.NumberFormatted, payment.InvoiceNumber, payment.Amount, payment.Debtor.Name));
+    }
+
+    [Fact]
+    public void EnoroCxCasesBecomeInvoicesAndCreditNotes()
+    {
+        const string xml = "<KundeData xmlns='http://www.elis.no/2007/XmlSchema'><Saker>"
+            + "<Sak><Faktura><Fakturadato>2026-01-31T00:00:00</Fakturadato><Betalingsfrist>2026-02-14T00:00:00</Betalingsfrist><FakturaNr>1001</FakturaNr><KravSum>125.50</KravSum><KravRestSum>25.50</KravRestSum><ValutaKode>NOK</ValutaKode><Kid>0010015</Kid></Faktura>"
+            + "<Debitor ErForetak='false'><Kundenr>10</Kundenr><Namn>Ola Nordmann</Namn><Adresse><Postnr>5003</Postnr><Poststad>Bergen</Poststad></Adresse></Debitor></Sak>"
+            + "<Sak><Faktura><FakturaNr>1002</FakturaNr><KravSum>-50</KravSum></Faktura><Debitor><Adresse/></Debitor></Sak></Saker></KundeData>";
+
+        var vouchers = Reader<Galsarix.Ics.FileFormats.EnoroCX.EnoroCxXmlReader>().Read(In(xml)).ToList();
+
+        Assert.Equal(new[] { ("1001", VoucherType.Invoice, 125.50m, (decimal?)25.50m), ("1002", VoucherType.CreditNote, -50m, 0m) }, vouchers.Select(v => (v.NumberFormatted, v.VoucherType, v.Amount, v.Remainder)));
+        Assert.Equal(("Ola Nordmann", "Bergen", "True"), (vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.City, vouchers[0].Debtor.Properties["Debtor.IsPrivatePerson"]));
+    }
+
+    /// <summary>
+    /// Invoice type 3 and 4 are credit notes: the amounts turn negative.
+    /// </summary>
+    [Theory]
+    [InlineData("1", 1)]
+    [InlineData("3", -1)]
+    public void EpixInvoiceGivesItsLinesAndLedgerTransactions(string typeOfInvoice, int sign)
+    {
+        var xml = "<Msg xmlns='http://www.noventus.se/epix1/genericheader.xsd'><CustomerInvoice xmlns='http://www.noventus.se/epix1/customerinvoice.xsd'>"
+            + "<CustomerInvoiceHeader xmlns=''><CustomerInvoiceNo>1001</CustomerInvoiceNo><Customer><CustomerNo>10</CustomerNo><CustomerName>Fjord AB</CustomerName><InvoiceAddress><City>Lund</City></InvoiceAddress></Customer>"
+            + $"<Currency>SEK</Currency><TypeOfInvoice>{typeOfInvoice}</TypeOfInvoice><DueDate>2026-02-14</DueDate><TotalAmount>125</TotalAmount><TotalVATAmount>25</TotalVATAmount><RoundingAmount>0</RoundingAmount><CreatedDate>2026-01-31</CreatedDate></CustomerInvoiceHeader>"
+            + "<CustomerInvoiceLines xmlns=''><CustomerInvoiceLine><Description>Vara</Description><VATRate>25</VATRate><CusPrice>100</CusPrice></CustomerInvoiceLine></CustomerInvoiceLines>"
+            + "<CodingsDebitCredit xmlns=''><CodingDebitCredit><Debit><AccountNo>1510</AccountNo><Amount>125</Amount></Debit><Credit><AccountNo>3010</AccountNo><Amount>100</Amount></Credit></CodingDebitCredit></CodingsDebitCredit></CustomerInvoice></Msg>";
+        var reader = Reader<Galsarix.Ics.FileFormats.Epix.EpixXmlInvoiceFileReader>();
+        reader.CustomerLedgerAccountNumber = "1510";
+
+        var voucher = Assert.Single(reader.Read(In(xml)));
+
+        Assert.Equal(("1001", sign * 125m, sign * 25m, "Lund"), (voucher.NumberFormatted, voucher.Amount, voucher.VatAmount, voucher.Debtor.Address.City));
+        Assert.Equal(new decimal?[] { sign * 100m, sign * 25m }, new[] { voucher.Lines.Single().NetAmount, voucher.Lines.Single().VatAmount });
+        Assert.Equal(new[] { ("3010", LedgerType.Credit, -100m), ("10", LedgerType.Debit, 125m) }, voucher.LedgerTransactions.Select(t => (t.AccountNumber, t.LedgerType, t.GetAmount())));
+    }
+
+    [Fact]
+    public void HandymanOrdersBecomeSalesOrdersWithTheirMaterials()
+    {
+        const string xml = "<OrderList><Order><OrderNo>7-1</OrderNo><OrderHead><OrderDate>2026-01-31T00:00:00</OrderDate><Location><Address1>Kaia</Address1><StreetNo>1</StreetNo></Location><Department><DepartmentID>2</DepartmentID></Department></OrderHead>"
+            + "<Customer><CustomerNo>10</CustomerNo><CustomerName>Fjord AS</CustomerName></Customer><MaterialList>"
+            + "<Material><Date>2026-01-30</Date><ItemNo>R1</ItemNo><CustomerPrice>10.005</CustomerPrice><VATRate>25</VATRate><Quantity>3</Quantity><ExcludeFromInvoice>false</ExcludeFromInvoice></Material>"
+            + "<Material><Date>2026-01-30</Date><ItemNo>R2</ItemNo><CustomerPrice>99</CustomerPrice><Quantity>1</Quantity><ExcludeFromInvoice>true</ExcludeFromInvoice></Material></MaterialList></Order></OrderList>";
+
+        var order = Assert.Single(Reader<Galsarix.Ics.FileFormats.Handyman.HandymanOrderFileReader>().Read(In(xml)));
+
+        Assert.Equal((VoucherType.SalesOrder, "71", "2", "Kaia 1"), (order.VoucherType, order.NumberFormatted, order.DepartmentCode, order.Debtor.Address.Address1));
+        var line = Assert.Single(order.Lines);
+        Assert.Equal(("R1", 30.02m, 7.505m), (line.ProductNumber, line.NetAmount, line.VatAmount));
+        Assert.Equal((37.525m, 30.02m), (order.Amount, order.NetAmount));
+    }
+
+    [Fact]
+    public void DalnerexOrderResponseBecomesASalesOrder()
+    {
+        const string xml = "<OrderResponse><Header><OrderResponseNumber>5001</OrderResponseNumber><IssueDateTime>20260131120000</IssueDateTime>"
+            + "<ReferenceCoded><ReferenceTypeCode>BuyersOrderNumber</ReferenceTypeCode><ReferenceNumber>P7-42</ReferenceNumber></ReferenceCoded>"
+            + "<BuyerParty><AdditionalPartyID><PartyIDType>KID</PartyIDType><Identifier>0010015</Identifier></AdditionalPartyID></BuyerParty>"
+            + "<ShipToParty><PartyName><NameLine>Fjord AS</NameLine></PartyName><PostalAddress><AddressLine>Kaia 1</AddressLine><PostalTownCity>Bergen</PostalTownCity><PostalCode>5003</PostalCode><CountryCode>NO</CountryCode></PostalAddress></ShipToParty></Header>"
+            + "<ItemDetail><ProductID><Identifier>978</Identifier></ProductID><ItemDescription><TitleDetail>Bok</TitleDetail></ItemDescription><Quantity>2</Quantity></ItemDetail></OrderResponse>";
+        var reader = Reader<Galsarix.Ics.FileFormats.Dalnerex.DalnerexsOrderResponseXmlFileReader>();
+        reader.PartnerNumber = "P7";
+
+        var order = Assert.Single(reader.Read(In(xml)));
+
+        Assert.Equal((VoucherType.SalesOrder, 5001L, "42", "0010015", "Bergen"), (order.VoucherType, order.Number, order.OrderNumber, order.Kid, order.Debtor.Address.City));
+        Assert.Equal(("978", (decimal?)2m), (order.Lines.Single().ProductNumber, order.Lines.Single().Quantity));
+    }
+
+    [Fact]
+    public void ElconFinansFileGivesInvoicesAndCreditNotesWithCustomersFoundLaterInTheFile()
+    {
+        var file = Rec(110, 1, "1", 6, "000004711", 15, "00001001", 23, "260131260214", 35, "00000012550") + "\n"
+            + Rec(110, 1, "9", 6, "000004711", 15, "00001002", 23, "260201260215", 35, "00000005000") + "\n"
+            + Rec(214, 1, "K", 10, "000004711", 30, "Kunde AS", 85, "Veien 1", 115, "0150OSLO");
+
+        var vouchers = Reader<Galsarix.Ics.FileFormats.ElconFinans.ElconFinansFileReader>().Read(In(file)).ToList();
+
+        Assert.Equal(new[] { (1001L, VoucherType.Invoice, 125.50m), (1002L, VoucherType.CreditNote, -50m) }, vouchers.Select(v => (v.Number, v.VoucherType, v.Amount)));
+        Assert.Equal(("Kunde AS", "0150", "OSLO"), (vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.ZipCode, vouchers[0].Debtor.Address.City));
+        Assert.Equal(new DateTime(2026, 2, 14), vouchers[0].DateDue);
+    }
+
+    /// <summary>
+    /// The lines of one file voucher make one voucher, numbered and owned by its customer ledger line.
+    /// </summary>
+    [Theory]
+    [InlineData(typeof(Gbat10FileReader))]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.Mamut.ProTas.ProTasGbat10FileReader))]
+    public void Gbat10LinesMakeOneVoucherPerFileVoucherNumber(Type readerType)
+    {
+        using (new ThreadCultureOverride(new System.Globalization.CultureInfo("nb-NO")))
+        {
+            var vouchers = Reader(readerType).Read(In("GBAT10;1;20260131;1;1;2026;1500;0;1250.00;10;;Fjord AS;Kaia 1;5003;Bergen;1001;0010015;20260214\n"
+                + "GBAT10;1;20260131;1;1;2026;3000;3;-1000.00;0;;;;;;1001\nGBAT10;1;20260131;1;1;2026;2700;0;-250.00;0;;;;;;1001\n"
+                + "GBAT10;2;20260201;1;1;2026;1500;0;-50.00;10;;Fjord AS;Kaia 1;5003;Bergen;1002\nGBAT10;2;20260201;1;1;2026;3000;3;50.00;0;;;;;;1002\n")).ToList();
+
+            Assert.Equal(new[] { ("1001", 1250m, 3), ("1002", -50m, 2) }, vouchers.Select(v => (v.NumberFormatted, v.Amount, v.LedgerTransactions.Count())));
+            Assert.Equal(("Fjord AS", "0010015", new DateTime(2026, 2, 14)), (vouchers[0].Debtor.Name, vouchers[0].Kid, vouchers[0].DateDue.Value));
+        }
+    }
+
+    /// <summary>
+    /// The customers of a file are kept in the account file, so later files without them still find them.
+    /// </summary>
+    [Fact]
+    public void InfoEasyAccountsArePersistedForLaterFiles()
+    {
+        var accountFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "accounts.txt");
+        var first = Reader<Galsarix.Ics.FileFormats.InfoEasy.InfoEasyFileReader>();
+        first.AccountFile = accountFile;
+        Assert.Empty(first.Read(In(new Galsarix.Ics.FileFormats.InfoEasy.AccountRecord { Number = "42", Name = "Fjord AS", City = "Bergen" }.Record + "\n")));
+        first.PersistData();
+
+        var second = Reader<Galsarix.Ics.FileFormats.InfoEasy.InfoEasyFileReader>();
+        second.AccountFile = accountFile;
+        second.Read(In("")).ToList();
+        Assert.Equal(("Fjord AS", "Bergen"), (second.Accounts["42"].Name, second.Accounts["42"].Address.City));
+    }
+
+    /// <summary>
+    /// Rows with a zip code in their address are invoices of their customer; rows without are cash sales.
+    /// </summary>
+    [Fact]
+    public void InforM3EconomyTransactionsBecomeInvoices()
+    {
+        const string row = "<EconomyTransDistr><TRCD>10</TRCD><ACDT>20260131</ACDT><DUDT>20260214</DUDT><CUCD>NOK</CUCD><FTCO>NO</FTCO><CUNO>10</CUNO><CUNM>Fjord AS</CUNM><CUA1>Kaia 1</CUA1>";
+        var xml = "<Envelope xmlns='http://www.intentia.com/MBM'><Body><EconomyTransDistr_Out>"
+            + row + "<CUA2>5003 Bergen</CUA2><CINO>1001</CINO><ACAM>1250</ACAM><CVT1>250</CVT1></EconomyTransDistr>"
+            + row + "<CINO>1002</CINO><ACAM>100</ACAM><CVT1>20</CVT1></EconomyTransDistr></EconomyTransDistr_Out></Body></Envelope>";
+
+        var vouchers = Reader<Galsarix.Ics.FileFormats.InforM3.MNS206MI.InforM3_MNS206_MBM_FileReader>().Read(In(xml)).ToList();
+
+        Assert.Equal(new[] { ("1001", VoucherType.Invoice, "10", 1250m, (decimal?)1000m), ("1002", VoucherType.Invoice, "CASH", 100m, 80m) },
+            vouchers.Select(v => (v.NumberFormatted, v.VoucherType, v.Debtor.Number, v.Amount, v.NetAmount)));
+        Assert.Equal(("5003", "Bergen", new DateTime(2026, 2, 14)), (vouchers[0].Debtor.Address.ZipCode, vouchers[0].Debtor.Address.City, vouchers[0].DateDue.Value));
+    }
+
+    /// <summary>
+    /// Numbers with a decimal comma or padded with spaces are read; prices are rounded to two decimals.
+    /// </summary>
+    [Fact]
+    public void LnPInvoiceExportGivesOneInvoicePerSalesOrder()
+    {
+        const string xml = "<InvoiceExportData><Header><Date>31.01.2026 12.00.00</Date><IntfCode>FL130</IntfCode></Header><Invoice><InvoiceNo>9001</InvoiceNo><DeliveryNotes><DeliveryNoteData><SalesOrders>"
+            + "<SalesOrderData><SalesOrderNo>5001</SalesOrderNo><LineItems><LineItemData><ProductID>42</ProductID><Quantity>2,5</Quantity><UnitPrice> 100.005 </UnitPrice></LineItemData></LineItems></SalesOrderData>"
+            + "</SalesOrders></DeliveryNoteData></DeliveryNotes></Invoice></InvoiceExportData>";
+
+        var invoice = Assert.Single(Reader<Galsarix.Ics.FileFormats.LnP.LnPInvoiceExportDataFileReader>().Read(In(xml)));
+
+        Assert.Equal(("5001", "9001", new DateTime(2026, 1, 31, 12, 0, 0), (decimal?)250.025m), (invoice.NumberFormatted, invoice.InvoiceNumber, invoice.Date, invoice.NetAmount));
+        Assert.Equal(("42", (decimal?)2.5m, (decimal?)100.01m), (invoice.Lines.Single().ProductNumber, invoice.Lines.Single().Quantity, invoice.Lines.Single().NetUnitPrice));
+    }
+
+    /// <summary>
+    /// The transaction type gives the sign; the records read are written back as they were.
+    /// </summary>
+    [Fact]
+    public void M21RecordsReadAndWriteBackTheSameFile()
+    {
+        var lines = new[]
+        {
+            Rec(242, 1, "100", 11, "10", 27, "310126Fjord AS", 73, "Kaia 1", 123, "5003", 169, "12550", 182, "140226Husleie", 222, "P1001", 238, "01NOK"),
+            Rec(242, 1, "100", 11, "10", 27, "310126Fjord AS", 73, "Kaia 1", 123, "5003", 169, "-5000", 182, "140226", 222, "P1002", 238, "02NOK"),
+        };
+
+        var vouchers = Reader<Galsarix.Ics.FileFormats.M21.M21FileReader>().Read(In(string.Join(Environment.NewLine, lines))).ToList();
+        Assert.Equal(new[] { (1001L, VoucherType.Invoice, 125.50m), (1002L, VoucherType.CreditNote, -50m) }, vouchers.Select(v => (v.Number, v.VoucherType, v.Amount)));
+
+        var written = new MemoryStream();
+        new Galsarix.Ics.FileFormats.M21.M21FileWriter().Write(written, vouchers);
+        Assert.Equal(lines, Encoding.UTF8.GetString(written.ToArray()).TrimStart('\uFEFF').Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+    }
+
+    [Fact]
+    public void OcrPaymentsWrittenByTheOcrWriterAreReadBack()
+    {
+        var written = new MemoryStream();
+        new OcrPaymentFileWriter().Write(written, new IVoucher[] { new Voucher { VoucherType = VoucherType.Payment, Amount = -99.95m, Date = new DateTime(2026, 1, 31), Kid = "100426", CreditorBankAccountNumber = "12345678903", Properties = new Dictionary<string, string>() } });
+
+        var payment = Assert.Single(Reader<OcrPaymentFileReader>().Read(new MemoryStream(written.ToArray())));
+
+        Assert.Equal((-99.95m, "100426", "12345678903", new DateTime(2026, 1, 31)), (payment.Amount, payment.Kid, payment.CreditorBankAccountNumber, payment.Date));
+    }
+}
