@@ -263,6 +263,20 @@ public class FileFormatsAtoOTests
     }
 
     /// <summary>
+    /// Tax code 3 lines carry 25 % VAT on their net amount.
+    /// </summary>
+    [Fact]
+    public void IxrinixInvoiceRecordsAndTheirLinesMakeInvoices()
+    {
+        var vouchers = Reader<IxrinixCsvFileReader>().Read(In("0;;00010;01001;;310126;140226;125.00;25.00;;100.00;;;;Service;Fjord AS;Kaia 1;;5003;Bergen\r\n1;V1;Vare;stk;2;50.00;100.00;;3;3000\r\n")).ToList();
+
+        var invoice = Assert.Single(vouchers);
+        Assert.Equal(("1001", "10", "Fjord AS", 125m, new DateTime(2026, 2, 14)), (invoice.NumberFormatted, invoice.Debtor.Number, invoice.Debtor.Name, invoice.Amount, invoice.DateDue.Value));
+        var line = Assert.Single(invoice.Lines);
+        Assert.Equal(new decimal?[] { 100m, 25m, 125m }, new[] { line.NetAmount, line.VatAmount, line.Amount });
+    }
+
+    /// <summary>
     /// Numbers with a decimal comma or padded with spaces are read; prices are rounded to two decimals.
     /// </summary>
     [Fact]
