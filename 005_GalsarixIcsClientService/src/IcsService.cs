@@ -77,8 +77,8 @@ namespace Galsarix.Ics.Client.Service
                 new MonitoringScheduledTask(errorHandling);
             }
 
-            // The parts that nothing else starts come here: the Files part's FolderSynchronizationService
-            // (container.Resolve, so that SyncFolderContentCommand is given the running one).
+            // The folder synchronisation that SyncFolderContentCommand is given runs from the start.
+            FilesRegistrations.StartFolderSynchronization(container);
         }
 
         protected override void OnStop()
@@ -150,12 +150,11 @@ namespace Galsarix.Ics.Client.Service
         }
 
         /// <summary>
-        /// The connectors that the handlers resolve for a command's settings (ImplementationResolver). Each part's
-        /// registrations are called here once the part is built: SqlRegistrations.Register (RegisterSqlImpl for each
-        /// Sql connector), ApiRegistrations.Register, and the Files part's.
+        /// The connectors that the handlers resolve for a command's settings (ImplementationResolver).
         /// </summary>
         private static void RegisterConnectors(UnityContainer container)
         {
+            FilesRegistrations.Register(container);
         }
     }
 }

@@ -50,9 +50,9 @@ namespace Galsarix.Ics.FileFormats
             const char separator = ';';
             // Tabs are turned into semicolons, so tab-separated and semicolon-separated files both
             // work. Line numbers start at 1, and the header line is skipped.
-            foreach (var line in fromCsv.Select((l, i) => new CsvLine(i + 1, l.Replace('\t', separator), ";", externalSeparator: separator)).Skip(1))
+            foreach (var line in fromCsv.Select((l, i) => new CsvLine(i + 1, l.Replace('\t', separator), ";", columnDelimiter: separator)).Skip(1))
             {
-                var record = new AmestoClockworkCustomerAndSupplierFileRecord(line.Select(f => f.Content.Trim()).ToList());
+                var record = new AmestoClockworkCustomerAndSupplierFileRecord(line.Select((CsvColumn f) => f.Content.Trim()).ToList());
 
                 returns.Add(ReadLine(record, isSupplierFile));
             }

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Galsarix.Ics.Contracts;
-using Galsarix.Ics.Contracts.Entities.DomainObjects;
 using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats

@@ -1,5 +1,4 @@
 using Galsarix.Ics.Contracts;
-using Galsarix.Ics.Contracts.FileFormats;
 using Galsarix.Ics.Library;
 using System;
 using System.Collections.Generic;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using Galsarix.Ics.FileFormats.Mamut;
 using Galsarix.Ics.Library;
 using Unity;
@@ -53,8 +54,10 @@ namespace Galsarix.Ics.FileFormats
 
             // The file is identified by its content, so a renamed file is still known.
             var fileIdentification = text.HashSha256();
-            var records = text.Split('\n')
-                .Select((l, i) => new Line(i + 1, l.TrimEnd('\r')))
+            // Every record starts with GBAT10, so a line break inside a field (a multi-line address)
+            // does not end the record.
+            var records = Regex.Split(text.TrimEnd('\r', '\n'), "\r?\n(?=GBAT10)")
+                .Select((l, i) => new Line(i + 1, l))
                 .Where(l => !l.Text.IsNullOrWhiteSpace())
                 .Select(l => CreateGbat10FileRecord(fileIdentification, l, l.Text.SplitCsv(";", ';')))
                 .ToList();

@@ -7,7 +7,6 @@ using System.Text;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats.Mamut;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.ExtensionMethods;
 
 namespace Galsarix.Ics.FileFormats
 {
@@ -107,13 +106,13 @@ namespace Galsarix.Ics.FileFormats
                                 BankAccount = transaction.Properties.TryGet("GBAT10.BankAccount"),
                                 GeneralLedgerDescription = transaction.Properties.TryGet("GBAT10.GeneralLedgerDescription").GetValueOrDefault(transaction.Text),
                                 CustomerLedgerDescription = transaction.Properties.TryGet("GBAT10.CustomerLedgerDescription").GetValueOrDefault(transaction.Text),
-                                InterestMode = null
+                                InterestMode = null,
+                                PaymentTermsCode = null
                             };
                             // In numeric mode, a code that is not an integer becomes null and an
                             // integer is written in invariant culture.
                             record.ProjectCode = AllowAlphaNumericProjectCodes ? transaction.ProjectCode : transaction.ProjectCode.ToInt32NullableSafe().ToInvariantCultureString();
                             record.DepartmentCode = AllowAlphaNumericDepartmentCodes ? transaction.DepartmentCode : transaction.DepartmentCode.ToInt32NullableSafe().ToInvariantCultureString();
-                            record.PaymentTermsCode = null;
                             record.GrossMode = transaction.GrossMode;
                             record.GrossAmount = transaction.GrossAmount;
 

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.ExtensionMethods;
 using Galsarix.Ics.Contracts;
 
 namespace Galsarix.Ics.FileFormats

@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.ExtensionMethods;
 using Galsarix.Ics.Library.Translation;
 using Unity;
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
+using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats
 {
@@ -11,14 +12,8 @@ namespace Galsarix.Ics.FileFormats
         /// The line's VAT percentage; when not given, worked out from its VAT and net amounts
         /// (25 VAT on 100 net gives 25), and 0 without a net amount.
         /// </summary>
-        public static decimal GetVatPercentage(this IInvoiceLine line)
-        {
-            if (line.VatPercentage != null)
-                return line.VatPercentage.Value;
-            if (line.NetAmount.GetValueOrDefault() == 0)
-                return 0;
-            return Math.Round(line.VatAmount.GetValueOrDefault() / line.NetAmount.Value * 100m, 2, MidpointRounding.AwayFromZero);
-        }
+        public static decimal GetVatPercentage(this IInvoiceLine line) =>
+            line.VatPercentage ?? line.VatAmount.GetVatPercentage(line.NetAmount.GetValueOrDefault());
 
         /// <summary>
         /// Returns the same instance when it already is an InvoiceLine; otherwise a copy.

@@ -20,9 +20,9 @@ namespace Galsarix.Ics.FileFormats
         /// <summary>
         /// The sum of the transactions' signed amounts.
         /// </summary>
-        public static decimal GetAmount<T>(this IEnumerable<T> transactions) where T : ILedgerTransaction => transactions.Sum(t => t.GetAmount());
+        public static decimal GetAmount(this IEnumerable<ILedgerTransaction> transactions) => transactions.Sum(t => t.GetAmount());
 
-        public static decimal GetContraAmount<T>(this IEnumerable<T> transactions) where T : ILedgerTransaction => transactions.Sum(t => t.GetContraAmount());
+        public static decimal GetContraAmount(this IEnumerable<ILedgerTransaction> transactions) => transactions.Sum(t => t.GetContraAmount());
 
         /// <summary>
         /// Returns the same instance when it already is a LedgerTransaction; otherwise a copy. Null

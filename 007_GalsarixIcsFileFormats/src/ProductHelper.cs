@@ -12,7 +12,7 @@ namespace Galsarix.Ics.FileFormats
 		/// Finds the single invoice line that stands for the voucher's own product; null when there
 		/// is none.
 		/// </summary>
-		public static IInvoiceLine GetMainProductLine(IVoucher voucher)
+		public static IInvoiceLine GetMainProductLine(this IVoucher voucher)
 		{
 			if (voucher == null)
 			{

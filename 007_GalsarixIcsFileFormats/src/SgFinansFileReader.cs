@@ -115,7 +115,7 @@ namespace Galsarix.Ics.FileFormats
                     CountryCode = customerRecord.CountryCode,
                 },
                 Phone = customerRecord.Phone,
-                OrganisationNumber = Library.OrganisationNumber.Parse(customerRecord.CountryCode.GetValueOrDefault("NO"), customerRecord.OrganisationNumberOrBirthDate),
+                OrganisationNumber = FileFormats.OrganisationNumber.Parse(customerRecord.CountryCode.GetValueOrDefault("NO"), customerRecord.OrganisationNumberOrBirthDate, false),
             };
         }
 

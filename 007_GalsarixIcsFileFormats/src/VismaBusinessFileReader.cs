@@ -11,7 +11,6 @@ using Unity;
 
 using Galsarix.Ics.FileFormats.VismaBusiness;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.ConfigurationSections;
 using Galsarix.Ics.Library.Utilities.IO;
 
 namespace Galsarix.Ics.FileFormats

@@ -56,6 +56,12 @@ namespace Galsarix.Ics.FileFormats
             return copy;
         }
 
+        /// <summary>
+        /// The voucher's VAT amount as a percentage of its net amount (25 VAT on 100 net gives 25),
+        /// and 0 without a net amount.
+        /// </summary>
+        public static decimal GetVatPercentage(this IVoucher voucher) => voucher.VatAmount.GetVatPercentage(voucher.NetAmount.GetValueOrDefault());
+
         private static bool IsOutsideVat(VatClass vatClass) =>
             vatClass == VatClass.Outside || vatClass == VatClass.OutsideArea || vatClass == VatClass.OutsideEU || vatClass == VatClass.OutsideVatArea;
 

@@ -205,9 +205,9 @@ LEFT OUTER JOIN KUNREG_EMAIL INVEM ON INVEM.KUND_NR = KUN_KUNR AND INVEM.EMAIL_T
                 throw new ArgumentNullException(nameof(Invoice.Debtor));
 
             var zipAndCity = reader.ReadString("ZipAndCity");
-            // The combined zip-and-city field is parsed with the zip code not expected first. When
+            // The combined zip-and-city field is parsed as an address without a name line. When
             // parsing yields nothing, the address keeps its existing values.
-            var address = _addressExtractor.Extract(zipAndCity, checkIfZipCodeFirst: false);
+            var address = _addressExtractor.Extract(zipAndCity, false);
             if (address != null)
             {
                 invoice.Debtor.Address.ZipCode = address.ZipCode;

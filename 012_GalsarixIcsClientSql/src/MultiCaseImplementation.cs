@@ -111,7 +111,7 @@ namespace Galsarix.Ics.Client.Sql
                    group i by new { Number = i.NumberFormatted, Date = i.Date.Date } into g
                    select new Func<Invoice>(() =>
                    {
-                       var invoice = g.First().AsWcfVoucher(generateInvoiceInformation: true);
+                       var invoice = g.First().AsWcfVoucher();
                        if (g.Count() > 1)
                        {
                            invoice.Amount = g.Sum(i => i.Amount);

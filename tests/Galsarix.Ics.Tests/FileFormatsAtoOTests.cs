@@ -6,24 +6,23 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Galsarix.Ics.FileFormats;
+using Galsarix.Ics.FileFormats.DiBusinessExchange;
+using Galsarix.Ics.FileFormats.InfoEasy;
 using Galsarix.Ics.Library;
 using Unity;
-using Unity.Resolution;
 using Xunit;
 
 public class FileFormatsAtoOTests
 {
     /// <summary>
-    /// A reader reached as the file sources reach it: its configured type name, a FileFormatType, the container.
+    /// A reader made as the file connectors make it: by FileInvoiceReader from its configured type name, with its
+    /// settings given as name and JSON value pairs.
     /// </summary>
-    static T Reader<T>() => (T)Reader(typeof(T));
+    static T Reader<T>(params string[] settings) => (T)Reader(typeof(T), settings);
 
-    static IInvoiceFileReader Reader(Type reader)
-    {
-        var type = Type.GetType(reader.FullName + ", Galsarix.Ics.FileFormats", true);
-        Assert.NotEqual(FileFormatType.NotSpecified, type.GetFileFormatType());
-        return (IInvoiceFileReader)new UnityContainer().Resolve(type, new DependencyOverride(typeof(Encoding), Encoding.GetEncoding(1252)));
-    }
+    static IInvoiceFileReader Reader(Type type, params string[] settings) =>
+        Galsarix.Ics.Client.Files.FileInvoiceReader.CreateFileReader(new UnityContainer(), type.FullName + ", Galsarix.Ics.FileFormats", 1252,
+            Enumerable.Range(0, settings.Length / 2).Select(i => new Galsarix.Ics.ServiceContracts.Property(settings[2 * i], settings[2 * i + 1])).ToArray());
 
     static Stream In(string text) => new MemoryStream(Encoding.GetEncoding(1252).GetBytes(text));
 
@@ -41,8 +40,7 @@ public class FileFormatsAtoOTests
     [Fact]
     public void AgressoCollectionFileGivesInvoicesWithTheirDebtorAndComments()
     {
-        var reader = Reader<Galsarix.Ics.FileFormats.Agresso.AgressoCollectionFileReader>();
-        reader.KidCommentPrefix = "KID:";
+        var reader = Reader<Galsarix.Ics.FileFormats.Agresso.AgressoCollectionFileReader>("KidCommentPrefix", "'KID:'");
         var file = string.Join("\r\n",
             Rec(39, 1, "A01"),
             Rec(519, 1, "A03C000000042Fjord AS", 64, "Kaia 1", 224, "5003", 264, "Bergen", 344, "NOR", 347, "987654321"),
@@ -91,8 +89,7 @@ public class FileFormatsAtoOTests
         var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
         Directory.CreateDirectory(folder);
         File.WriteAllText(Path.Combine(folder, "KUNDER1.WKS"), "10,Fjord AS,Kaia 1,,5003,Bergen,,,,,,,,,,,A,,,,55555555,,99999999\n", Encoding.GetEncoding(850));
-        var reader = Reader<Galsarix.Ics.FileFormats.Concorde.ConcordeInvoiceFileReader>();
-        reader.DebtorFilesFolder = folder;
+        var reader = Reader<Galsarix.Ics.FileFormats.Concorde.ConcordeInvoiceFileReader>("DebtorFilesFolder", Newtonsoft.Json.JsonConvert.SerializeObject(folder));
 
         var vouchers = reader.Read(In("31.01.26,14.02.26,10,Fjord,1001,,,0,125.50,,,,,,3,,OLA\n31.01.26,14.02.26,11,Ny Kunde,1002,,,0,-50,,,,,,0,,OLA\n")).ToList();
 
@@ -107,17 +104,17 @@ public class FileFormatsAtoOTests
     [Fact]
     public void DiBusinessExchangeFilesGiveOpenEntriesAndPayments()
     {
-        var kinds = new Galsarix.Ics.FileFormats.DiBusinessExchange.DiBusinessExchangeVoucherKindsFileReader().Read(In("Nr;Navn\n1;Utg. faktura\n5;Bank\n")).ToDictionary(k => k.Number);
-        var debtors = new Galsarix.Ics.FileFormats.DiBusinessExchange.DiBusinessExchangeCustomersFileReader(new AddressExtractor()).Read(In("Kunder\nNr;Navn\n10;Fjord AS\n")).ToDictionary(d => d.Number);
+        var kinds = new DiBusinessExchangeVoucherKindsFileReader().Read(In("Nr;Navn\n1;Utg. faktura\n5;Bank\n")).ToDictionary(k => k.Number);
+        var debtors = new DiBusinessExchangeCustomersFileReader(new AddressExtractor()).Read(In("Kunder\nNr;Navn\n10;Fjord AS\n")).ToDictionary(d => d.Number);
 
-        var open = Reader<Galsarix.Ics.FileFormats.DiBusinessExchange.DiBusinessExchangeOpenTransactionsFileReader>();
+        var open = Reader<DiBusinessExchangeOpenTransactionsFileReader>();
         (open.VoucherKinds, open.Debtors) = (kinds, debtors);
         var entries = open.Read(In("Konto;Kunde\n1500;10;1;1001;;20260131;20260214;1250,00;250,00;Tekst;'0010015'\n3000;10;1;1001\n1500;11;5;77;1001;20260205;20260205;-1000,00;;;''\n")).ToList();
 
         Assert.Equal(new[] { (VoucherType.Invoice, "1001", "1001", 1250m, "Fjord AS", "0010015"), (VoucherType.Payment, "77", "1001", -1000m, Galsarix.Ics.Library.Translation.Translations.UnknownDebtor, "") },
             entries.Select(e => (e.VoucherType, e.NumberFormatted, e.InvoiceNumber, e.Amount, e.Debtor.Name, e.Kid)));
 
-        var transactions = Reader<Galsarix.Ics.FileFormats.DiBusinessExchange.DiBusinessExchangeTransactionsFileReader>();
+        var transactions = Reader<DiBusinessExchangeTransactionsFileReader>();
         (transactions.VoucherKinds, transactions.Debtors, transactions.ReadPayments) = (kinds, debtors, true);
         var payment = Assert.Single(transactions.Read(In("Konto;Kunde\n1500;10;;1;1001;20260131;1250,00;Faktura\n1920;10;;5;78;20260205;-1000,00;'1001';;;;;78" + new string(';', 18) + "20260205\n")));
         Assert.Equal(("78", "1001", -1000m, "Fjord AS"), (payment.NumberFormatted, payment.InvoiceNumber, payment.Amount, payment.Debtor.Name));
@@ -150,10 +147,7 @@ public class FileFormatsAtoOTests
             + $"<Currency>SEK</Currency><TypeOfInvoice>{typeOfInvoice}</TypeOfInvoice><DueDate>2026-02-14</DueDate><TotalAmount>125</TotalAmount><TotalVATAmount>25</TotalVATAmount><RoundingAmount>0</RoundingAmount><CreatedDate>2026-01-31</CreatedDate></CustomerInvoiceHeader>"
             + "<CustomerInvoiceLines xmlns=''><CustomerInvoiceLine><Description>Vara</Description><VATRate>25</VATRate><CusPrice>100</CusPrice></CustomerInvoiceLine></CustomerInvoiceLines>"
             + "<CodingsDebitCredit xmlns=''><CodingDebitCredit><Debit><AccountNo>1510</AccountNo><Amount>125</Amount></Debit><Credit><AccountNo>3010</AccountNo><Amount>100</Amount></Credit></CodingDebitCredit></CodingsDebitCredit></CustomerInvoice></Msg>";
-        var reader = Reader<Galsarix.Ics.FileFormats.Epix.EpixXmlInvoiceFileReader>();
-        reader.CustomerLedgerAccountNumber = "1510";
-
-        var voucher = Assert.Single(reader.Read(In(xml)));
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.Epix.EpixXmlInvoiceFileReader>("CustomerLedgerAccountNumber", "'1510'").Read(In(xml)));
 
         Assert.Equal(("1001", sign * 125m, sign * 25m, "Lund"), (voucher.NumberFormatted, voucher.Amount, voucher.VatAmount, voucher.Debtor.Address.City));
         Assert.Equal(new decimal?[] { sign * 100m, sign * 25m }, new[] { voucher.Lines.Single().NetAmount, voucher.Lines.Single().VatAmount });
@@ -184,10 +178,7 @@ public class FileFormatsAtoOTests
             + "<BuyerParty><AdditionalPartyID><PartyIDType>KID</PartyIDType><Identifier>0010015</Identifier></AdditionalPartyID></BuyerParty>"
             + "<ShipToParty><PartyName><NameLine>Fjord AS</NameLine></PartyName><PostalAddress><AddressLine>Kaia 1</AddressLine><PostalTownCity>Bergen</PostalTownCity><PostalCode>5003</PostalCode><CountryCode>NO</CountryCode></PostalAddress></ShipToParty></Header>"
             + "<ItemDetail><ProductID><Identifier>978</Identifier></ProductID><ItemDescription><TitleDetail>Bok</TitleDetail></ItemDescription><Quantity>2</Quantity></ItemDetail></OrderResponse>";
-        var reader = Reader<Galsarix.Ics.FileFormats.Dalnerex.DalnerexsOrderResponseXmlFileReader>();
-        reader.PartnerNumber = "P7";
-
-        var order = Assert.Single(reader.Read(In(xml)));
+        var order = Assert.Single(Reader<Galsarix.Ics.FileFormats.Dalnerex.DalnerexsOrderResponseXmlFileReader>("PartnerNumber", "'P7'").Read(In(xml)));
 
         Assert.Equal((VoucherType.SalesOrder, 5001L, "42", "0010015", "Bergen"), (order.VoucherType, order.Number, order.OrderNumber, order.Kid, order.Debtor.Address.City));
         Assert.Equal(("978", (decimal?)2m), (order.Lines.Single().ProductNumber, order.Lines.Single().Quantity));
@@ -233,13 +224,12 @@ public class FileFormatsAtoOTests
     public void InfoEasyAccountsArePersistedForLaterFiles()
     {
         var accountFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "accounts.txt");
-        var first = Reader<Galsarix.Ics.FileFormats.InfoEasy.InfoEasyFileReader>();
-        first.AccountFile = accountFile;
-        Assert.Empty(first.Read(In(new Galsarix.Ics.FileFormats.InfoEasy.AccountRecord { Number = "42", Name = "Fjord AS", City = "Bergen" }.Record + "\n")));
+        var setting = new[] { "AccountFile", Newtonsoft.Json.JsonConvert.SerializeObject(accountFile) };
+        var first = Reader<InfoEasyFileReader>(setting);
+        Assert.Empty(first.Read(In(new AccountRecord { Number = "42", Name = "Fjord AS", City = "Bergen" }.Record + "\n")));
         first.PersistData();
 
-        var second = Reader<Galsarix.Ics.FileFormats.InfoEasy.InfoEasyFileReader>();
-        second.AccountFile = accountFile;
+        var second = Reader<InfoEasyFileReader>(setting);
         second.Read(In("")).ToList();
         Assert.Equal(("Fjord AS", "Bergen"), (second.Accounts["42"].Name, second.Accounts["42"].Address.City));
     }
@@ -268,10 +258,10 @@ public class FileFormatsAtoOTests
     [Fact]
     public void IxrinixInvoiceRecordsAndTheirLinesMakeInvoices()
     {
-        var vouchers = Reader<IxrinixCsvFileReader>().Read(In("0;;00010;01001;;310126;140226;125.00;25.00;;100.00;;;;Service;Fjord AS;Kaia 1;;5003;Bergen\r\n1;V1;Vare;stk;2;50.00;100.00;;3;3000\r\n")).ToList();
+        var vouchers = Reader<IxrinixCsvFileReader>().Read(In("0;;00010;01001;;310126;140226;125.00;25.00;;100.00;;;;Service;Fjord AS;Kaia 1;;5003;Bergen;;;;;;;Ref\r\n1;V1;Vare;stk;2;50.00;100.00;;3;3000\r\n")).ToList();
 
         var invoice = Assert.Single(vouchers);
-        Assert.Equal(("1001", "10", "Fjord AS", 125m, new DateTime(2026, 2, 14)), (invoice.NumberFormatted, invoice.Debtor.Number, invoice.Debtor.Name, invoice.Amount, invoice.DateDue.Value));
+        Assert.Equal(("1001", "10", "Ref", 125m, new DateTime(2026, 2, 14)), (invoice.NumberFormatted, invoice.Debtor.Number, invoice.DebtorReference, invoice.Amount, invoice.DateDue.Value));
         var line = Assert.Single(invoice.Lines);
         Assert.Equal(new decimal?[] { 100m, 25m, 125m }, new[] { line.NetAmount, line.VatAmount, line.Amount });
     }
@@ -310,6 +300,25 @@ public class FileFormatsAtoOTests
         var written = new MemoryStream();
         new Galsarix.Ics.FileFormats.M21.M21FileWriter().Write(written, vouchers);
         Assert.Equal(lines, Encoding.UTF8.GetString(written.ToArray()).TrimStart('\uFEFF').Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
+    }
+
+    /// <summary>
+    /// A settlement makes one balanced voucher: the gross amount, or each transaction when asked, less the fee.
+    /// </summary>
+    [Theory]
+    [InlineData(false, new[] { -300.0 })]
+    [InlineData(true, new[] { -100.0, -200.0 })]
+    public void NetsTellerSettlementBecomesABalancedVoucher(bool individual, double[] transactions)
+    {
+        const string xml = "<SettlementReport xmlns='http://app.teller.no/XMLSchema/SettlementReport.xsd'><CardAcceptorDetailsInfo AcquirerId='1' SettlementCardAcceptorNum='77'><PaymentsInfo SettlementNum='4711'>"
+            + "<ActualSettlementDate>2026-01-31</ActualSettlementDate><SettlementCurrencyCode>NOK</SettlementCurrencyCode><GrossTransactionAmount>300.00</GrossTransactionAmount><ServiceChargeAmount>-3.00</ServiceChargeAmount><ExpectedNetSettlementAmount>297.00</ExpectedNetSettlementAmount>"
+            + "<BatchInfo><TransactionLevel TransactionNum='1'><TransactionSettlementAmount>100.00</TransactionSettlementAmount></TransactionLevel><TransactionLevel TransactionNum='2'><TransactionSettlementAmount>200.00</TransactionSettlementAmount></TransactionLevel></BatchInfo></PaymentsInfo></CardAcceptorDetailsInfo></SettlementReport>";
+        var reader = Reader<Galsarix.Ics.FileFormats.NetsTeller.NetsTellerSettlementXmlReader>("TransactionAmountAccount", "'3000'", "ServiceFeeAccountNumber", "'7770'", "SettlementAccountNumber", "'1920'", "ReadIndividualTransactions", individual ? "true" : "false");
+
+        var voucher = Assert.Single(reader.Read(In(xml)));
+
+        Assert.Equal((4711L, new DateTime(2026, 1, 31)), (voucher.Number, voucher.Date));
+        Assert.Equal(transactions.Select(a => ("3000", (decimal)a)).Concat(new[] { ("7770", 3m), ("1920", 297m) }), voucher.LedgerTransactions.Select(t => (t.AccountNumber, t.GetAmount())));
     }
 
     [Fact]

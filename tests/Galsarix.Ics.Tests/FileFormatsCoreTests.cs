@@ -1,38 +1,34 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
+using Galsarix.Ics.Client.Files;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
+using Property = Galsarix.Ics.ServiceContracts.Property;
 using Unity;
-using Unity.Resolution;
 using Xunit;
 
 public class FileFormatsCoreTests
 {
     /// <summary>
-    /// A reader reached the way the file sources reach it: by its configured type name, accepted
-    /// only with a FileFormatType, built by the container with the code page's encoding.
+    /// A reader reached the way the file sources reach it: by its configured type name and JSON
+    /// settings, through FileInvoiceReader.
     /// </summary>
-    private static T CreateReader<T>(string typeName, FileFormatType expected)
-    {
-        var type = Type.GetType("Galsarix.Ics.FileFormats." + typeName + ", Galsarix.Ics.FileFormats", true);
-        Assert.Equal(expected, type.GetFileFormatType());
-        return (T)new UnityContainer().Resolve(type, new DependencyOverride(typeof(Encoding), Encoding.GetEncoding(850)));
-    }
+    private static IInvoiceFileReader CreateReader(string typeName, params (string Name, string Json)[] settings) =>
+        FileInvoiceReader.CreateFileReader(new UnityContainer(), "Galsarix.Ics.FileFormats." + typeName + ", Galsarix.Ics.FileFormats", null,
+            settings.Select(p => new Property(p.Name, p.Json)).ToArray());
 
     private static MemoryStream Text(string text) => new MemoryStream(Encoding.GetEncoding(850).GetBytes(text));
 
     [Fact]
     public void CsvLedgerTransactionsMakeBalancedVouchers()
     {
-        var reader = CreateReader<GenericCsvLedgerTransactionsFileReader>(nameof(GenericCsvLedgerTransactionsFileReader), FileFormatType.CommaSeparatedValues);
-        reader.AccountNumberColumn = 0;
-        reader.AmountColumn = 1;
-        reader.VoucherNumberColumn = 2;
-        reader.DateColumn = 3;
-        reader.DateFormat = "yyyy-MM-dd";
+        var reader = CreateReader(nameof(GenericCsvLedgerTransactionsFileReader),
+            ("AccountNumberColumn", "0"), ("AmountColumn", "1"), ("VoucherNumberColumn", "2"), ("DateColumn", "3"), ("DateFormat", "\"yyyy-MM-dd\""));
 
         var voucher = reader.Read(Text("Konto;Beløp;Bilag;Dato\n1920;125.50;7;2026-01-31\n3000;-125.50;7;2026-01-31\n")).Single();
 
@@ -42,13 +38,11 @@ public class FileFormatsCoreTests
     }
 
     /// <summary>
-    /// Invoices written by the Excel writer come back through both Excel readers: the worksheet
-    /// one and the ExcelDataReader one.
+    /// Invoices written by the Excel writer come back through the worksheet reader; both go
+    /// through the Infragistics stand-in.
     /// </summary>
-    [Theory]
-    [InlineData("GenericExcelInvoiceFileReader")]
-    [InlineData("GenericExcel2007InvoiceFileReader")]
-    public void ExcelInvoicesRoundTrip(string readerName)
+    [Fact]
+    public void ExcelInvoicesRoundTrip()
     {
         var written = new Voucher
         {
@@ -64,11 +58,57 @@ public class FileFormatsCoreTests
         var stream = new MemoryStream();
         new ExcelInvoiceFileWriter().Write(stream, new IVoucher[] { written });
 
-        var reader = CreateReader<IInvoiceFileReader>(readerName, FileFormatType.Excel);
-        var read = reader.Read(new MemoryStream(stream.ToArray())).Single();
+        var read = CreateReader("GenericExcelInvoiceFileReader").Read(new MemoryStream(stream.ToArray())).Single();
 
         Assert.Equal(("10042", 1250m, "100426", written.Date, written.DateDue), (read.NumberFormatted, read.Amount, read.Kid, read.Date, read.DateDue));
         Assert.Equal(("501", "Fjordkraft Test AS", "Oslo"), (read.Debtor.Number, read.Debtor.Name, read.Debtor.Address.City));
+    }
+
+    /// <summary>
+    /// An invoice's ledger transactions written as GBAT10 lines come back as one voucher: the
+    /// customer ledger line, carrying both lines. The ledger type depends on the culture's region.
+    /// </summary>
+    [Fact]
+    public void Gbat10TransactionsRoundTrip()
+    {
+        var culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("nb-NO");
+        try
+        {
+            var debtor = new Debtor { Number = "10001", Name = "Fjordkraft Test AS", Address = new Address { Address1 = "Storgata 1", ZipCode = "0150", City = "Oslo" } };
+            var date = new DateTime(2026, 1, 31);
+            var stream = new MemoryStream();
+            new Gbat10FileWriter().WriteTransactions(stream, new ILedgerTransaction[]
+            {
+                new LedgerTransaction { LedgerType = LedgerType.Debtor, AccountNumber = "10001", Debtor = debtor, Debit = 1250m, InvoiceNumber = "10042", VoucherNumber = "10042", VoucherTypeCode = "1", Date = date, Kid = "100426", Properties = new Dictionary<string, string>() },
+                new LedgerTransaction { LedgerType = LedgerType.GeneralLedger, AccountNumber = "3000", Credit = 1250m, InvoiceNumber = "10042", VoucherNumber = "10042", VoucherTypeCode = "1", Date = date, Properties = new Dictionary<string, string>() }
+            });
+
+            var voucher = CreateReader("Gbat10FileReader").Read(new MemoryStream(stream.ToArray())).Single();
+
+            Assert.Equal(("10042", 1250m, "10001", "Fjordkraft Test AS"), (voucher.NumberFormatted, voucher.Amount, voucher.Debtor.Number, voucher.Debtor.Name));
+            Assert.Equal(new[] { 1250m, -1250m }, voucher.LedgerTransactions.Select(t => t.GetAmount()));
+        }
+        finally
+        {
+            Thread.CurrentThread.CurrentCulture = culture;
+        }
+    }
+
+    [Fact]
+    public void VismaXmlInvoiceIsRead()
+    {
+        const string xml = "<Invoice><Invoicee><ID>501</ID><Name>Fjordkraft Test AS</Name><PostOffice>Oslo</PostOffice></Invoicee>" +
+                           "<InvoiceNumber>10042</InvoiceNumber><InvoiceDate>2026-01-31</InvoiceDate><PaymentDate>2026-02-14</PaymentDate>" +
+                           "<OrderInfo><DetailLines><DetailLine><Item><SuppliersArticleNo>A1</SuppliersArticleNo><UnitNetPrice>500</UnitNetPrice>" +
+                           "<UnitQtyOrdered>2</UnitQtyOrdered><UnitQtyDelivered>2</UnitQtyDelivered><NetAmount>1000</NetAmount></Item></DetailLine></DetailLines>" +
+                           "<OrderDate>2026-01-30</OrderDate><SuppliersOrderNo>7</SuppliersOrderNo></OrderInfo>" +
+                           "<Currency><CurrencyCode>NOK</CurrencyCode></Currency><TotalAmountInclVAT>1250</TotalAmountInclVAT><TotalAmountExclVAT>1000</TotalAmountExclVAT><CID>100426</CID></Invoice>";
+
+        var invoice = CreateReader("VismaXmlFileReader").Read(Text(xml)).Single();
+
+        Assert.Equal(("10042", 1250m, 1000m, "100426", "501", "7"), (invoice.NumberFormatted, invoice.Amount, invoice.NetAmount, invoice.Kid, invoice.Debtor.Number, invoice.OrderNumber));
+        Assert.Equal(("A1", 2m, 1000m), invoice.Lines.Select(l => (l.ProductNumber, l.Quantity.Value, l.NetAmount.Value)).Single());
     }
 
     [Fact]

@@ -20,7 +20,7 @@ namespace Galsarix.Ics.FileFormats.Duett
         public string CustomerNumber
         {
             get { return GetField(1, 8 + _extraDebtorNumberCharacters); }
-            set { SetField(1, 8 + _extraDebtorNumberCharacters, value, true); }
+            set { SetField(1, 8 + _extraDebtorNumberCharacters, value); }
         }
 
         public string CustomerName

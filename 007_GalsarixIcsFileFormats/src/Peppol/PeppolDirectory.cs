@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using Galsarix.Ics.Library;
+using HttpClientUtilities = Galsarix.Ics.Library.HttpClientUtilities;
 using log4net;
 
 namespace Galsarix.Ics.FileFormats.Peppol

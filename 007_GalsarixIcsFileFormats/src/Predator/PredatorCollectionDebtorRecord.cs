@@ -28,7 +28,7 @@ namespace Galsarix.Ics.FileFormats.Predator
             // 0. The second argument is the field's end offset.
             get { return GetField(2, 7, true); }
             // A creditor number that is not numeric throws instead of being written.
-            set { SetInt32(2, 7, value.ToInt32Nullable(), true, throwException: true); }
+            set { SetInt32(2, 7, value.ToInt32Nullable(), true); }
         }
         /// <summary>
         /// Customers reference number to debtor(invoice number etc.), positions 9-28.

@@ -59,7 +59,7 @@ namespace Galsarix.Ics.FileFormats.SgFinans
             get { return GetField(19, 29).TrimStart('0');  }
             // Dots and spaces are removed before storing, so "12.34 56" is written as "123456".
             // Null is written as an empty string.
-            set { SetField(19, 29, (value ?? "").Replace(".", "").Replace(" ", ""), true, FieldSizeExceededBehavior.Skip, paddingChar: '0'); }
+            set { SetField(19, 29, (value ?? "").Replace(".", "").Replace(" ", ""), true, FieldSizeExceededBehavior.Skip, paddingCharacter: '0'); }
         }
 
         public string Name

@@ -55,7 +55,7 @@ namespace Galsarix.Ics.FileFormats.SgFinans
 
         protected void SetDate(int start, DateTime? value)
         {
-            SetField(start, start + 5, value?.ToString(DATE_FORMAT, CultureInfo.InvariantCulture), paddingChar: '0');
+            SetField(start, start + 5, value?.ToString(DATE_FORMAT, CultureInfo.InvariantCulture), paddingCharacter: '0');
         }
 
         protected decimal? GetAmount(int start, int end)

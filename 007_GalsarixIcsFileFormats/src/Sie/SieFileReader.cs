@@ -53,7 +53,7 @@ namespace Galsarix.Ics.FileFormats.Sie
                     {
                         // Fields: 1 = series, 2 = number, 3 = date, 4 = text. The series and
                         // number are joined, e.g. "A" and "12" give "A12".
-                        var verData = Extensions.CsvExtensions.SplitCsv(line, "\\s", ' ', true, '"');
+                        var verData = CsvExtensions.SplitCsv(line, "\\s", ' ', true, '"');
 
                         var voucher = new Voucher
                         {
@@ -76,7 +76,7 @@ namespace Galsarix.Ics.FileFormats.Sie
                         {
                             lineIndex = MergeLines(lineIndex, lines, ref line);
 
-                            var transData = Extensions.CsvExtensions.SplitCsv(line, "\\s", ' ', true, '"');
+                            var transData = CsvExtensions.SplitCsv(line, "\\s", ' ', true, '"');
                             // Fields: 1 = account, 2 = dimensions, 3 = amount, 4 = date, 5 = text.
                             // A positive amount is a debit and a negative one a credit, e.g. -100
                             // gives Credit 100.

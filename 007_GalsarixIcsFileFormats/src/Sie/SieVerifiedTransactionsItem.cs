@@ -5,7 +5,7 @@ namespace Galsarix.Ics.FileFormats.Sie
 {
     public class SieVerifiedTransactionsItem : SieParentItem
     {
-        public SieVerifiedTransactionsItem(IEnumerable<SieTransactionItem> transactionItems, string voucherTypeCode, string number, DateTime verDate, string verText, DateTime? regDate, string sign)
+        public SieVerifiedTransactionsItem(IEnumerable<SieTransactionItem> transactionItems, string voucherTypeCode, string number, DateTime verDate, string verText, DateTime? regDate = null, string sign = null)
         {
             TransactionItems = transactionItems;
             VoucherTypeCode = voucherTypeCode;

@@ -117,7 +117,7 @@ namespace Galsarix.Ics.FileFormats.SmartEdge
                         Text = voucher.Text.IfNotNullOrWhiteSpace() ?? voucher.VoucherType.ToString(),
                         CurrencyCode = voucher.Currency,
                         Kid = voucher.Kid,
-                        LineType = hasLines && isFinalLine ? SmartEdgeInvoiceLineType.FinalLine : SmartEdgeInvoiceLineType.Ordinary,
+                        LineType = hasLines && isFinalLine ? SmartEdgeInvoiceLineType.Totals : SmartEdgeInvoiceLineType.Line,
 
                         DefaultItemType = this.DefaultNewProductType,
                         ProduceDocument = hasLines ? GenerateDocument == GenerateDocumentOption.DoNotGenerateOrSend ? "N" : GenerateDocument == GenerateDocumentOption.GenerateWithoutSending ? "C" : "Y" : "N",

@@ -39,7 +39,7 @@ namespace Galsarix.Ics.FileFormats.SyteVo
 					return (IncludeCashInvoices || !v.CashInvoice.GetValueOrDefault())
 						&& (IncludeNoMonitoringInvoices || !v.NoMonitoring.GetValueOrDefault() && !v.Debtor.NoMonitoring.GetValueOrDefault());
 				})
-				.OrderBy(v => v.GetNumberFormat(false))
+				.OrderBy(v => v.GetNumberFormat())
 				.ThenBy(v => v.Number)
 				.GroupBy(v => v.Debtor, new DebtorEqualityComparer());
 

@@ -75,10 +75,10 @@ namespace Galsarix.Ics.FileFormats.SyteVo
 		{
 			get
 			{
-				string field = GetField(137, 141, true);
+				string @field = GetField(137, 141, true);
 				// The field is read back as an integer count of hundredths. For example, "1250"
 				// reads as 12.50.
-				return field.IsNullOrEmpty() ? (decimal?)null : ((decimal)field.ToInt32()) / 100;
+				return @field.IsNullOrEmpty() ? (decimal?)null : ((decimal)@field.ToInt32()) / 100;
 			}
 			set { SetAmount(137, 141, value, false); }
 		}

@@ -33,7 +33,7 @@ namespace Galsarix.Ics.FileFormats.SyteVo
 		public string InterestType
 		{
 			get { return GetField(19, 19, true); }
-			set { SetField(19, 19, value, isRequired: false); }
+			set { SetField(19, 19, value); }
 		}
 
 		public decimal? InterestPercentage
@@ -44,9 +44,9 @@ namespace Galsarix.Ics.FileFormats.SyteVo
 			set
 			{
 				if (value == null)
-					SetField(20, 23, null, isRequired: false);
+					SetField(20, 23, null);
 				else
-					SetField(20, 23, (value.Value * 100).ToString("0"), isRequired: false);
+					SetField(20, 23, (value.Value * 100).ToString("0"));
 			}
 		}
 
@@ -66,7 +66,7 @@ namespace Galsarix.Ics.FileFormats.SyteVo
 		public string Kid
 		{
 			get { return GetField(54, 78, true); }
-			set { SetField(54, 78, value, isRequired: false); }
+			set { SetField(54, 78, value); }
 		}
 
 		public string CreditorReference
@@ -150,20 +150,20 @@ namespace Galsarix.Ics.FileFormats.SyteVo
 		public string CreditInvoiceNumber
 		{
 			get { return GetField(366, 380, true); }
-			set { SetField(366, 380, value, isRequired: false); }
+			set { SetField(366, 380, value); }
 		}
 
 		public string CurrencyCode
 		{
 			get { return GetField(381, 385, true); }
-			set { SetField(381, 385, value, isRequired: false); }
+			set { SetField(381, 385, value); }
 		}
 
 		public string ClaimReason
 		{
 			// The claim reason runs from column 386 to the end of the record.
 			get { return GetField(386, RecordLength, true); }
-			set { SetField(386, RecordLength, value, isRequired: false); }
+			set { SetField(386, RecordLength, value); }
 		}
 	}
 	

@@ -20,7 +20,7 @@ namespace Galsarix.Ics.FileFormats.SyteVo
 		public string VoucherNumber
 		{
 			get { return GetField(3, 17, true); }
-			set { SetField(3, 17, value, isRequired: false); }
+			set { SetField(3, 17, value); }
 		}
 
 		public DateTime? Date
@@ -44,14 +44,14 @@ namespace Galsarix.Ics.FileFormats.SyteVo
 		public string CreditorAccountNumber
 		{
 			get { return GetField(51, 61, true); }
-			set { SetField(51, 61, value, isRequired: false); }
+			set { SetField(51, 61, value); }
 		}
 
 		public string DebtorAccountNumber
 		{
 			// The debtor account number runs from column 62 to the end of the record.
 			get { return GetField(62, RecordLength, true); }
-			set { SetField(62, RecordLength, value, isRequired: false); }
+			set { SetField(62, RecordLength, value); }
 		}
 	}
 }

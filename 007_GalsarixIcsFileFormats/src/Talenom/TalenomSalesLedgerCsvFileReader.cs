@@ -45,7 +45,7 @@ namespace Galsarix.Ics.FileFormats.Talenom
 		private static IEnumerable<IVoucher>? CsvFileToVouchers(string csvFile, IReadOnlyList<string>? statusFilterList)
 		{
 			// The first row holds column labels. Each row's index is passed as its line number.
-			var allLines = csvFile.SplitToCsvLines(firstLineIsColumnLabels: true)?.Select((line, i) => new TalenomSalesLedgerCsvLine(i, line, ";", ';', "\""));
+			var allLines = csvFile.SplitToCsvLines(startRowIndex: 1)?.Select((line, i) => new TalenomSalesLedgerCsvLine(i, line, ";", ';', "\""));
 			if (allLines == null) yield break;
 
 			// Rows of one invoice need not be adjacent. Groups keep the order in which each

@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats.Talenom
 {

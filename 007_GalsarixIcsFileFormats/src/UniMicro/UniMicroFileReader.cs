@@ -87,7 +87,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
                             if (!invoiceLines.ContainsKey(currentInvoiceNumber.Value)) invoiceLines[currentInvoiceNumber.Value] = new List<UniMicroInvoiceLineFileRecord>();
                             invoiceLines[currentInvoiceNumber.Value].Add(invoiceLine);
                         }
-                        else if (recordType == (int)UniMicroAccountingFileRecordType.Transaction)
+                        else if (recordType == (int)UniMicroAccountingFileRecordType.TransactionVoucher)
                         {
                             unimicroTransactionRecords.Add(CreateTransactionRecord(line.Number, lineText, separator));
                         }
@@ -140,7 +140,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 
                     // Due date, amount, debtor and KID come only from main-ledger lines. TrySingle
                     // leaves a value unset when the lines disagree or there are none.
-                    var withLedgetType = lines2.Where(t => t.LedgerType == LedgerType.Main).ToReadOnlyCollection();
+                    var withLedgetType = lines2.Where(t => t.LedgerType == LedgerType.Reskontro).ToReadOnlyCollection();
                     var voucher = new Voucher()
                     {
                         NumberFormatted = voucherGroup.Key.VoucherNumber,

@@ -11,7 +11,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
     /// An order row with 30 fields. It acts both as the voucher and as its own debtor and debtor
     /// address, so several interface members resolve to this same record.
     /// </summary>
-    public class UniMicroOrderFileRecord : UniMicroFileRecord, IVoucher, IDebtor
+    public class UniMicroOrderFileRecord : UniMicroFileRecord, IVoucher, IDebtor, IAddress
     {
         private readonly AddressExtractor _addressExtractor;
         private const int FIELDS = 30;

@@ -49,7 +49,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 			var actorInfos = 
 				(from v in voucherCollection
 				 where v?.Debtor != null
-				 group v by new cu<IDebtor>(v.Debtor) into g
+				 group v by new { v.Debtor } into g
 				 select new UniMicroActorInfo(
 					g.Key.Debtor,
 					currency: g.Where(i => !i.Currency.IsNullOrEmpty() && i.VoucherType.IsInvoice()).MostFrequent(i => i.Currency),
@@ -64,7 +64,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 				from v in voucherCollection
 				from t in v.LedgerTransactions
 				where t.Debtor != null
-				group t by new cu<IDebtor>(t.Debtor) into g
+				group t by new { t.Debtor } into g
 				select new UniMicroActorInfo(
 					g.Key.Debtor,
 					currency: g.Where(t => !t.Currency.IsNullOrEmpty() && t.VoucherType.IsInvoice()).MostFrequent(t => t.Currency),

@@ -11,7 +11,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro;
 /// Invoice row with 29 fields that also exposes itself as the voucher's debtor and address; members
 /// the row does not carry return null.
 /// </summary>
-public class UniMicroVoucherFileRecord : UniMicroFileRecord, IVoucher
+public class UniMicroVoucherFileRecord : UniMicroFileRecord, IVoucher, IDebtor, IAddress
 {
     private const int FIELDS = 29;
 

@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats.UnicornSolutions
 {

@@ -6,6 +6,8 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml.Serialization;
+using Galsarix.Ics.Contracts;
+using Galsarix.Ics.Library;
 
 namespace Galsarix.Ics.FileFormats.UnicornSolutions
 {
@@ -174,7 +176,7 @@ namespace Galsarix.Ics.FileFormats.UnicornSolutions
             // debtor's country is used, or CreditorCountryCode when that is missing.
             try
             {
-                orgNumber = OrganisationNumber.Parse(v.Debtor.Address.CountryCode.GetValueOrDefault(CreditorCountryCode), v.Debtor.OrganisationNumber);
+                orgNumber = OrganisationNumber.Parse(v.Debtor.Address.CountryCode.GetValueOrDefault(CreditorCountryCode), v.Debtor.OrganisationNumber, false);
             }
             catch (NotSupportedException)
             {

@@ -16,7 +16,7 @@ namespace Galsarix.Ics.FileFormats.UnicornSolutions
         /// Filtering comes first, so an empty or fully filtered input writes nothing at all to the
         /// stream, not even an empty transfer element.
         /// </summary>
-        public override void Write(Stream stream, IEnumerable<Contracts.IVoucher> vouchersEnumerable)
+        public override void Write(Stream stream, IEnumerable<IVoucher> vouchersEnumerable)
         {
             var vouchers = Filter(vouchersEnumerable).ToReadOnlyCollection();
 

@@ -15,7 +15,7 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
         /// the reverse of the order here.
         /// </summary>
         public VismaAvendoFile(string clientNumber, IEnumerable<ILedgerTransaction> transactions, IEnumerable<IDebtor> debtors, IVismaBusinessFileSettings settings, IVismaBusinessCurrencyResolver currencyResolver, ICurrencyRateProvider currencyRates, IVismaBusinessCountryCodeResolver countryCodeResolver)
-            : base(clientNumber, transactions, debtors, settings, new VismaAvendoTaxCode(), currencyResolver, countryCodeResolver, currencyRates)
+            : base(clientNumber, transactions, debtors, settings, new VismaAvendoTaxCode(), currencyResolver, countryCodeResolver, currencyRates, null, null, false, false, null)
         {
         }
     }

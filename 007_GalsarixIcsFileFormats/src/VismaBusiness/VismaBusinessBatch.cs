@@ -7,6 +7,7 @@ using System.Text.RegularExpressions;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats.VismaBusiness;
 using Galsarix.Ics.Library;
+using Galsarix.Ics.Library.Translation;
 
 namespace Galsarix.Ics.FileFormats.VismaBusiness
 {
@@ -441,7 +442,7 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
                         throw new Exception(
                             "The following group(s) do not balance." + Environment.NewLine +
                             string.Join(Environment.NewLine, notBalanced.Select(g => $" --- {g.Key} (difference {g.GetAmount().ToAmountString()}) --- {Environment.NewLine}" + string.Join(Environment.NewLine, g.Select(t =>
-                                $"{t.GetName()} {t.LedgerType.Translate()} {t.AccountNumber} {t.GetAmount().ToAmountString(),10}"
+                                $"{((ILedgerTransaction)t).GetName()} {t.LedgerType.Translate()} {t.AccountNumber} {t.GetAmount().ToAmountString(),10}"
                             )))));
                 }
 

@@ -97,8 +97,8 @@ namespace Galsarix.Ics.FileFormats.VismaContracting
         public decimal? VatRate
         {
             // Reads a rate only on Vat records; on any other type this returns null whatever
-            // column 58-61 holds.
-            get => Type == VismaContractingStandardRecordType.Vat ? GetField(58, 61).ToDecimalNullable(CultureInfo.InvariantCulture) : null;
+            // column 58-61 holds. The field is in hundredths, so "2500" reads as 25.00 (percent).
+            get => Type == VismaContractingStandardRecordType.Vat ? GetField(58, 61).ToDecimalNullable(CultureInfo.InvariantCulture) / 100 : null;
             set
             {
                 // Written in hundredths, so 25.00 is stored as "2500"; the cast to int drops
@@ -266,7 +266,7 @@ namespace Galsarix.Ics.FileFormats.VismaContracting
         {
             // A missing rate, date or country falls back to zero, today and "NO" when the VAT
             // class is looked up.
-            var vatRate = VatRateMapping.GetVatRate(this.VatRate ?? decimal.Zero, this.Date ?? DateTime.Today, Debtor?.Address?.CountryCode ?? "NO");
+            var vatRate = VatRateMapping.GetVatRate((this.VatRate ?? decimal.Zero) / 100, this.Date ?? DateTime.Today, Debtor?.Address?.CountryCode ?? "NO");
 
             return new LedgerTransaction
             {

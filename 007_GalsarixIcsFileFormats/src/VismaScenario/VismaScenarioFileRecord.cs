@@ -313,13 +313,13 @@ namespace Galsarix.Ics.FileFormats.VismaScenario
             get { return null; }
         }
 
-        public Dictionary<string, string> Properties
+        public IReadOnlyDictionary<string, string> Properties
         {
             // A fresh dictionary is returned on every call, holding the raw line for traceability.
             get { return new Dictionary<string, string> {{typeof(VismaScenarioFileRecord).Name, Record}}; }
         }
 
-        string[] IVoucher.Tags
+        IEnumerable<ICashPayment> IVoucher.CashPayments
         {
             get { return null; }
         }
@@ -369,7 +369,7 @@ namespace Galsarix.Ics.FileFormats.VismaScenario
             get { return null; }
         }
 
-        string IVoucher.Project
+        string IVoucher.ProjectName
         {
             get { return null; }
         }
@@ -516,6 +516,26 @@ namespace Galsarix.Ics.FileFormats.VismaScenario
         Library.VatClass ILedgerTransaction.VatClass
         {
             get { return VatClass.NoVatLine; }
+        }
+
+        System.DateTime? ILedgerTransaction.FromDate
+        {
+            get { return null; }
+        }
+
+        System.DateTime? ILedgerTransaction.EndDate
+        {
+            get { return null; }
+        }
+
+        string ILedgerTransaction.ProjectName
+        {
+            get { return null; }
+        }
+
+        string ILedgerTransaction.CostsBearer
+        {
+            get { return null; }
         }
     }
 }

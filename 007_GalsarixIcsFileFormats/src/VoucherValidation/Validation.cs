@@ -373,9 +373,9 @@ namespace Galsarix.Ics.FileFormats.VoucherValidation
 
 			// The expected length depends on the resolved country, which may be null when neither
 			// code nor name is set.
-			if (!VoucherValidation.OrganisationNumber.HasCorrectLength(countryCode, organisationNumber))
+			if (!FileFormats.OrganisationNumber.HasCorrectLength(countryCode, organisationNumber))
 			{
-				results.AddResult(new ValidationMessage(new Exception(Translations.ErrorOrganisationNumberNotValidByLength.FormatString(organisationNumber, d.ToString(), VoucherValidation.OrganisationNumber.OrganisationNumberLength(countryCode)).Append("(country: " + countryCode + ")")), v ?? (ICodeMessage)d, true));
+				results.AddResult(new ValidationMessage(new Exception(Translations.ErrorOrganisationNumberNotValidByLength.FormatString(organisationNumber, d.ToString(), FileFormats.OrganisationNumber.OrganisationNumberLength(countryCode)).Append("(country: " + countryCode + ")")), v ?? (ICodeMessage)d, true));
 			}
 
 			if (settings.ValidateOrganisationNumberCanReceiveEhf)
@@ -595,8 +595,8 @@ namespace Galsarix.Ics.FileFormats.VoucherValidation
 						results.AddExceptionIfNotEqual(voucher, l.Amount ?? 0, (l.NetAmount ?? 0) + (l.VatAmount ?? 0), ValidationMessageType.Warning, string.Format("[LINES] Amount != NetAmount + VatAmount (Line: {0}) {1} != {2} ({3} + {4})", i, l.Amount ?? 0, (l.NetAmount ?? 0) + (l.VatAmount ?? 0), l.NetAmount ?? 0, l.VatAmount ?? 0), settings, settings.LineAmountCalculationTolerance);
 
 					// Without ValidateLineAmountCalculation, the price-based checks below still
-					// run but produce results of type None.
-					var typeOfResult = settings.ValidateLineAmountCalculation ? ValidationMessageType.Warning : ValidationMessageType.None;
+					// run but produce results of type Info.
+					var typeOfResult = settings.ValidateLineAmountCalculation ? ValidationMessageType.Warning : ValidationMessageType.Info;
 
 					// The gross unit price is read from a free-form property using the invariant
 					// culture, so "12.50" is parsed the same way on every machine.
@@ -636,7 +636,7 @@ namespace Galsarix.Ics.FileFormats.VoucherValidation
 					}
 					catch (UnknownVatRateException ex)
 					{
-						results.AddResult(new ValidationMessage(ex, voucher) { Type = (l.InvoiceLineType == InvoiceLineType.Freight ? ValidationMessageType.Informative : ValidationMessageType.Warning) });
+						results.AddResult(new ValidationMessage(ex, voucher) { Type = (l.InvoiceLineType == InvoiceLineType.Freight ? ValidationMessageType.Info : ValidationMessageType.Warning) });
 					}
 					catch (Exception ex)
 					{

@@ -48,7 +48,7 @@ namespace Galsarix.Ics.FileFormats.VoucherValidation
         /// <summary>
         ///     If fatal==True, the type will be FATAL. Else, the type will be ERROR.
         /// </summary>
-        public ValidationMessage(Exception ex, object source, bool fatal = false)
+        public ValidationMessage(Exception ex, object source = null, bool fatal = false)
         {
             // Any exception that is not fatal is recorded as Error, never as Warning.
             this.Type = fatal ? ValidationMessageType.Fatal : ValidationMessageType.Error;

@@ -1,5 +1,4 @@
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.Csv;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using Galsarix.Ics.Library.Csv;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 

@@ -1,5 +1,4 @@
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.Csv;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -1,6 +1,5 @@
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.Csv;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -41,7 +41,7 @@ namespace Galsarix.Ics.FileFormats.Xledger
         /// Dates in every date column are written and parsed as eight digits with no separators,
         /// for example 20240131.
         /// </summary>
-        protected override string DateFormat { get; } = "yyyyMMdd";
+        protected override string DateFormat { get; set; } = "yyyyMMdd";
         public string ImpSystem { get => this[0]; set => this[0] = value.MaxLength(25); }
         public string ImpSystemRef { get => this[1]; set => this[1] = value.MaxLength(25); }
         /// <summary>

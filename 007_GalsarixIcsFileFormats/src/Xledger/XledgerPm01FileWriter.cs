@@ -28,7 +28,7 @@ namespace Galsarix.Ics.FileFormats.Xledger
             int number = 0;
             // Groups the vouchers by ProjectCode, so each group becomes one record. A null
             // ProjectCode forms its own group.
-            var vouchers = vouchersEnumerable?.Select(v => new dc<string, IVoucher>(v.ProjectCode, v)).GroupBy(v => v.ProjectCode).ToCollection();
+            var vouchers = vouchersEnumerable?.Select(v => new { v.ProjectCode, Voucher = v }).GroupBy(v => v.ProjectCode).ToCollection();
             if (vouchers == null) throw new Exception("No vouchers provided");
 
             const string pm01header = "Code;Description;MainProject;ProjectGroup;ProjectManager;ExternalProject;" +

@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.Library.Utilities.IO;
-using Galsarix.Ics.Library.Xml;
 using Newtonsoft.Json;
 
 namespace Galsarix.Ics.FileFormats.Xml

@@ -29,5 +29,10 @@ namespace Galsarix.Ics.FileFormats.Renlabex.Collection
                     SetInt32(1, 2, (int)value, padWithZeros: true);
             }
         }
+
+        /// <summary>
+        /// The voucher that a read record stands for; a record that holds none gives null.
+        /// </summary>
+        public virtual IVoucher AsVoucher() => null;
     }
 }

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Galsarix.Ics.FileFormats.Xml;
 using Galsarix.Ics.Library;
-using Galsarix.Ics.Library.SpecialFormatters;
 using Galsarix.Ics.Library.Translation;
 
 namespace Galsarix.Ics.FileFormats.Svefaktura.v1

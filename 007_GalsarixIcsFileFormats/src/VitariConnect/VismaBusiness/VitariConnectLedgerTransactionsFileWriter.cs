@@ -68,15 +68,15 @@ namespace Galsarix.Ics.FileFormats.VitariConnect.VismaBusiness
                 clientSecureToken: ClientSecureToken,
                 transactions: transactions.ToReadOnlyCollection(),
                 asVismaBusinessTransactionRecord: lt => new Galsarix.Ics.FileFormats.VismaBusiness.VismaBusinessTransactionRecord(
-                    ledgerTransaction: lt,
+                    transaction: lt,
                     debtor: lt.Debtor,
                     taxCodeProvider: _taxCodeProvider,
-                    currencyResolver: _vismaBusinessCurrencyResolver,
-                    currencyRateProvider: _currencyRateProvider,
-                    voucherTypeCodeOverride: null,
-                    eventCodeOverride: null,
-                    useDebtorCreditAccount: false,
-                    useDebtorTaxCodeForBothDebitAndCredit: false),
+                    vismaBusinessCurrencyResolver: _vismaBusinessCurrencyResolver,
+                    currencyRates: _currencyRateProvider,
+                    webPgValueTemplate: null,
+                    dstGrValueTemplate: null,
+                    doNotWriteExchangeRate: null,
+                    writeTransactionClass: false),
                 voucherSeriesNumber: VoucherSeriesNumber);
         }
 
