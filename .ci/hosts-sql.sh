@@ -33,7 +33,7 @@ wait_for 5432
 su postgres -c "psql -q -v ON_ERROR_STOP=1" >/dev/null <<'EOF'
 SELECT 'CREATE ROLE ics LOGIN' WHERE NOT EXISTS (SELECT 1 FROM pg_roles WHERE rolname = 'ics')\gexec
 ALTER ROLE ics PASSWORD 'ics';
-DROP DATABASE IF EXISTS galsarix_ics;
+DROP DATABASE IF EXISTS galsarix_ics WITH (FORCE);
 CREATE DATABASE galsarix_ics OWNER ics ENCODING 'UTF8' TEMPLATE template0;
 EOF
 PGPASSWORD=ics psql -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -U ics -d galsarix_ics -f "$DATA/pg.sql" </dev/null >/dev/null

@@ -1,6 +1,7 @@
 using Galsarix.Ics.Client.Api;
 using Galsarix.Ics.Client.Api.InforM3;
 using Galsarix.Ics.Client.Api.MonitorG5;
+using Galsarix.Ics.Client.Api.VismaBusiness;
 using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.ServiceContracts;
 using Unity;
@@ -20,6 +21,8 @@ namespace Galsarix.Ics.Client.Service
             container.RegisterType<IInvoiceRangeFetcher<InforM3Settings>, InforM3Implementation>();
             container.RegisterType<IPaymentRangeFetcher<InforM3Settings>, InforM3Implementation>();
             container.RegisterType<IInvoiceRangeFetcher<MonitorG5Settings>, MonitorG5Implementation>();
+            container.RegisterType<IInvoiceRangeFetcher<WebtempSettings>, WebtempImplementation>();
+            container.RegisterType<IBookTransactions<VismaBusinessFileImportSettings>, VismaBusinessFileImportImplementation>();
         }
     }
 }

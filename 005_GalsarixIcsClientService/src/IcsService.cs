@@ -155,6 +155,7 @@ namespace Galsarix.Ics.Client.Service
         private static void RegisterConnectors(UnityContainer container)
         {
             FilesRegistrations.Register(container);
+            ApiRegistrations.Register(container);
         }
     }
 }

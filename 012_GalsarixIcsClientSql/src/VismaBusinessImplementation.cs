@@ -21,6 +21,7 @@ using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
 using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 using Galsarix.Ics.ServiceContracts.Exceptions;
 using StringProperty = Galsarix.Ics.ServiceContracts.StringProperty;
+using ValidationException = System.ComponentModel.DataAnnotations.ValidationException;
 
 namespace Galsarix.Ics.Client.Sql
 {

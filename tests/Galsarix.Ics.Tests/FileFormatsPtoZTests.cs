@@ -32,14 +32,14 @@ public class FileFormatsPtoZTests
     }
 
     /// <summary>
-    /// A separated line of the column count, with each text at its 0-based column.
+    /// A semicolon separated line of the column count, with each text at its 0-based column.
     /// </summary>
-    static string Csv(int columns, char separator, params object[] fields)
+    static string Csv(int columns, params object[] fields)
     {
         var cells = new string[columns];
         for (var i = 0; i < fields.Length; i += 2)
             cells[(int)fields[i]] = (string)fields[i + 1];
-        return string.Join(separator.ToString(), cells);
+        return string.Join(";", cells);
     }
 
     [Fact]
@@ -60,9 +60,9 @@ public class FileFormatsPtoZTests
     public void PrinectBusinessManagerGroupsLinesByVoucherAndSignsCreditNotes()
     {
         var file = string.Join("\n", "header",
-            Csv(44, ';', 0, "5001", 1, "31.01.2026", 5, "42", 6, "Fjord AS", 30, "Plakat", 35, "100,00", 36, "25,00", 41, "Invoice"),
-            Csv(44, ';', 0, "5001", 1, "31.01.2026", 5, "42", 30, "Frakt", 35, "20,00", 36, "5,00", 41, "Invoice"),
-            Csv(44, ';', 0, "5002", 1, "01.02.2026", 5, "42", 30, "Plakat", 35, "40,00", 36, "10,00", 41, "Credit Note"));
+            Csv(44, 0, "5001", 1, "31.01.2026", 5, "42", 6, "Fjord AS", 30, "Plakat", 35, "100,00", 36, "25,00", 41, "Invoice"),
+            Csv(44, 0, "5001", 1, "31.01.2026", 5, "42", 30, "Frakt", 35, "20,00", 36, "5,00", 41, "Invoice"),
+            Csv(44, 0, "5002", 1, "01.02.2026", 5, "42", 30, "Plakat", 35, "40,00", 36, "10,00", 41, "Credit Note"));
 
         var vouchers = Reader<Galsarix.Ics.FileFormats.PrinectBusinessManager.PrinectBusinessManagerFileReader>().Read(In(file)).ToList();
 
@@ -74,10 +74,10 @@ public class FileFormatsPtoZTests
     public void UniMicroTransactionsMakeOneVoucherWithTheCustomerLine()
     {
         var file = string.Join("\r\n",
-            Csv(23, ';', 0, "30", 1, "10001", 2, "Fjord AS", 3, "Kaia 1", 5, "5003", 6, "Bergen"),
-            Csv(21, ';', 0, "60", 1, "1", 2, "310126", 3, "10001", 7, "Faktura", 8, "125,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
-            Csv(21, ';', 0, "60", 1, "1", 2, "310126", 3, "3000", 7, "Salg", 8, "-100,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
-            Csv(21, ';', 0, "60", 1, "1", 2, "310126", 3, "2700", 7, "Mva", 8, "-25,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"));
+            Csv(23, 0, "30", 1, "10001", 2, "Fjord AS", 3, "Kaia 1", 5, "5003", 6, "Bergen"),
+            Csv(21, 0, "60", 1, "1", 2, "310126", 3, "10001", 7, "Faktura", 8, "125,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
+            Csv(21, 0, "60", 1, "1", 2, "310126", 3, "3000", 7, "Salg", 8, "-100,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
+            Csv(21, 0, "60", 1, "1", 2, "310126", 3, "2700", 7, "Mva", 8, "-25,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"));
 
         var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.UniMicro.UniMicroFileReader>().Read(In(file)));
 
@@ -124,5 +124,163 @@ public class FileFormatsPtoZTests
         var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.ZenmetroFactoring.K09.ZenmetroFactoringK09V3FileReader>().Read(In(file)));
 
         Assert.Equal(("26013100001", -125.50m, "42", "Fjord AS", "NOK"), (voucher.NumberFormatted, voucher.Amount, voucher.Debtor.Number, voucher.Debtor.Name, voucher.Currency));
+    }
+
+    [Fact]
+    public void SoftwarePointTransactionsGiveInvoicesForTheCustomersRead()
+    {
+        var file = string.Join("\r\n", Rec(51, 1, "3111100142", 22, "Fjord AS"), Rec(28, 1, "11119902", 11, "001001260131260214"),
+            Rec(40, 1, "11119903", 9, "0000000000042", 26, "300000000012550"));
+
+        var voucher = Assert.Single(Reader<SoftwarePointFileReader>().Read(In(file)));
+
+        Assert.Equal(("001001", 125.50m, new DateTime(2026, 2, 14), "Fjord AS"), (voucher.NumberFormatted, voucher.Amount, voucher.DateDue, voucher.Debtor.Name));
+        Assert.Equal(new[] { ("42", 125.50m), ("3000", -125.50m) }, voucher.LedgerTransactions.Select(t => (t.AccountNumber, t.Debit - t.Credit)));
+    }
+
+    [Fact]
+    public void SpecterInvoicesAreReadWithTheirCustomers()
+    {
+        var file = "<invoices><invoice><customerNo>42</customerNo><customerName>Fjord AS</customerName><invoiceNo>1001</invoiceNo><invoiceType>kredit</invoiceType>"
+                   + "<invoiceDate>2026-01-31</invoiceDate><currency>NOK</currency><sumexVat>-100,00</sumexVat><sumVat>-25,00</sumVat><suminclVat>-125,00</suminclVat></invoice></invoices>";
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.Specter.SpecterInvoiceFileReader>().Read(In(file)));
+
+        Assert.Equal(("1001", VoucherType.CreditNote, -125m, -25m, "Fjord AS"), (voucher.NumberFormatted, voucher.VoucherType, voucher.Amount, voucher.VatAmount, voucher.Debtor.Name));
+    }
+
+    /// <summary>
+    /// A SAF-T journal becomes an invoice from its customer line, with the VAT class of each line's tax percentage.
+    /// </summary>
+    [Fact]
+    public void StandardAuditFileJournalGivesAnInvoice()
+    {
+        string Line(string account, string side, string amount, string more = "") => $"<Line>{account}<ReferenceNumber>1001</ReferenceNumber>{more}<{side}Amount><Amount>{amount}</Amount></{side}Amount></Line>";
+        var file = "<AuditFile xmlns=\"urn:StandardAuditFile-Taxation-Financial:NO\"><Header><AuditFileCountry>NO</AuditFileCountry><DefaultCurrencyCode>NOK</DefaultCurrencyCode></Header>"
+                   + "<MasterFiles><Customers><Customer><CustomerID>42</CustomerID><Name>Fjord AS</Name></Customer></Customers></MasterFiles><GeneralLedgerEntries><Journal><Transaction><SystemEntryDate>2026-01-31</SystemEntryDate>"
+                   + Line("<CustomerID>42</CustomerID>", "Debit", "125", "<DueDate>2026-02-14</DueDate>")
+                   + Line("<AccountID>3000</AccountID>", "Credit", "100", "<TaxInformation><TaxPercentage>25</TaxPercentage></TaxInformation>")
+                   + Line("<AccountID>2700</AccountID>", "Credit", "25") + "</Transaction></Journal></GeneralLedgerEntries></AuditFile>";
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.StandardAuditFileTaxation.Financial.StandardAuditFileTaxationNorwegianFinancialFileReader>().Read(In(file)));
+
+        Assert.Equal(("1001", VoucherType.Invoice, 125m, new DateTime(2026, 2, 14), "Fjord AS"), (voucher.NumberFormatted, voucher.VoucherType, voucher.Amount, voucher.DateDue, voucher.Debtor.Name));
+        Assert.Equal(new[] { VatClass.Exempt, VatClass.High, VatClass.Exempt }, voucher.LedgerTransactions.Select(t => t.VatClass).ToArray());
+    }
+
+    [Fact]
+    public void SveaPaymentsOfTheConfiguredTransactionTypesBecomePaymentVouchers()
+    {
+        string Payment(string type) => $"<betalning><kundnr>42</kundnr><faktnr>1001</faktnr><bokfdat>20260130</bokfdat><transtyp>{type}</transtyp><belopp>125.50</belopp></betalning>";
+        var file = "<betalfile><betalinfo skapaddatum=\"20260131\"/><uppdragsgivare upgnr=\"77\">" + Payment("10") + Payment("30") + "</uppdragsgivare></betalfile>";
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.SveaFinans.Payments.SveaPaymentFileReader>("PaymentAccountNumber", "'1920'").Read(In(file)));
+
+        Assert.Equal(("20260131", "1001", -125.50m), (voucher.NumberFormatted, voucher.InvoiceNumber, voucher.Amount));
+        Assert.Equal(new[] { ("42", -125.50m), ("1920", 125.50m) }, voucher.LedgerTransactions.Select(t => (t.AccountNumber, t.Debit - t.Credit)));
+    }
+
+    [Fact]
+    public void SvefakturaCreditNoteIsReadWithNegativeAmounts()
+    {
+        var file = "<Invoice xmlns=\"urn:sfti:documents:BasicInvoice:1:0\" xmlns:b=\"urn:oasis:names:tc:ubl:CommonBasicComponents:1:0\" xmlns:a=\"urn:sfti:CommonAggregateComponents:1:0\">"
+                   + "<ID>1001</ID><b:IssueDate>2026-01-31</b:IssueDate><InvoiceTypeCode>381</InvoiceTypeCode><InvoiceCurrencyCode>SEK</InvoiceCurrencyCode>"
+                   + "<a:BuyerParty><a:Party><a:PartyName><b:Name>Fjord AB</b:Name></a:PartyName></a:Party></a:BuyerParty><a:TaxTotal><b:TotalTaxAmount>25</b:TotalTaxAmount></a:TaxTotal>"
+                   + "<a:LegalTotal><b:TaxExclusiveTotalAmount>100</b:TaxExclusiveTotalAmount><b:TaxInclusiveTotalAmount>125</b:TaxInclusiveTotalAmount></a:LegalTotal></Invoice>";
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.Svefaktura.v1.SvefakturaV1FileReader>().Read(In(file)));
+
+        Assert.Equal(("1001", -125m, -100m, -25m, "Fjord AB", "SEK"), (voucher.NumberFormatted, voucher.Amount, voucher.NetAmount, voucher.VatAmount, voucher.Debtor.Name, voucher.Currency));
+    }
+
+    /// <summary>
+    /// A payment written as a Total-IN file is read back by the Total-IN reader.
+    /// </summary>
+    [Fact]
+    public void TotalInPaymentWrittenIsReadBack()
+    {
+        var payment = new Voucher { NumberFormatted = "1001", Date = new DateTime(2026, 1, 31), Amount = -125.50m, Currency = "SEK", CreditorBankAccountNumber = "99123456",
+            Debtor = new Debtor { Name = "Fjord AB", Address = new Address { City = "Boras" } } };
+        var file = new MemoryStream();
+        new Galsarix.Ics.FileFormats.TotalIn.TotalInPaymentFileWriter().Write(file, new[] { payment });
+
+        var read = Assert.Single(Reader<Galsarix.Ics.FileFormats.TotalIn.TotalInPaymentFileReader>().Read(new MemoryStream(file.ToArray())));
+
+        Assert.Equal(("1001", -125.50m, new DateTime(2026, 1, 31), "SEK", "99123456", "Boras"), (read.NumberFormatted, read.Amount, read.Date, read.Currency, read.CreditorBankAccountNumber, read.Debtor.Address.City));
+    }
+
+    /// <summary>
+    /// Each writer puts the invoice's own fields at its record's positions.
+    /// </summary>
+    [Theory]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.Predator.PredatorFileWriter), "CreditorNumber", "F1001     2026013120260214    0000012550")]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.Predator.PredatorCollectionFileWriter), "CreditorNumber", "S                               1001                20260131")]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.SpareBank1.Factoring.SpareBank1FactoringDebtorFileWriter), "ClientNumber", "A123;42;Fjord AS;Kaia 1;;;5003;Bergen;")]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.SpareBank1.Factoring.SpareBank1FactoringExtendedInvoiceFileWriter), "ClientNumber", "U0123000000042000000100126013126021400000000000021      12550")]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.VitecAutodata.VitecAutoDataAccountsReceivableFileWriter), null, "0000000420000125,50")]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.Xledger.XledgerAr02FileWriter), null, "\n42;42;Fjord AS;;;987654321;")]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.ZenmetroFinsight.ZenmetroFinsightOpenEntriesCsvFileWriter), "DefaultBankAccountNumber", "123;14.02.2026;;1001;AR-Fjord AS;125.50")]
+    public void WritersPutTheInvoiceAtTheirRecordPositions(Type writerType, string setting, string expected)
+    {
+        var writer = (IVoucherFileWriter)Activator.CreateInstance(writerType);
+        if (setting != null)
+            writerType.GetProperty(setting).SetValue(writer, "123");
+        var debtor = new Debtor { Number = "42", Name = "Fjord AS", OrganisationNumber = "987654321", Address = new Address { Address1 = "Kaia 1", ZipCode = "5003", City = "Bergen", CountryCode = "NO" } };
+        var invoice = new Voucher { NumberFormatted = "1001", Number = 1001, VoucherType = VoucherType.Invoice, Date = new DateTime(2026, 1, 31), DateDue = new DateTime(2026, 2, 14),
+            Amount = 125.50m, NetAmount = 100.40m, VatAmount = 25.10m, Remainder = 125.50m, Currency = "NOK", Debtor = debtor };
+        var file = new MemoryStream();
+
+        writer.Write(file, new[] { invoice });
+
+        Assert.Contains(expected, Encoding.GetEncoding(1252).GetString(file.ToArray()));
+    }
+
+    class Processor : Galsarix.Ics.Client.Core.ICommandProcessor
+    {
+        public string File;
+        public void ProcessCommand(Galsarix.Ics.ServiceContracts.ClientCommand command)
+        {
+            var arguments = ((Galsarix.Ics.ServiceContracts.ExecuteProcessCommand)command).Arguments;
+            File = System.IO.File.ReadAllText(arguments.Substring(2, arguments.IndexOf(" /U") - 2), Encoding.GetEncoding(1252));
+        }
+        public void ProcessCommand(Galsarix.Ics.ServiceContracts.ClientCommand command, Galsarix.Ics.Client.Core.IErrorHandling errorHandling) => ProcessCommand(command);
+    }
+
+    /// <summary>
+    /// The Visma Business import connector writes the transactions as a Visma Business batch file and runs the importer on it.
+    /// </summary>
+    [Fact]
+    public void VismaBusinessImportConnectorWritesTheBatchFile()
+    {
+        var processor = new Processor();
+        var connector = new Galsarix.Ics.Client.Api.VismaBusiness.VismaBusinessFileImportImplementation(
+            new Galsarix.Ics.ServiceContracts.VismaBusinessFileImportSettings { ClientNumber = "7", ExecutablePath = "import.exe" }, processor, null);
+        LedgerTransaction T(string account, LedgerType type, decimal amount) => new LedgerTransaction
+            { VoucherNumber = "1001", InvoiceNumber = "1001", Date = new DateTime(2026, 1, 31), AccountNumber = account, LedgerType = type, VoucherType = VoucherType.DebitInvoice, Text = "Faktura" }.SetAmount(amount);
+
+        connector.BookTransactions(new[] { T("42", LedgerType.Ledger, 125m), T("3000", LedgerType.Result, -125m) },
+            new[] { new Debtor { Number = "42", Name = "Fjord AS", Address = new Address { City = "Bergen" } } });
+
+        Assert.Contains("@FIRM_BEGIN(7)", processor.File);
+        Assert.Contains("\"42\" \"Fjord AS\"", processor.File);
+        Assert.Contains("\"1001\" \"20260131\" \"20260131\" \"11\" \"Faktura\" \"42\" \"\" \"1\" ", processor.File);
+        Assert.Contains("\"Faktura\" \"\" \"\" \"\" \"3000\" \"\" \"3\" ", processor.File);
+    }
+
+    /// <summary>
+    /// An invoice written as SG Finans invoice and customer files is read back from both files.
+    /// </summary>
+    [Fact]
+    public void SgFinansInvoiceWrittenIsReadBack()
+    {
+        var invoice = new Voucher { NumberFormatted = "1001", Number = 1001, VoucherType = VoucherType.Invoice, Date = new DateTime(2026, 1, 31), DateDue = new DateTime(2026, 2, 14), Amount = 125.50m, Currency = "NOK",
+            Debtor = new Debtor { Number = "42", Name = "Fjord AS", Address = new Address { Address1 = "Kaia 1", ZipCode = "5003", City = "Bergen", CountryCode = "NO" } } };
+        var files = new System.Collections.Generic.List<MemoryStream>();
+        new SgFinansFileWriter(new FileCurrencyRateProvider(null)) { ClientNumber = "77", DefaultCurrencyCode = "NOK" }.WriteInvoices(new[] { invoice }, name => { files.Add(new MemoryStream()); return files.Last(); });
+
+        var read = Assert.Single(((IMultipleInvoicesFileReader)Reader<SgFinansFileReader>()).Read(files.Select(f => new MemoryStream(f.ToArray()))));
+
+        Assert.Equal(("1001", 125.50m, new DateTime(2026, 2, 14), "NOK"), (read.NumberFormatted, read.Amount, read.DateDue, read.Currency));
+        Assert.Equal(("Fjord AS", "Bergen"), (read.Debtor.Name, read.Debtor.Address.City));
     }
 }

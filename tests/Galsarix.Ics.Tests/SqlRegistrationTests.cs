@@ -24,18 +24,19 @@ public class SqlRegistrationTests
         return service.Container;
     });
 
-    static readonly Dictionary<Type, Type[]> Extenders = new Dictionary<Type, Type[]>
+    // The extenders made for each connector, by the type names that the settings carry.
+    static readonly Dictionary<Type, string> Extenders = new Dictionary<Type, string>
     {
-        [typeof(DaTaxSettings)] = new[] { typeof(DaTaxDebtorInfoExtender) },
-        [typeof(DaTaxFaktura2000Settings)] = new[] { typeof(DaTaxFaktura2000DebtorInfoExtender) },
-        [typeof(DynamicsAxSqlSettings)] = new[] { typeof(MelnoTroDynamicsAxExtender), typeof(DynamicsAxSql2012UsePurchaseOrderAsProjectNumberExtender) },
-        [typeof(DynamicsNavSqlSettings)] = new[] { typeof(EGNexstepKidConversionExtender), typeof(Incadea2NorwegianExtender), typeof(PelretiaExtender), typeof(ZenviLixExtender), typeof(ZalraVioExtender) },
-        [typeof(InfoEasySettings)] = new[] { typeof(MekoEasySqlExtender), typeof(ObriZoInfoEasyExtender) },
-        [typeof(MultiCaseSettings)] = new[] { typeof(LandatraMulticaseExtender) },
-        [typeof(SapSettings)] = new[] { typeof(RalviliaSapExtender) },
-        [typeof(SapBusinessOneSettings)] = new[] { typeof(SapBusinessOneFilterEmailAddressesExtender) },
-        [typeof(UniMicroSettings)] = new[] { typeof(TrailerOgMaskinserviceExtender) },
-        [typeof(VismaBusinessSettings)] = new[] { typeof(VismaBusinessFetchOrdersExtender), typeof(DralarelVismaBusinessFetchOrdersExtender), typeof(VismaBusinessFetchArticlesExtender), typeof(VismaBusinessFetchArticleStructureExtender), typeof(TeltetorExtender), typeof(MinozaExtender), typeof(DravodorExtender) },
+        [typeof(DaTaxSettings)] = "DaTaxDebtorInfoExtender",
+        [typeof(DaTaxFaktura2000Settings)] = "DaTaxFaktura2000DebtorInfoExtender",
+        [typeof(DynamicsAxSqlSettings)] = "MelnoTroDynamicsAxExtender DynamicsAxSql2012UsePurchaseOrderAsProjectNumberExtender",
+        [typeof(DynamicsNavSqlSettings)] = "EGNexstepKidConversionExtender Incadea2NorwegianExtender PelretiaExtender ZenviLixExtender ZalraVioExtender",
+        [typeof(InfoEasySettings)] = "MekoEasySqlExtender ObriZoInfoEasyExtender",
+        [typeof(MultiCaseSettings)] = "LandatraMulticaseExtender",
+        [typeof(SapSettings)] = "RalviliaSapExtender",
+        [typeof(SapBusinessOneSettings)] = "SapBusinessOneFilterEmailAddressesExtender",
+        [typeof(UniMicroSettings)] = "TrailerOgMaskinserviceExtender",
+        [typeof(VismaBusinessSettings)] = "VismaBusinessFetchOrdersExtender DralarelVismaBusinessFetchOrdersExtender VismaBusinessFetchArticlesExtender VismaBusinessFetchArticleStructureExtender TeltetorExtender MinozaExtender DravodorExtender",
     };
 
     // Maritech and VismaScenario have no connector that builds (README).
@@ -48,9 +49,9 @@ public class SqlRegistrationTests
     [MemberData(nameof(SqlSettingsTypes))]
     public void ResolvesTheConnectorWithItsExtenders(Type settingsType)
     {
-        var extenders = new[] { typeof(AlwaysFetchInvoiceLinesExtender) }.Concat(Extenders.TryGetValue(settingsType, out var own) ? own : new Type[0]).ToArray();
+        var extenders = ("AlwaysFetchInvoiceLinesExtender " + (Extenders.TryGetValue(settingsType, out var own) ? own : "")).Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         var settings = (SystemSettings)Activator.CreateInstance(settingsType);
-        settings.Extenders = extenders.Select(t => t.FullName + ", " + t.Assembly.GetName().Name).ToArray();
+        settings.Extenders = extenders.Select(e => "Galsarix.Ics.Client.Sql." + e + ", Galsarix.Ics.Client.Sql").ToArray();
         if (settings is DynamicsNavSqlSettings nav) nav.UseTransactions = true; // PelretiaExtender takes no other
 
         var fetcher = ImplementationResolver.GetImplementation(settings, typeof(IInvoiceRangeFetcher<>), Container.Value, out _, new DependencyOverride<List<Range>>(new List<Range>()));
@@ -59,7 +60,7 @@ public class SqlRegistrationTests
         while (!connectorBase.IsGenericType || connectorBase.GetGenericTypeDefinition() != typeof(SqlImplementationBase<>)) connectorBase = connectorBase.BaseType;
         Assert.Equal(settingsType, connectorBase.GetGenericArguments()[0]);
         Assert.Same(settings, connectorBase.GetProperty("Settings").GetValue(fetcher));
-        Assert.Equal(extenders, ((IExtendable)fetcher).Extenders.Select(e => e.GetType()));
+        Assert.Equal(extenders, ((IExtendable)fetcher).Extenders.Select(e => e.GetType().Name));
         foreach (var other in new[] { typeof(IPaymentRangeFetcher<>), typeof(IDebtorRangeFetcher<>), typeof(IExecuteSqlCommands<>), typeof(IBookTransactions<>), typeof(IDeliverVouchers<>) })
         {
             Assert.IsType(fetcher.GetType(), ImplementationResolver.GetImplementation(settings, other, Container.Value, out _));

@@ -21,5 +21,6 @@ public enum DeliveryOption
     /// <summary>
     /// Requires some printing and intervention.
     /// </summary>
-    Manual = 7
+    Manual = 7,
+    ElectronicInvoice = 8, ElectronicCodeDebtor = 9, ElectronicCode = 10
 }

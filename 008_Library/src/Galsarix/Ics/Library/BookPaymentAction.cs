@@ -12,6 +12,8 @@ namespace Galsarix.Ics.Library
         RegisteredAsDraft = 4,
         Rejected = 5,
         Failure = 6,
-        Duplicate = 7
+        Duplicate = 7,
+        Skipped = 8,
+        Fulfilled = 9
     }
 }

@@ -137,6 +137,7 @@ namespace Galsarix.Ics.Library
         Vat,
         Voucher,
         WorkOrder,
-        WriteOff
+        WriteOff,
+        InterestDebit
     }
 }

@@ -11,7 +11,9 @@ using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.FileFormats.Xml;
 using Galsarix.Ics.Library;
 using Galsarix.Ics.ServiceContracts;
-using Debtor = Galsarix.Ics.FileFormats.Debtor;
+using Address = Galsarix.Ics.ServiceContracts.Address;
+using Debtor = Galsarix.Ics.ServiceContracts.Debtor;
+using InvoiceLine = Galsarix.Ics.ServiceContracts.InvoiceLine;
 
 namespace Galsarix.Ics.Client.Api
 {
