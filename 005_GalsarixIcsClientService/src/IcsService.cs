@@ -156,6 +156,7 @@ namespace Galsarix.Ics.Client.Service
         {
             FilesRegistrations.Register(container);
             ApiRegistrations.Register(container);
+            SqlRegistrations.Register(container);
         }
     }
 }

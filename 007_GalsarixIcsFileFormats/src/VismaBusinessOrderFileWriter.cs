@@ -80,7 +80,7 @@ namespace Galsarix.Ics.FileFormats
             // An explicit UpdateExistingOrder property wins. Otherwise a source entry id means the
             // order is updated. All vouchers must reduce to one value, else the exception below is
             // thrown.
-            var updateExistingOrders = vouchers.Select(v => v.Properties.TryGet("UpdateExistingOrder").ToBooleanNullable() ?? v.SourceEntryId.IsNotNullOrEmpty()).Distinct().TrySingle();
+            var updateExistingOrders = vouchers.Select<IVoucher, bool?>(v => v.Properties.TryGet("UpdateExistingOrder").ToBooleanNullable() ?? v.SourceEntryId.IsNotNullOrEmpty()).Distinct().TrySingle();
             if (!updateExistingOrders.HasValue) throw new Exception("Failed to determine if orders should be created or updated");
 
             return updateExistingOrders ?? false;

@@ -38,7 +38,7 @@ public class ApiTests : IDisposable
 
     private static string FindStubs()
     {
-        var folder = AppDomain.CurrentDomain.BaseDirectory;
+        var folder = Path.GetDirectoryName(typeof(ApiTests).Assembly.Location);
         while (!Directory.Exists(Path.Combine(folder, "stubs"))) folder = Path.GetDirectoryName(folder);
         return Path.Combine(folder, "stubs");
     }
@@ -228,7 +228,7 @@ public class ApiTests : IDisposable
             // Service1SoapClient() takes its endpoint from the configuration file, so the booking runs in a domain that has one.
             var config = Path.Combine(folder, "client.config");
             File.WriteAllText(config, "<configuration><system.serviceModel><client><endpoint address=\"" + address + "\" binding=\"basicHttpBinding\" contract=\"VismaGlobalRGWebservice.Service1Soap\" name=\"Service1Soap\" /></client></system.serviceModel></configuration>");
-            var domain = AppDomain.CreateDomain("VismaGlobal", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            var domain = AppDomain.CreateDomain("VismaGlobal", null, new AppDomainSetup { ApplicationBase = Path.GetDirectoryName(typeof(ApiTests).Assembly.Location), ConfigurationFile = config });
             try
             {
                 // A line the service rejects (an unknown account) stops the import before the batch is saved.

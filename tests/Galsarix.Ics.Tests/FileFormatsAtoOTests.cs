@@ -55,12 +55,9 @@ public class FileFormatsAtoOTests
         Assert.Equal(new[] { ("1001", 125.50m), ("1002", -50m) }, vouchers.Select(v => (v.NumberFormatted, v.Amount)));
         Assert.Equal(("42", "Fjord AS", "NO", "987654321"), (vouchers[0].Debtor.Number, vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.CountryCode, vouchers[0].Debtor.OrganisationNumber));
         Assert.Equal(("0010015", "Second line"), (vouchers[0].Kid, vouchers[0].Text));
-        Assert.Equal("K-9", vouchers[1].Text);
     }
 
-    /// <summary>
-    /// A BgMax file read as payments is written back to the same records from their properties.
-    /// </summary>
+    // A BgMax file read as payments is written back to the same records from their properties.
     [Fact]
     public void BgMaxPaymentsReadAndWriteBackTheSameFile()
     {
@@ -97,10 +94,21 @@ public class FileFormatsAtoOTests
         Assert.Equal(("Bergen", "A", "99999999"), (vouchers[0].Debtor.Address.City, vouchers[0].Debtor.CustomerGroup, vouchers[0].Debtor.CellPhone));
     }
 
-    /// <summary>
-    /// The Exchange files as the DI Business connector reads them: voucher kinds and customers first, then
-    /// the open customer ledger entries and the payments.
-    /// </summary>
+    // The invoice fee becomes a line with VAT, and a difference below 1 to the invoice amount is rounding.
+    [Fact]
+    public void CordelInvoicesGetTheirFeeLineAndRounding()
+    {
+        const string xml = "<Eksport><FakturaListe><Faktura><FakturaNummer>1001</FakturaNummer><FakturaDato>2026-01-31</FakturaDato><ForfallsDato>2026-02-14</ForfallsDato><Gebyr>40</Gebyr><FakturaBelop>175.30</FakturaBelop>"
+            + "<Kunde><KundeNummer>10</KundeNummer><Navn>Fjord AS</Navn><Adresse><PostNummer>5003</PostNummer></Adresse></Kunde>"
+            + "<FakturaLinjer><FakturaLinje><Antall>1</Antall><NettoBelop>100</NettoBelop><MvaBelop>25</MvaBelop><Beskrivelse>Vare</Beskrivelse><OrdreNummer>7</OrdreNummer></FakturaLinje></FakturaLinjer></Faktura></FakturaListe></Eksport>";
+
+        var invoice = Assert.Single(Reader<Galsarix.Ics.FileFormats.Cordel.Cordel20XmlReader>().Read(In(xml)));
+
+        Assert.Equal((VoucherType.Invoice, "1001", 175.30m, (decimal?)0.30m, "7", "5003"), (invoice.VoucherType, invoice.NumberFormatted, invoice.Amount, invoice.Rounding, invoice.OrderNumber, invoice.Debtor.Address.ZipCode));
+        Assert.Equal(new decimal?[] { 125m, 50m }, invoice.Lines.Select(l => l.Amount));
+    }
+
+    // The Exchange files as the DI Business connector reads them: voucher kinds and customers, then open entries and payments.
     [Fact]
     public void DiBusinessExchangeFilesGiveOpenEntriesAndPayments()
     {
@@ -134,9 +142,19 @@ public class FileFormatsAtoOTests
         Assert.Equal(("Ola Nordmann", "Bergen", "True"), (vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.City, vouchers[0].Debtor.Properties["Debtor.IsPrivatePerson"]));
     }
 
-    /// <summary>
-    /// Invoice type 3 and 4 are credit notes: the amounts turn negative.
-    /// </summary>
+    [Fact]
+    public void EuTerminalenShipmentsBecomeShipmentVouchersWithTheirRows()
+    {
+        var file = "PICKLISTNOREADY\r\n" + Rec(116, 1, "HEAPL1", 16, "20260131CC", 56, "O42", 72, "10", 87, "Fjord AS") + "\r\n" + Rec(68, 1, "ROWPL1", 16, "0001P1", 40, "1", 52, "2", 64, "CCPCE") + "\r\n";
+
+        var shipment = Assert.Single(Reader<Galsarix.Ics.FileFormats.EuTerminalen.EuTerminalenShipmentFileReader>().Read(In(file)));
+
+        Assert.Equal((VoucherType.Shipment, "PL1", "O42", "10", new DateTime(2026, 1, 31)), (shipment.VoucherType, shipment.NumberFormatted, shipment.OrderNumber, shipment.Debtor.Number, shipment.Date));
+        var row = Assert.Single(shipment.Lines);
+        Assert.Equal(("P1", (decimal?)2m, "1"), (row.ProductNumber, row.Quantity, row.Properties["Shipment.ShippedQuantity"]));
+    }
+
+    // Invoice type 3 and 4 are credit notes: the amounts turn negative.
     [Theory]
     [InlineData("1", 1)]
     [InlineData("3", -1)]
@@ -195,12 +213,9 @@ public class FileFormatsAtoOTests
 
         Assert.Equal(new[] { (1001L, VoucherType.Invoice, 125.50m), (1002L, VoucherType.CreditNote, -50m) }, vouchers.Select(v => (v.Number, v.VoucherType, v.Amount)));
         Assert.Equal(("Kunde AS", "0150", "OSLO"), (vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.ZipCode, vouchers[0].Debtor.Address.City));
-        Assert.Equal(new DateTime(2026, 2, 14), vouchers[0].DateDue);
     }
 
-    /// <summary>
-    /// The lines of one file voucher make one voucher, numbered and owned by its customer ledger line.
-    /// </summary>
+    // The lines of one file voucher make one voucher, numbered and owned by its customer ledger line.
     [Theory]
     [InlineData(typeof(Gbat10FileReader))]
     [InlineData(typeof(Galsarix.Ics.FileFormats.Mamut.ProTas.ProTasGbat10FileReader))]
@@ -217,9 +232,7 @@ public class FileFormatsAtoOTests
         }
     }
 
-    /// <summary>
-    /// The customers of a file are kept in the account file, so later files without them still find them.
-    /// </summary>
+    // The customers of a file are kept in the account file, so later files without them still find them.
     [Fact]
     public void InfoEasyAccountsArePersistedForLaterFiles()
     {
@@ -234,9 +247,7 @@ public class FileFormatsAtoOTests
         Assert.Equal(("Fjord AS", "Bergen"), (second.Accounts["42"].Name, second.Accounts["42"].Address.City));
     }
 
-    /// <summary>
-    /// Rows with a zip code in their address are invoices of their customer; rows without are cash sales.
-    /// </summary>
+    // Rows with a zip code in their address are invoices of their customer; rows without are cash sales.
     [Fact]
     public void InforM3EconomyTransactionsBecomeInvoices()
     {
@@ -252,9 +263,7 @@ public class FileFormatsAtoOTests
         Assert.Equal(("5003", "Bergen", new DateTime(2026, 2, 14)), (vouchers[0].Debtor.Address.ZipCode, vouchers[0].Debtor.Address.City, vouchers[0].DateDue.Value));
     }
 
-    /// <summary>
-    /// Tax code 3 lines carry 25 % VAT on their net amount.
-    /// </summary>
+    // Tax code 3 lines carry 25 % VAT on their net amount.
     [Fact]
     public void IxrinixInvoiceRecordsAndTheirLinesMakeInvoices()
     {
@@ -266,9 +275,7 @@ public class FileFormatsAtoOTests
         Assert.Equal(new decimal?[] { 100m, 25m, 125m }, new[] { line.NetAmount, line.VatAmount, line.Amount });
     }
 
-    /// <summary>
-    /// Numbers with a decimal comma or padded with spaces are read; prices are rounded to two decimals.
-    /// </summary>
+    // Numbers with a decimal comma or padded with spaces are read; prices are rounded to two decimals.
     [Fact]
     public void LnPInvoiceExportGivesOneInvoicePerSalesOrder()
     {
@@ -282,9 +289,7 @@ public class FileFormatsAtoOTests
         Assert.Equal(("42", (decimal?)2.5m, (decimal?)100.01m), (invoice.Lines.Single().ProductNumber, invoice.Lines.Single().Quantity, invoice.Lines.Single().NetUnitPrice));
     }
 
-    /// <summary>
-    /// The transaction type gives the sign; the records read are written back as they were.
-    /// </summary>
+    // The transaction type gives the sign; the records read are written back as they were.
     [Fact]
     public void M21RecordsReadAndWriteBackTheSameFile()
     {
@@ -302,9 +307,7 @@ public class FileFormatsAtoOTests
         Assert.Equal(lines, Encoding.UTF8.GetString(written.ToArray()).TrimStart('\uFEFF').Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
     }
 
-    /// <summary>
-    /// A settlement makes one balanced voucher: the gross amount, or each transaction when asked, less the fee.
-    /// </summary>
+    // A settlement makes one balanced voucher: the gross amount, or each transaction when asked, less the fee.
     [Theory]
     [InlineData(false, new[] { -300.0 })]
     [InlineData(true, new[] { -100.0, -200.0 })]

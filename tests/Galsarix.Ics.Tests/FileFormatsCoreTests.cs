@@ -38,11 +38,13 @@ public class FileFormatsCoreTests
     }
 
     /// <summary>
-    /// Invoices written by the Excel writer come back through the worksheet reader; both go
-    /// through the Infragistics stand-in.
+    /// Invoices written by the Excel writer come back through the worksheet reader (both go
+    /// through the Infragistics stand-in) and through the ExcelDataReader reader.
     /// </summary>
-    [Fact]
-    public void ExcelInvoicesRoundTrip()
+    [Theory]
+    [InlineData("GenericExcelInvoiceFileReader")]
+    [InlineData("GenericExcel2007InvoiceFileReader")]
+    public void ExcelInvoicesRoundTrip(string readerName)
     {
         var written = new Voucher
         {
@@ -58,7 +60,7 @@ public class FileFormatsCoreTests
         var stream = new MemoryStream();
         new ExcelInvoiceFileWriter().Write(stream, new IVoucher[] { written });
 
-        var read = CreateReader("GenericExcelInvoiceFileReader").Read(new MemoryStream(stream.ToArray())).Single();
+        var read = CreateReader(readerName).Read(new MemoryStream(stream.ToArray())).Single();
 
         Assert.Equal(("10042", 1250m, "100426", written.Date, written.DateDue), (read.NumberFormatted, read.Amount, read.Kid, read.Date, read.DateDue));
         Assert.Equal(("501", "Fjordkraft Test AS", "Oslo"), (read.Debtor.Number, read.Debtor.Name, read.Debtor.Address.City));

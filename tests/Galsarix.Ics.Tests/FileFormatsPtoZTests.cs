@@ -215,8 +215,10 @@ public class FileFormatsPtoZTests
     [Theory]
     [InlineData(typeof(Galsarix.Ics.FileFormats.Predator.PredatorFileWriter), "CreditorNumber", "F1001     2026013120260214    0000012550")]
     [InlineData(typeof(Galsarix.Ics.FileFormats.Predator.PredatorCollectionFileWriter), "CreditorNumber", "S                               1001                20260131")]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.SmartEdge.SmartEdgeImportFinancialTransactionsFileWriter), null, "\tInvoice\t\t125.50\t100.40\t\tNOK\t125.50\t")]
     [InlineData(typeof(Galsarix.Ics.FileFormats.SpareBank1.Factoring.SpareBank1FactoringDebtorFileWriter), "ClientNumber", "A123;42;Fjord AS;Kaia 1;;;5003;Bergen;")]
     [InlineData(typeof(Galsarix.Ics.FileFormats.SpareBank1.Factoring.SpareBank1FactoringExtendedInvoiceFileWriter), "ClientNumber", "U0123000000042000000100126013126021400000000000021      12550")]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.SyteVo.SyteVoInnfordringFileWriter), null, "082026013120260214     0000012550           1001")]
     [InlineData(typeof(Galsarix.Ics.FileFormats.VitecAutodata.VitecAutoDataAccountsReceivableFileWriter), null, "0000000420000125,50")]
     [InlineData(typeof(Galsarix.Ics.FileFormats.Xledger.XledgerAr02FileWriter), null, "\n42;42;Fjord AS;;;987654321;")]
     [InlineData(typeof(Galsarix.Ics.FileFormats.ZenmetroFinsight.ZenmetroFinsightOpenEntriesCsvFileWriter), "DefaultBankAccountNumber", "123;14.02.2026;;1001;AR-Fjord AS;125.50")]
@@ -282,5 +284,73 @@ public class FileFormatsPtoZTests
 
         Assert.Equal(("1001", 125.50m, new DateTime(2026, 2, 14), "NOK"), (read.NumberFormatted, read.Amount, read.DateDue, read.Currency));
         Assert.Equal(("Fjord AS", "Bergen"), (read.Debtor.Name, read.Debtor.Address.City));
+    }
+
+    /// <summary>
+    /// Debtor lines of a Visma Scenario journal become invoices (debit debtor) and credit notes (credit debtor); other lines are skipped.
+    /// </summary>
+    [Fact]
+    public void VismaScenarioJournalGivesInvoicesAndCreditNotes()
+    {
+        var file = string.Join("\r\n",
+            Rec(433, 12, "000000072026013120260214", 44, "000000000042", 158, "0000001001", 213, "0000000125050NOK0010015", 259, "Fjord AS"),
+            Rec(433, 12, "000000082026020100000000", 105, "000000000042", 158, "0000001001", 213, "0000000040000"),
+            Rec(433, 12, "000000072026013100000000", 98, "00003000", 213, "0000000125050"));
+
+        var vouchers = Reader<VismaScenarioInvoiceFileReader>().Read(In(file)).ToList();
+
+        Assert.Equal(new[] { ("1001", 125.50m, (string)null), ("8", -40m, "1001") }, vouchers.Select(v => (v.NumberFormatted, v.Amount, v.CreditInvoiceNumber)));
+        Assert.Equal(("0010015", new DateTime(2026, 2, 14), "42", "Fjord AS"), (vouchers[0].Kid, vouchers[0].DateDue, vouchers[0].Debtor.Number, vouchers[0].Debtor.Name));
+    }
+
+    [Fact]
+    public void TalenomSalesLedgerGivesTheInvoicesOfTheStatusesAsked()
+    {
+        var file = string.Join("\n", "header",
+            Csv(24, 0, "1", 2, "1001", 3, "42", 4, "Fjord Oy", 5, "31.01.2026", 6, "14.02.2026", 7, "\"Open\"", 12, "Kaffe", 16, "100,00", 17, "24,00", 18, "124,00"),
+            Csv(24, 0, "1", 2, "1001", 3, "42", 4, "Fjord Oy", 5, "31.01.2026", 6, "14.02.2026", 7, "\"Open\"", 12, "Frakt", 16, "10,00", 17, "2,40", 18, "12,40"),
+            Csv(24, 0, "1", 2, "1002", 3, "43", 5, "01.02.2026", 7, "\"Paid\"", 18, "50,00"));
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.Talenom.TalenomSalesLedgerCsvFileReader>("StatusFilters", "'Open'").Read(In(file)));
+
+        Assert.Equal(("1001", 136.40m, 110m, new DateTime(2026, 2, 14), "Fjord Oy"), (voucher.NumberFormatted, voucher.Amount, voucher.NetAmount, voucher.DateDue, voucher.Debtor.Name));
+        Assert.Equal(new[] { "Kaffe", "Frakt" }, voucher.Lines.Select(l => l.Text));
+    }
+
+    [Fact]
+    public void TapNetInvoiceGroupGivesRoundedInvoices()
+    {
+        var file = "<InvoiceGroups xmlns=\"http://www.codab.se/Invoice_20160229.xsd\"><InvoiceGroup InvoiceGroupID=\"5\"><ToDate>2026-01-31T23:59:00</ToDate><CreatedDate>2026-02-01T06:00:00</CreatedDate>"
+                   + "<Invoices><Invoice InvoiceID=\"1001\"><Customer><Name>Fjord AS</Name><Number>42</Number></Customer><AmountInclVat>125.475</AmountInclVat><AmountExclVat>100.38</AmountExclVat><Fillings/></Invoice></Invoices></InvoiceGroup></InvoiceGroups>";
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.TapNet.TapNetOrderXmlFileReader>().Read(In(file)));
+
+        Assert.Equal(("1001", 125.48m, 0.005m, "InvoiceGroupID=5", "42"), (voucher.NumberFormatted, voucher.Amount, voucher.Rounding, voucher.SourceEntryId, voucher.Debtor.Number));
+    }
+
+    [Fact]
+    public void VoucherValidationReportsDuplicateInvoiceNumbers()
+    {
+        Voucher Invoice() => new Voucher { NumberFormatted = "1001", Number = 1001, VoucherType = VoucherType.Invoice, Date = new DateTime(2026, 1, 31), DateDue = new DateTime(2026, 2, 14), Currency = "NOK",
+            Amount = 125m, NetAmount = 100m, VatAmount = 25m, Debtor = new Debtor { Number = "42", Name = "Fjord AS", OrganisationNumber = "987654321", Address = new Address { Address1 = "Kaia 1", ZipCode = "5003", City = "Bergen", CountryCode = "NO" } } };
+
+        var validation = new[] { new[] { Invoice() }, new[] { Invoice(), Invoice() } }.Select(v => Galsarix.Ics.FileFormats.VoucherValidation.Validation.Validate(v)).ToList();
+
+        Assert.Equal(new[] { false, true }, validation.Select(r => r.HasErrors));
+        Assert.Contains(validation[1].GetResults(), r => r.Message.Contains("duplicate invoice and credit note numbers were detected: 1001"));
+    }
+
+    /// <summary>
+    /// M-nett lines are read at their columns: numbers lose their zero padding, S (sales) ledger lines keep their sign and
+    /// lines of zero amount are dropped.
+    /// </summary>
+    [Fact]
+    public void WelvarenMnettInvoicesAreReadAtTheirColumns()
+    {
+        string Line(string number, string amount) => Csv(31, 0, "1", 1, number, 4, "31.01.2026", 9, "NOK", 10, "S", 11, amount, 15, "14.02.2026", 18, "00042", 19, "Fjord AS", 21, "Kaia 1", 22, "5003", 23, "Bergen");
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.Welvaren.WelvarenMnettInvoiceCsvFileReader>().Read(In(Line("0001001", "1.125,50") + "\n" + Line("0001002", "0,00"))));
+
+        Assert.Equal(("1001", 1125.50m, new DateTime(2026, 2, 14), "42", "Bergen"), (voucher.NumberFormatted, voucher.Amount, voucher.DateDue, voucher.Debtor.Number, voucher.Debtor.Address.City));
     }
 }

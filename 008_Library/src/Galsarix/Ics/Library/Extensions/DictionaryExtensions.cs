@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.Globalization;
 
 namespace Galsarix.Ics.Library
@@ -39,6 +40,12 @@ namespace Galsarix.Ics.Library
 		/// </summary>
 		public static Dictionary<string, string> AddOrCreate(this IReadOnlyDictionary<string, string> dictionary, string key, string value) =>
 			(dictionary == null ? new Dictionary<string, string>() : ToDictionary(dictionary)).AddOrCreate(key, value);
+
+		/// <summary>
+		/// An immutable dictionary returns a new one that holds the key.
+		/// </summary>
+		public static ImmutableDictionary<string, string> AddOrCreate(this ImmutableDictionary<string, string> dictionary, string key, string value) =>
+			(dictionary ?? ImmutableDictionary<string, string>.Empty).SetItem(key, value);
 
 		public static Dictionary<string, string> AddOrCreateIfNotNullOrEmpty(this Dictionary<string, string> dictionary, string key, string value) =>
 			string.IsNullOrEmpty(value) ? dictionary : dictionary.AddOrCreate(key, value);

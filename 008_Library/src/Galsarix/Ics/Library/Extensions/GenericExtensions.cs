@@ -27,6 +27,9 @@ namespace Galsarix.Ics.Library
 		public static T? IfNotNullOrDefault<T>(this T? value, T defaultValue) where T : struct =>
 			value.HasValue && !EqualityComparer<T>.Default.Equals(value.Value, defaultValue) ? value : null;
 
+		public static T? IfNotNullOrDefault<T>(this T? value, T? defaultValue) where T : struct =>
+			value.HasValue && !EqualityComparer<T?>.Default.Equals(value, defaultValue) ? value : null;
+
 		public static T? IfNotNullOrDefault<T>(this T value, T defaultValue) where T : struct => ((T?)value).IfNotNullOrDefault(defaultValue);
 
 		public static T? GetValueOrDefault<T>(this T? value, T? defaultValue) where T : struct => value ?? defaultValue;
