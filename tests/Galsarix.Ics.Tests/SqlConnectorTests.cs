@@ -69,7 +69,7 @@ public class SqlConnectorTests
     [InlineData(typeof(WinassistImplementation), Pg + ",'LocationId':1", 2001, 2004, "2001 601 1250 -|2002 601 -500 -|2003 601 500 -")]
     [InlineData(typeof(ZiriusImplementation), Zirius, 6000, 6002, "6001 701 1250.4 2|6002 701 500 1")]
     [InlineData(typeof(EasynetbookingImplementation), Enb, 8001, 8004, "8001 11 1146 2|8002 12 1245 2|8003 12 -125 -")]
-    [InlineData(typeof(AgroImplementation), Fb + ",'GetInvoiceLines':true", 9001, 9004, "9001 10001 1250 2|9002 10001 500 1|9003 10001 -500 -")]
+    [InlineData(typeof(AgroImplementation), Fb + ",'GetInvoiceLines':true", 9001, 9004, "9001 10001 1250 2|9002 10001 500 1|9003 10001 -500 0")]
     [InlineData(typeof(NextsysFlexiImplementation), Fb, 11001, 11003, "11001 301 650 -|11002 301 300 -")]
     [InlineData(typeof(InfoFlexImplementation), Fb + ",'GetInvoiceLines':true", 12001, 12003, "12001 401 1250/1250 5|12002 401 125/0 2")]
     [InlineData(typeof(Admin123Implementation), Lite, null, null, "17001 21 1250 -|17002 22 500 -")]
@@ -80,7 +80,7 @@ public class SqlConnectorTests
     [InlineData(typeof(DaTaxImplementation), Lite + ",'ClientNumber':1", 13001, 13003, "13001 61 1000 2|13002 61 500 1")]
     [InlineData(typeof(DaTaxFaktura2000Implementation), Lite + ",'ClientNumber':1", 15001, 15003, " 71 1000 -| 72 500 -")]
     [InlineData(typeof(NorrwinImplementation), Lite, 16001, 16002, "16001 81 1250.4 -|16002 1 500 -")]
-    [InlineData(typeof(IsPremiumImplementation), PgOdbc, 3001, 3004, "3001 70001 125 1|3002 13 250 2|3004 70001 -125 -")]
+    [InlineData(typeof(IsPremiumImplementation), PgOdbc, 3001, 3004, "3001 70001 125 1|3002 13 250 2|3004 70001 -125 0")]
     [InlineData(typeof(Bas2000Implementation), PgOdbc + ",'ClientNumber':1", 4001, 4003, "4001 801 250 7|4002 802 125 2")]
     [InlineData(typeof(InsoftImplementation), PgOdbc, 5001, 5002, "5001 901 375 5|5002 902 125 2")]
     [InlineData(typeof(SapImplementation), PgOdbc + ",'ObjectOwner':'sap','CompanyCode':'1000'", 90000001, 90000004, "90000001 100001 500 -|90000002 100002 300 -|90000003 100001 -200 -")]
@@ -133,7 +133,7 @@ public class SqlConnectorTests
         }
     }
 
-    // SyteVo writes each voucher, its lines wrapped at 65 characters, to its staging procedures under an id of its own and builds a case of it
+    // SyteVo writes each voucher, its lines wrapped at 65 characters, to its staging procedures under an id of its own and builds a case of it, a credit note's of type C
     [Fact]
     public void DeliverVouchers()
     {
@@ -144,11 +144,11 @@ public class SqlConnectorTests
         {
             new Invoice { Number = number, NumberFormatted = number.ToString(), VoucherType = VoucherType.Invoice, Date = new DateTime(2024, 12, 1), Debtor = debtor, Amount = 125,
                 Lines = new[] { new InvoiceLine { ProductNumber = "12", Text = new string('x', 70), Quantity = 1, NetUnitPrice = 100, NetAmount = 100, Amount = 125 } } },
-            new Invoice { Number = number + 1, NumberFormatted = (number + 1).ToString(), VoucherType = VoucherType.Invoice, Date = new DateTime(2024, 12, 2), Debtor = debtor, Amount = 250 },
+            new Invoice { Number = number + 1, NumberFormatted = (number + 1).ToString(), VoucherType = VoucherType.CreditNote, Date = new DateTime(2024, 12, 2), Debtor = debtor, Amount = -250 },
         });
         var rows = Run<DatabaseQueryResultInfo>(syteVo, "ExecuteSqlCommand", new ExecuteSqlCommand { CommandText =
             "SELECT h.FAKTURANR, h.KREDITOR, h.NAVN, s.STARTSAKTYPE, (SELECT LIST(l.LINJENR || ':' || l.TEKST) FROM API_FAKT_OLIN l WHERE l.ID = h.ID) FROM API_FAKT_HODE h JOIN SAK s ON s.API_FAKTID = h.ID WHERE h.FAKTURANR IN (" + number + "," + (number + 1) + ") ORDER BY 1" }).Result;
-        Assert.Equal(new[] { $"{number} 77 O'Neil F 2:{new string('x', 65)},3:xxxxx", $"{number + 1} 77 O'Neil F " }, rows.Skip(1).Select(r => string.Join(" ", r)));
+        Assert.Equal(new[] { $"{number} 77 O'Neil F 2:{new string('x', 65)},3:xxxxx", $"{number + 1} 77 O'Neil C " }, rows.Skip(1).Select(r => string.Join(" ", r)));
     }
 
     // the SQL console and the database server, on one connector of each host; the objects where the provider lists them

@@ -3,8 +3,8 @@ namespace Galsarix.Ics.Library
     public static class VoucherTypeExtensions
     {
         /// <summary>
-        /// True for the invoice types, whatever name the source system gives them; credit notes
-        /// and payments are not invoices.
+        /// True for the invoice types and their credit notes, whatever name the source system gives them
+        /// ("Only invoices and credit notes are supported" where a caller rejects the others); payments are not.
         /// </summary>
         public static bool IsInvoice(this VoucherType voucherType) => voucherType switch
         {
@@ -17,6 +17,17 @@ namespace Galsarix.Ics.Library
             VoucherType.NaturalPersonInvoice => true,
             VoucherType.InvoiceWithoutMonitoring => true,
             VoucherType.ForwardedInvoice => true,
+            VoucherType.CreditNote => true,
+            VoucherType.creditNote => true,
+            VoucherType.Credit => true,
+            VoucherType.CreditInvoice => true,
+            VoucherType.CreditMemo => true,
+            VoucherType.CustomerCreditInvoice => true,
+            VoucherType.CustomerCreditNote => true,
+            VoucherType.NaturalPersonCreditNote => true,
+            VoucherType.SalesCreditnote => true,
+            VoucherType.Kreditfaktura => true,
+            VoucherType.Kreditnota => true,
             _ => false
         };
 
