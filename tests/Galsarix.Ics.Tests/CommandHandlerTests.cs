@@ -2,18 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Reflection.Emit;
-using System.Runtime.Serialization;
 using System.ServiceModel;
-using System.Threading;
+using System.Text.RegularExpressions;
 using Galsarix.Ics.Client.Core;
-using Galsarix.Ics.Client.Core.Server;
+using Galsarix.Ics.Client.Core.LocalSettings;
 using Galsarix.Ics.Client.Service;
+using Galsarix.Ics.Library;
 using ICSharpCode.SharpZipLib.Zip;
-using IcsServer;
 using Unity;
 using Xunit;
 using SC = Galsarix.Ics.ServiceContracts;
@@ -22,64 +19,26 @@ using SC = Galsarix.Ics.ServiceContracts;
 /// The command handlers as the service runs them, against the ICS server stand-in. The keep-alive asks once, so each
 /// later command (a GetDriveInformation marker) can only come as the answer to the handler's finishing call.
 /// </summary>
-public class CommandHandlerTests : IDisposable
+[Collection(nameof(IcsService))]
+public class CommandHandlerTests : StandInServerTests
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "CommandHandlerTests-" + Guid.NewGuid().ToString("N"));
-    private readonly SessionService _server;
-    private readonly ServiceHost _host;
-    private readonly string _address;
     private readonly Client _client;
-    private IcsService _service;
 
     public CommandHandlerTests()
+        : base(TimeSpan.FromHours(1), TimeSpan.FromHours(1))
     {
-        _server = new SessionService(Path.Combine(_folder, "commands"), Path.Combine(_folder, "output"), "demo", "secret")
-        {
-            KeepAliveInterval = TimeSpan.FromHours(1),
-            KeepAliveIntervalWhenActive = TimeSpan.FromHours(1),
-            IncreaseIntervalWhenInactive = TimeSpan.FromHours(1),
-        };
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        _address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/SessionService";
-        listener.Stop();
-        _host = _server.Open(_address);
-        _client = new Client(new Configuration { Username = "demo", Password = "secret" }, () => new SessionServiceClient(SessionService.CreateBinding(), new EndpointAddress(_address)));
+        _client = NewClient();
         _client.ClientInformation.CurrentKeepAliveInterval = TimeSpan.FromHours(1);
     }
 
-    public void Dispose()
-    {
-        _service?.Stop();
-        _host.Abort();
-        Directory.Delete(_folder, true);
-    }
-
-    private void Run(params SC.ClientCommand[] commands)
+    private IcsService Run(params SC.ClientCommand[] commands)
     {
         for (var i = 0; i < commands.Length; i++)
         {
-            using (var stream = File.Create(Path.Combine(_server.CommandsFolder, i + ".xml")))
-            {
-                new DataContractSerializer(commands[i].GetType()).WriteObject(stream, commands[i]);
-            }
+            Queue(commands[i], i.ToString());
         }
 
-        _service = new IcsService();
-        _service.Start(_client);
-    }
-
-    private string[] Posted(string operation) =>
-        Directory.GetFiles(_server.OutputFolder, "*-" + operation + ".xml").OrderBy(f => f).Select(File.ReadAllText).ToArray();
-
-    private static void WaitFor(Func<bool> condition)
-    {
-        var end = DateTime.Now.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.Now < end, "timed out");
-            Thread.Sleep(50);
-        }
+        return Start(_client);
     }
 
     private void RunAndWaitForTheMarker(SC.ClientCommand command)
@@ -166,19 +125,108 @@ public class CommandHandlerTests : IDisposable
         }
     }
 
-    private class ScheduleIds : List<long?>, IErrorHandling
+    private class Reports : List<string>, IErrorHandling
     {
-        public void Report(Exception exception, string message, long? scheduleId = null) => Add(scheduleId);
+        public void Report(Exception exception, string message, long? scheduleId = null) => Add(scheduleId + " " + message);
     }
 
-    [Fact]
-    public void AFailingHandlerIsReportedWithItsScheduleId()
+    // The processor reports a handler that throws; FetchDebtorRange reports its own failure: no connector on a
+    // database here reads debtors (Zirius has no debtor query).
+    [Theory]
+    [InlineData(false, "6 Failed to execute")]
+    [InlineData(true, "6 Failed to fetch debtors")]
+    public void AFailingHandlerIsReportedWithItsScheduleId(bool debtors, string expected)
     {
-        Run();
-        var reported = new ScheduleIds();
+        var container = Run().Container;
+        var reported = new Reports();
+        container.RegisterInstance<IErrorHandling>(reported);
 
-        _service.Container.Resolve<ICommandProcessor>().ProcessCommand(new SC.ExecuteProcessCommand { ExecutablePath = "/nonexistent/program", ScheduleId = 6 }, reported);
+        container.Resolve<ICommandProcessor>().ProcessCommand(
+            debtors ? new SC.FetchDebtorRangeCommand(3, 6, Zirius(), "debtors", new[] { new SC.Range(1, 999) }, null)
+            : (SC.ClientCommand)new SC.ExecuteProcessCommand { ExecutablePath = "/nonexistent/program", ScheduleId = 6 }, reported);
 
-        Assert.Equal(new long?[] { 6 }, reported);
+        Assert.StartsWith(expected, reported.Single());
+    }
+
+    // The connectors on the databases of .ci/hosts-sql.sh.
+    private static SC.ZiriusSettings Zirius() => new SC.ZiriusSettings { CultureName = "nb-NO", ConnectionString = "Server=127.0.0.1;Database=galsarix_ics_zirius;Uid=ics;Pwd=ics;SslMode=None", InvoiceTransactionTypes = "1,2", PaymentTransactionTypes = "3" };
+
+    private static SC.SyteVoSettings SyteVo() => new SC.SyteVoSettings { CultureName = "nb-NO", ConnectionString = "DataSource=127.0.0.1;Database=/var/lib/firebird/3.0/data/galsarix_ics.fdb;User=ICS;Password=ics;Charset=UTF8", CreditorId = "77" };
+
+    // Payments go back with the command's id; a schedule of LocalSettings.config beside the program fetches the
+    // invoices of its selection with none, and a one-off schedule is then disabled.
+    [Theory]
+    [InlineData(false, "<CommandId>5</CommandId>", "9002")]
+    [InlineData(true, "<CommandId>0</CommandId>", "6002")]
+    public void FetchedVouchersArePostedWithTheCommandId(bool localSchedule, string commandId, string number)
+    {
+        var config = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LocalSettings.config");
+        try
+        {
+            if (localSchedule)
+            {
+                Queue(new SC.NumberSeriesSelectionInfo { Ranges = new List<SC.Range> { new SC.Range(6000, 6002) } }, "GetNumberSeriesSelectionInfo.5");
+                var settings = new Settings();
+                settings.Sources.Add(new Source { Key = "zirius", Settings = Zirius() });
+                settings.Schedules.Add(new Schedule { Enabled = true, UniqueId = "local", SourceKey = "zirius", SelectionId = 5, NextRun = DateTime.Now });
+                Settings.Serialize(config, settings);
+                Start(_client);
+                WaitFor(() => File.ReadAllText(config).Contains("<Enabled>false</Enabled>"));
+            }
+            else
+            {
+                RunAndWaitForTheMarker(new SC.FetchPaymentRangeCommand(3, 4, Zirius(), new[] { new SC.Range(9000, 9999) }, "payments") { CommandId = 5 });
+            }
+
+            var posted = Posted("PostBatchResult").Single();
+            Assert.Contains(commandId, posted);
+            Assert.Contains("<NumberFormatted>" + number + "</NumberFormatted>", posted);
+        }
+        finally
+        {
+            File.Delete(config);
+        }
+    }
+
+    // Visma Business's file import writes the import file and runs the program (its stand-in, found on PATH as Mono
+    // finds programs), which records the file it was given; then the command finishes.
+    [Fact]
+    public void BookLedgerTransactionsWritesTheImportFileAndRunsTheProgram()
+    {
+        var program = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(GetType().Assembly.Location), "../../../../../stubs/VismaBusiness"));
+        Environment.SetEnvironmentVariable("PATH", Environment.GetEnvironmentVariable("PATH") + ":" + program);
+        Environment.SetEnvironmentVariable("VISMA_BUSINESS_RECORD", Path.Combine(_folder, "runs.log"));
+        var debtor = new SC.Debtor { Number = "1001", Name = "Kunde AS", Address = new SC.Address { ZipCode = "0150" } };
+        Queue(new SC.LedgerTransactionsBatch
+        {
+            Debtors = new[] { debtor },
+            Transactions = new[]
+            {
+                new SC.LedgerTransaction { VoucherNumber = "9001", AccountNumber = "1001", Debit = 1250, Date = new DateTime(2026, 11, 2), Currency = "NOK", VoucherTypeCode = "1", LedgerType = LedgerType.Ledger, Debtor = debtor },
+                new SC.LedgerTransaction { VoucherNumber = "9001", AccountNumber = "3000", Credit = 1250, Date = new DateTime(2026, 11, 2), Currency = "NOK", VoucherTypeCode = "1", LedgerType = LedgerType.Result },
+            },
+        }, "GetLedgerTransactions.8");
+
+        RunAndWaitForTheMarker(new SC.BookLedgerTransactionsCommand(new SC.VismaBusinessFileImportSettings { ExecutablePath = Path.Combine(program, "VismaBusiness.sh"), ClientNumber = "F1", Username = "vb", Password = "pw" }, 8, 4));
+
+        var run = Regex.Match(File.ReadAllText(Path.Combine(_folder, "runs.log")), " /Uvb /Ppw\nimport file (.+): 24 lines");
+        Assert.True(run.Success);
+        File.Delete(run.Groups[1].Value);
+    }
+
+    // SyteVo (Firebird) takes the batch into its staging tables; the booking result that ends the command brings the
+    // query that finds the delivered voucher.
+    [Fact]
+    public void DeliverVouchersDeliversTheBatchAndRegistersTheResult()
+    {
+        var number = DateTime.Now.Ticks % 100000000;
+        Queue(new SC.IcsBatch { Invoices = new[] { new SC.Invoice { Number = number, NumberFormatted = number.ToString(), Date = DateTime.Today, Amount = 125,
+            Debtor = new SC.Debtor { Number = "42", Name = "Deliver", Address = new SC.Address { Address1 = "Vei 1", ZipCode = "0150", City = "Oslo" } } } } }, "GetVouchers.8");
+
+        Run(new SC.DeliverVouchersCommand(SyteVo(), 8, 4, 2), new SC.ExecuteSqlCommand { Settings = SyteVo(), DatabaseQueryResultId = 1, CommandText = "SELECT h.NAVN FROM API_FAKT_HODE h JOIN SAK s ON s.API_FAKTID = h.ID WHERE h.FAKTURANR = " + number });
+
+        WaitFor(() => Posted("PostDatabaseQueryResult").Any());
+        Assert.Single(Posted("RegisterBookPaymentResult"));
+        Assert.Contains(">Deliver<", Posted("PostDatabaseQueryResult").Single());
     }
 }

@@ -11,31 +11,11 @@ using Galsarix.Ics.FileFormats.InfoEasy;
 using Galsarix.Ics.Library;
 using Unity;
 using Xunit;
+using static FileFormatSamples;
 
 public class FileFormatsAtoOTests
 {
-    /// <summary>
-    /// A reader made as the file connectors make it: by FileInvoiceReader from its configured type name, with its
-    /// settings given as name and JSON value pairs.
-    /// </summary>
-    static T Reader<T>(params string[] settings) => (T)Reader(typeof(T), settings);
-
-    static IInvoiceFileReader Reader(Type type, params string[] settings) =>
-        Galsarix.Ics.Client.Files.FileInvoiceReader.CreateFileReader(new UnityContainer(), type.FullName + ", Galsarix.Ics.FileFormats", 1252,
-            Enumerable.Range(0, settings.Length / 2).Select(i => new Galsarix.Ics.ServiceContracts.Property(settings[2 * i], settings[2 * i + 1])).ToArray());
-
-    static Stream In(string text) => new MemoryStream(Encoding.GetEncoding(1252).GetBytes(text));
-
-    /// <summary>
-    /// A fixed-width record of the length, with each text at its 1-based position.
-    /// </summary>
-    static string Rec(int length, params object[] fields)
-    {
-        var chars = new string(' ', length).ToCharArray();
-        for (var i = 0; i < fields.Length; i += 2)
-            ((string)fields[i + 1]).CopyTo(0, chars, (int)fields[i] - 1, ((string)fields[i + 1]).Length);
-        return new string(chars);
-    }
+    static T Reader<T>(params string[] settings) => (T)CreateReader(typeof(T), settings);
 
     [Fact]
     public void AgressoCollectionFileGivesInvoicesWithTheirDebtorAndComments()
@@ -223,7 +203,7 @@ public class FileFormatsAtoOTests
     {
         using (new ThreadCultureOverride(new System.Globalization.CultureInfo("nb-NO")))
         {
-            var vouchers = Reader(readerType).Read(In("GBAT10;1;20260131;1;1;2026;1500;0;1250.00;10;;Fjord AS;Kaia 1;5003;Bergen;1001;0010015;20260214\n"
+            var vouchers = CreateReader(readerType).Read(In("GBAT10;1;20260131;1;1;2026;1500;0;1250.00;10;;Fjord AS;Kaia 1;5003;Bergen;1001;0010015;20260214\n"
                 + "GBAT10;1;20260131;1;1;2026;3000;3;-1000.00;0;;;;;;1001\nGBAT10;1;20260131;1;1;2026;2700;0;-250.00;0;;;;;;1001\n"
                 + "GBAT10;2;20260201;1;1;2026;1500;0;-50.00;10;;Fjord AS;Kaia 1;5003;Bergen;1002\nGBAT10;2;20260201;1;1;2026;3000;3;50.00;0;;;;;;1002\n")).ToList();
 

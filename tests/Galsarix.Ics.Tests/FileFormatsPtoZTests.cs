@@ -8,28 +8,11 @@ using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
 using Unity;
 using Xunit;
+using static FileFormatSamples;
 
 public class FileFormatsPtoZTests
 {
-    /// <summary>
-    /// A reader made as the file connectors make it: by FileInvoiceReader from its configured type name.
-    /// </summary>
-    static IInvoiceFileReader Reader<T>(params string[] settings) =>
-        Galsarix.Ics.Client.Files.FileInvoiceReader.CreateFileReader(new UnityContainer(), typeof(T).FullName + ", Galsarix.Ics.FileFormats", 1252,
-            Enumerable.Range(0, settings.Length / 2).Select(i => new Galsarix.Ics.ServiceContracts.Property(settings[2 * i], settings[2 * i + 1])).ToArray());
-
-    static Stream In(string text) => new MemoryStream(Encoding.GetEncoding(1252).GetBytes(text));
-
-    /// <summary>
-    /// A fixed-width record of the length, with each text at its 1-based position.
-    /// </summary>
-    static string Rec(int length, params object[] fields)
-    {
-        var chars = new string(' ', length).ToCharArray();
-        for (var i = 0; i < fields.Length; i += 2)
-            ((string)fields[i + 1]).CopyTo(0, chars, (int)fields[i] - 1, ((string)fields[i + 1]).Length);
-        return new string(chars);
-    }
+    static IInvoiceFileReader Reader<T>(params string[] settings) => CreateReader(typeof(T), settings);
 
     /// <summary>
     /// A semicolon separated line of the column count, with each text at its 0-based column.

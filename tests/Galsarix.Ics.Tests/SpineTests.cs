@@ -1,86 +1,21 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.Serialization;
 using System.ServiceModel;
-using System.Threading;
 using Galsarix.Ics.Client.Core;
-using Galsarix.Ics.Client.Core.Server;
 using Galsarix.Ics.Client.Service;
-using IcsServer;
 using Unity;
 using Xunit;
 using SC = Galsarix.Ics.ServiceContracts;
 
 /// <summary>The service as Program starts it (IcsService, Client, keep-alive, command processor) against the ICS server stand-in.</summary>
-public class SpineTests : IDisposable
+[Collection(nameof(IcsService))]
+public class SpineTests : StandInServerTests
 {
-    private readonly string _folder = Path.Combine(Path.GetTempPath(), "SpineTests-" + Guid.NewGuid().ToString("N"));
-    private readonly SessionService _server;
-    private readonly ServiceHost _host;
-    private readonly string _address;
-    private readonly List<IcsService> _services = new List<IcsService>();
-
     public SpineTests()
+        : base(TimeSpan.FromSeconds(1), TimeSpan.FromMilliseconds(100))
     {
-        _server = new SessionService(Path.Combine(_folder, "commands"), Path.Combine(_folder, "output"), "demo", "secret")
-        {
-            KeepAliveInterval = TimeSpan.FromSeconds(1),
-            KeepAliveIntervalWhenActive = TimeSpan.FromMilliseconds(100),
-            IncreaseIntervalWhenInactive = TimeSpan.FromMilliseconds(100),
-        };
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        _address = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/SessionService";
-        listener.Stop();
-        _host = _server.Open(_address);
-    }
-
-    public void Dispose()
-    {
-        _services.ForEach(s => s.Stop());
-        _host.Abort();
-        Directory.Delete(_folder, true);
-    }
-
-    private Client NewClient(string password = "secret") => new Client(
-        new Configuration { Username = "demo", Password = password },
-        () => new SessionServiceClient(SessionService.CreateBinding(), new EndpointAddress(_address)));
-
-    private IcsService Start(Client client)
-    {
-        var service = new IcsService();
-        _services.Add(service);
-        service.Start(client);
-        return service;
-    }
-
-    private void Queue(SC.ClientCommand command, string name = "command")
-    {
-        var file = Path.Combine(_server.CommandsFolder, name + ".xml");
-        using (var stream = File.Create(file + ".tmp"))
-        {
-            new DataContractSerializer(command.GetType()).WriteObject(stream, command);
-        }
-
-        File.Move(file + ".tmp", file);
-    }
-
-    private string[] Posted(string operation) =>
-        Directory.GetFiles(_server.OutputFolder, "*-" + operation + ".xml").OrderBy(f => f).Select(File.ReadAllText).ToArray();
-
-    private static void WaitFor(Func<bool> condition)
-    {
-        var end = DateTime.Now.AddSeconds(20);
-        while (!condition())
-        {
-            Assert.True(DateTime.Now < end, "timed out");
-            Thread.Sleep(50);
-        }
     }
 
     [Theory]
