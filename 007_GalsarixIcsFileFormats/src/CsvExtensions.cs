@@ -28,9 +28,9 @@ namespace Galsarix.Ics.FileFormats
                 else
                 {
                     int qualifierCount = currentLine.Count(c => c == qualifier);
-                    // Only a line with an even, nonzero number of qualifiers stands alone. A line
-                    // with zero or an odd count is buffered into thisLine.
-                    if (qualifierCount > 0 && qualifierCount % 2 == 0)
+                    // A line with an even number of qualifiers stands alone, but one without any
+                    // joins a quoted field left open in thisLine. An odd count is buffered.
+                    if (qualifierCount % 2 == 0 && (qualifierCount > 0 || thisLine.Count(c => c == qualifier) % 2 == 0))
                     {
                         if (thisLine.IsNotNullOrEmpty())
                         {

@@ -16,8 +16,8 @@ namespace Galsarix.Ics.FileFormats
         /// </summary>
         public IEnumerable<IVoucher> Read(Stream stream)
         {
-            // The serializer is built per call; the root element must be "Invoice" with no
-            // namespace.
+            // The serializer is built per call; the root element must be "Invoice" in the
+            // Invoice60 namespace.
             var xmlSerializer = new XmlSerializer(typeof(VismaXmlDocument.Invoice));
 
             // Deserialize throws on malformed XML; the null check covers a root that deserializes

@@ -97,20 +97,25 @@ public class FileFormatsCoreTests
         }
     }
 
+    /// <summary>
+    /// An Invoice60 document: attachments carry fileName, type and mimeCode attributes, the VAT its code attribute.
+    /// </summary>
     [Fact]
     public void VismaXmlInvoiceIsRead()
     {
-        const string xml = "<Invoice><Invoicee><ID>501</ID><Name>Fjordkraft Test AS</Name><PostOffice>Oslo</PostOffice></Invoicee>" +
+        const string xml = "<Invoice xmlns=\"http://www.vismasoftware.com/EDI/Schemas/Invoice60\"><Invoicee><ID>501</ID><Name>Fjordkraft Test AS</Name><PostOffice>Oslo</PostOffice></Invoicee>" +
+                           "<InvoiceDocuments><Attachments><Attachment fileName=\"10042.pdf\" type=\"Invoice\" mimeCode=\"application/pdf\">JVBERg==</Attachment></Attachments></InvoiceDocuments>" +
                            "<InvoiceNumber>10042</InvoiceNumber><InvoiceDate>2026-01-31</InvoiceDate><PaymentDate>2026-02-14</PaymentDate>" +
                            "<OrderInfo><DetailLines><DetailLine><Item><SuppliersArticleNo>A1</SuppliersArticleNo><UnitNetPrice>500</UnitNetPrice>" +
                            "<UnitQtyOrdered>2</UnitQtyOrdered><UnitQtyDelivered>2</UnitQtyDelivered><NetAmount>1000</NetAmount></Item></DetailLine></DetailLines>" +
-                           "<OrderDate>2026-01-30</OrderDate><SuppliersOrderNo>7</SuppliersOrderNo></OrderInfo>" +
+                           "<OrderDate>2026-01-30</OrderDate><SuppliersOrderNo>7</SuppliersOrderNo></OrderInfo><VAT code=\"3\"><VATAmount>250</VATAmount></VAT>" +
                            "<Currency><CurrencyCode>NOK</CurrencyCode></Currency><TotalAmountInclVAT>1250</TotalAmountInclVAT><TotalAmountExclVAT>1000</TotalAmountExclVAT><CID>100426</CID></Invoice>";
 
         var invoice = CreateReader("VismaXmlFileReader").Read(Text(xml)).Single();
 
         Assert.Equal(("10042", 1250m, 1000m, "100426", "501", "7"), (invoice.NumberFormatted, invoice.Amount, invoice.NetAmount, invoice.Kid, invoice.Debtor.Number, invoice.OrderNumber));
         Assert.Equal(("A1", 2m, 1000m), invoice.Lines.Select(l => (l.ProductNumber, l.Quantity.Value, l.NetAmount.Value)).Single());
+        Assert.Equal(("10042.pdf", "application/pdf", "3"), (invoice.PrintedInvoice.Name, invoice.PrintedInvoice.ContentType, invoice.Properties["VismaXml.VAT.Code"]));
     }
 
     [Fact]

@@ -151,6 +151,21 @@ public class FileFormatsPtoZTests
         Assert.Equal(new[] { VatClass.Exempt, VatClass.High, VatClass.Exempt }, voucher.LedgerTransactions.Select(t => t.VatClass).ToArray());
     }
 
+    /// <summary>
+    /// Every transaction of a journal is read: journal S holds two, journal K one.
+    /// </summary>
+    [Fact]
+    public void StandardAuditFileJournalGivesEveryTransaction()
+    {
+        string Transaction(string number) => $"<Transaction><SystemEntryDate>2026-01-31</SystemEntryDate><Line><CustomerID>42</CustomerID><ReferenceNumber>{number}</ReferenceNumber><DebitAmount><Amount>125</Amount></DebitAmount></Line></Transaction>";
+        var file = "<AuditFile xmlns=\"urn:StandardAuditFile-Taxation-Financial:NO\"><Header><AuditFileCountry>NO</AuditFileCountry><DefaultCurrencyCode>NOK</DefaultCurrencyCode></Header><MasterFiles><Customers/></MasterFiles><GeneralLedgerEntries>"
+                   + "<Journal><JournalID>S</JournalID>" + Transaction("30011") + Transaction("30012") + "</Journal><Journal><JournalID>K</JournalID>" + Transaction("30013") + "</Journal></GeneralLedgerEntries></AuditFile>";
+
+        var vouchers = Reader<Galsarix.Ics.FileFormats.StandardAuditFileTaxation.Financial.StandardAuditFileTaxationNorwegianFinancialFileReader>().Read(In(file));
+
+        Assert.Equal(new[] { "30011", "30012", "30013" }, vouchers.Select(v => v.NumberFormatted));
+    }
+
     [Fact]
     public void SveaPaymentsOfTheConfiguredTransactionTypesBecomePaymentVouchers()
     {
@@ -286,13 +301,18 @@ public class FileFormatsPtoZTests
         Assert.Equal(("0010015", new DateTime(2026, 2, 14), "42", "Fjord AS"), (vouchers[0].Kid, vouchers[0].DateDue, vouchers[0].Debtor.Number, vouchers[0].Debtor.Name));
     }
 
-    [Fact]
-    public void TalenomSalesLedgerGivesTheInvoicesOfTheStatusesAsked()
+    /// <summary>
+    /// Quoted or plain, each row stands alone.
+    /// </summary>
+    [Theory]
+    [InlineData("\"")]
+    [InlineData("")]
+    public void TalenomSalesLedgerGivesTheInvoicesOfTheStatusesAsked(string q)
     {
         var file = string.Join("\n", "header",
-            Csv(24, 0, "1", 2, "1001", 3, "42", 4, "Fjord Oy", 5, "31.01.2026", 6, "14.02.2026", 7, "\"Open\"", 12, "Kaffe", 16, "100,00", 17, "24,00", 18, "124,00"),
-            Csv(24, 0, "1", 2, "1001", 3, "42", 4, "Fjord Oy", 5, "31.01.2026", 6, "14.02.2026", 7, "\"Open\"", 12, "Frakt", 16, "10,00", 17, "2,40", 18, "12,40"),
-            Csv(24, 0, "1", 2, "1002", 3, "43", 5, "01.02.2026", 7, "\"Paid\"", 18, "50,00"));
+            Csv(24, 0, "1", 2, "1001", 3, "42", 4, "Fjord Oy", 5, "31.01.2026", 6, "14.02.2026", 7, q + "Open" + q, 12, "Kaffe", 16, "100,00", 17, "24,00", 18, "124,00"),
+            Csv(24, 0, "1", 2, "1001", 3, "42", 4, "Fjord Oy", 5, "31.01.2026", 6, "14.02.2026", 7, q + "Open" + q, 12, "Frakt", 16, "10,00", 17, "2,40", 18, "12,40"),
+            Csv(24, 0, "1", 2, "1002", 3, "43", 5, "01.02.2026", 7, q + "Paid" + q, 18, "50,00"));
 
         var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.Talenom.TalenomSalesLedgerCsvFileReader>("StatusFilters", "'Open'").Read(In(file)));
 

@@ -99,7 +99,7 @@ namespace Galsarix.Ics.FileFormats.VismaXmlDocument
     {
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("ID")]
-        public string ID { get; set; }
+        public uint ID { get; set; }
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("CompanyNo")]
@@ -185,7 +185,7 @@ namespace Galsarix.Ics.FileFormats.VismaXmlDocument
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("MimeCode")]
-        public string MimeCode { get; set; }
+        public byte MimeCode { get; set; }
 
         /// <remarks/>
         [System.Xml.Serialization.XmlElementAttribute("ContentDescription")]

@@ -57,7 +57,7 @@ namespace Galsarix.Ics.FileFormats.StandardAuditFileTaxation.Financial
 
             foreach (var journal in result.GeneralLedgerEntries.Journals)
             {
-                // Lines are grouped across the journal's single transaction by reference number
+                // Lines are grouped across the journal's transactions by reference number
                 // and currency. Currency is always the header default, so in practice the key is
                 // the reference number alone.
                 var voucherGroups = ToLedgerTransactions(journal.Transaction, debtors, creditorCountryCode, defaultCurrency)
@@ -106,6 +106,12 @@ namespace Galsarix.Ics.FileFormats.StandardAuditFileTaxation.Financial
 
             return vouchers;
         }
+
+        private static IEnumerable<LedgerTransaction> ToLedgerTransactions(IEnumerable<StandardAuditFileTaxationNorwegianFinancialTransaction> transactions,
+                                                                           IReadOnlyList<IDebtor> debtors,
+                                                                           string creditorCountryCode,
+                                                                           string defaultCurrency) =>
+            transactions.SelectMany(transaction => ToLedgerTransactions(transaction, debtors, creditorCountryCode, defaultCurrency));
 
         /// <summary>
         /// Yields one ledger transaction per line, lazily; the argument checks run only when the

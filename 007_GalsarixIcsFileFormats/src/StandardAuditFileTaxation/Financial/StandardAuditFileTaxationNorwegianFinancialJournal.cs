@@ -1,10 +1,10 @@
+using System.Collections.Generic;
 using System.Xml.Serialization;
 
 namespace Galsarix.Ics.FileFormats.StandardAuditFileTaxation.Financial
 {
     /// <summary>
-    /// Holds a single Transaction. If a journal has more than one Transaction element, this model
-    /// keeps only one of them.
+    /// Holds every Transaction of the journal.
     /// </summary>
     [XmlRoot(ElementName = "Journal", Namespace = "urn:StandardAuditFile-Taxation-Financial:NO")]
     public class StandardAuditFileTaxationNorwegianFinancialJournal
@@ -19,9 +19,9 @@ namespace Galsarix.Ics.FileFormats.StandardAuditFileTaxation.Financial
         public string Type { get; set; }
 
         /// <summary>
-        /// Must be present; ToLedgerTransactions throws when it is null.
+        /// Every Transaction element of the journal, in file order.
         /// </summary>
         [XmlElement(ElementName = "Transaction", Namespace = "urn:StandardAuditFile-Taxation-Financial:NO")]
-        public StandardAuditFileTaxationNorwegianFinancialTransaction Transaction { get; set; }
+        public List<StandardAuditFileTaxationNorwegianFinancialTransaction> Transaction { get; set; }
     }
 }
