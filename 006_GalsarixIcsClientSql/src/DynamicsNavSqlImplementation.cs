@@ -336,7 +336,7 @@ namespace Galsarix.Ics.Client.Sql
             }
             else
             {
-                command.CommandText = _queryBuilder.BuildInvoiceSql(range, connection.Database, _creditNoteMode);
+                command.CommandText = _queryBuilder.BuildInvoiceSql(exportOpenOnly, range, connection.Database, _creditNoteMode);
             }
             return command;
         }

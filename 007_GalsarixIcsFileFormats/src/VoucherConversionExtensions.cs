@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Galsarix.Ics.Library;
 
@@ -55,6 +56,14 @@ namespace Galsarix.Ics.FileFormats
 
             return copy;
         }
+
+        /// <summary>
+        /// Copies of the vouchers, so that the caller may update their numbers (updatePaymentNumber), e.g. number
+        /// payments (payments) per day by their dates (considerDates), and the vouchers given keep theirs. Nothing in
+        /// the client names a marketing channel or a cinema, so those filters keep every voucher.
+        /// </summary>
+        public static IEnumerable<Voucher> AsVouchers(this IEnumerable<IVoucher> vouchers, bool updatePaymentNumber, bool payments, bool considerDates, bool filterMarketingChannel, bool filterCinema) =>
+            vouchers.Select(v => v.AsVoucherClone());
 
         /// <summary>
         /// The voucher's VAT amount as a percentage of its net amount (25 VAT on 100 net gives 25),

@@ -56,6 +56,7 @@ namespace Galsarix.Ics.Client.Sql
 			var invoice= new Invoice()
 			{
 				Debtor = debtor,
+				DeliveryAddress = GetDeliveryAddress(reader),
 				Number = Convert.ToInt32(reader[1]),
 				NumberFormatted = reader.ReadString(1),
 				Date = ReadClarionDate(reader, 10).GetValueOrDefault(),

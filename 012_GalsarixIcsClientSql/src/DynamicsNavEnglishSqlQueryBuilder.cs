@@ -449,7 +449,7 @@ INNER JOIN [{connection.Database}].[{Settings.ObjectOwner}].[{Settings.CompanyNa
             return Settings.EmailAddressField.GetValueOrDefault("c.[E-Mail]");
         }
 
-        public string BuildInvoiceSql(Range range, string databaseName, bool creditNoteMode)
+        public string BuildInvoiceSql(bool exportOpenOnly, Range range, string databaseName, bool creditNoteMode)
         {
             var voucherTableName = GetDocumentTableName(creditNoteMode);
             var documentLineTableName = GetDocumentLinesTableName(creditNoteMode);
@@ -499,6 +499,11 @@ INNER JOIN [{connection.Database}].[{Settings.ObjectOwner}].[{Settings.CompanyNa
 
             // CellPhone is only selected when a phone expression was found during Configure.
             query = query.AddIfNotNullOrEmpty(_debtorCellPhoneFieldName, $" {_debtorCellPhoneFieldName} CellPhone, ");
+
+            if (exportOpenOnly)
+            {
+                query += " remainderdetails.*,";
+            }
 
             query +=
                 $@" cast(i.[No_] as varchar) InvoiceNumber,
@@ -631,6 +636,16 @@ from [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_tableBa
 
             query +=
                 $@"group by dl.[Document No_]) details on details.Id = cast(i.[No_] as varchar) ";
+
+            // Inner join, so only documents with at least one open ledger entry are returned.
+            // Version "5" sums Remaining Amount from the ledger table; other versions sum the
+            // detailed entry amounts of open entries.
+            if (exportOpenOnly)
+            {
+                query += Settings.Version == "5"
+                    ? $"inner join (Select cast(b.[Document No_] as varchar) Id, Sum(b.[Remaining Amount]) Remainder from [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_customerLedgerTableName}{Settings.TableSuffix}] b where b.[Open] = 1 group by b.[Document No_]) remainderdetails on remainderdetails.Id = cast(i.[No_] as varchar) "
+                    : $"inner join (Select cast(b.[Document No_] as varchar) Id, Sum(a.Amount) Remainder from [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}$Detailed Cust_ Ledg_ Entry{Settings.TableSuffix}] a inner join [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_customerLedgerTableName}{Settings.TableSuffix}] b on a.[Cust_ Ledger Entry No_] = b.[Entry No_] where b.[Open] = 1 group by b.[Document No_]) remainderdetails on remainderdetails.Id = cast(i.[No_] as varchar) ";
+            }
 
             query +=
                 $@"LEFT OUTER JOIN [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}$Payment Method{Settings.TableSuffix}] p ON i.[Payment Method Code] = p.[Code] AND p.[Code] <> '' AND p.[Code] IS NOT NULL ";

@@ -15,9 +15,10 @@ namespace Galsarix.Ics.Client.Sql
         void Configure(IDbConnection connection, [MaybeNull] IDbTransaction transaction);
 
         /// <summary>
+        /// exportOpenOnly keeps the documents with open ledger entries, with their Remainder;
         /// getCreditNotes selects credit notes instead of invoices.
         /// </summary>
-        string BuildInvoiceSql(Range range, [NotNull] string databaseName, bool getCreditNotes);
+        string BuildInvoiceSql(bool exportOpenOnly, Range range, [NotNull] string databaseName, bool getCreditNotes);
 
         /// <summary>
         /// invoiceNumbers limits the lines to the invoices in the current batch.

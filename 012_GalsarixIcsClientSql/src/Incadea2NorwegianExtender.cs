@@ -86,18 +86,24 @@ namespace Galsarix.Ics.Client.Sql
                     databaseName, settings.ObjectOwner, settings.CompanyName, tableName);
         }
 
-        public string BuildInvoiceSql(Range range, string databaseName, bool getCreditNotes)
+        public string BuildInvoiceSql(bool exportOpenOnly, Range range, string databaseName, bool getCreditNotes)
         {
-            return BuildInvoiceSql(Settings, range, databaseName, getCreditNotes, _isCarVersion);
+            return BuildInvoiceSql(Settings, exportOpenOnly, range, databaseName, getCreditNotes, _isCarVersion);
         }
 
-        public static string BuildInvoiceSql(DynamicsNavSqlSettings settings, Range range, string databaseName, bool getCreditNotes, bool isCarVersion)
+        public static string BuildInvoiceSql(DynamicsNavSqlSettings settings, bool exportOpenOnly, Range range, string databaseName, bool getCreditNotes, bool isCarVersion)
         {
             var tableName = getCreditNotes ? "kreditnota" : "faktura";
             var sql = @"SELECT ";
             if (settings.MaximumRows.HasValue)
             {
                 sql += @" top " + settings.MaximumRows.Value.ToString() + @" ";
+            }
+
+            // remainderdetails.* exists only when the open-items join below is added.
+            if (exportOpenOnly)
+            {
+                sql += "remainderdetails.*, ";
             }
 
             sql += @"
@@ -136,6 +142,12 @@ left outer join [{0}].[{2}].[{1}$Kunde] c on i.[Faktura til kundenr_] = c.[Nr_] 
             // Amounts are summed per document from the line table. The inner join drops headers
             // that have no lines. VAT is derived as gross minus net, e.g. 1250 - 1000 = 250.
             sql += @"inner join (Select cast([Bilagsnr_] as varchar) Id, Sum([Beløp inkl_ mva_]) Amount , Sum([Beløp]) NetAmount, Sum([Beløp inkl_ mva_] - [Beløp]) VatAmount from [{0}].[{2}].[{1}$Salgs" + tableName + @"linje] group by [Bilagsnr_]) details on details.Id = cast(i.[Nr_] as varchar) ";
+
+            // As an inner join, this leaves out invoices with no open customer entry.
+            if (exportOpenOnly)
+            {
+                sql += "inner join (Select cast(b.[Bilagsnr_] as varchar) Id, Sum(b.[Restbeløp]) Remainder from [{0}].[{2}].[{1}$Kunde post] b where b.[Åpen] = 1 group by b.[Bilagsnr_]) remainderdetails on remainderdetails.Id = cast(i.[Nr_] as varchar) ";
+            }
 
             // Format placeholders are {0}=database, {1}=company, {2}=owner. This differs from the
             // probe query's argument order, so keep each string in step with its own Format call.

@@ -138,7 +138,9 @@ namespace Galsarix.Ics.Client.Sql
             // 240305002. The order within a day follows the previous NumberFormatted. Past 999
             // payments in a day the counter has four digits, so numbers grow longer.
             return base.FetchPaymentRanges(ranges)
-                .AsVouchers(true, true, true, true, true)
+                .AsVouchers(
+                    updatePaymentNumber: true, payments: true, considerDates: true, filterMarketingChannel: true,
+                    filterCinema: true)
                 .GroupBy(p => new { p.Date.Date })
                 .SelectMany(dateGroup =>
                 {

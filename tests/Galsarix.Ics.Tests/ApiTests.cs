@@ -14,6 +14,7 @@ using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.FileFormats;
 using Galsarix.Ics.Library;
+using Galsarix.Ics.Library.HttpClientUtilities;
 using Galsarix.Ics.ServiceContracts;
 using Xunit;
 using ExecuteProcessCommand = Galsarix.Ics.ServiceContracts.ExecuteProcessCommand;
@@ -52,12 +53,15 @@ public class ApiTests : IDisposable
         return port;
     }
 
+    // a GET whose settings carry no body is sent all the same, whatever the body type
     [Theory]
-    [InlineData("secret", "\"number\":301")]
-    [InlineData("wrong", "401")]
-    public void ClientHttpCurlPutsTheAnswerInTheVoucherText(string password, string expected)
+    [InlineData("secret", "", HttpBodyType.RawJson, "\"number\":301")]
+    [InlineData("wrong", "", HttpBodyType.RawJson, "401")]
+    [InlineData("secret", null, HttpBodyType.RawJson, "\"number\":301")]
+    [InlineData("secret", null, HttpBodyType.UrlEncoded, "\"number\":301")]
+    public void ClientHttpCurlPutsTheAnswerInTheVoucherText(string password, string body, HttpBodyType bodyType, string expected)
     {
-        var settings = new ClientHttpCurlSettings { Url = _url + "curl/invoices.json", HttpMethod = "GET", Username = "galsarix", Password = password, Body = "" };
+        var settings = new ClientHttpCurlSettings { Url = _url + "curl/invoices.json", HttpMethod = "GET", Username = "galsarix", Password = password, Body = body, BodyType = bodyType };
         var voucher = new ClientHttpCurlImplementation(settings).FetchInvoiceRanges(new List<Range> { new Range(7, null) }).Single();
         Assert.Equal("7", voucher.NumberFormatted);
         Assert.Contains(expected, voucher.Text.Replace(" ", ""));

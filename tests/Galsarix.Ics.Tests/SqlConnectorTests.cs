@@ -89,6 +89,14 @@ public class SqlConnectorTests
         Assert.Equal(expected, Invoices(implementation, settings, from, to));
     }
 
+    // DaTax reads each invoice's delivery address from its row
+    [Fact]
+    public void DeliveryAddress()
+    {
+        var address = Run<IEnumerable<IVoucher>>(Connector(typeof(DaTaxImplementation), Lite + ",'ClientNumber':1"), "FetchInvoiceRanges", Ranges(13001, 13001)).Single().DeliveryAddress;
+        Assert.Equal("Lager 1 0151 Oslo", $"{address?.Address1} {address?.ZipCode} {address?.City}");
+    }
+
     // open invoices with their remainder
     [Theory]
     [InlineData(typeof(EcsRetailImplementation), Pg, "1001 501 125/125 -")]
@@ -345,13 +353,15 @@ public class SqlConnectorTests
         Assert.Equal(new[] { "50 99", "100 999", "1000 1200" }, rows.Sql.Select(q => string.Join(" ", System.Text.RegularExpressions.Regex.Matches(q, @"[<>]= '(\d+)'").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value))));
     }
 
-    // open invoices keep their remainder and get lines only when an extender asks for them
+    // open invoices keep their remainder and get lines only when an extender asks for them; Dynamics NAV without
+    // transactions asks its query builder for the open invoices and their remainder
     [Theory]
-    [InlineData(false, "101 1 125/50 -|102 2 250/50 -")]
-    [InlineData(true, "101 1 125/50 1|102 2 250/50 1")]
-    public void OpenOnly(bool alwaysFetchLines, string expected)
+    [InlineData(typeof(GalsarixFaktura4Implementation), "", "Remainder=50", false, "101 1 125/50 -|102 2 250/50 -")]
+    [InlineData(typeof(GalsarixFaktura4Implementation), "", "Remainder=50", true, "101 1 125/50 1|102 2 250/50 1")]
+    [InlineData(typeof(DynamicsNavSqlImplementation), ",'GetInvoices':true", "remainderdetails=InvoiceNumber,CustomerNumber,Amount,Remainder|101,1,125,50||" + Generic, false, "101 1 125/50 -")]
+    public void OpenOnly(Type implementation, string settings, string rows, bool alwaysFetchLines, string expected)
     {
-        Assert.Equal(expected, Fetch(typeof(GalsarixFaktura4Implementation), "", "Remainder=50", "FetchOpenInvoices", extenders: alwaysFetchLines ? new object[] { new AlwaysFetchInvoiceLinesExtender() } : new object[0]));
+        Assert.Equal(expected, Fetch(implementation, settings, rows, "FetchOpenInvoices", extenders: alwaysFetchLines ? new object[] { new AlwaysFetchInvoiceLinesExtender() } : new object[0]));
     }
 
     const string Lines = "fbsiLicense=InvoiceNumber,Text,NetAmount,VatAmount,Amount,SalesAccount,DepartmentCode|101,A,100,25,125,3000,D1|101,B,40,0,40,3100,D1|101,C,10,2.5,12.5,3000,D1||fbsiCompanyProfile=";
@@ -369,14 +379,16 @@ public class SqlConnectorTests
         Assert.Equal(expected, string.Join("|", invoice.Totals?.Select(t => t.GeneralLedgerAccount + ":" + ((t.Rounding ?? 0) + (t.NetAmount ?? 0)).ToString("0.##", CultureInfo.InvariantCulture) + (t.VatAmount == null ? "" : "+" + t.VatAmount.Value.ToString("0.##", CultureInfo.InvariantCulture))) ?? new string[0]) + " " + invoice.DepartmentCode);
     }
 
-    // payments: the amount turns sign, and read rows are kept only inside the range and from the start date
+    // payments: the amount turns sign, and read rows are kept only inside the range and from the start date;
+    // PowerOffice numbers each day's payments by the date and a counter
     [Theory]
-    [InlineData("", null, null, "7001 1 -500 -|7002 2 -20 -")]
-    [InlineData(",'StartDate':'2024-03-02'", null, null, "7002 2 -20 -")]
-    [InlineData("", 7002, null, "7002 2 -20 -")]
-    public void Payments(string settings, int? from, int? to, string expected)
+    [InlineData(typeof(VismaEnterpriseImplementation), "", null, null, "7001 1 -500 -|7002 2 -20 -")]
+    [InlineData(typeof(VismaEnterpriseImplementation), ",'StartDate':'2024-03-02'", null, null, "7002 2 -20 -")]
+    [InlineData(typeof(VismaEnterpriseImplementation), "", 7002, null, "7002 2 -20 -")]
+    [InlineData(typeof(PowerOfficeImplementation), "", null, null, "240301001 1 -500 -|240305001 2 -20 -")]
+    public void Payments(Type implementation, string settings, int? from, int? to, string expected)
     {
-        Assert.Equal(expected, Fetch(typeof(VismaEnterpriseImplementation), settings,
+        Assert.Equal(expected, Fetch(implementation, settings,
             "U_LINBILAG=PaymentNumber,CustomerNumber,PaymentDate,Amount|7001,1,2024-03-01,500|7002,2,2024-03-05,20", "FetchPaymentRanges", from, to));
     }
 

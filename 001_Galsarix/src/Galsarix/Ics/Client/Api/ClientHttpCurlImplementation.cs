@@ -58,7 +58,7 @@ namespace Galsarix.Ics.Client.Api
                         httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(authenticationBytes));
                     }
 
-                    var data = httpBodyType == HttpBodyType.RawJson
+                    var data = httpBodyType == HttpBodyType.RawJson || body == null
                                    ? null
                                    : body.Split('\n')
                                          .Where(r => r.IsNotNullOrWhiteSpace())
@@ -72,7 +72,7 @@ namespace Galsarix.Ics.Client.Api
                                                  })
                                          .ToList();
 
-                    using (var content = httpBodyType switch
+                    using (var content = body == null ? null : httpBodyType switch
                                          {
                                              HttpBodyType.RawJson     => (HttpContent)new StringContent(body, Encoding.UTF8, mediaType),
                                              HttpBodyType.FormData    => throw new NotSupportedException("FormData is not yet supported"),
