@@ -16,8 +16,11 @@ namespace Galsarix.Ics.Client.Core
     {
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(Client));
 
-        /// <summary>The keep-alive interval the client starts with, until the server's session data changes it.</summary>
-        private static readonly TimeSpan DefaultKeepAliveInterval = TimeSpan.FromSeconds(10);
+        /// <summary>
+        /// The keep-alive interval the client starts with: short, so that from the first keep-alive it follows the
+        /// server's session data, which raises it while idle up to the server's maximum.
+        /// </summary>
+        private static readonly TimeSpan DefaultKeepAliveInterval = TimeSpan.FromSeconds(1);
 
         private readonly object _runLock = new object();
         private readonly Func<SessionServiceClient> _createService;

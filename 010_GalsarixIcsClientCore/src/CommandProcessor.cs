@@ -1,14 +1,17 @@
 namespace Galsarix.Ics.Client.Core
 {
     using System;
+    using System.Globalization;
     using System.Reflection;
 
+    using Galsarix.Ics.FileFormats;
     using Galsarix.Ics.ServiceContracts;
 
     /// <summary>
-    /// Runs a command on the calling thread with the handler the factory gives for its type. A failure goes to the
-    /// error handling and is not thrown: handlers pass on every command the server returns, also from their own
-    /// try blocks. A null command (nothing more to do) is ignored.
+    /// Runs a command on the calling thread, in the culture it carries, with the handler the factory gives for its type.
+    /// A failure goes to the error handling and is not thrown: handlers pass on every command the server returns, also
+    /// from their own try blocks. Only a command that a handler or connector runs for itself (no command id) within
+    /// another command's run gets its failure back. A null command (nothing more to do) is ignored.
     /// </summary>
     public class CommandProcessor : ICommandProcessor
     {
@@ -17,6 +20,10 @@ namespace Galsarix.Ics.Client.Core
         private readonly ICommandFactory _commandFactory;
         private readonly Client _client;
         private readonly IErrorHandling _errorHandling;
+
+        /// <summary>Whether this thread is within a command's run.</summary>
+        [ThreadStatic]
+        private static bool _running;
 
         public CommandProcessor(ICommandFactory commandFactory, Client client, IErrorHandling errorHandling)
         {
@@ -37,8 +44,11 @@ namespace Galsarix.Ics.Client.Core
                 return;
             }
 
+            var nested = _running;
             try
             {
+                _running = true;
+                using var culture = new ThreadCultureOverride(command.CultureName == null ? null : new CultureInfo(command.CultureName));
                 Log.Info("Processing " + command);
                 ICommand handler;
                 try
@@ -53,11 +63,15 @@ namespace Galsarix.Ics.Client.Core
                 handler.Execute(this._client, command);
                 Log.Info("Processed " + command);
             }
-            catch (Exception exception)
+            catch (Exception exception) when (!nested || command.CommandId != 0 || errorHandling != this._errorHandling)
             {
                 // Commands that belong to a schedule carry its id, so the server can tie the error to the schedule.
                 var scheduleId = command.GetType().GetProperty("ScheduleId")?.GetValue(command) as long?;
                 errorHandling.Report(exception, "Failed to execute " + command, scheduleId);
+            }
+            finally
+            {
+                _running = nested;
             }
         }
     }

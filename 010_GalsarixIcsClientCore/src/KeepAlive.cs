@@ -14,6 +14,7 @@ namespace Galsarix.Ics.Client.Core
         private readonly Timer _keepAliveTimer;
         private int _failedConnectionsCounter;
         private bool _isRunning;
+        private bool _intervalSet;
 
         public KeepAlive(Client client, ICommandProcessor commandProcessor, IErrorHandling errorHandling)
         {
@@ -36,6 +37,7 @@ namespace Galsarix.Ics.Client.Core
 
             this._client.ClientInformation.CurrentKeepAliveInterval = timeSpan;
             this._keepAliveTimer.Change(timeSpan, timeSpan);
+            this._intervalSet = true;
         }
 
         public DateTime? StoppedUntil { get; private set; }
@@ -87,12 +89,12 @@ namespace Galsarix.Ics.Client.Core
 
                 if (command != null)
                 {
-                    var intervalBeforeCommand = clientInfo.CurrentKeepAliveInterval;
+                    this._intervalSet = false;
                     this._commandProcessor.ProcessCommand(command);
 
                     // Make the keep alive interval shorter since we just found a command because there might be more,
                     // unless the command (SetOperationModeCommand) has set the interval.
-                    if (clientInfo.CurrentKeepAliveInterval == intervalBeforeCommand)
+                    if (!this._intervalSet)
                     {
                         this.SetKeepAliveInterval(keepAliveIntervalWhenActive);
                     }

@@ -131,18 +131,22 @@ public class CommandHandlerTests : StandInServerTests
     }
 
     // The processor reports a handler that throws; FetchDebtorRange reports its own failure: no connector on a
-    // database here reads debtors (Zirius has no debtor query).
+    // database here reads debtors (Zirius has no debtor query). Visma Business's file import gets the failure of the
+    // program it runs back, so the booking fails.
     [Theory]
-    [InlineData(false, "6 Failed to execute")]
-    [InlineData(true, "6 Failed to fetch debtors")]
-    public void AFailingHandlerIsReportedWithItsScheduleId(bool debtors, string expected)
+    [InlineData("ExecuteProcess", "6 Failed to execute")]
+    [InlineData("FetchDebtorRange", "6 Failed to fetch debtors")]
+    [InlineData("BookLedgerTransactions", "6 Failed to book ledger transactions of batch 8")]
+    public void AFailingHandlerIsReportedWithItsScheduleId(string command, string expected)
     {
+        Queue(new SC.LedgerTransactionsBatch { Debtors = new SC.Debtor[0], Transactions = new SC.LedgerTransaction[0] }, "GetLedgerTransactions.8");
         var container = Run().Container;
         var reported = new Reports();
         container.RegisterInstance<IErrorHandling>(reported);
 
         container.Resolve<ICommandProcessor>().ProcessCommand(
-            debtors ? new SC.FetchDebtorRangeCommand(3, 6, Zirius(), "debtors", new[] { new SC.Range(1, 999) }, null)
+            command == "FetchDebtorRange" ? new SC.FetchDebtorRangeCommand(3, 6, Zirius(), "debtors", new[] { new SC.Range(1, 999) }, null)
+            : command == "BookLedgerTransactions" ? new SC.BookLedgerTransactionsCommand(new SC.VismaBusinessFileImportSettings { ExecutablePath = "/nonexistent/program" }, 8, 6)
             : (SC.ClientCommand)new SC.ExecuteProcessCommand { ExecutablePath = "/nonexistent/program", ScheduleId = 6 }, reported);
 
         Assert.StartsWith(expected, reported.Single());

@@ -168,6 +168,19 @@ public class FilesTests : IDisposable
         Assert.Contains("Login incorrect", File.ReadAllText(Directory.GetFiles(output, "*-ReportException.xml").Single()));
     }
 
+    // A command runs in the culture it carries: GBAT10 lines need one with a region.
+    [Fact]
+    public void FetchInvoiceRangeCommandRunsInTheCommandsCulture()
+    {
+        Write("in", "a.txt", "GBAT10;1;20260131;1;1;2026;1500;0;1250.00;10;;Fjord AS;Kaia 1;5003;Bergen;1001;0010015;20260214" + new string(';', 12) + "\nGBAT10;1;20260131;1;1;2026;3000;3;-1250.00;0;;;;;;1001" + new string(';', 14) + "\n");
+        using (new ThreadCultureOverride(System.Globalization.CultureInfo.InvariantCulture))
+        {
+            _container.Resolve<ICommandProcessor>().ProcessCommand(new Galsarix.Ics.ServiceContracts.FetchInvoiceRangeCommand(7, 8, new GenericFileSettings { SourceFolder = Path.Combine(_dir, "in"), FileReaderImplementation = "Galsarix.Ics.FileFormats.Gbat10FileReader, Galsarix.Ics.FileFormats" }, new[] { new Range(1, 9999) }, "batch", false) { CultureName = "nb-NO" });
+        }
+
+        Assert.Contains("<NumberFormatted>1001</NumberFormatted>", File.ReadAllText(Directory.GetFiles(Path.Combine(_dir, "output"), "*-PostBatchResult.xml").Single()));
+    }
+
     // Matching files present are copied at once; a file that arrives later is copied by the watch, which asks the
     // server to run the watched schedule now: the stand-in answers with the next command, which then runs.
     [Fact]

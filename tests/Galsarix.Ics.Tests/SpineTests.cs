@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
+using System.Threading;
 using Galsarix.Ics.Client.Core;
 using Galsarix.Ics.Client.Service;
 using Unity;
@@ -35,15 +36,33 @@ public class SpineTests : StandInServerTests
         WaitFor(() => Posted(operation).Any(p => p.Contains(expected)));
     }
 
-    [Fact]
-    public void SetOperationModeSetsTheKeepAliveInterval()
+    // The interval stays as the command sets it, also when that is the current one.
+    [Theory]
+    [InlineData(10)]
+    [InlineData(7)]
+    public void SetOperationModeSetsTheKeepAliveInterval(int currentMinutes)
     {
         Queue(new SC.SetOperationModeCommand { OverrideKeepAliveInterval = TimeSpan.FromMinutes(7) });
+        var client = NewClient();
+        client.ClientInformation.CurrentKeepAliveInterval = TimeSpan.FromMinutes(currentMinutes);
+
+        Start(client);
+
+        WaitFor(() => Posted("CreateSession").Any());
+        Thread.Sleep(1000);
+        Assert.Equal(TimeSpan.FromMinutes(7), client.ClientInformation.CurrentKeepAliveInterval);
+    }
+
+    // The client starts below the maximum of the stand-in's app.config (5 s) and takes it on the first idle keep-alive.
+    [Fact]
+    public void IdleKeepAliveFollowsTheServersTimingFromTheStart()
+    {
+        _server.KeepAliveInterval = _server.IncreaseIntervalWhenInactive = TimeSpan.FromSeconds(5);
         var client = NewClient();
 
         Start(client);
 
-        WaitFor(() => client.ClientInformation.CurrentKeepAliveInterval == TimeSpan.FromMinutes(7));
+        WaitFor(() => client.ClientInformation.CurrentKeepAliveInterval == TimeSpan.FromSeconds(5));
     }
 
     [Theory]
