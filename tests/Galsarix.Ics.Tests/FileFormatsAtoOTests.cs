@@ -23,7 +23,7 @@ public class FileFormatsAtoOTests
         var reader = Reader<Galsarix.Ics.FileFormats.Agresso.AgressoCollectionFileReader>("KidCommentPrefix", "'KID:'");
         var file = string.Join("\r\n",
             Rec(39, 1, "A01"),
-            Rec(519, 1, "A03C000000042Fjord AS", 64, "Kaia 1", 224, "5003", 264, "Bergen", 344, "NOR", 347, "987654321"),
+            Rec(519, 1, "A03C000000042Fjord AS", 64, "Storgata 10, inngang B, 2. etasje, rom 7", 104, "Bygg B", 224, "5003", 264, "Bergen", 344, "NOR", 347, "987654321"),
             Rec(159, 1, "A04R120260131202602140000NOK", 30, "00000000000000012550", 50, "1001", 100, "X-1001"),
             Rec(130, 1, "A05X-1001", 34, "000000002", 43, "Second line"),
             Rec(130, 1, "A05X-1001", 34, "000000001", 43, "KID:0010015"),
@@ -34,6 +34,8 @@ public class FileFormatsAtoOTests
 
         Assert.Equal(new[] { ("1001", 125.50m), ("1002", -50m) }, vouchers.Select(v => (v.NumberFormatted, v.Amount)));
         Assert.Equal(("42", "Fjord AS", "NO", "987654321"), (vouchers[0].Debtor.Number, vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.CountryCode, vouchers[0].Debtor.OrganisationNumber));
+        // each 40-character address block is a line of its own, a full one too
+        Assert.Equal(("Storgata 10, inngang B, 2. etasje, rom 7", "Bygg B"), (vouchers[0].Debtor.Address.Address1, vouchers[0].Debtor.Address.Address2));
         Assert.Equal(("0010015", "Second line"), (vouchers[0].Kid, vouchers[0].Text));
     }
 

@@ -38,6 +38,18 @@ public class FileFormatsCoreTests
     }
 
     /// <summary>
+    /// The debtor's name joins its two name columns; an empty second column adds no blank.
+    /// </summary>
+    [Fact]
+    public void CsvInvoiceDebtorNameJoinsItsColumns()
+    {
+        var reader = CreateReader(nameof(GenericCsvFileReader),
+            ("InvoiceNumberColumn", "0"), ("AmountColumn", "1"), ("CustomerNameColumn", "2"), ("CustomerNameColumn2", "3"), ("DoNotRequireDate", "true"));
+
+        Assert.Equal("Tromsø Tre AS", reader.Read(Text("1001;125;Tromsø Tre AS;\n")).Single().Debtor.Name);
+    }
+
+    /// <summary>
     /// Invoices written by the Excel writer come back through the worksheet reader (both go
     /// through the Infragistics stand-in) and through the ExcelDataReader reader.
     /// </summary>

@@ -53,18 +53,24 @@ public class FileFormatsPtoZTests
         Assert.Equal("Fjord AS", vouchers[0].Debtor.Name);
     }
 
-    [Fact]
-    public void UniMicroTransactionsMakeOneVoucherWithTheCustomerLine()
+    /// <summary>
+    /// The customer line (an account not of four digits) gives the voucher its due date, amount and debtor, and in
+    /// SyteVo's variant its KID.
+    /// </summary>
+    [Theory]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.UniMicro.UniMicroFileReader), null)]
+    [InlineData(typeof(Galsarix.Ics.FileFormats.UniMicro.SyteVoUniMicroFileReader), "0010017")]
+    public void UniMicroTransactionsMakeOneVoucherWithTheCustomerLine(Type readerType, string kid)
     {
         var file = string.Join("\r\n",
             Csv(23, 0, "30", 1, "10001", 2, "Fjord AS", 3, "Kaia 1", 5, "5003", 6, "Bergen"),
-            Csv(21, 0, "60", 1, "1", 2, "310126", 3, "10001", 7, "Faktura", 8, "125,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
+            Csv(24, 0, "60", 1, "1", 2, "310126", 3, "10001", 7, "Faktura", 8, "125,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
             Csv(21, 0, "60", 1, "1", 2, "310126", 3, "3000", 7, "Salg", 8, "-100,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
             Csv(21, 0, "60", 1, "1", 2, "310126", 3, "2700", 7, "Mva", 8, "-25,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"));
 
-        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.UniMicro.UniMicroFileReader>().Read(In(file)));
+        var voucher = Assert.Single(CreateReader(readerType, "KidFormat", "'{I:6}{M10}'").Read(In(file)));
 
-        Assert.Equal(("1001", 125m, new DateTime(2026, 2, 14), "Fjord AS"), (voucher.NumberFormatted, voucher.Amount, voucher.DateDue, voucher.Debtor.Name));
+        Assert.Equal(("1001", 125m, new DateTime(2026, 2, 14), "Fjord AS", kid), (voucher.NumberFormatted, voucher.Amount, voucher.DateDue, voucher.Debtor.Name, voucher.Kid));
         Assert.Equal(3, voucher.LedgerTransactions.Count());
     }
 
@@ -250,6 +256,24 @@ public class FileFormatsPtoZTests
         Assert.Contains("\"42\" \"Fjord AS\"", processor.File);
         Assert.Contains("\"1001\" \"20260131\" \"20260131\" \"11\" \"Faktura\" \"42\" \"\" \"1\" ", processor.File);
         Assert.Contains("\"Faktura\" \"\" \"\" \"\" \"3000\" \"\" \"3\" ", processor.File);
+    }
+
+    /// <summary>
+    /// A Visma Business batch file written for the import is read back by the Visma Business reader, its actor and
+    /// voucher records alike.
+    /// </summary>
+    [Fact]
+    public void VismaBusinessBatchWrittenIsReadBack()
+    {
+        LedgerTransaction T(string account, LedgerType type, decimal amount) => new LedgerTransaction
+            { VoucherNumber = "1001", InvoiceNumber = "1001", Date = new DateTime(2026, 1, 31), AccountNumber = account, LedgerType = type, VoucherType = VoucherType.DebitInvoice, Text = "Faktura" }.SetAmount(amount);
+        var file = new MemoryStream();
+        new VismaBusinessFileWriter(null) { ClientNumber = "7" }.WriteTransactions(file, new[] { T("42", LedgerType.Ledger, 125m), T("3000", LedgerType.Result, -125m) },
+            new[] { new Debtor { Number = "42", Name = "Fjord AS", Address = new Address { City = "Bergen" } } });
+
+        var voucher = Assert.Single(Reader<VismaBusinessFileReader>("AccountFile", "''").Read(new MemoryStream(file.ToArray())));
+
+        Assert.Equal(("1001", 125m, "Fjord AS"), (voucher.NumberFormatted, voucher.Amount, voucher.Debtor.Name));
     }
 
     /// <summary>

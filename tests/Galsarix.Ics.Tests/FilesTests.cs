@@ -194,4 +194,20 @@ public class FilesTests : IDisposable
         Assert.Equal(2, Directory.GetFiles(Path.Combine(_dir, "dst")).Length);
         Assert.Contains("<NumberFormatted>61</NumberFormatted>", File.ReadAllText(Directory.GetFiles(Path.Combine(_dir, "output"), "*-PostBatchResult.xml").Single()));
     }
+
+    // The folders a SyncFolderContentCommand set are saved and watched again when the service starts anew: a file that
+    // came while it was stopped is copied at the start.
+    [Fact]
+    public void SyncedFoldersAreWatchedAgainAfterARestart()
+    {
+        _container.Resolve<ICommandProcessor>().ProcessCommand(new Galsarix.Ics.ServiceContracts.SyncFolderContentCommand(Path.Combine(_dir, "src"), Path.Combine(_dir, "dst"), "*.pdf", false, null));
+        _container.Resolve<FolderSynchronizationService>().Dispose();
+        Write("src", "late.pdf", "late");
+
+        var restarted = ((IUnityContainer)_container).CreateChildContainer();
+        FilesRegistrations.Register(restarted);
+        FilesRegistrations.StartFolderSynchronization(restarted);
+
+        Assert.Single(Directory.GetFiles(Path.Combine(_dir, "dst"), "late-*.pdf"));
+    }
 }

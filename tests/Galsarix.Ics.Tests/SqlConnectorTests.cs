@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
@@ -133,13 +134,13 @@ public class SqlConnectorTests
         }
     }
 
-    // SyteVo writes each voucher, its lines wrapped at 65 characters, to its staging procedures under an id of its own and builds a case of it, a credit note's of type C
+    // SyteVo writes each voucher, its lines wrapped at 65 characters and the debtor's address lines kept apart, to its staging procedures under an id of its own and builds a case of it, a credit note's of type C
     [Fact]
     public void DeliverVouchers()
     {
         var syteVo = Connector(typeof(SyteVoImplementation), Fb + ",'CreditorId':'77'");
         var number = DateTime.Now.Ticks % 100000000;
-        var debtor = new Debtor { Number = "42", Name = "O'Neil", Address = new Address { Address1 = "Vei 1", ZipCode = "0150", City = "Oslo" } };
+        var debtor = new Debtor { Number = "42", Name = "O'Neil", Address = new Address { Address1 = "Vei 1", Address2 = "3. etg", ZipCode = "0150", City = "Oslo" } };
         Run<object>(syteVo, "DeliverVouchers", (object)new IVoucher[]
         {
             new Invoice { Number = number, NumberFormatted = number.ToString(), VoucherType = VoucherType.Invoice, Date = new DateTime(2024, 12, 1), Debtor = debtor, Amount = 125,
@@ -147,8 +148,8 @@ public class SqlConnectorTests
             new Invoice { Number = number + 1, NumberFormatted = (number + 1).ToString(), VoucherType = VoucherType.CreditNote, Date = new DateTime(2024, 12, 2), Debtor = debtor, Amount = -250 },
         });
         var rows = Run<DatabaseQueryResultInfo>(syteVo, "ExecuteSqlCommand", new ExecuteSqlCommand { CommandText =
-            "SELECT h.FAKTURANR, h.KREDITOR, h.NAVN, s.STARTSAKTYPE, (SELECT LIST(l.LINJENR || ':' || l.TEKST) FROM API_FAKT_OLIN l WHERE l.ID = h.ID) FROM API_FAKT_HODE h JOIN SAK s ON s.API_FAKTID = h.ID WHERE h.FAKTURANR IN (" + number + "," + (number + 1) + ") ORDER BY 1" }).Result;
-        Assert.Equal(new[] { $"{number} 77 O'Neil F 2:{new string('x', 65)},3:xxxxx", $"{number + 1} 77 O'Neil C " }, rows.Skip(1).Select(r => string.Join(" ", r)));
+            "SELECT h.FAKTURANR, h.KREDITOR, h.NAVN, h.ADRESSE, s.STARTSAKTYPE, (SELECT LIST(l.LINJENR || ':' || l.TEKST) FROM API_FAKT_OLIN l WHERE l.ID = h.ID) FROM API_FAKT_HODE h JOIN SAK s ON s.API_FAKTID = h.ID WHERE h.FAKTURANR IN (" + number + "," + (number + 1) + ") ORDER BY 1" }).Result;
+        Assert.Equal(new[] { $"{number} 77 O'Neil Vei 1 3. etg F 2:{new string('x', 65)},3:xxxxx", $"{number + 1} 77 O'Neil Vei 1 3. etg C " }, rows.Skip(1).Select(r => string.Join(" ", r)));
     }
 
     // the SQL console and the database server, on one connector of each host; the objects where the provider lists them
@@ -322,6 +323,20 @@ public class SqlConnectorTests
         var connector = Connector(implementation, "'CultureName':'nb-NO'" + settings, new Rows((rows.Contains("|") ? rows : Extra(rows)).Split(new[] { "||" }, StringSplitOptions.None).Select(Table).ToArray()));
         if (extenders.Length > 0) connector.GetType().GetProperty("Extenders").SetValue(connector, extenders);
         return Summary(Run<IEnumerable<IVoucher>>(connector, method, Ranges(from, to)));
+    }
+
+    // Visma Business takes the orders it is given (Order and IterativeSendOut) as an order EDI file in the folder of its database
+    [Theory]
+    [InlineData(VoucherType.Order)]
+    [InlineData(VoucherType.IterativeSendOut)]
+    public void VismaBusinessDeliversOrdersAsAnEdiFile(VoucherType voucherType)
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "edi-" + Guid.NewGuid().ToString("N"));
+        var connector = Connector(typeof(VismaBusinessImplementation), "'CultureName':'nb-NO','EdiFolderPath':'" + folder + "'", new Rows(Table("OrdLn=OrderNumber,LineNumber,Quantity"), Table("Unit=Un,Descr|1,stk")));
+        Run<object>(connector, "DeliverVouchers", (object)new IVoucher[] { new Invoice { Number = 5001, NumberFormatted = "5001", VoucherType = voucherType, Date = new DateTime(2024, 12, 1), Debtor = new Debtor { Number = "42" },
+            Lines = new[] { new InvoiceLine { ProductNumber = "A1", Text = "Vare", Quantity = 2, NetUnitPrice = 50 } } } });
+        Assert.Contains("5001", File.ReadAllText(Directory.GetFiles(Path.Combine(folder, "rows"), "*.edi", SearchOption.AllDirectories).Single()));
+        Directory.Delete(folder, true);
     }
 
     // what is read is kept only inside the range, from the start date and up to the maximum rows, whatever the query holds

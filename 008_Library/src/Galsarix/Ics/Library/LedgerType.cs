@@ -1,12 +1,14 @@
 namespace Galsarix.Ics.Library
 {
     /// <summary>
-    /// The ledger a transaction is posted in. Add new names at the end.
+    /// The ledger a transaction is posted in. Add new names at the end. Two names that a path uses for one
+    /// ledger share one value and stand side by side; the pair is ordered so that Enum.ToString gives the usual name.
     /// </summary>
     public enum LedgerType
     {
         Unspecified,
-        Debtor,
+        Reskontro,
+        Debtor = Reskontro,
         GeneralLedger,
         Supplier,
         ACC,
@@ -48,8 +50,7 @@ namespace Galsarix.Ics.Library
         P,
         Payment,
         Purchases,
-        Reskontro,
-        Result,
+        Result = Purchases + 2,
         RF,
         RG,
         Sales,

@@ -2,11 +2,14 @@ namespace Galsarix.Ics.Library
 {
     /// <summary>
     /// The kind of a voucher. The names travel in data contracts and are cast to int: add new names at the end.
+    /// Two names that a path uses for one kind share one value and stand side by side, so the values stay in
+    /// order. Which of them Enum.ToString gives is not specified: each pair is ordered so that it gives the usual name.
     /// </summary>
     public enum VoucherType
     {
         Unspecified,
         Invoice,
+        SalesInvoice = Invoice,
         CreditNote,
         Payment,
         InterestNote,
@@ -30,7 +33,8 @@ namespace Galsarix.Ics.Library
         Contra,
         Contribution,
         Createcreditcancelpreabt,
-        Credit,
+        SalesCreditnote,
+        Credit = SalesCreditnote,
         CreditInvoice,
         CreditMemo,
         CreditMemoGoodwill,
@@ -74,14 +78,15 @@ namespace Galsarix.Ics.Library
         IncomingPayment,
         IncomingPaymentsToDebtor,
         Interest,
+        InterestNotes = Interest,
         InterestAndFees,
-        InterestNotes,
-        InterestsAndFees,
+        InterestsAndFees = InterestAndFees + 2,
         InternalDebit,
         invoice,
         Invoice9,
         InvoiceWithoutMonitoring,
         IterativeSendOut,
+        WorkOrder = IterativeSendOut,
         Journal,
         Kreditfaktura,
         Kreditnota,
@@ -98,7 +103,8 @@ namespace Galsarix.Ics.Library
         Note,
         NotSpecified,
         Opening,
-        Order,
+        SalesOrder,
+        Order = SalesOrder,
         Other,
         OtherIncome,
         PayableVoucher,
@@ -122,10 +128,7 @@ namespace Galsarix.Ics.Library
         ReminderFeeInterestInvoice,
         SalarySlips,
         Sales,
-        SalesCreditnote,
-        SalesInvoice,
-        SalesOrder,
-        Shipment,
+        Shipment = Sales + 4,
         StornoFaktura,
         Supplier,
         SupplierCredit,
@@ -136,8 +139,7 @@ namespace Galsarix.Ics.Library
         Unknown,
         Vat,
         Voucher,
-        WorkOrder,
-        WriteOff,
+        WriteOff = Voucher + 2,
         InterestDebit
     }
 }

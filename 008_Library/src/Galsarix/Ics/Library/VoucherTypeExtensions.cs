@@ -11,7 +11,6 @@ namespace Galsarix.Ics.Library
             VoucherType.Invoice => true,
             VoucherType.invoice => true,
             VoucherType.Faktura => true,
-            VoucherType.SalesInvoice => true,
             VoucherType.CustomerInvoice => true,
             VoucherType.CustomerInterimInvoice => true,
             VoucherType.NaturalPersonInvoice => true,
@@ -25,7 +24,6 @@ namespace Galsarix.Ics.Library
             VoucherType.CustomerCreditInvoice => true,
             VoucherType.CustomerCreditNote => true,
             VoucherType.NaturalPersonCreditNote => true,
-            VoucherType.SalesCreditnote => true,
             VoucherType.Kreditfaktura => true,
             VoucherType.Kreditnota => true,
             _ => false

@@ -17,7 +17,10 @@ namespace Galsarix.Ics.Library
 
 		public static TValue TryGet<TKey, TValue>(this Dictionary<TKey, TValue> dictionary, TKey key) => ((IDictionary<TKey, TValue>)dictionary).TryGet(key);
 
-		public static void Add<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, KeyValuePair<TKey, TValue> pair) => dictionary.Add(pair.Key, pair.Value);
+		/// <summary>
+		/// A key that is there already takes the pair's value.
+		/// </summary>
+		public static void Add<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, KeyValuePair<TKey, TValue> pair) => dictionary[pair.Key] = pair.Value;
 
 		public static bool TryContainsKey<TKey, TValue>(this IReadOnlyDictionary<TKey, TValue> dictionary, TKey key) => dictionary != null && key != null && dictionary.ContainsKey(key);
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Threading.Tasks;
 using Galsarix.Ics.Library.Utilities.IO;
 using Newtonsoft.Json;
@@ -42,9 +43,12 @@ namespace Galsarix.Ics.Library
 		public static bool EqualsAny(this object value, params string[] texts) => value != null && texts.Contains(value.ToString());
 
 		/// <summary>
-		/// Writes the object as indented JSON; DeserializeFile reads it back.
+		/// Writes the object as DataContract XML; DeserializeFile reads it back without calling a constructor.
 		/// </summary>
-		public static void SerializeToFile(this object item, string path) => File.WriteAllText(path, JsonConvert.SerializeObject(item, Formatting.Indented));
+		public static void SerializeToFile(this object item, string path)
+		{
+			using (var stream = File.Create(path)) new DataContractSerializer(item.GetType()).WriteObject(stream, item);
+		}
 
 		public static string AsJson(this object item, Formatting formatting = Formatting.None) => JsonConvert.SerializeObject(item, formatting);
 

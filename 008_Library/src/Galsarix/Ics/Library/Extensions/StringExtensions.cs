@@ -115,15 +115,15 @@ namespace Galsarix.Ics.Library
 		public static string FormatString(this string format, params object[] args) => string.Format(CultureInfo.CurrentCulture, format, args);
 
 		/// <summary>
-		/// Adds the value behind the separator; an empty value adds nothing unless addEmptyLine is
-		/// set, and empty text gives the value alone.
+		/// Adds the value behind the separator (a line break by default); an empty value adds
+		/// nothing and empty text gives the value alone, addEmptyLine set or not.
 		/// </summary>
 		public static string Append(this string text, string value, string separator = null, bool addEmptyLine = false)
 		{
 			separator ??= Environment.NewLine;
 			if (string.IsNullOrEmpty(value))
 			{
-				return addEmptyLine && !string.IsNullOrEmpty(text) ? text + separator : text;
+				return text;
 			}
 			return string.IsNullOrEmpty(text) ? value : text + separator + value;
 		}
@@ -219,8 +219,11 @@ namespace Galsarix.Ics.Library
 		/// </summary>
 		public static string TrimAndReplaceWhiteSpace(this string text) => text == null ? null : Regex.Replace(text.Trim(), @"\s+", " ");
 
+		/// <summary>
+		/// A line break becomes a blank, so the lines it parted stay apart.
+		/// </summary>
 		public static string RemoveControlCharacters(this string text, string replacement = "") =>
-			text == null ? null : string.Concat(text.Select(c => char.IsControl(c) ? replacement : c.ToString()));
+			text == null ? null : string.Concat(Regex.Replace(text, "\r\n|\n", " ").Select(c => char.IsControl(c) ? replacement : c.ToString()));
 
 		public static string ReplaceFirst(this string text, string oldValue, string newValue, StringComparison comparison)
 		{
@@ -239,33 +242,20 @@ namespace Galsarix.Ics.Library
 		}
 
 		/// <summary>
-		/// Existing line breaks are kept; maxLength, when given, wraps longer lines at spaces.
+		/// Existing line breaks are kept; maxLength, when given, cuts a line into blocks of that
+		/// length, each trimmed, as fixed-width records lay out their address lines.
 		/// </summary>
 		public static IEnumerable<string> SplitToLines(this string text, int? maxLength = null)
 		{
 			if (text == null) yield break;
 			foreach (var line in text.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.None))
 			{
-				if (!maxLength.HasValue || line.Length <= maxLength.Value)
+				if (!maxLength.HasValue)
 				{
 					yield return line;
 					continue;
 				}
-				var current = "";
-				foreach (var word in line.Split(' '))
-				{
-					var rest = word;
-					while (rest.Length > maxLength.Value)
-					{
-						if (current.Length > 0) { yield return current; current = ""; }
-						yield return rest.Substring(0, maxLength.Value);
-						rest = rest.Substring(maxLength.Value);
-					}
-					if (current.Length == 0) current = rest;
-					else if (current.Length + 1 + rest.Length <= maxLength.Value) current += " " + rest;
-					else { yield return current; current = rest; }
-				}
-				if (current.Length > 0) yield return current;
+				for (var i = 0; i == 0 || i < line.Length; i += maxLength.Value) yield return line.Sub(i, maxLength.Value).Trim();
 			}
 		}
 
@@ -425,10 +415,14 @@ namespace Galsarix.Ics.Library
 			}
 		}
 
-		public static T DeserializeFile<T>(this string path) => File.ReadAllText(path).DeserializeJson<T>();
+		public static T DeserializeFile<T>(this string path)
+		{
+			using (var stream = File.OpenRead(path)) return (T)new System.Runtime.Serialization.DataContractSerializer(typeof(T)).ReadObject(stream);
+		}
 
 		/// <summary>
-		/// True while another process holds the file open against the given access.
+		/// True while another process holds the file open against the given access; a file that is not there is not
+		/// locked.
 		/// </summary>
 		public static bool IsFileLocked(this string path, FileAccess access)
 		{
@@ -437,9 +431,9 @@ namespace Galsarix.Ics.Library
 				using (new FileStream(path, FileMode.Open, access, FileShare.None)) { }
 				return false;
 			}
-			catch (IOException) when (File.Exists(path))
+			catch (IOException)
 			{
-				return true;
+				return File.Exists(path);
 			}
 		}
 
