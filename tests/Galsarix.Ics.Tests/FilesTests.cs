@@ -18,7 +18,9 @@ using Xunit;
 using Range = Galsarix.Ics.ServiceContracts.Range;
 
 // The Files sources against the hosts of .ci/hosts-files.sh (user icsfiles on 127.0.0.1: FTP 2121, SFTP 2222,
-// POP3 1110), in a container set up as the service sets it up, with the ICS server stand-in in this process.
+// POP3 1110), in a container set up as the service sets it up, with the ICS server stand-in in this process. Not beside the
+// services that other tests start: they load and save the same FolderSynchronization.config.
+[Collection(nameof(IcsService))]
 public class FilesTests : IDisposable
 {
     private const string Reader = "Galsarix.Ics.FileFormats.QualeriaSmartCsvInvoiceFileReader, Galsarix.Ics.FileFormats";
