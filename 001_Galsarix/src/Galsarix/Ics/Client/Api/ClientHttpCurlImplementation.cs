@@ -89,7 +89,7 @@ namespace Galsarix.Ics.Client.Api
                                                       .WaitForResult(TimeSpan.FromSeconds(45)),
                                 "DELETE" => httpClient.DeleteAsync(url)
                                                       .WaitForResult(TimeSpan.FromSeconds(45)),
-                                "PATCH"  => httpClient.PostAsync(url, content)
+                                "PATCH"  => httpClient.SendAsync(new HttpRequestMessage(method, url) { Content = content })
                                                       .WaitForResult(TimeSpan.FromSeconds(45)),
                                 "PUT"    => httpClient.PutAsync(url, content)
                                                       .WaitForResult(TimeSpan.FromSeconds(45)),
