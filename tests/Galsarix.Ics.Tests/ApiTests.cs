@@ -136,8 +136,8 @@ public class ApiTests : IDisposable
         var invoices = m3.FetchInvoiceRanges(new List<Range> { new Range(200, 299) }).ToList();
         Assert.Equal(new[] { "201", "202" }, invoices.Select(v => v.NumberFormatted));
         Assert.Equal("Invoice,Credit", string.Join(",", invoices.Select(v => v.VoucherType)));
-        var payments = m3.FetchPaymentRanges(new List<Range> { new Range(1, 9999) }).ToList();
-        Assert.Equal(new[] { "7001", "7002" }, payments.Select(v => v.NumberFormatted));
+        var payments = m3.FetchPaymentRanges(new List<Range> { new Range(1, 99999) }).ToList();
+        Assert.Equal(new[] { "70010", "70020" }, payments.Select(v => v.NumberFormatted));
         Assert.Equal(new[] { "201", "202" }, payments.Select(v => v.InvoiceNumber));
     }
 
@@ -170,7 +170,7 @@ public class ApiTests : IDisposable
     {
         var json = "{\"results\":[{\"transaction\":\"LstFSLEDG_PAID\",\"records\":[{\"ESPYNO\":\"0001001\",\"OKCUNM\":\"Kunde AS\",\"ESCUAM\":\"-50\",\"ESCINO\":\"000201\",\"ESVONO\":\"0070010\",\"ESDTP5\":\"20261110\",\"EGFEID\":\"AR30\",\"EGFNCN\":\"99\"}]}]}";
         var payment = (Voucher)InforM3Implementation.ApiResultToVouchers(Context(2), json.DeserializeJson<InforM3ApiV2ApiResult>(), All, "url").Single();
-        Assert.Equal(("7001", "201", VoucherType.Payment), (payment.NumberFormatted, payment.InvoiceNumber, payment.VoucherType));
+        Assert.Equal(("70010", "201", VoucherType.Payment), (payment.NumberFormatted, payment.InvoiceNumber, payment.VoucherType));
         Assert.Equal(bool.TrueString, payment.Properties["IsPaymentFromCollectionAgency"]);
     }
 

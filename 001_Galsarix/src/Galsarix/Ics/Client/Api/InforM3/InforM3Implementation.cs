@@ -585,9 +585,9 @@ namespace Galsarix.Ics.Client.Api.InforM3
                 // Numeric invoice numbers lose leading zeros so they match invoice numbers read
                 // without padding, e.g. "000123" becomes "123".
                 v.InvoiceNumber = invNr.IsNumber() ? invNr.TrimStart('0') : invNr;
-                // Zeros are trimmed from both ends, so a voucher number like "0012300" becomes
-                // "123".
-                v.NumberFormatted = fields["ESVONO"].Trim(new [] {'0'});
+                // Leading zeros are trimmed, so a voucher number like "0012300" becomes
+                // "12300".
+                v.NumberFormatted = fields["ESVONO"].TrimStart(new [] {'0'});
                 v.Date = fields["ESDTP5"].ParseDateExact(DateFormat);
             }
             catch(Exception e)
