@@ -102,7 +102,7 @@ namespace Galsarix.Ics.Client.Api.Mamut
                         contact.Email = debtor.Email;
                         // The organisation number wins over the person number, and the contact
                         // type below follows the same priority.
-                        contact.Orgid = debtor.OrganisationNumber ?? debtor.PersonNumber;
+                        contact.Orgid = !String.IsNullOrEmpty(debtor.OrganisationNumber) ? debtor.OrganisationNumber : debtor.PersonNumber;
                         contact.Vatno = debtor.OrganisationNumber;
 
                         if (!String.IsNullOrEmpty(debtor.OrganisationNumber))
