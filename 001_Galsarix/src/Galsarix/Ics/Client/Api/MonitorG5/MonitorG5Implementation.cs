@@ -463,7 +463,7 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
                 {
                     DeliveryRow = r,
                     OrderRow = orderRows.First(or => or.Id == r.CustomerOrderRowId),
-                    PartialInvoices = deliveryRows.Where(dr => dr.CustomerOrderRowId == r.CustomerOrderRowId && dr.InvoiceId != invoice.Id).ToReadOnlyCollection()
+                    PartialInvoices = deliveryRows.Where(dr => dr.CustomerOrderRowId == r.CustomerOrderRowId && dr.InvoiceId.HasValue && dr.InvoiceId != invoice.Id).ToReadOnlyCollection()
                 })
                 .OrderBy(r => r.OrderRow.RowIndex);
             foreach (var row in deliveryRowsGroupedByOrder)
