@@ -201,7 +201,7 @@ public class ApiTests : IDisposable
         new VismaBusinessFileImportImplementation(settings, processor, new FileCurrencyRateProvider(null)).BookTransactions(Transactions(true), Transactions(true).Select(t => t.Debtor).Where(d => d != null));
         var run = (ExecuteProcessCommand)processor.Commands.Single();
         Assert.Equal(settings.ExecutablePath, run.ExecutablePath);
-        var file = run.Arguments.Substring(2, run.Arguments.IndexOf(" /U", StringComparison.Ordinal) - 2);
+        var file = run.Arguments.Substring(3, run.Arguments.IndexOf("\" /U", StringComparison.Ordinal) - 3);
         Assert.EndsWith(" /Uvb /Ppw", run.Arguments);
         var lines = File.ReadAllLines(file, System.Text.Encoding.GetEncoding(1252));
         Assert.Equal("@FIRM_BEGIN(F1)", lines[0]);

@@ -247,7 +247,7 @@ public class FileFormatsPtoZTests
         public void ProcessCommand(Galsarix.Ics.ServiceContracts.ClientCommand command)
         {
             var arguments = ((Galsarix.Ics.ServiceContracts.ExecuteProcessCommand)command).Arguments;
-            File = System.IO.File.ReadAllText(arguments.Substring(2, arguments.IndexOf(" /U") - 2), Encoding.GetEncoding(1252));
+            File = System.IO.File.ReadAllText(arguments.Substring(3, arguments.IndexOf("\" /U") - 3), Encoding.GetEncoding(1252));
         }
         public void ProcessCommand(Galsarix.Ics.ServiceContracts.ClientCommand command, Galsarix.Ics.Client.Core.IErrorHandling errorHandling) => ProcessCommand(command);
     }

@@ -59,7 +59,7 @@ namespace Galsarix.Ics.Client.Api.VismaBusiness
                 }
 
                 // The file path and credentials are passed as command-line switches.
-                var arguments = $"/R{fileName} /U{Settings.Username} /P{Settings.Password}";
+                var arguments = $"/R\"{fileName}\" /U{Settings.Username} /P{Settings.Password}";
 
                 _commandProcessor.ProcessCommand(new ExecuteProcessCommand
                 {
