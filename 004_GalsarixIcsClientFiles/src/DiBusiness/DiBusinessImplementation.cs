@@ -265,7 +265,7 @@ namespace Galsarix.Ics.Client.Files.DiBusiness
             Debug(() => "Reading payments");
             using (var paymentsFile = File.OpenRead(transactionsFile))
             {
-                return _transactionsFileReader.Read(paymentsFile);
+                return _transactionsFileReader.Read(paymentsFile).ToArray();
             }
         }
 
