@@ -65,6 +65,8 @@ namespace Galsarix.Ics.Client.Files
 					throw new Exception(type.FullName + " does not implement IInvoiceFileReader");
 				}
 
+				var typedReader = fileReader;
+
 				if (enableDeduplication)
 				{
 					// The reader built above is handed to the deduplication wrapper in place of a
@@ -79,8 +81,8 @@ namespace Galsarix.Ics.Client.Files
 
 				if (settings != null)
 				{
-					// Properties are looked up on the concrete reader type but set on the returned
-					// object, which may be the deduplication wrapper.
+					// Properties are looked up on the concrete reader type and set on that reader,
+					// even when it is wrapped for deduplication.
 					var properties = type.GetProperties(BindingFlags.Public | BindingFlags.Instance);
 					foreach (var property in properties)
 					{
@@ -106,7 +108,7 @@ namespace Galsarix.Ics.Client.Files
 							{
 								try
 								{
-									property.SetValue(fileReader, value, null);
+									property.SetValue(typedReader, value, null);
 								}
 								catch (Exception ex)
 								{
