@@ -54,7 +54,7 @@ namespace Galsarix.Ics.Client.Files
 
         public override Disposable<System.Net.FtpClient.FtpClient> EnsureConnection()
         {
-            // Once created, the client is reused for the life of this instance. Later wrappers get
+            // Once created, the client is reused until the first wrapper is disposed. Later wrappers get
             // a no-op dispose so that releasing them does not close the shared client.
             if (_ftp != null)
             {
@@ -62,9 +62,16 @@ namespace Galsarix.Ics.Client.Files
             }
 
             _ftp = CreateConnection(Settings.ServerAddress, Settings.ServerUsername, Settings.ServerPassword, Settings.UseActiveMode, Settings.Port);
-            // Only the first wrapper disposes the client, but _ftp keeps pointing to it
-            // afterwards.
-            return new Disposable<System.Net.FtpClient.FtpClient>(_ftp, client => client.Dispose());
+            // Only the first wrapper disposes the client, and _ftp is cleared so that a later
+            // request creates a new one.
+            return new Disposable<System.Net.FtpClient.FtpClient>(_ftp, client =>
+            {
+                client.Dispose();
+                if (_ftp == client)
+                {
+                    _ftp = null;
+                }
+            });
         }
 
         /// <summary>
