@@ -94,7 +94,7 @@ f.mvabelop AS VatAmount,
 valuta.valutakode AS CurrencyCode,
 land.land_e AS Country
 FROM r_faktur AS f, r_lev AS k, [../a_land] AS land, [../a_land] AS valuta
-Where k.levkunid = f.levkunid AND valuta.valutaid = f.valutaid AND land.valutaid = k.landid AND (f.transtype='F' OR f.transtype='K')";
+Where k.levkunid = f.levkunid AND valuta.valutaid = f.valutaid AND land.landid = k.landid AND (f.transtype='F' OR f.transtype='K')";
             // faktnr is compared as text, so the bounds are padded to eight digits, for example 42
             // becomes '00000042', to keep the text order the same as the number order.
             if (range.From.HasValue)
@@ -147,7 +147,7 @@ Where k.levkunid = f.levkunid AND valuta.valutaid = f.valutaid AND land.valutaid
                             l.varetekst AS [Text],
                             l.antall AS Quantity
                             FROM r_fakvar AS l, r_faktur AS f
-                            WHERE f.transid = l.transid and f.transtype='F'";
+                            WHERE f.transid = l.transid and (f.transtype='F' OR f.transtype='K')";
             // Invoice numbers are padded back to eight digits to match the stored text. An empty
             // array yields IN (''), which matches no row.
             queryFormat += string.Format(" AND f.faktnr IN ('{0}')", string.Join("','", invoices.Select(i => i.Number.ToString().PadLeft(8, '0')).ToArray()));
