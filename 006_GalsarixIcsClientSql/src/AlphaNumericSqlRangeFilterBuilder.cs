@@ -39,10 +39,12 @@ namespace Galsarix.Ics.Client.Sql
             {
                 throw new ArgumentException("Both first and last must be either null or set.");
             }
-            // The length check only works if both formatted bounds share one width, e.g. "00100"
-            // and "00999" are both 5.
-            var digits = range.GetFormattedFrom().Length;
-            if (range.GetFormattedTo().Length != digits)
+            // The bounds are stripped like the column, and the length check only works if both
+            // stripped bounds share one width, e.g. "00100" and "00999" both give 3.
+            var formattedFrom = range.GetFormattedFrom().Replace(" ", "").TrimStart('0');
+            var formattedTo = range.GetFormattedTo().Replace(" ", "").TrimStart('0');
+            var digits = formattedFrom.Length;
+            if (formattedTo.Length != digits)
             {
                 throw new ArgumentException("First and Last must be of same length (digits)");
             }
@@ -58,12 +60,12 @@ namespace Galsarix.Ics.Client.Sql
             // into zeros, so only leading zeros are dropped: "00120" becomes "120".
             var baseExpression = @"REPLACE(LTRIM(REPLACE(REPLACE(CAST({0} AS VARCHAR(20))" + (Collate ? " COLLATE Latin1_General_BIN" : null) + ", ' ', ''), '0', ' ')), ' ', '0')";
             var formatted = baseExpression + " {1} '{2}'" + (Collate ? " COLLATE Latin1_General_BIN" : null);
-            var filterFrom = range.From.HasValue ? String.Format(formatted, _column, ">=", range.GetFormattedFrom()) : null;
-            var filterTo = range.To.HasValue ? String.Format(formatted, _column, "<=", range.GetFormattedTo()) : null;
+            var filterFrom = range.From.HasValue ? String.Format(formatted, _column, ">=", formattedFrom.Replace("'", "''")) : null;
+            var filterTo = range.To.HasValue ? String.Format(formatted, _column, "<=", formattedTo.Replace("'", "''")) : null;
             // The length test comes first, so the text comparisons only ever compare values of
             // equal width.
             return String.Format("{2}(" + baseExpression + ") = {1}", _column, digits, LengthFunction)
-                + (suffix.Length > 0 ? Environment.NewLine + String.Format(" AND RIGHT(" + baseExpression + ", " + suffix.Length + ") = '" + suffix + "'", _column, digits) : "")
+                + (suffix.Length > 0 ? Environment.NewLine + String.Format(" AND RIGHT(" + baseExpression + ", " + suffix.Length + ") = '{2}'", _column, digits, suffix.Replace("'", "''")) : "")
                 + Environment.NewLine + " AND " + String.Join(" AND ", new[] { filterFrom, filterTo });
         }
     }

@@ -33,9 +33,12 @@ namespace Galsarix.Ics.Client.Sql
         throw new ArgumentException("Both first and last must be either null or set.");
       }
 
-      // Example: From 100 and To 250 both have 3 digits; 100 and 1000 would throw.
-      var digits = range.GetFormattedFrom(false).Length;
-      if (range.GetFormattedTo().Length != digits) {
+      // The formatted bounds are stripped like the column below. Example: From 100 and To 250
+      // both have 3 digits, as have "00100" and "00250"; 100 and 1000 would throw.
+      var formattedFrom = range.GetFormattedFrom().Replace(".", "").Replace(" ", "").TrimStart('0');
+      var formattedTo = range.GetFormattedTo().Replace(".", "").Replace(" ", "").TrimStart('0');
+      var digits = formattedFrom.Length;
+      if (formattedTo.Length != digits) {
         throw new System.ArgumentException("First and Last must be of same length (digits)");
       }
 
@@ -57,12 +60,12 @@ namespace Galsarix.Ics.Client.Sql
       var rangeExpression =
         valueExpression + " {1} '{2}'" + (Collate ? " COLLATE Latin1_General_BIN" : null);
       
-      var fromFilter = range.From.HasValue ? string.Format(rangeExpression, _column, ">=", range.GetFormattedFrom(false)) : null;
-      var toFilter = range.To.HasValue ? string.Format(rangeExpression, _column, "<=", range.GetFormattedTo()) : null;
+      var fromFilter = range.From.HasValue ? string.Format(rangeExpression, _column, ">=", formattedFrom.Replace("'", "''")) : null;
+      var toFilter = range.To.HasValue ? string.Format(rangeExpression, _column, "<=", formattedTo.Replace("'", "''")) : null;
 
       return
         string.Format("{2}(" + valueExpression + ") = {1}", _column, digits, LengthFunction) +
-        (suffix.Length > 0 ? Environment.NewLine + string.Format(" AND RIGHT(" + valueExpression + ", " + suffix.Length + ") = '" + suffix + "'", _column, digits) : "") +
+        (suffix.Length > 0 ? Environment.NewLine + string.Format(" AND RIGHT(" + valueExpression + ", " + suffix.Length + ") = '{2}'", _column, digits, suffix.Replace("'", "''")) : "") +
         Environment.NewLine +
         " AND " +
         string.Join(" AND ", fromFilter, toFilter);
