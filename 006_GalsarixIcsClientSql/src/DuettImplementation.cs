@@ -36,7 +36,7 @@ namespace Galsarix.Ics.Client.Sql
                 restBeløp = @",
 [Restbeløp] Remainder,
 'NOK' CurrencyCode, 
-ISNULL([Valutabeløp], [Beløp]) Amount";
+[Beløp] Amount";
             }
             else
             {
@@ -77,7 +77,7 @@ WHERE 1=1 ";
             {
                 // Only the full export limits rows by voucher type; the open-only export returns
                 // every voucher type that has a remainder.
-                commandText += " and Art in (" + string.Join(",", _invoiceVoucherTypes) + ")";
+                commandText += " and Art in (" + string.Join(",", _invoiceVoucherTypes.Concat(_cashInvoiceVoucherTypes).Concat(_interestNoteVoucherTypes)) + ")";
             }
 
             if (!string.IsNullOrEmpty(Settings.SqlFilter))
