@@ -259,12 +259,12 @@ i.""Salesperson Code"" SalesPerson";
             {
                 if (range.From.HasValue)
                 {
-                    result += string.Format(" and i.\"No_\" >= '{0}'", range.From.Value);
+                    result += string.Format(" and (LEN(i.\"No_\") > {1} or (LEN(i.\"No_\") = {1} and i.\"No_\" >= '{0}'))", range.From.Value, range.From.Value.ToString().Length);
                 }
 
                 if (range.To.HasValue)
                 {
-                    result += string.Format(" and i.\"No_\" <= '{0}'", range.To.Value);
+                    result += string.Format(" and (LEN(i.\"No_\") < {1} or (LEN(i.\"No_\") = {1} and i.\"No_\" <= '{0}'))", range.To.Value, range.To.Value.ToString().Length);
                 }
 
                 if (this.Settings.StartDate.HasValue)
@@ -344,12 +344,12 @@ from """ + (creditNoteMode ? "Salgskreditnotahode" : "Salgsfakturahode") + @""" 
             {
                 if (range.From.HasValue)
                 {
-                    result += string.Format(" and i.\"Nr_\" >= '{0}'", range.From.Value);
+                    result += string.Format(" and (LEN(i.\"Nr_\") > {1} or (LEN(i.\"Nr_\") = {1} and i.\"Nr_\" >= '{0}'))", range.From.Value, range.From.Value.ToString().Length);
                 }
 
                 if (range.To.HasValue)
                 {
-                    result += string.Format(" and i.\"Nr_\" <= '{0}'", range.To.Value);
+                    result += string.Format(" and (LEN(i.\"Nr_\") < {1} or (LEN(i.\"Nr_\") = {1} and i.\"Nr_\" <= '{0}'))", range.To.Value, range.To.Value.ToString().Length);
                 }
 
                 if (this.Settings.StartDate.HasValue)
