@@ -206,16 +206,16 @@ namespace Galsarix.Ics.Client.Sql
                 (Price*Factor*CommitmentDays*AllowanceFactor) AS NetAmount,
                 (Price*Factor*CommitmentDays*AllowanceFactor*TaxFactor) AS VatAmount,
                 (Price*Factor*CommitmentDays*AllowanceFactor*(1+TaxFactor)) AS Amount
-                FROM InvoiceItem l
-                INNER JOIN Invoice i
+                FROM [{0}].[{1}].[InvoiceItem] l
+                INNER JOIN [{0}].[{1}].[Invoice] i
                     ON i.IdInvoice = l.IdInvoice
-                INNER JOIN [Address] a
+                INNER JOIN [{0}].[{1}].[Address] a
                   ON a.IdAddress = i.IdAddress
                 WHERE i.CustomNumber IN ('" + String.Join("','", invoices.Select(i => (i.NumberFormatted ?? String.Empty).Replace("'", "''"))) + "') " +
                 "ORDER BY i.CustomNumber, l.SortOrder";
 
-            // This format call only matters for text containing braces. The table names in this
-            // query carry no database or owner placeholders.
+            // This format call fills in the {0} database and {1} owner placeholders of the table
+            // names, as the invoice query does.
             partialSql = String.Format(partialSql, transactionConnection.Database, this.Settings.ObjectOwner);
             linesCommand.CommandText = partialSql;
 
