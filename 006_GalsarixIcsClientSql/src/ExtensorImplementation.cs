@@ -82,7 +82,7 @@ t.KreditNotaTil CreditInvoiceNumber
 
             // We set CashInvoice here based on CashInvoiceCriteria, or use the built in field if not present.
             if (!string.IsNullOrEmpty(Settings.CashInvoiceCriteria))
-                sql += ", CASE WHEN t.Kontant OR (" + Settings.CashInvoiceCriteria + ") THEN 1 ELSE 0 END CashInvoice";
+                sql += ", CASE WHEN t.Kontant = 1 OR (" + Settings.CashInvoiceCriteria + ") THEN 1 ELSE 0 END CashInvoice";
             else
                 sql += ", t.Kontant CashInvoice";
 
@@ -95,7 +95,7 @@ t.KreditNotaTil CreditInvoiceNumber
             // The self-join resolves a credit note to the invoice it credits, so the customer
             // columns come from the original invoice; for a plain invoice KreditNotaTil is null
             // and the row joins to itself.
-            sql += "LEFT OUTER JOIN [Regnskap] i ON i.BilagsNr = ISNULL(t.KreditNotaTil, t.BilagsNr) ";
+            sql += "LEFT OUTER JOIN [Regnskap] i ON i.EnhetID = t.EnhetID AND i.BilagsNr = ISNULL(t.KreditNotaTil, t.BilagsNr) ";
             sql += 
 @"LEFT OUTER JOIN [Bedrifter] c ON c.RegID = i.BedriftID
              LEFT OUTER JOIN [Pasientinformasjon] p ON p.PasientID = i.PersonID
@@ -110,7 +110,7 @@ t.KreditNotaTil CreditInvoiceNumber
             if (range.To.HasValue)
                 sql += " AND t.BilagsNr <= " + range.To.Value;
             if (Settings.StartDate.HasValue)
-                sql += string.Format(" AND t.Dato >= '{0}'", Settings.StartDate.Value.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture));
+                sql += string.Format(" AND t.Dato >= '{0}'", Settings.StartDate.Value.ToString("yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture));
 
             command.CommandText = sql;
 
