@@ -123,7 +123,7 @@ namespace Galsarix.Ics.Client.Sql
             // further down.
             if (exportOpenOnly)
             {
-                cmdTxt += "(o.OR_SUM_INKL_MVA + o.OR_SUM_OREAVR - b.PaidAmount) Remainder, ";
+                cmdTxt += "(o.OR_SUM_INKL_MVA + o.OR_SUM_OREAVR - ISNULL(b.PaidAmount, 0)) Remainder, ";
             }
             cmdTxt += "o.OR_SUM_INKL_MVA + o.OR_SUM_OREAVR Amount, " +
                 "o.OR_SUM_MVA VatAmount, " +
@@ -157,7 +157,7 @@ namespace Galsarix.Ics.Client.Sql
             }
             if (exportOpenOnly)
             {
-                cmdTxt += "AND b.PaidAmount <> (o.OR_SUM_INKL_MVA + o.OR_SUM_OREAVR) ";
+                cmdTxt += "AND ISNULL(b.PaidAmount, 0) <> (o.OR_SUM_INKL_MVA + o.OR_SUM_OREAVR) ";
             }
             if (range.From != null)
             {
