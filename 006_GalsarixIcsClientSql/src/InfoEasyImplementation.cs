@@ -281,7 +281,7 @@ WHERE D1.Indikator = 0");
 						// Base amounts supposedly in base currency (NOK)
 						addTransactionCommand.Parameters.AddWithValue("@BelopInnenlandsk", _currencyRates.Convert(ledgerTransaction.GetAmount(), valutaKode, "NOK", ledgerTransaction.Date));
 						addTransactionCommand.Parameters.AddWithValue("@ValutaKode", valutaKode);
-						addTransactionCommand.Parameters.AddWithValue("@ValutaKurs", _currencyRates.GetCurrencyRate(ledgerTransaction.Date, "NOK", ledgerTransaction.Currency));
+						addTransactionCommand.Parameters.AddWithValue("@ValutaKurs", _currencyRates.GetCurrencyRate(ledgerTransaction.Date, "NOK", valutaKode));
 						addTransactionCommand.Parameters.AddWithValue("@Belop", ledgerTransaction.GetAmount());
 						// Text is cut to 50 characters.
 						addTransactionCommand.Parameters.AddWithValue("@Tekst", ledgerTransaction.Text.MaxLength(50));

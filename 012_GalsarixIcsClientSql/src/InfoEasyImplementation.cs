@@ -308,9 +308,7 @@ LEFT JOIN Navn_NV NV ON UF.Dictionary_ID = NV.NVDictionary_ID AND NV.NavnNummer 
 						// its own value.
 						sqlCommand.Parameters.AddWithValue("@BelopInnenlandsk", _currencyRates.Convert(t.GetAmount(), currency, "NOK", t.Date));
 						sqlCommand.Parameters.AddWithValue("@ValutaKode", currency);
-						// This passes the raw Currency, which may be null, while the other
-						// currency parameters use the NOK default.
-						sqlCommand.Parameters.AddWithValue("@ValutaKurs", _currencyRates.GetCurrencyRate(t.Date, "NOK", t.Currency));
+						sqlCommand.Parameters.AddWithValue("@ValutaKurs", _currencyRates.GetCurrencyRate(t.Date, "NOK", currency));
 						sqlCommand.Parameters.AddWithValue("@Belop", t.GetAmount());
 						// Text is cut to 50 characters; a project code longer than 20 is dropped
 						// rather than cut, per the helper's name.
