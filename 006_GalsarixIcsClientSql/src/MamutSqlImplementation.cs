@@ -825,22 +825,26 @@ c.EMAIL Email
 
             if (range.From.HasValue)
             {
-                sql += string.Format(" and main.TRANSID >= {0}", GetPaymentRangeNumber(range.From.Value));
-
                 var year = GetPaymentRangeYear(range.From.Value);
                 if (year.HasValue)
                 {
-                    sql += string.Format(" and main.ACCYEAR >= {0}", year);
+                    sql += string.Format(" and (main.ACCYEAR > {0} or (main.ACCYEAR = {0} and main.TRANSID >= {1}))", year, GetPaymentRangeNumber(range.From.Value));
+                }
+                else
+                {
+                    sql += string.Format(" and main.TRANSID >= {0}", GetPaymentRangeNumber(range.From.Value));
                 }
             }
             if (range.To.HasValue)
             {
-                sql += string.Format(" and main.TRANSID <= {0}", GetPaymentRangeNumber(range.To.Value));
-
                 var year = GetPaymentRangeYear(range.To.Value);
                 if (year.HasValue)
                 {
-                    sql += string.Format(" and main.ACCYEAR <= {0}", year);
+                    sql += string.Format(" and (main.ACCYEAR < {0} or (main.ACCYEAR = {0} and main.TRANSID <= {1}))", year, GetPaymentRangeNumber(range.To.Value));
+                }
+                else
+                {
+                    sql += string.Format(" and main.TRANSID <= {0}", GetPaymentRangeNumber(range.To.Value));
                 }
             }
 
@@ -953,7 +957,7 @@ c.EMAIL Email
                 try
                 {
                     if (Settings.CommandTimeout.HasValue) { command.CommandTimeout = Settings.CommandTimeout.Value; }
-                    command.CommandText = "SELECT DESCRIPTION FROM [{0}].[{1}].[G_MAINL] l WHERE " + string.Join(" OR ", chunk) + " AND Accyear IN (" + string.Join(", ", accYear) + ") GROUP BY DESCRIPTION";
+                    command.CommandText = "SELECT DESCRIPTION FROM [{0}].[{1}].[G_MAINL] l WHERE (" + string.Join(" OR ", chunk) + ") AND Accyear IN (" + string.Join(", ", accYear) + ") GROUP BY DESCRIPTION";
                     command.CommandText = string.Format(command.CommandText, connection.Database, Settings.ObjectOwner);
                     using (var reader = command.ExecuteReader())
                     {

@@ -850,21 +850,27 @@ c.EMAIL Email
 
             if (range.From.HasValue)
             {
-                commandText += string.Format(" and main.TRANSID >= {0}", GetPaymentRangeNumber(range.From.Value));
                 var rangeYear = GetPaymentRangeYear(range.From.Value);
                 if (rangeYear.HasValue)
                 {
-                    commandText += string.Format(" and main.ACCYEAR >= {0}", rangeYear);
+                    commandText += string.Format(" and (main.ACCYEAR > {0} or (main.ACCYEAR = {0} and main.TRANSID >= {1}))", rangeYear, GetPaymentRangeNumber(range.From.Value));
+                }
+                else
+                {
+                    commandText += string.Format(" and main.TRANSID >= {0}", GetPaymentRangeNumber(range.From.Value));
                 }
             }
 
             if (range.To.HasValue)
             {
-                commandText += string.Format(" and main.TRANSID <= {0}", GetPaymentRangeNumber(range.To.Value));
                 var rangeYear = GetPaymentRangeYear(range.To.Value);
                 if (rangeYear.HasValue)
                 {
-                    commandText += string.Format(" and main.ACCYEAR <= {0}", rangeYear);
+                    commandText += string.Format(" and (main.ACCYEAR < {0} or (main.ACCYEAR = {0} and main.TRANSID <= {1}))", rangeYear, GetPaymentRangeNumber(range.To.Value));
+                }
+                else
+                {
+                    commandText += string.Format(" and main.TRANSID <= {0}", GetPaymentRangeNumber(range.To.Value));
                 }
             }
 
@@ -992,8 +998,8 @@ c.EMAIL Email
                         command.CommandTimeout = Settings.CommandTimeout.Value;
                     }
 
-                    var commandText = "SELECT DESCRIPTION FROM [{0}].[{1}].[G_MAINL] l WHERE " + string.Join(" OR ", list) +
-                                      " AND Accyear IN (" + string.Join(", ", y) + ") GROUP BY DESCRIPTION";
+                    var commandText = "SELECT DESCRIPTION FROM [{0}].[{1}].[G_MAINL] l WHERE (" + string.Join(" OR ", list) +
+                                      ") AND Accyear IN (" + string.Join(", ", y) + ") GROUP BY DESCRIPTION";
                     command.CommandText = string.Format(commandText, connection.Database, Settings.ObjectOwner);
 
                     using (var reader = command.ExecuteReader())
