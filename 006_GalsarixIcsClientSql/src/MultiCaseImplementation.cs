@@ -79,7 +79,7 @@ namespace Galsarix.Ics.Client.Sql {
 
             invoice.NetAmount = invoice.Amount - invoice.VatAmount.GetValueOrDefault() - invoice.Rounding.GetValueOrDefault();
 
-            decimal vatApplicableAmount = Convert.ToDecimal(reader["VatApplicableAmount"]);
+            decimal vatApplicableAmount = ReadDecimal(reader, "VatApplicableAmount").GetValueOrDefault();
             decimal invoiceFee = ReadDecimal(reader, "InvoiceFee").GetValueOrDefault();
             decimal invoiceFeeVat = ReadDecimal(reader, "InvoiceFeeVat").GetValueOrDefault();
             decimal freightCost = ReadDecimal(reader, "FreightCost").GetValueOrDefault();

@@ -259,9 +259,7 @@ namespace Galsarix.Ics.Client.Sql
             // and Rounding 0.40 gives 999.60. A missing VAT or rounding counts as 0.
             invoice.NetAmount = invoice.Amount - (invoice.VatAmount ?? 0) - (invoice.Rounding ?? 0);
 
-            // Convert.ToDecimal throws when the column is DBNull, so every row on this path needs
-            // a VatApplicableAmount.
-            var vatApplicableAmount = Convert.ToDecimal(reader["VatApplicableAmount"]);
+            var vatApplicableAmount = reader.ReadDecimal("VatApplicableAmount") ?? 0;
 
             // Hent ut avgifter for å kunne display detaljer i fakturaen
             var invoiceFee = reader.ReadDecimal("InvoiceFee") ?? 0;
