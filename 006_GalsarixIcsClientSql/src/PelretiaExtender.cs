@@ -70,12 +70,13 @@ namespace Galsarix.Ics.Client.Sql
 			var customerPrefix = invoice.Date.ToString("yy")[1] + "000";
 			customerLength = 9;
 			invoiceLength = 6;
+			Dictionary<string, string> systemMapping;
 			// The external customer number read from the row wins over the mapping table.
 			if (!string.IsNullOrEmpty(externalCustomerNumber))
 			{
 				customerNumber = customerPrefix + externalCustomerNumber;
 			}
-			else if (_customerNumberMappings[systemMappingName].TryGetValue(customerNumber, out customerNumber))
+			else if ((_customerNumberMappings.TryGetValue(systemMappingName, out systemMapping) ? systemMapping : new Dictionary<string, string>()).TryGetValue(customerNumber, out customerNumber))
 			{
 				customerNumber = customerPrefix + customerNumber;
 			}
