@@ -110,7 +110,8 @@ namespace Galsarix.Ics.Client.Sql
                 var fileName = String.Format("Faktura {0}-{1}.pdf", this.Settings.ClientNumber, invoice.NumberFormatted);
                 // "{Y}" in the path is replaced by the invoice year, and all subdirectories are
                 // searched; when several files match, the first one returned is used.
-                var file = Directory.GetFiles(this.Settings.InvoicePath.Replace("{Y}", invoice.Date.Year.ToString()), fileName, SearchOption.AllDirectories).FirstOrDefault();
+                var folder = this.Settings.InvoicePath.Replace("{Y}", invoice.Date.Year.ToString());
+                var file = Directory.Exists(folder) ? Directory.GetFiles(folder, fileName, SearchOption.AllDirectories).FirstOrDefault() : null;
                 if (!String.IsNullOrEmpty(file)) {
                     return new ServiceContracts.Attachment() { ContentType = "application/pdf", Name = fileName, File = File.ReadAllBytes(file) };
                 }

@@ -285,7 +285,8 @@ namespace Galsarix.Ics.Client.Sql
                 // with the invoice year. If several files match, the first one listed is used. If
                 // none match, or no path is set, there is no attachment.
                 var pdfFileName = string.Format("Faktura {0}-{1}.pdf", Settings.ClientNumber, invoice.NumberFormatted);
-                var pdfFile = Directory.EnumerateFiles(Settings.InvoicePath.Replace("{Y}", invoice.Date.Year.ToString()), pdfFileName, SearchOption.AllDirectories).FirstOrDefault();
+                var pdfFolder = Settings.InvoicePath.Replace("{Y}", invoice.Date.Year.ToString());
+                var pdfFile = Directory.Exists(pdfFolder) ? Directory.EnumerateFiles(pdfFolder, pdfFileName, SearchOption.AllDirectories).FirstOrDefault() : null;
                 if(!string.IsNullOrEmpty(pdfFile))
                 {
                     return new Attachment
