@@ -47,7 +47,7 @@ namespace Galsarix.Ics.Client.Sql
         protected override void OnInvoiceRead(IDataReader reader, Invoice invoice, IList<InvoiceProperty> properties, Range range)
         {
             var accountClientName = ReadString(reader, "AccountClientName");
-            var accountInvoiceClientName = ReadString(reader, "AccountInvoiceClientName");
+            var accountInvoiceClientName = ReadString(reader, "AccountClientInvoiceName");
             // A repeated id overwrites its entry, so the dictionary holds one line per distinct
             // accounting client.
             _accountClients[ReadInt(reader, "AccountClientId")] = accountClientName + " (" + accountInvoiceClientName + ")";
