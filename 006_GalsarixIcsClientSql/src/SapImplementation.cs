@@ -92,6 +92,11 @@ namespace Galsarix.Ics.Client.Sql
 
             }
 
+	        if (hexception != null)
+	        {
+	            throw hexception;
+	        }
+
 	        // The DB2 connection is returned without being opened, unlike the other providers.
 	        return new IBM.Data.DB2.DB2Connection(Settings.ConnectionString);
 		}
