@@ -763,9 +763,9 @@ namespace Galsarix.Ics.Client.Sql
             if (Log.IsDebugEnabled)
             {
                 if (invoice == null)
-                    throw new Exception("Found no voucher with number '" + number + "'");
-
-                Log.Debug("Reading ledger transactions for voucher " + number);
+                    Log.Debug("Found no voucher with number '" + number + "'");
+                else
+                    Log.Debug("Reading ledger transactions for voucher " + number);
             }
 
             return invoice;
