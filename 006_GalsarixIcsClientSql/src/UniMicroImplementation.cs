@@ -93,6 +93,7 @@ namespace Galsarix.Ics.Client.Sql
                 return invoices.ToArray();
             }
 
+            _currentYear = null;
             return base.FetchWcfInvoices(range, exportOpenOnly, connection, transaction);
         }
 
@@ -111,10 +112,11 @@ namespace Galsarix.Ics.Client.Sql
             if (invoice.ProjectCode.IsNullOrDefault("0"))
                 invoice.ProjectCode = null;
 
-            // Amounts are replaced by the currency columns for every non-NOK invoice, so this has
+            // Amounts are replaced by the currency columns for every non-NOK invoice outside
+            // open-entry exports, so this has
             // to run after the currency default above, or a blank currency would pick up currency
             // amounts.
-            if (invoice.Currency != _uniMicroCurrency)
+            if (invoice.Currency != _uniMicroCurrency && !_exportOpenOnly)
             {
                 invoice.Amount = ReadDecimal(reader, "CurrencyAmount") ?? 0m;
                 invoice.NetAmount = ReadDecimal(reader, "CurrencyNetAmount");
@@ -329,7 +331,7 @@ CASE WHEN p.Valutabelop <> 0 THEN p.Valutabelop ELSE p.tsum END Amount,
 c.[MVANr] OrganisationNumber
   FROM [{0}].[PostPost] p
   INNER JOIN [{0}].[DEBITOR] c ON c.KontoNr = p.[Kontonr]
-  LEFT OUTER JOIN [Faktura] i ON i.[Fakturanr] = p.[Fakturanr] AND i.[Kundenr] = p.[Kontonr]
+  LEFT OUTER JOIN [{0}].[Faktura] i ON i.[Fakturanr] = p.[Fakturanr] AND i.[Kundenr] = p.[Kontonr]
   LEFT OUTER JOIN [{0}].[c_name] nm ON nm.id = c.nameid
   LEFT OUTER JOIN [{0}].[c_address] a ON a.namelink = c.nameid and (a.mail = 1 or a.mail = -1)
   LEFT OUTER JOIN [{0}].[c_email] em oN em.namelink = c.nameid and (em.standard = 1 or em.standard = -1) ";
@@ -353,7 +355,7 @@ c.[MVANr] OrganisationNumber
                 sql += string.Format(" AND [Fakturadato] >= '{0}'", this.Settings.StartDate.Value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture));
 
             if (_currentYear.HasValue)
-                sql += " AND YEAR([FakturaDato]) = " + _currentYear.Value;
+                sql += " AND p.transyear = " + _currentYear.Value;
 
             sql += " ORDER BY p.[Fakturanr]";
             sql = String.Format(sql, Settings.ObjectOwner);

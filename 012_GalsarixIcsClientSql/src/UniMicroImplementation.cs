@@ -126,6 +126,7 @@ namespace Galsarix.Ics.Client.Sql
             }
             else
             {
+                _currentYear = null;
                 return base.FetchWcfInvoices(range, exportOpenOnly, connection, transaction);
             }
         }
@@ -535,7 +536,7 @@ p.rest AS RemainderNok, p.[Valutatype] CurrencyCode,
 c.[MVANr] OrganisationNumber
   FROM [{0}].[PostPost] p
   INNER JOIN [{0}].[DEBITOR] c ON c.KontoNr = p.[Kontonr]
-  LEFT OUTER JOIN [Faktura] i ON i.[Fakturanr] = p.[Fakturanr] AND i.[Kundenr] = p.[Kontonr]
+  LEFT OUTER JOIN [{0}].[Faktura] i ON i.[Fakturanr] = p.[Fakturanr] AND i.[Kundenr] = p.[Kontonr]
   OUTER APPLY (SELECT top 1 Id, Name FROM [{0}].[c_name] WHERE id = c.nameid) AS nm
   OUTER APPLY (SELECT top 1 namelink, Address, Address2, Postal_code, City, Country_Code FROM [{0}].[c_address] WHERE (mail = 1 or mail = -1) AND c_address.namelink = c.nameid) AS a
   OUTER APPLY (SELECT top 1 namelink, mailadr FROM [{0}].[c_email] WHERE (standard = 1 or standard = -1) AND namelink = c.nameid) AS em ";
@@ -585,7 +586,7 @@ c.[MVANr] OrganisationNumber
 
             if (_currentYear.HasValue)
             {
-                sql += " AND YEAR([FakturaDato]) = " + _currentYear.Value;
+                sql += " AND p.transyear = " + _currentYear.Value;
             }
 
             // Rows are sorted by invoice number so a single invoice's entries arrive together for
