@@ -387,7 +387,7 @@ sp.Nm SalesPersonName ";
 	            var departmentJoin = Settings.DepartmentDimension.IsNullOrEmpty() ? null : "left join [{0}].[{1}].[{3}] Dep on Dep.RNo = od.{3} ";
                 // An invoice customer of 0 means the order's own customer is invoiced. The Actor
                 // join relies on this.
-                sql += String.Format(@" from [{0}].[{1}].[OrdDoc] od INNER JOIN PmtTrm AS p ON od.PmtTrm = p.PmtTrmNo INNER join [{0}].[{1}].actor a on a.custno = (CASE WHEN od.invocust = 0 THEN od.CustNo ELSE od.invocust END) left join [{0}].[{1}].Lang Lang on Lang.LangNo = a.Lang left join [{0}].[{1}].Ctry Ctry on Ctry.CtryNo = od.Ctry left join [{0}].[{1}].Cur Cur on Cur.CurNo = od.Cur left join [{0}].[{1}].Actor sp ON sp.EmpNo = od.SelBuy AND sp.EmpNo <> 0 " + projectJoin + departmentJoin +
+                sql += String.Format(@" from [{0}].[{1}].[OrdDoc] od LEFT JOIN [{0}].[{1}].PmtTrm AS p ON od.PmtTrm = p.PmtTrmNo INNER join [{0}].[{1}].actor a on a.custno = (CASE WHEN od.invocust = 0 THEN od.CustNo ELSE od.invocust END) left join [{0}].[{1}].Lang Lang on Lang.LangNo = a.Lang left join [{0}].[{1}].Ctry Ctry on Ctry.CtryNo = od.Ctry left join [{0}].[{1}].Cur Cur on Cur.CurNo = od.Cur left join [{0}].[{1}].Actor sp ON sp.EmpNo = od.SelBuy AND sp.EmpNo <> 0 " + projectJoin + departmentJoin +
 	                                    "where (od.DocTp = 1)", connection.Database, Settings.ObjectOwner, Settings.ProjectDimension, Settings.DepartmentDimension);
                 
 	            if (!String.IsNullOrEmpty(Settings.SqlFilter))

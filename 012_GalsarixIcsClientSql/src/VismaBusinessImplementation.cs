@@ -683,7 +683,7 @@ od.DocSMt,
 od.SelBuy SalesPerson, 
             sp.Nm SalesPersonName 
                 from [{databaseName}].[{settings.ObjectOwner}].OrdDoc od
-                INNER JOIN [{databaseName}].[{settings.ObjectOwner}].PmtTrm AS p ON od.PmtTrm = p.PmtTrmNo
+                LEFT JOIN [{databaseName}].[{settings.ObjectOwner}].PmtTrm AS p ON od.PmtTrm = p.PmtTrmNo
                 INNER join [{databaseName}].[{settings.ObjectOwner}].Actor a on a.custno = (CASE WHEN od.invocust = 0 THEN od.CustNo ELSE od.invocust END)
                 left join [{databaseName}].[{settings.ObjectOwner}].Lang Lang on Lang.LangNo = a.Lang
                 left join [{databaseName}].[{settings.ObjectOwner}].Ctry Ctry on Ctry.CtryNo = od.Ctry
