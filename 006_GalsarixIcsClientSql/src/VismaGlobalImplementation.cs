@@ -524,9 +524,9 @@ string.Format(
 			else
 			{
 				// For foreign currency, the amount is the exchange amount and VAT is derived from
-				// VATPer. Example: 1000 at VATPer 25 gives VAT 250 and net 750. Rounding is null
+				// VATPer. Example: 1000 at VATPer 25 gives VAT 200 and net 800. Rounding is null
 				// in this case, because the stored rounding amount belongs to the local currency.
-				sql += @"(CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN o.ExchangeAmount ELSE o.TotalGross END) Amount, (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN o.ExchangeAmount-(o.ExchangeAmount*(o.VATPer/100)) ELSE o.TotalAmount END) NetAmount, (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN (o.ExchangeAmount*(VATPer/100)) ELSE o.TotalVAT END) VatAmount, (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN NULL ELSE o.RoundingAmount END) Rounding, cur.CurrencyCode, ";
+				sql += @"(CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN o.ExchangeAmount ELSE o.TotalGross END) Amount, (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN o.ExchangeAmount-(o.ExchangeAmount*o.VATPer/(100+o.VATPer)) ELSE o.TotalAmount END) NetAmount, (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN (o.ExchangeAmount*o.VATPer/(100+o.VATPer)) ELSE o.TotalVAT END) VatAmount, (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN NULL ELSE o.RoundingAmount END) Rounding, cur.CurrencyCode, ";
 			}
 
 			sql += (Settings.UseInvoiceEmailAddress

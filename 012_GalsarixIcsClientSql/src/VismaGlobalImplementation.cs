@@ -735,10 +735,10 @@ namespace Galsarix.Ics.Client.Sql
             {
                 // For foreign-currency invoices, net and VAT are split from the gross exchange
                 // amount using the order VAT percentage. For example, 1250 at 25 percent gives VAT
-                // 312.5 and net 937.5. Rounding is null in that case.
+                // 250 and net 1000. Rounding is null in that case.
                 commandText += @"(CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN o.ExchangeAmount ELSE o.TotalGross END) Amount, 
-                (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN o.ExchangeAmount-(o.ExchangeAmount*(o.VATPer/100)) ELSE (o.TotalAmount+o.TotalEnvironmentDuty) END) NetAmount, 
-                (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN (o.ExchangeAmount*(VATPer/100)) ELSE o.TotalVAT END) VatAmount, 
+                (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN o.ExchangeAmount-(o.ExchangeAmount*o.VATPer/(100+o.VATPer)) ELSE (o.TotalAmount+o.TotalEnvironmentDuty) END) NetAmount, 
+                (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN (o.ExchangeAmount*o.VATPer/(100+o.VATPer)) ELSE o.TotalVAT END) VatAmount, 
                 (CASE WHEN o.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND o.ExchangeAmount <> 0 THEN NULL ELSE o.RoundingAmount END) Rounding, cur.CurrencyCode, ";
             }
 
