@@ -50,9 +50,9 @@ namespace Galsarix.Ics.Client.Sql
                     {
                         if (reader.Read())
                         {
-                            // The count must be above 1 for a setting to count as on; one matching
-                            // row is not enough.
-                            _kidEnabled = ReadInt(reader, "KidEnabled") > 1;
+                            // The count must be above 0 for a setting to count as on; one matching
+                            // row is enough.
+                            _kidEnabled = ReadInt(reader, "KidEnabled") > 0;
                         }
                     }
                     // After KID has been turned on once, a later fetch with KID off does not reset
@@ -64,7 +64,7 @@ namespace Galsarix.Ics.Client.Sql
                         {
                             if (reader.Read())
                             {
-                                if (ReadInt(reader, "ShortKid") > 1)
+                                if (ReadInt(reader, "ShortKid") > 0)
                                 {
                                     _kidLength = 6;
                                     // Returning here skips the LONGKID check, so SHORTKID wins.
@@ -78,7 +78,7 @@ namespace Galsarix.Ics.Client.Sql
                         {
                             if (reader.Read())
                             {
-                                if (ReadInt(reader, "LongKid") > 1)
+                                if (ReadInt(reader, "LongKid") > 0)
                                 {
                                     _kidLength = 15;
                                 }

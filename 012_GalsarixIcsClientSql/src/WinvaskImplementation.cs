@@ -79,11 +79,10 @@ namespace Galsarix.Ics.Client.Sql
                     {
                         if(reader.Read())
                         {
-                            // The flag is set only when the count is greater than 1, so a single
-                            // matching '/KID' row leaves KID disabled. The field is never reset to
-                            // false here, so a value from an earlier call stays when no row is
-                            // read.
-                            _kidEnabled = reader.ReadInt("KidEnabled") > 1;
+                            // The flag is set when at least one '/KID' row matches. The field is
+                            // never reset to false here, so a value from an earlier call stays
+                            // when no row is read.
+                            _kidEnabled = reader.ReadInt("KidEnabled") > 0;
                         }
                     }
 
@@ -96,7 +95,7 @@ namespace Galsarix.Ics.Client.Sql
                         {
                             // Short KID takes precedence: when it is set, the long KID query is
                             // skipped by the early return.
-                            if(reader.Read() && reader.ReadInt("ShortKid") > 1)
+                            if(reader.Read() && reader.ReadInt("ShortKid") > 0)
                             {
                                 _kidLength = 6;
                                 return;
@@ -108,7 +107,7 @@ namespace Galsarix.Ics.Client.Sql
 
                         using(IDataReader reader = CreateReader(readKidCommand))
                         {
-                            if(reader.Read() && reader.ReadInt("LongKid") > 1)
+                            if(reader.Read() && reader.ReadInt("LongKid") > 0)
                             {
                                 // _kidLength is never reset, so a length set by an earlier call
                                 // persists if the settings are later removed.
