@@ -242,7 +242,7 @@ namespace Galsarix.Ics.Client.Sql
             commandText += " where t.REFERANSENR > 0";
             // For open items without ContraEntryTypes, type filtering is skipped so that payments
             // in the same group get read and can be matched. Types default to 1,2.
-            if (!exportOpenOnly || (!string.IsNullOrEmpty(Settings.TransactionTypes) && !string.IsNullOrEmpty(Settings.ContraEntryTypes)))
+            if (!exportOpenOnly || !string.IsNullOrEmpty(Settings.ContraEntryTypes))
                 commandText += " AND t.ART in (" + Settings.TransactionTypes.GetValueOrDefault("1,2") + ")";
             if (exportOpenOnly)
                 commandText += " and r.SALDO <> 0";

@@ -386,9 +386,9 @@ ORDER BY f.FAKTURANR, l.STATLINJENR";
                 text += @" group by MOTPOSTNR, RESKONTRONR) r on r.MOTPOSTNR = t.MOTPOSTNR AND r.RESKONTRONR = t.RESKONTRONR";
             }
             text += " where 1=1";
-            // An open-only export restricts the types only when both TransactionTypes and
-            // ContraEntryTypes are set. Full exports fall back to types 1 and 2.
-            if (!exportOpenOnly || (!String.IsNullOrEmpty(settings.TransactionTypes) && !String.IsNullOrEmpty(settings.ContraEntryTypes)))
+            // An open-only export restricts the types only when ContraEntryTypes is set. Types
+            // fall back to 1 and 2.
+            if (!exportOpenOnly || !String.IsNullOrEmpty(settings.ContraEntryTypes))
             {
                 text += " AND t.ART in (" + settings.TransactionTypes.GetValueOrDefault("1,2") + ")";
             }
