@@ -116,7 +116,7 @@ namespace Galsarix.Ics.FileFormats.Agresso
                                         .Where(icr => icr.InvoiceIdNumber == invoice.InvoiceIdNumber)
                                         .OrderBy(icr => icr.CommentLineNumber))
                     {
-                        string commentText = commentForInvoice.Text.Trim();
+                        string commentText = (commentForInvoice.Text ?? string.Empty).Trim();
                         // A prefixed comment sets the KID or the debtor e-mail instead of becoming
                         // text. If several comments match, the last one wins. The prefix match
                         // ignores case.
