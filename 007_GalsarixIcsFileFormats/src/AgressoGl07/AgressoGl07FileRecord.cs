@@ -79,11 +79,11 @@ namespace Galsarix.Ics.FileFormats.AgressoGl07
         public string CurrencyLicense { get => GetField(1943, 1945); set => SetField(1943, 1945, value); }
         public string BaseAccount { get => GetField(1946, 1970); set => SetField(1946, 1970, value); }
         /// <summary>
-        /// The getter goes through GetAmount, so a blank field is parsed as a number rather than
-        /// returned as null, unlike Discount.
+        /// The getter goes through GetAmountNullable, so a blank field is returned as null, like
+        /// Discount.
         /// </summary>
-        public decimal? NetAmount { get => GetAmount(1971, 1990); set => SetAmount(1971, 1990, value); }
-        public decimal? CurrencyNetAmount { get => GetAmount(1991, 2010); set => SetAmount(1991, 2010, value); }
+        public decimal? NetAmount { get => GetAmountNullable(1971, 1990); set => SetAmount(1971, 1990, value); }
+        public decimal? CurrencyNetAmount { get => GetAmountNullable(1991, 2010); set => SetAmount(1991, 2010, value); }
         public string PaymentPlanTemplateId { get => GetField(2011, 2014); set => SetField(2011, 2014, value); }
         public string AllocationKey { get => GetField(2015, 2017); set => SetField(2015, 2017, value); }
         public string PeriodNumber { get => GetField(2018, 2019); set => SetField(2018, 2019, value); }
