@@ -41,9 +41,9 @@ namespace Galsarix.Ics.FileFormats
             if (!isSupplierFile & !lines.Trim().StartsWith("cuscod"))
                 throw new Exception("Unknown file type: " + Environment.NewLine + lines);
 
-            // The file is split on the environment newline, so line breaks must match that
-            // platform.
-            var fromCsv = lines.Split(Environment.NewLine).Where(l => !l.IsNullOrWhiteSpace());
+            // The file is split on line breaks, either carriage return plus line feed or line
+            // feed alone.
+            var fromCsv = lines.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None).Where(l => !l.IsNullOrWhiteSpace());
 
             var returns = new List<IVoucher>();
 

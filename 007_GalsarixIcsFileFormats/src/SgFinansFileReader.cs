@@ -76,10 +76,9 @@ namespace Galsarix.Ics.FileFormats
                     }
 
                     // Line numbers count from 1 and include blank lines, so error messages match
-                    // the line position in the file. Blank lines themselves are skipped. Splitting
-                    // on Environment.NewLine means that files with other line endings arrive as a
-                    // single line.
-                    foreach (var numberedLine in from line in reader.ReadToEnd().Split(Environment.NewLine).Select((l, i) => new { Line = l, LineNumber = i + 1 }) where !line.Line.IsNullOrEmpty() select line)
+                    // the line position in the file. Blank lines themselves are skipped. Lines end
+                    // with carriage return plus line feed or line feed alone.
+                    foreach (var numberedLine in from line in reader.ReadToEnd().Split(new[] { "\r\n", "\n" }, StringSplitOptions.None).Select((l, i) => new { Line = l, LineNumber = i + 1 }) where !line.Line.IsNullOrEmpty() select line)
                     {
                         AddLine(numberedLine.Line, numberedLine.LineNumber);
                     }
