@@ -47,7 +47,7 @@ namespace Galsarix.Ics.FileFormats.BgMax
         public String Currency
         {
             get => GetField(23, 25); 
-            set => SetField(23, 35, value);
+            set => SetField(23, 25, value);
         }
     }
 }
