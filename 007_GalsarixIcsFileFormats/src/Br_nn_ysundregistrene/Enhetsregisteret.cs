@@ -101,7 +101,7 @@ namespace Galsarix.Ics.FileFormats.Brønnøysundregistrene
 
                 // The ten names closest to the input by edit distance, ignoring case, are kept and
                 // then sorted alphabetically for display.
-                return (result ?? throw new Exception("Search result was null")).Embedded.Values.Single()
+                return ((result ?? throw new Exception("Search result was null")).Embedded?.Values.Single() ?? Enumerable.Empty<BrregCompany>())
                      .OrderBy(c => c.Name.ToLower(CultureInfo.CurrentUICulture)
                                     .LevenshteinDistance(name.ToLower(CultureInfo.CurrentUICulture)))
                      .Take(10)
