@@ -69,7 +69,7 @@ namespace Galsarix.Ics.FileFormats
 								// Keeps only the digit characters of NtryRef, limited to 18
 								// characters so the result fits in an Int64. For example,
 								// "A12-345" becomes 12345.
-								long ntryRefNumberPart = StringExtensions.ToInt64(new string(ntryRef.Where(char.IsNumber).ToArray()).MaxLength(18, true));
+								long ntryRefNumberPart = ntryRef == null ? 0 : StringExtensions.ToInt64(new string(ntryRef.Where(char.IsNumber).ToArray()).MaxLength(18, true));
 
 								string ntryCdtDbtInd = transaction.GetElementValue("CdtDbtInd", _ns);
 								int amountSign;
