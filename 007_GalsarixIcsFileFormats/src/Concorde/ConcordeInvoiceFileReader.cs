@@ -101,7 +101,7 @@ namespace Galsarix.Ics.FileFormats.Concorde
                     Date = ParseDate(csv[0]),
                     DateDue = ParseDate(csv[1]),
                     NumberFormatted = csv[4],
-                    Currency = csv[7].IsNullOrDefault("0") ? "NOK" : null,
+                    Currency = csv[7].IsNullOrDefault("0") ? "NOK" : csv[7],
                     Amount = decimal.Parse(csv[8], CultureInfo.InvariantCulture),
                     DepartmentCode = csv[14].IsNullOrDefault("0") ? null : csv[14],
                     SalesPerson = csv[16]
