@@ -308,7 +308,8 @@ namespace Galsarix.Ics.FileFormats
                             var address = new Address { City = fieldValues.TryGet(6), ZipCode = fieldValues.TryGet(7) };
                             string addressParts = fieldValues.TryGet(5) ?? "";
                             string[] addressLines =  addressParts.Split(ComponentSeparator);
-                            debtor.Address = address;
+                            if (partyQualifier == "PL")
+                                debtor.Address = address;
                             address.Address1 = addressParts;
                             
                             if(addressLines.Length > 1)
@@ -384,6 +385,15 @@ namespace Galsarix.Ics.FileFormats
             // Flushes the last payment, and the final flush runs the document total check.
             // Payments is cleared so the list returned is the only reference.
             ReturnPayment(currentPayment, true);
+            if (_expectedSegmentAmount != null && _expectedSegmentAmount != 0)
+            {
+                if (_expectedSegmentAmount != _segmentAmount)
+                    Warnings.Add("Sum of payments in segment " + _segmentNumber + " was " + _segmentAmount + ", expected amount was " + _expectedSegmentAmount);
+            }
+            else if (_segmentAmount != 0)
+                Warnings.Add("Could not find the total amount for segment " + _segmentNumber + ", failed to validate. Actual amount was " + _segmentAmount);
+            _expectedSegmentAmount = null;
+            _segmentAmount = 0;
             var result = Payments;
             Payments = null;
             return result.Cast<ICreditorPayment>();
@@ -456,10 +466,10 @@ namespace Galsarix.Ics.FileFormats
             return ReadCremulFile(stream);
         }
 
-        private static decimal GetAmount(IList<string> parts)
+        private decimal GetAmount(IList<string> parts)
         {
 			// The sign is changed because the standard differs from BBS for negative amounts
-            return -decimal.Parse(parts[1]);
+            return -decimal.Parse(parts[1].Replace(DecimalMark, '.'), CultureInfo.InvariantCulture);
         }
 
         private void SetAmount(CreditorPayment payment, string segment, bool reset = false)
