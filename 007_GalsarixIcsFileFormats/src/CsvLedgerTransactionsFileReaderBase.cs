@@ -55,9 +55,9 @@ namespace Galsarix.Ics.FileFormats
                     var voucher = new Voucher
                     {
                         VoucherType = VoucherType.MemorialVoucher,
-                        Date = ledgerTransactions.Max(l => l.Date),
+                        Date = g.Max(l => l.Date),
                         LedgerTransactions = g.ToArray(),
-                        Kid = ledgerTransactions.TrySelectSingleDistinctWhereNotNullOrWhitespace(l => l.Kid)
+                        Kid = g.TrySelectSingleDistinctWhereNotNullOrWhitespace(l => l.Kid)
                     };
                     // When AllowEmptyVoucherNumber is false, the second argument asks for a number
                     // to be required.
