@@ -23,11 +23,7 @@ namespace Galsarix.Ics.FileFormats.CustomProperties
         public const string DefaultPaymentTermsName = "Debtor.DefaultPaymentTermsName";
         public const string DefaultDeliveryTermsName = "Debtor.DefaultDeliveryTermsName";
         public const string LastModifiedDateTimeOffset = "Debtor.LastModifiedDateTimeOffset";
-        /// <summary>
-        /// This member is a settable static property, not a constant, so it holds no key until
-        /// something assigns it.
-        /// </summary>
-        public static string DeletedAtDateTimeOffset { get; set; }
+        public const string DeletedAtDateTimeOffset = "Debtor.DeletedAtDateTimeOffset";
         public const string ExternalCustomerNumber = "Debtor.ExternalCustomerNumber";
         public const string Type = "Debtor.Type";
         public const string BirthDate = "Debtor.BirthDate";
