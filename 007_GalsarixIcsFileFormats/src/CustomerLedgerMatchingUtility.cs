@@ -97,7 +97,7 @@ namespace Galsarix.Ics.FileFormats
                 var invoiceForInterestNote = vouchers
                     .Where(i => i.VoucherType == VoucherType.Invoice)
                     .Where(i => i.Currency == interestnote.Currency || (acceptMissingInvoiceCurrency && string.IsNullOrEmpty(i.Currency)))
-                    .Where(i => i.Debtor.Number == interestnote.Debtor.Number)
+                    .Where(i => i.Debtor != null && interestnote.Debtor != null && i.Debtor.Number == interestnote.Debtor.Number)
                     .FirstOrDefault(i => i.InvoiceNumber == interestnote.InvoiceNumber);
                 if (invoiceForInterestNote != null)
                 {
