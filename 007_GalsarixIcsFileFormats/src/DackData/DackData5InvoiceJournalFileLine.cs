@@ -254,7 +254,7 @@ namespace Galsarix.Ics.FileFormats.DackData
         /// </summary>
         public bool IsCustomerLedgerTransaction => Account == _customerLedgerAccountNumber;
 
-        string ILedgerTransaction.VoucherNumber => InvoiceNumber;
+        string ILedgerTransaction.VoucherNumber => JournalNumber;
 
         string ILedgerTransaction.AccountNumber => IsCustomerLedgerTransaction ? CustomerNumber : Account;
 
