@@ -161,7 +161,7 @@ namespace Galsarix.Ics.FileFormats.Dalnerex
                     Kid = asn
                         .Header
                         .BuyerParty
-                        .AdditionalPartyId
+                        .AdditionalPartyId?
                         .Where(a => a.PartyIdType == "KID")
                         .Select(a => a.Identifier)
                         .FirstOrDefault(),
@@ -186,7 +186,7 @@ namespace Galsarix.Ics.FileFormats.Dalnerex
                         { "Dalnerex.InvoiceNumber", asn
                             .Header
                             .BuyerParty
-                            .AdditionalPartyId
+                            .AdditionalPartyId?
                             .Where(a => a.PartyIdType == "InvoiceNumber")
                             .Select(a => a.Identifier)
                             .FirstOrDefault()
@@ -287,7 +287,7 @@ namespace Galsarix.Ics.FileFormats.Dalnerex
         public PartyId PartyId { get; set; }
 
         /// <summary>
-        /// Missing on some parties; the reader queries it on BuyerParty without a null check.
+        /// Missing on some parties; when it is missing on BuyerParty the reader leaves the KID and invoice number null.
         /// </summary>
         [JsonProperty("AdditionalPartyID", NullValueHandling = NullValueHandling.Ignore)]
         [JsonConverter(typeof(Library.Utilities.Json.JsonSingleOrArrayConverter<PartyId>))]
