@@ -158,12 +158,12 @@ namespace Galsarix.Ics.FileFormats.Dalnerex
                     VoucherType = VoucherType.SalesOrder,
                     Debtor = new Debtor()
                     {
-                        Number = header.BuyerParty.AdditionalPartyId.PartyIdType.GetValueOrDefault(header.OrderResponseNumber, Array.Empty<string>()) + "D",
+                        Number = (header.BuyerParty.AdditionalPartyId?.Identifier).GetValueOrDefault(header.OrderResponseNumber, Array.Empty<string>()) + "D",
                         Name = header.ShipToParty.PartyName.NameLine,
                         Address = debetorAddress
                     },
                     DeliveryAddress = debetorAddress,
-                    Kid = or.Header.BuyerParty.AdditionalPartyId.PartyIdType == "KID" ? or.Header.BuyerParty.AdditionalPartyId.Identifier : null,
+                    Kid = or.Header.BuyerParty.AdditionalPartyId?.PartyIdType == "KID" ? or.Header.BuyerParty.AdditionalPartyId.Identifier : null,
                     Lines = or.ItemDetail.Select(i => new InvoiceLine
                     {
                         Date = invoiceDate,
