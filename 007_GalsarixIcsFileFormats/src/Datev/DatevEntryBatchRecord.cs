@@ -170,9 +170,9 @@ namespace Galsarix.Ics.FileFormats.Datev
 		/// </summary>
 		public decimal? Discount
 		{
-			// The getter uses GetDecimal rather than GetDecimalNullable, unlike the other nullable
+			// The getter uses GetDecimalNullable, like the other nullable
 			// decimal properties.
-			get { return GetDecimal(12); }
+			get { return GetDecimalNullable(12); }
 			set { Set(12, value); }
 		}
 
