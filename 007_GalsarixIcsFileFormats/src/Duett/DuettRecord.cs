@@ -45,7 +45,7 @@ namespace Galsarix.Ics.FileFormats.Duett
 				throw new ArgumentOutOfRangeException($"Value {value} is above max value {maxAmount}, field length is {length}");
 			}
 
-			SetField(start, end, value.ToString("0.00"), true);
+			SetField(start, end, value.ToString("0.00", _norwegian), true);
 		}
 
 		/// <summary>
