@@ -99,7 +99,7 @@ namespace Galsarix.Ics.FileFormats.Duett
 
 		public DuettVatCode VatCode
 		{
-			get => (DuettVatCode)GetInt32(24, 25);
+			get => (DuettVatCode?)GetInt32Nullable(24, 25) ?? DuettVatCode.None;
 			set
 			{
 				// Zero is refused; None is written as a blank field instead of a number.
