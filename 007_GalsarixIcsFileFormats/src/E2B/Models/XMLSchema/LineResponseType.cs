@@ -24,6 +24,6 @@ namespace Galsarix.Ics.FileFormats.E2B.Models.XMLSchema {
         public System.Collections.ObjectModel.Collection<ResponseType> Response {
             get;
             set;
-        } = null;
+        } = new System.Collections.ObjectModel.Collection<ResponseType>();
     }
 }
