@@ -25,6 +25,7 @@ namespace Galsarix.Ics.FileFormats
             try
             {
                 reader = XmlReader.Create(stream);
+                reader.MoveToContent();
             }
             catch (XmlException ex)
             {
