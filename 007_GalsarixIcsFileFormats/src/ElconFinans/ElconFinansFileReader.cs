@@ -33,7 +33,7 @@ namespace Galsarix.Ics.FileFormats.ElconFinans {
             // Line numbers are 1-based and counted before empty lines are dropped, so error
             // messages match the file; a trailing newline yields an empty last entry that is
             // skipped.
-            foreach (var line in data.Split('\n').Select((l, i) => new Line(i + 1, l)).Where(l => !string.IsNullOrEmpty(l.Text)))
+            foreach (var line in data.Split('\n').Select((l, i) => new Line(i + 1, l.TrimEnd('\r'))).Where(l => !string.IsNullOrEmpty(l.Text)))
             {
                 try
                 {
