@@ -121,7 +121,7 @@ namespace Galsarix.Ics.FileFormats.Epix
             {
                 Text = l.Description,
                 VatPercentage = vatPercentage,
-                NetUnitPrice = unitPriceAmount,
+                NetUnitPrice = netUnitPrice,
                 Quantity = decimal.One,
                 NetAmount = netUnitPrice,
                 VatAmount = vatAmount,
