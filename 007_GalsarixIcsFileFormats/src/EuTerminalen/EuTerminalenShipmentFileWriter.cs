@@ -122,7 +122,7 @@ namespace Galsarix.Ics.FileFormats.EuTerminalen
 
                 var orderRowNumber = 0;
                 // Lines with zero quantity, and null lines, are left out of the file.
-                var lines = header.Lines?.Where(l => l?.Quantity != default(decimal)) ?? Array.Empty<IInvoiceLine>();
+                var lines = header.Lines?.Where(l => l != null && l.Quantity != default(decimal)) ?? Array.Empty<IInvoiceLine>();
 
                 // The line number falls back to a running counter only for rows whose source entry
                 // id is not numeric, so mixed rows can repeat numbers already taken from ids.
