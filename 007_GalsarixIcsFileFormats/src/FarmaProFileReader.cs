@@ -299,7 +299,7 @@ namespace Galsarix.Ics.FileFormats
 						var voucherAmount = debtorOwnerElement.GetDecimal("FakturaBelop", _ns).GetValue();
 						// This uses the same credit-note rule as invoices: a positive amount is
 						// negated when the credit account matches the customer field.
-						if (debtorOwnerElement.GetElementValue("KreditKontoNr", _ns) == debtorOwnerElement.GetElementValue("CustNo", _ns) /* this is a creditnote */ && voucherAmount > decimal.Zero)
+						if (debtorOwnerElement.GetElementValue("KreditKontoNr", _ns) == debtorOwnerElement.GetElementValue("KundeNr", _ns) /* this is a creditnote */ && voucherAmount > decimal.Zero)
 						{
 							voucher.Amount = -voucherAmount;
 						}
