@@ -16,6 +16,7 @@ namespace Galsarix.Ics.FileFormats
 
                 // The final argument keeps the output stream open after decompression.
                 ICSharpCode.SharpZipLib.GZip.GZip.Decompress(originalFileStream, uncompressedStream, false);
+                uncompressedStream.Position = 0;
 
                 return uncompressedStream;
             }
