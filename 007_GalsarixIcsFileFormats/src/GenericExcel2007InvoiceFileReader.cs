@@ -794,7 +794,7 @@ namespace Galsarix.Ics.FileFormats
                         var cells = reader.GetCells().ToArray();
 
                         // Relies on column 0, regardless of which columns are mapped.
-                        if (SkipRowsStartingWith != null && reader.GetString(0).ToLower().StartsWith(SkipRowsStartingWith.ToLower()))
+                        if (SkipRowsStartingWith != null && Convert.ToString(reader.GetValue(0)).ToLower().StartsWith(SkipRowsStartingWith.ToLower()))
                             continue;
 
                         // Rows where every cell is blank are skipped without producing a voucher.
