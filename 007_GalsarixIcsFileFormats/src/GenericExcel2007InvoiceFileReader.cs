@@ -1147,7 +1147,7 @@ namespace Galsarix.Ics.FileFormats
             if (!DepartmentCodeColumn.HasValue)
                 DepartmentCodeColumn = GetColumnIndex(reader, true, Translations.DepartmentCode, "Avdelingsnummer", "Department Code", "Department Number", "Abteilungsnummer", "Avdelningsnummer");
             if (!DepartmentColumn.HasValue)
-                DepartmentColumn = GetColumnIndex(reader, !DepartmentColumn.HasValue, "Avdeling", "Department", "Abteilung", "Avdelning");
+                DepartmentColumn = GetColumnIndex(reader, !DepartmentCodeColumn.HasValue, "Avdeling", "Department", "Abteilung", "Avdelning");
             if (!ProjectCodeColumn.HasValue)
                 ProjectCodeColumn = GetColumnIndex(reader, true, Translations.ProjectCode, "Prosjektn", "Prosjektk", "ProjectN", "Project N", "ProjectC", "Project C", "Projektn");
             if (!ProjectColumn.HasValue)

@@ -176,7 +176,7 @@ namespace Galsarix.Ics.FileFormats
                     }
 
                     // Check if all cells are empty
-                    if (cells.All(c => c.Value?.ToString().IsNullOrWhiteSpace() ?? false))
+                    if (cells.All(c => c.Value?.ToString().IsNullOrWhiteSpace() ?? true))
                     {
                         continue;
                     }
@@ -419,9 +419,9 @@ namespace Galsarix.Ics.FileFormats
             // this runs, although matching itself does not exclude it.
             if (DepartmentColumn == null)
             {
-                // The condition is always true inside this branch, so department headers are
-                // matched by prefix.
-                DepartmentColumn = GetColumnIndex(row, DepartmentColumn == null, "Avdeling", "Department", "Abteilung", "Avdelning");
+                // Prefix matching is used only when no department code column was found; otherwise
+                // exact matching keeps "Department" from grabbing the code column.
+                DepartmentColumn = GetColumnIndex(row, DepartmentCodeColumn == null, "Avdeling", "Department", "Abteilung", "Avdelning");
             }
 
             if (ProjectCodeColumn == null)
