@@ -92,8 +92,8 @@ namespace Galsarix.Ics.FileFormats
                         }
                     }
 
-                    // A row is treated as empty only if every cell holds a non-null, blank value.
-                    if (cells.All(c => c.Value?.ToString().IsNullOrWhiteSpace() == true))
+                    // A row is treated as empty if every cell holds a null or blank value.
+                    if (cells.All(c => string.IsNullOrWhiteSpace(c.Value?.ToString())))
                     {
                         continue;
                     }
