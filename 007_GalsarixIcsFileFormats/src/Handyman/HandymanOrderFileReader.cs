@@ -178,7 +178,7 @@ namespace Galsarix.Ics.FileFormats.Handyman
     [XmlType(AnonymousType = true)]
     public class OrderListOrderContact {
         
-        private byte hsContactIdField;
+        private int hsContactIdField;
         
         private string contactNameField;
         
@@ -193,7 +193,7 @@ namespace Galsarix.Ics.FileFormats.Handyman
         private string roleField;
 
         [XmlElement("HSContactId")]
-        public byte HsContactId {
+        public int HsContactId {
             get {
                 return this.hsContactIdField;
             }
@@ -501,16 +501,15 @@ namespace Galsarix.Ics.FileFormats.Handyman
     public class DocumentListDocument {
         
         /// <summary>
-        /// Several ids and flags are bytes, so a value in the XML above 255 makes deserialisation
-        /// fail.
+        /// Ids are ints, so database ids above 255 are read; the flags stay bytes.
         /// </summary>
-        private byte hsDocumentIdField;
+        private int hsDocumentIdField;
         
         private string documentIdField;
         
         private System.DateTime dateField;
         
-        private byte hsChecklistIdField;
+        private int hsChecklistIdField;
         
         private string employeeNoField;
         
@@ -538,7 +537,7 @@ namespace Galsarix.Ics.FileFormats.Handyman
         
         private byte deletedField;
         
-        private byte boligmappaIdField;
+        private int boligmappaIdField;
         
         private System.DateTime boligmappaUploadDateField;
         
@@ -547,7 +546,7 @@ namespace Galsarix.Ics.FileFormats.Handyman
         private byte documentTypeField;
         
         [XmlElement("HSDocumentId")]
-        public byte HsDocumentId {
+        public int HsDocumentId {
             get {
                 return this.hsDocumentIdField;
             }
@@ -574,7 +573,7 @@ namespace Galsarix.Ics.FileFormats.Handyman
             }
         }
         
-        public byte HsChecklistId {
+        public int HsChecklistId {
             get {
                 return this.hsChecklistIdField;
             }
@@ -700,7 +699,7 @@ namespace Galsarix.Ics.FileFormats.Handyman
             }
         }
         
-        public byte BoligmappaId {
+        public int BoligmappaId {
             get {
                 return this.boligmappaIdField;
             }
@@ -782,7 +781,7 @@ namespace Galsarix.Ics.FileFormats.Handyman
 					// ToList runs all conversions before the readers are disposed. A failure in
 					// any single order fails the whole file. An OrderList with no Order elements
 					// leaves Orders null.
-					return orderList.Orders.Select(ToVoucher).ToList();
+					return (orderList.Orders ?? new OrderListOrder[0]).Select(ToVoucher).ToList();
 				}
 			}
 		}
