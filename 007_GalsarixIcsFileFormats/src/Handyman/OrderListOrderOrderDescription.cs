@@ -10,6 +10,7 @@ namespace Galsarix.Ics.FileFormats.Handyman {
     [System.Xml.Serialization.XmlTypeAttribute(AnonymousType=true)]
     public class OrderListOrderOrderDescription {
 
+        [System.Xml.Serialization.XmlElementAttribute("HSDescriptionID")]
         public string HsDescriptionId {
             get;
             set;
