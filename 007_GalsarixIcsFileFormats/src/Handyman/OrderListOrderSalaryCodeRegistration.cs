@@ -162,6 +162,7 @@ namespace Galsarix.Ics.FileFormats.Handyman {
             set;
         }
 
+        [System.Xml.Serialization.XmlElementAttribute("InstallationID")]
         public string InstallationId {
             get;
             set;
