@@ -83,7 +83,7 @@ namespace Galsarix.Ics.FileFormats
 							NetUnitPrice = 0, 
 							DiscountPercentage = 0,
 						})
-						.Where(l => !invoiceDescription.Contains(l.Text))
+						.Where(l => l.Text != null && !invoiceDescription.Contains(l.Text))
 						.ToReadOnlyCollection()
 					?? Array.Empty<InvoiceLine>()
 				).Concat(
