@@ -106,7 +106,7 @@ namespace Galsarix.Ics.FileFormats
                             (paymentTermCode == CreditNotePaymentTermCode ||
                              string.IsNullOrEmpty(CreditNotePaymentTermCode) && !invoice.CreditInvoiceNumber.IsNullOrEmpty()))
                             invoice.Amount = -invoice.Amount;
-                        else if (!string.IsNullOrEmpty(invoice.CreditInvoiceNumber)) 
+                        else if (invoice.Amount >= 0 && !string.IsNullOrEmpty(invoice.CreditInvoiceNumber)) 
                             invoice.CreditInvoiceNumber = null;
                             
                         // The voucher type follows the sign of the amount, so a zero amount counts
