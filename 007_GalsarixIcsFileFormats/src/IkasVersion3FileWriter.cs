@@ -36,7 +36,7 @@ namespace Galsarix.Ics.FileFormats
             {
                 // The header line names the columns in the order the loop writes them, so a change
                 // to either must be made in both.
-                writer.WriteLine("@CustTr (CustNo, Nm, Ad1, Ad2, PNo, PArea, Nm, VoNo, InvoNo, DueDt, VoDt, ISO, CurAm, KID)");
+                writer.WriteLine("@CustTr (CustNo, Nm, Ad1, Ad2, PNo, PArea, Ctry, VoNo, InvoNo, DueDt, VoDt, ISO, CurAm, Lang, KID)");
 
                 foreach (IVoucher voucher in Sort(Filter(vouchers)))
                 {
