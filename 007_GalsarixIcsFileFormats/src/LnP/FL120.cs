@@ -30,16 +30,28 @@ namespace Galsarix.Ics.FileFormats.LnP
         /// <summary>
         /// Two element spellings are mapped here so that files using either one are read.
         /// </summary>
-        [XmlElement(ElementName = "ProductionUnitNo", IsNullable = true)]
         private string _productionUnitNo { get; set; }
 
-        [XmlElement(ElementName = "PriductionUnitNo", IsNullable = true)]
         private string _priductionUnitNo { get; set; }
+
+        [XmlElement(ElementName = "ProductionUnitNo", IsNullable = true)]
+        public string ProductionUnitNoElement
+        {
+            get { return _productionUnitNo; }
+            set { _productionUnitNo = value; }
+        }
+
+        [XmlElement(ElementName = "PriductionUnitNo", IsNullable = true)]
+        public string PriductionUnitNoElement
+        {
+            get { return _priductionUnitNo; }
+            set { _priductionUnitNo = value; }
+        }
 
         /// <summary>
         /// Prefers ProductionUnitNo and falls back to the misspelled PriductionUnitNo. Both fields
-        /// are private, and XmlSerializer maps only public members, so these attributes may not
-        /// fill them.
+        /// are private and are filled through the public element properties above, since
+        /// XmlSerializer maps only public members.
         /// </summary>
         [XmlIgnore]
         public string ProductionUnitNo => _productionUnitNo.GetValueOrDefault(_priductionUnitNo);
