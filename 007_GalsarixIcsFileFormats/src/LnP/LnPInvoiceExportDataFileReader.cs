@@ -30,7 +30,7 @@ namespace Galsarix.Ics.FileFormats.LnP
 		/// &lt;Qty&gt;12,5&lt;/Qty&gt; becomes &lt;Qty&gt;12.5&lt;/Qty&gt;, so the serializer can
 		/// parse it as a number.
 		/// </summary>
-		private static Regex FindCommaRegEx { get; } = new Regex(@"(<[\d\w]+?>[0-9]+?),([0-9]+?<\/[\d\w]+>)");
+		private static Regex FindCommaRegEx { get; } = new Regex(@"(<[\d\w]+?>\s{0,10}[0-9]+?),([0-9]+?\s{0,10}<\/[\d\w]+>)");
 		/// <summary>
 		/// Strips up to ten spaces around a plain number inside an element, e.g. &lt;Price&gt; 10.5
 		/// &lt;/Price&gt; becomes &lt;Price&gt;10.5&lt;/Price&gt;.

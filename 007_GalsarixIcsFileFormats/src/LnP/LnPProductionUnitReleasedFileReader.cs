@@ -20,7 +20,7 @@ namespace Galsarix.Ics.FileFormats.LnP
 	public class LnPProductionUnitReleasedFileReader : LnPFileReader, IOrderFileReader, IInvoiceFileReader
 	{
 
-		private static Regex FindCommaRegEx { get; } = new Regex(@"(<[\d\w]+?>[0-9]+?),([0-9]+?<\/[\d\w]+>)");
+		private static Regex FindCommaRegEx { get; } = new Regex(@"(<[\d\w]+?>\s{0,10}[0-9]+?),([0-9]+?\s{0,10}<\/[\d\w]+>)");
 		private static Regex TrimNumbersRegEx { get; } = new Regex(@"(<[\d\w]+?>)\s{0,10}([0-9\.]+?)\s{0,10}(<\/[\d\w]+>)");
 
 		public IEnumerable<IVoucher> Read(Stream stream)
