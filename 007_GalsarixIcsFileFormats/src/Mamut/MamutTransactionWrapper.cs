@@ -164,10 +164,10 @@ namespace Galsarix.Ics.FileFormats.Mamut
                     return this.Transaction.TaxCode.ToInt32();
                 }
 
-                // This compares against the combined flag Vat|VatBasis, not each flag alone. Any
+                // This compares against Vat and VatBasis each alone. Any
                 // other amount class, any non-account ledger, and all letters get the provider's
                 // None code.
-                if (this.Transaction.AmountClass != (AmountClass.Vat | AmountClass.VatBasis) ||
+                if ((this.Transaction.AmountClass != AmountClass.Vat && this.Transaction.AmountClass != AmountClass.VatBasis) ||
                      this.LedgerType != LedgerType.Account ||
                      this.Transaction.VoucherType == VoucherType.Letter)
                 { return _vatCodeProvider.None; }
@@ -185,7 +185,7 @@ namespace Galsarix.Ics.FileFormats.Mamut
                     throw new Exception("VAT Class " + this.Transaction.VatClass.ToString() + " unknown");
                 }
 
-                // Reached for account lines of class Vat|VatBasis that have no tax code and no VAT
+                // Reached for account lines of class Vat or VatBasis that have no tax code and no VAT
                 // class.
                 throw new Exception("Unable to determine VatCode");
             }
