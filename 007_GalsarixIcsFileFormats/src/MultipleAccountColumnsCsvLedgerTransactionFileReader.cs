@@ -195,7 +195,7 @@ Macros:
                             InvoiceNumber = l.TryGet(InvoiceNumberColumn),
                             VoucherTypeCode = l.TryGet(VoucherTypeCodeColumn),
                             Date = l.TryGet(DateColumn).ParseDate(dateFormat: DateFormat),
-                            DateDue = l.TryGet(DateDueColumn).ParseDateNullable(dateFormat: null),
+                            DateDue = l.TryGet(DateDueColumn).ParseDateNullable(dateFormat: DateFormat),
                             TaxCode = l.TryGet(TaxCodeColumn),
                             ProjectCode = l.TryGet(ProjectCodeColumn),
                             DepartmentCode = l.TryGet(DepartmentCodeColumn),
