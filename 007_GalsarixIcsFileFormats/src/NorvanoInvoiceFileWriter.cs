@@ -40,7 +40,7 @@ namespace Galsarix.Ics.FileFormats
                     // The order of columns below is the fixed tab-separated layout. Multi-line
                     // values are collapsed to one line so they cannot break a record.
                     WriteColumn(columnWriter, (v.Debtor.Address.Name ?? v.Debtor.Name).ToSingleLine());
-                    WriteColumn(columnWriter, v.Text);
+                    WriteColumn(columnWriter, v.Text.ToSingleLine());
 
                     var address = v.Debtor.Address;
                     var address1 = address.Address1 + Environment.NewLine + address.Address2;
