@@ -26,10 +26,11 @@ namespace Galsarix.Ics.FileFormats
             reader.Read();
             var i = 0;
             string number;
-            // Appending "0" makes the value non-empty whenever column 6 returns a string, and
-            // leaves a trailing digit for the KID generator to work on.
-            while (reader.Read() && !string.IsNullOrEmpty(number = reader.GetString(6) + "0"))
+            // Appending "0" after the emptiness check leaves a trailing digit for the KID
+            // generator to work on.
+            while (reader.Read() && !string.IsNullOrEmpty(number = reader.GetString(6)))
             {
+                number += "0";
                 try
                 {
                     // The KID is derived from the whole appended number, and the formatted invoice
