@@ -145,13 +145,13 @@ namespace Galsarix.Ics.FileFormats.Ocr
 
 				writer.WriteLine(new AvtalegiroOppdragEndreKidFastBetalingsoppdragSlutt()
 				{
-					AntallTransaksjoner = a.Count,
+					AntallTransaksjoner = recordNumber,
 					AntallRecords = recordCount++,
 				});
 
 				writer.WriteLine(new OcrStopSendingRecord
 				{
-					TransactionCount = a.Count,
+					TransactionCount = recordNumber,
 					RecordCount = ++recordCount
 				});
 			}
