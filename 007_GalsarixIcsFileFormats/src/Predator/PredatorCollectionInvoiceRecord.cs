@@ -87,10 +87,9 @@ namespace Galsarix.Ics.FileFormats.Predator
         // 9999999V99  På belopp som överstiger belopp i ”Fakturan totalbelopp” Beräknas ränta
         public decimal? InterestAmount
         {
-            // This field ends at 107, but InterestStartDate begins at 106, so the two overlap by
-            // two positions; the property set last decides what is stored there.
-            get { return GetDecimalNullable(96, 107); }
-            set { SetDecimal(96, 107, value); }
+            // This field ends at 105, directly before InterestStartDate begins at 106.
+            get { return GetDecimalNullable(96, 105); }
+            set { SetDecimal(96, 105, value); }
         }
 
         // Yymmdd  Ränta löper från datum
