@@ -255,9 +255,9 @@ namespace Galsarix.Ics.FileFormats.Predator
         /// </summary>
         public string AlphaNumericCustomerNumber
         {
-            get => GetField(361, 372);
-            // Reads and writes positions 361 to 372, and Currency starts at 372.
-            private set => SetField(361, 372, value);
+            get => GetField(361, 371);
+            // Reads and writes positions 361 to 371, and Currency starts at 372.
+            private set => SetField(361, 371, value);
         }
 
         public string Currency
