@@ -92,8 +92,8 @@ namespace Galsarix.Ics.FileFormats.Predator
         /// </summary>
         public string PaymentId
         {
-            get => GetField(106, 131);
-            set => SetField(106, 131, value);
+            get => GetField(106, 130);
+            set => SetField(106, 130, value);
         }
 
         /// <summary>
@@ -101,8 +101,7 @@ namespace Galsarix.Ics.FileFormats.Predator
         /// </summary>
         public string CreditorNumber
         {
-            // Starts at 131, the last position of PaymentId, so a long payment id and the creditor
-            // number overwrite each other there.
+            // Starts at 131, right after the last position of PaymentId.
             get => GetField(131, 136);
             set
             {
