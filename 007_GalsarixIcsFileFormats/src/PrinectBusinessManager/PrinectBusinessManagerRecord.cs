@@ -84,7 +84,7 @@ namespace Galsarix.Ics.FileFormats.PrinectBusinessManager
         /// Amounts use a comma as the decimal separator. Format "N" writes two decimals, so 12.5 is
         /// written as "12,50".
         /// </summary>
-        public static NumberFormatInfo NumberFormat { get; } = new NumberFormatInfo() { NumberDecimalDigits = 2, NumberDecimalSeparator = ",", NegativeSign = "-" };
+        public static NumberFormatInfo NumberFormat { get; } = new NumberFormatInfo() { NumberDecimalDigits = 2, NumberDecimalSeparator = ",", NumberGroupSeparator = "", NegativeSign = "-" };
 
         /// <summary>
         /// Dates in fields 1, 2 and 4 are written in day.month.year form, for example 31.01.2024.
