@@ -124,7 +124,7 @@ namespace Galsarix.Ics.FileFormats
 						var cells = reader.GetCells().ToArray();
 
 						// The prefix match ignores case and looks only at the first column.
-						if (this.SkipRowsStartingWith != null && reader.GetString((int?)0).ToLower().StartsWith(this.SkipRowsStartingWith.ToLower()))
+						if (this.SkipRowsStartingWith != null && (reader.GetString((int?)0)?.ToLower().StartsWith(this.SkipRowsStartingWith.ToLower()) ?? false))
 						{
 							continue;
 						}
