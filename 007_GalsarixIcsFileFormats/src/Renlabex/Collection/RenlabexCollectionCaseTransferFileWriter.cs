@@ -163,7 +163,7 @@ namespace Galsarix.Ics.FileFormats.Renlabex.Collection
                 {
                     ZipCode = isScandinavian ? address.ZipCode : null,
                     City = isScandinavian ? address.City : null,
-                    CountryCode = address.CountryCode ?? DefaultCountryCode,
+                    CountryCode = address.CountryCode.IfNotNullOrWhiteSpace() ?? DefaultCountryCode,
                     Phone1 = (debtor.Phone.GetValueOrDefault(debtor.CellPhone)),
                     Phone2 = debtor.Phone.IsNotNullOrEmpty() ? debtor.CellPhone.GetValueOrDefault(debtor.PrivatePhone) : debtor.PrivatePhone,
                     Phone3 = debtor.Phone.IsNotNullOrEmpty() && debtor.CellPhone.IsNotNullOrEmpty() ? debtor.PrivatePhone : null
@@ -207,7 +207,7 @@ namespace Galsarix.Ics.FileFormats.Renlabex.Collection
                 records.Add(new RenlabexCollectionEndRecord
 
                 {
-                    CurrencyCode = vg.Key.Currency,
+                    CurrencyCode = vg.Key.Currency.GetValueOrDefault(DefaultCurrency),
                     SumAmount = vg.Sum(v => v.Amount),
                     NumberOfInvoices = vg.Count()
                 });
