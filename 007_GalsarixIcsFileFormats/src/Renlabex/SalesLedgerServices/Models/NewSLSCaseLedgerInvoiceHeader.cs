@@ -711,7 +711,7 @@ namespace Galsarix.Ics.FileFormats.Renlabex.SalesLedgerServices.Models {
     [System.Xml.Serialization.XmlIgnoreAttribute()]
     public bool InvoiceCashDiscount {
       get { return this.InvoiceCashDiscountValue == "Y"; }
-      set { this.InvoiceCashDiscountValue = value ? "Y" : "N"; }
+      set { this.InvoiceCashDiscountValue = value ? "Y" : null; }
     }
 
     /// <remarks/>
