@@ -197,7 +197,7 @@ namespace Galsarix.Ics.FileFormats.Renlabex.SalesLedgerServices.Models
             }
             set
             {
-                RowUnitPrice2Value = value?.ToString("0.00", CultureInfo.InvariantCulture);
+                RowUnitPrice2Value = value?.ToString("0.0000", CultureInfo.InvariantCulture);
                 RowUnitPrice2ValueSpecified = value.HasValue;
             }
     }
@@ -540,7 +540,7 @@ namespace Galsarix.Ics.FileFormats.Renlabex.SalesLedgerServices.Models
                 return ((RowVATAmount ?? 0M) * (1 - (RowDiscountPercentage ?? 0) / 100)).RoundAmount(2);
             }
 
-            return GetNetAmount() / 100 * RowVATCode.Value;
+            return GetUndiscountedAmount() / (100 + RowVATCode.Value) * RowVATCode.Value;
         }
 
         public decimal GetNetAmount()
