@@ -51,8 +51,8 @@ namespace Galsarix.Ics.FileFormats.Sage
 
         public decimal Amount
         {
-            get { return this[3].ToDecimal(); }
-            set { this[3] = value.ToString(); }
+            get { return this[3].ToDecimal(CultureInfo.InvariantCulture); }
+            set { this[3] = value.ToString(CultureInfo.InvariantCulture); }
         }
 
         public bool UseTax
