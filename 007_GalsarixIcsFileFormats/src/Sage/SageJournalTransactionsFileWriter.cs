@@ -37,7 +37,7 @@ namespace Galsarix.Ics.FileFormats.Sage
             int i = 0;
             foreach (var transaction1 in ledgerTransactions)
             {
-                foreach (var transaction2 in ledgerTransactions)
+                foreach (var transaction2 in new[] { transaction1 })
                 {
                     // Line numbers start at 1 and follow write order. Each line is created with
                     // room for 11 fields.
