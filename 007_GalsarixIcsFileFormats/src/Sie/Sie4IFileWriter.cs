@@ -127,8 +127,8 @@ Macros:
             {
                 DateTime startDate = FiscalYear.GetFiscalYearStart(fiscalYearTransactions.Min(t => t.Date), FiscalYearStartMonth);
                 // Example: if the current year starts 2024-01-01 and this group starts 2022-01-01,
-                // yearNumber is 2, the second previous year.
-                int yearNumber = currentFiscalYearStart.Year - startDate.Year; // 0 means the current fiscal year, 1 the previous fiscal year
+                // yearNumber is -2, the second previous year.
+                int yearNumber = startDate.Year - currentFiscalYearStart.Year; // 0 means the current fiscal year, -1 the previous fiscal year
                 // The end is the last millisecond before next year's start, e.g. 2022-12-31
                 // 23:59:59.999.
                 DateTime endDate = startDate.AddYears(1).AddMilliseconds(-1);
