@@ -32,7 +32,7 @@ namespace Galsarix.Ics.FileFormats {
                 if (!text.StartsWith("#VER ", StringComparison.InvariantCultureIgnoreCase))
                     continue;
 
-                var header = text.SplitCsv(@"\s", ' ', true, '"');
+                var header = text.Replace("\\\"", "\"\"").SplitCsv(@"\s", ' ', true, '"');
 
                 var description = header[4];
                 var payment = new Voucher
@@ -50,7 +50,7 @@ namespace Galsarix.Ics.FileFormats {
                 // The loop relies on a closing line that is not a #TRANS line, and runs past the
                 // array end if the file lacks one.
                 while((text = lines[i].Text).StartsWith("#TRANS ")) {
-                    var transLine = text.SplitCsv(@"\s", ' ', true, '"');
+                    var transLine = text.Replace("\\\"", "\"\"").SplitCsv(@"\s", ' ', true, '"');
                     var amount = decimal.Parse(transLine[3], SieDefinition.Culture);
                     transactions.Add(new LedgerTransaction 
                     {

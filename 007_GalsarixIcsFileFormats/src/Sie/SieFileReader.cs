@@ -53,7 +53,7 @@ namespace Galsarix.Ics.FileFormats.Sie
                     {
                         // Fields: 1 = series, 2 = number, 3 = date, 4 = text. The series and
                         // number are joined, e.g. "A" and "12" give "A12".
-                        var verData = CsvExtensions.SplitCsv(line, "\\s", ' ', true, '"');
+                        var verData = CsvExtensions.SplitCsv(line.Replace("\\\"", "\"\""), "\\s", ' ', true, '"');
 
                         var voucher = new Voucher
                         {
@@ -76,7 +76,7 @@ namespace Galsarix.Ics.FileFormats.Sie
                         {
                             lineIndex = MergeLines(lineIndex, lines, ref line);
 
-                            var transData = CsvExtensions.SplitCsv(line, "\\s", ' ', true, '"');
+                            var transData = CsvExtensions.SplitCsv(line.Replace("\\\"", "\"\""), "\\s", ' ', true, '"');
                             // Fields: 1 = account, 2 = dimensions, 3 = amount, 4 = date, 5 = text.
                             // A positive amount is a debit and a negative one a credit, e.g. -100
                             // gives Credit 100.
@@ -86,10 +86,10 @@ namespace Galsarix.Ics.FileFormats.Sie
                                 AccountNumber = transData[1].Trim(),
                                 Debit = amount < decimal.Zero ? decimal.Zero : amount,
                                 Credit = amount < decimal.Zero ? -amount : decimal.Zero,
-                                Date = transData[4].Trim().ParseDateExactNullable("yyyyMMdd", SieDefinition.Culture) ?? voucher.Date,
+                                Date = transData.ElementAtOrDefault(4)?.Trim().ParseDateExactNullable("yyyyMMdd", SieDefinition.Culture) ?? voucher.Date,
                                 VoucherType = voucher.VoucherType,
                                 LedgerType = Library.LedgerType.Open,
-                                Text = voucher.Text.Append(transData[5].Trim().Trim('"'), null, true),
+                                Text = transData.ElementAtOrDefault(5) == null ? voucher.Text : voucher.Text.Append(transData[5].Trim().Trim('"'), null, true),
                                 VoucherNumber = voucher.NumberFormatted
                             });
                             // The outer loop's own increment then steps past the closing "}".
@@ -121,7 +121,7 @@ namespace Galsarix.Ics.FileFormats.Sie
         /// </summary>
         private static int MergeLines(int i, Line[] lines, ref string line)
         {
-            while (i < lines.Length && line.Count(c => c == '"') % 2 == 1)
+            while (i < lines.Length && CountQuotes(line) % 2 == 1)
             {
                 i++;
                 line += Environment.NewLine + lines[i].Text;
@@ -133,6 +133,17 @@ namespace Galsarix.Ics.FileFormats.Sie
             }
 
             return i;
+        }
+
+        private static int CountQuotes(string text)
+        {
+            var count = 0;
+            for (int j = 0; j < text.Length; j++)
+            {
+                if (text[j] == '\\') j++;
+                else if (text[j] == '"') count++;
+            }
+            return count;
         }
     }
 }
