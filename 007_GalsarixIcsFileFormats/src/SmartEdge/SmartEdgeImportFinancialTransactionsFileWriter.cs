@@ -226,9 +226,9 @@ namespace Galsarix.Ics.FileFormats.SmartEdge
 
         private static string GetTransactionCode(IVoucher v)
         {
-            // For an unspecified type, a negative amount is treated as an invoice and zero or a
-            // positive amount as a credit note.
-            var voucherType = v.VoucherType == VoucherType.Unspecified ? v.Amount < 0 ? VoucherType.Invoice : VoucherType.CreditNote : v.VoucherType;
+            // For an unspecified type, a negative amount is treated as a credit note and zero or a
+            // positive amount as an invoice.
+            var voucherType = v.VoucherType == VoucherType.Unspecified ? v.Amount < 0 ? VoucherType.CreditNote : VoucherType.Invoice : v.VoucherType;
 
             switch (voucherType)
             {
