@@ -17,8 +17,8 @@ namespace Galsarix.Ics.FileFormats.SmartEdge
         protected static readonly NumberFormatInfo MoneyFormat = new NumberFormatInfo { NumberDecimalDigits = 2, NumberDecimalSeparator = "." };
 
         /// <summary>
-        /// Each constructor sets the defaults before the batch, so a line always starts with
-        /// business unit 0 and the invoice text.
+        /// Each constructor sets the defaults before the batch, so a line without these values
+        /// starts with business unit 0 and the invoice text.
         /// </summary>
         public SmartEdgeLine(int number, string line, string batchNumber)
             : base(number, line, "\t", '\t', "")
@@ -47,8 +47,10 @@ namespace Galsarix.Ics.FileFormats.SmartEdge
         /// </summary>
         private void SetDefaults()
         {
-            BusinessUnitId = 0;
-            Text = Translations.Invoice;
+            if (BusinessUnitId == null)
+                BusinessUnitId = 0;
+            if (Text.IsNullOrWhiteSpace())
+                Text = Translations.Invoice;
         }
 
         /// <summary>
