@@ -105,8 +105,8 @@ namespace Galsarix.Ics.FileFormats.SpareBank1.Factoring
             this.GrossAmount = voucher.Amount;
             this.CreditedInvoiceNumber = voucher.VoucherType == VoucherType.CreditNote ? voucher.CreditInvoiceNumber : null;
             // Prefers the explicit country code, then a lookup from the country name, then "NO".
-            // Address.Country is dereferenced even when Address is null.
-            this.CountryCode = (voucher.Debtor.Address?.CountryCode).GetValueOrDefault(CountryCodes.TryGetCountryCode(voucher.Debtor.Address.Country)).GetValueOrDefault(DefaultCountryCode);
+            // A missing Address passes a null country name to the lookup.
+            this.CountryCode = (voucher.Debtor.Address?.CountryCode).GetValueOrDefault(CountryCodes.TryGetCountryCode(voucher.Debtor.Address?.Country)).GetValueOrDefault(DefaultCountryCode);
             this.CurrencyCode = voucher.Currency.GetValueOrDefault(DefaultCurrency);
             // Must come after GrossAmount only by convention; each field is independent, and
             // positions 89-98 stay zero-filled.
