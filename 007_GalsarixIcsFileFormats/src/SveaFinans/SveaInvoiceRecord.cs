@@ -294,8 +294,8 @@ namespace Galsarix.Ics.FileFormats.SveaFinans
 
         public string InvoiceCity
         {
-            get => GetField(691, 710);
-            set => SetField(691, 710, value, RecordBase.FieldSizeExceededBehavior.Trim);
+            get => GetField(692, 710);
+            set => SetField(692, 710, value, RecordBase.FieldSizeExceededBehavior.Trim);
         }
     }
 }
