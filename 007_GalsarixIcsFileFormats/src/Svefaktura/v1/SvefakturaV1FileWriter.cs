@@ -171,7 +171,7 @@ namespace Galsarix.Ics.FileFormats.Svefaktura.v1
             elements.Add(cbc + "IssueDate", DateString(v.Date));
             elements.Add(ns + "InvoiceTypeCode", isCreditNote ? 381 : 380);
 
-            elements.Add(ns + "InvoiceCurrencyCode", v.Currency);
+            elements.Add(ns + "InvoiceCurrencyCode", v.Currency.GetValueOrDefault("SEK"));
             elements.Add(ns + "LineItemCountNumeric", lines.Count);
 
             // The VAT tax scheme is added only when the VAT amount is positive, and its company ID
