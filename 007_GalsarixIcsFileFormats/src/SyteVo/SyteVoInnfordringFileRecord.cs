@@ -46,7 +46,7 @@ namespace Galsarix.Ics.FileFormats.SyteVo
         {
             var value = GetField(start + 1, end).ToDecimal() / 100;
             var sign = GetField(start, start);
-            return sign == "1" ? -value : value;
+            return sign == "1" || sign == "-" ? -value : value;
         }
 
         protected void SetAmount(int start, int end, decimal value, bool absolute = false)
