@@ -58,9 +58,8 @@ namespace Galsarix.Ics.FileFormats
                         DateTime date;
                         try
                         {
-                            // "hh" is the 12-hour clock, so afternoon times in 24-hour form fail
-                            // to parse.
-                            date = DateTime.ParseExact(invoiceDate, "dd-MM-yyyy hh:mm:ss", CultureInfo.InvariantCulture);
+                            // "HH" is the 24-hour clock, matching the timestamps in the file.
+                            date = DateTime.ParseExact(invoiceDate, "dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture);
                         }
                         catch (FormatException e)
                         {
