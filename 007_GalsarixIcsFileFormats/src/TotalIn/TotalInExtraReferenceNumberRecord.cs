@@ -9,11 +9,11 @@ namespace Galsarix.Ics.FileFormats.TotalIn
         }
 
         /// <summary>
-        /// This constructor leaves TransactionCode unset, unlike most other record types, so a
-        /// record built this way lacks code "30".
+        /// This constructor sets TransactionCode to "30", like most other record types.
         /// </summary>
         public TotalInExtraReferenceNumberRecord()
         {
+            TransactionCode = "30";
         }
 
         public string ReferenceNumber1 { get => GetField(3, 37); set => SetField(3, 37, value); }

@@ -1,8 +1,7 @@
 namespace Galsarix.Ics.FileFormats.TotalIn
 {
     /// <summary>
-    /// International payment record, code "70"; the parameterless constructor sets no transaction
-    /// code.
+    /// International payment record, code "70".
     /// </summary>
     public class TotalInInternationalPaymentRecord : TotalInRecord
     {
@@ -14,6 +13,7 @@ namespace Galsarix.Ics.FileFormats.TotalIn
 
         public TotalInInternationalPaymentRecord()
         {
+            TransactionCode = "70";
         }
 
         public decimal CostsOtherBanks { get => GetAmount(3, 17, 2); set => SetAmount(3, 17, value, 2); }

@@ -1,8 +1,7 @@
 namespace Galsarix.Ics.FileFormats.TotalIn
 {
     /// <summary>
-    /// Free-text message record, code "40", with two 35-character lines; the parameterless
-    /// constructor sets no code.
+    /// Free-text message record, code "40", with two 35-character lines.
     /// </summary>
     public class TotalInMessageRecord : TotalInRecord
     {
@@ -14,6 +13,7 @@ namespace Galsarix.Ics.FileFormats.TotalIn
 
         public TotalInMessageRecord()
         {
+            TransactionCode = "40";
         }
 
         public string Message1 { get => GetField(3, 37); set => SetField(3, 37, value); }
