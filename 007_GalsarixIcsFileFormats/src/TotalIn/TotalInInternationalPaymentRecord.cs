@@ -18,10 +18,10 @@ namespace Galsarix.Ics.FileFormats.TotalIn
 
         public decimal CostsOtherBanks { get => GetAmount(3, 17, 2); set => SetAmount(3, 17, value, 2); }
         /// <summary>
-        /// This reads the same columns 3 to 17 as CostsOtherBanks, so setting either one overwrites
-        /// the other.
+        /// This reads columns 18 to 20, directly after the CostsOtherBanks amount in columns 3 to
+        /// 17.
         /// </summary>
-        public string CostsOtherBanksCurrency { get => GetField(3, 17); set => SetField(3, 17, value); }
+        public string CostsOtherBanksCurrency { get => GetField(18, 20); set => SetField(18, 20, value); }
         public decimal AmountFromSendingBank { get => GetAmount(39, 53, 2); set => SetAmount(39, 53, value, 2); }
         public string AmountFromSendingBankCurrency { get => GetField(54, 56); set => SetField(54, 56, value); }
         /// <summary>
