@@ -12,10 +12,11 @@ namespace Galsarix.Ics.FileFormats.TotalIn
             if (TransactionCode != "62") throw new Exception("Invalid transaction code" + TransactionCode);
         }
         /// <summary>
-        /// Unlike most record types, this constructor sets no transaction code.
+        /// Creates an empty sender address line with transaction code 62.
         /// </summary>
         public TotalInSenderAddressRecord()
         {
+            SetField(1, 2, "62");
         }
 
         public string Address1 { get { return GetField(3, 37); } set { SetField(3, 37, value); } }
