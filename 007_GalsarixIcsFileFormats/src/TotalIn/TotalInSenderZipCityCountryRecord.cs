@@ -13,11 +13,12 @@ namespace Galsarix.Ics.FileFormats.TotalIn
         }
 
         /// <summary>
-        /// This constructor leaves the transaction code unset, unlike the receiver-side zip/city
+        /// This constructor sets transaction code 63, like the receiver-side zip/city
         /// record.
         /// </summary>
         public TotalInSenderZipCityCountryRecord()
         {
+            SetField(1, 2, "63");
         }
 
         public string ZipCode { get { return GetField(3, 11); } set { SetField(3, 11, value); } }
