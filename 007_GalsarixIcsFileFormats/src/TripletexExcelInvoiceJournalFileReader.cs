@@ -130,7 +130,7 @@ namespace Galsarix.Ics.FileFormats
                             // larger one is only accepted when the export has the two trailing
                             // amount columns, where it is taken as a subtracted, for example
                             // prepaid, amount.
-                            if (sumOfTotals > 0 && unaccountedAmount != 0)
+                            if (sumOfTotals != 0 && unaccountedAmount != 0)
                             {
                                 if (Math.Abs(unaccountedAmount) < 1)
                                 {
