@@ -30,9 +30,7 @@ namespace Galsarix.Ics.FileFormats
 
             var debtors = new List<IDebtor>();
 
-            // Splitting on Environment.NewLine means line breaks that differ from the running
-            // platform's are left inside the text.
-            foreach (var line in Split(formatted.Split(Environment.NewLine)).Skip(1))
+            foreach (var line in Split(formatted.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None)).Skip(1))
             {
                 try
                 {

@@ -26,7 +26,7 @@ namespace Galsarix.Ics.FileFormats
 
             var vouchers = new List<IVoucher>();
 
-            foreach (var line in Split(formatted.Split(Environment.NewLine)).Skip(1))
+            foreach (var line in Split(formatted.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None)).Skip(1))
             {
                 try
                 {

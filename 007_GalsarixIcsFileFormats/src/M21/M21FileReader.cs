@@ -30,7 +30,7 @@ namespace Galsarix.Ics.FileFormats.M21
             // column positions. Blank lines are skipped, but Line keeps the original 1-based line
             // number for error messages.
             var lines = fileContent.TrimStart(new[] {(char) 65279, (char) 8203})
-                .Split(Environment.NewLine)
+                .Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None)
                 .Select((l, i) => new Line(i + 1, l))
                 .Where(l => !l.Text.IsNullOrWhiteSpace());
 
