@@ -175,7 +175,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
                         voucher.DepartmentCode = invoice.DepartmentCode;
                         voucher.VatAmount = invoice.VatAmount;
 
-                        var invoiceLineRecords = invoiceLines.TryGet(invoice.InvoiceNumber);
+                        var invoiceLineRecords = invoiceLines.TryGet(invoice.InvoiceNumber) ?? new List<UniMicroInvoiceLineFileRecord>();
                         SetAmountsOnInvoiceLines(invoiceLineRecords, invoice);
 
                         voucher.Lines = invoiceLineRecords.AsInvoiceLines();
