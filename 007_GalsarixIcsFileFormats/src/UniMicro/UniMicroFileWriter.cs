@@ -59,7 +59,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
                         .MostFrequent(i => i.Currency),
                     g.Where(i => i.DateDue != null && (g.Key.IsSupplier || i.VoucherType.IsInvoice())).MostFrequent(i => i.DateDue != null ? (int?)Convert.ToInt32((i.DateDue - i.Date).Value.TotalDays) : 0)))
                 .Union(invoices
-                    .SelectMany(v => v.LedgerTransactions).Where(t => t.Debtor != null)
+                    .SelectMany(v => v.LedgerTransactions ?? Enumerable.Empty<ILedgerTransaction>()).Where(t => t.Debtor != null)
                     .GroupBy(t => new { t.Debtor, IsSupplier = t.VoucherType.IsSupplier() })
                     .Select(g => new UniMicroActorInfo(
                         g.Key.Debtor,
@@ -277,10 +277,10 @@ namespace Galsarix.Ics.FileFormats.UniMicro
                             file.Records.Add(new UniMicroVoucherFileRecord(++lineIndex)
                             {
                                 Status = invoice.CashInvoice == true ? UniMicroInvoiceStatus.CashSale : UniMicroInvoiceStatus.OpenInvoice,
-                                Address1 = invoice.Debtor.Address.Address1,
-                                Address2 = invoice.Debtor.Address.Address2,
+                                Address1 = invoice.Debtor.Address?.Address1,
+                                Address2 = invoice.Debtor.Address?.Address2,
                                 Amount = invoice.Amount,
-                                City = invoice.Debtor.Address.City,
+                                City = invoice.Debtor.Address?.City,
                                 CustomerName = invoice.Debtor.Name,
                                 InvoiceNumber = invoice.NumberFormatted.ToInt32(),
                                 CustomerNumber = invoice.Debtor.Number,
@@ -290,7 +290,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
                                 SalesPersonNumber = invoice.SalesPerson.IsNumber() ? invoice.SalesPerson.ToInt32Nullable() : null,
                                 Lines = unimicroLines,
                                 VatAmount = invoice.VatAmount,
-                                ZipCode = invoice.Debtor.Address.ZipCode,
+                                ZipCode = invoice.Debtor.Address?.ZipCode,
                                 AvtalegiroStatus = GetAvtalegiroStatus(invoice),
                                 ProjectCode = invoice.ProjectCode,
                                 DepartmentCode = invoice.DepartmentCode

@@ -62,7 +62,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 					))
 			.Union(
 				from v in voucherCollection
-				from t in v.LedgerTransactions
+				from t in v.LedgerTransactions ?? Enumerable.Empty<ILedgerTransaction>()
 				where t.Debtor != null
 				group t by new { t.Debtor } into g
 				select new UniMicroActorInfo(
@@ -166,6 +166,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 								vatCode = UniMicroInvoiceLineVatCode.VatFree;
 							}
 							else if (!string.IsNullOrEmpty(line.SalesAccount) &&
+								inv.LedgerTransactions != null &&
 								inv.LedgerTransactions.Any(t => 
 										t.LedgerType == LedgerType.Sales && 
 										t.AccountNumber.EqualText(line.SalesAccount)))
