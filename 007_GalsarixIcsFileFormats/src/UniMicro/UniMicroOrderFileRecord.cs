@@ -18,8 +18,8 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 
         /// <summary>
         /// Only this constructor sets the address extractor and the Lines list. Records made from a
-        /// parsed line leave both null, so IVoucher.DeliveryAddress would throw and Lines would be
-        /// null.
+        /// parsed line leave both null, so IVoucher.DeliveryAddress uses a default extractor and
+        /// Lines would be null.
         /// </summary>
         public UniMicroOrderFileRecord(AddressExtractor addressExtractor, int lineNumber) : base(lineNumber, FIELDS, UniMicroAccountingFileRecordType.Order)
         {
@@ -91,7 +91,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
         /// <summary>
         /// The free-text delivery address is parsed into an address each time this member is read.
         /// </summary>
-        IAddress IVoucher.DeliveryAddress => _addressExtractor.Extract(DeliveryAddress, false);
+        IAddress IVoucher.DeliveryAddress => (_addressExtractor ?? new AddressExtractor()).Extract(DeliveryAddress, false);
         string IVoucher.Currency => null;
         DateTime? IVoucher.DateDue => null;
         DateTime? IVoucher.DeliveryDate => DeliveryDate;
