@@ -435,9 +435,9 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 
             public override int GetHashCode()
             {
-                // The hash uses the debtor object while Equals uses its number, so two debtor
-                // objects with the same number collapse only if their hashes also match.
-                return this.Actor?.GetHashCode() ?? (0 ^ this.CreditorBankAccountNumber?.GetHashCode()).GetValueOrDefault();
+                // The hash uses the debtor number, like Equals, so two debtor objects with the
+                // same number collapse.
+                return (this.Actor?.Number)?.GetHashCode() ?? 0;
             }
 
             public override bool Equals(object obj)

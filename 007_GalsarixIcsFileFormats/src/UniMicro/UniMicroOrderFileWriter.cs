@@ -232,10 +232,10 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 					file.Records.Add(new UniMicroOrderFileRecord(_addressExtractor, ++lineNumber)
 					{
 						Status = inv.CashInvoice == true ? UniMicroInvoiceStatus.ProformaCash : UniMicroInvoiceStatus.Proforma,
-						Address1 = inv.Debtor.Address.Address1,
-						Address2 = inv.Debtor.Address.Address2,
+						Address1 = inv.Debtor.Address?.Address1,
+						Address2 = inv.Debtor.Address?.Address2,
 						Amount = inv.Amount,
-						City = inv.Debtor.Address.City,
+						City = inv.Debtor.Address?.City,
 						CustomerName = inv.Debtor.Name,
 						OrderNumber = inv.NumberFormatted.ToInt32(),
 						CustomerNumber = inv.Debtor.Number,
@@ -247,7 +247,7 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 						SalesPersonNumber = inv.SalesPerson.IsNumber() ? inv.SalesPerson.ToInt32Nullable() : null,
 						Lines = lines,
 						VatAmount = inv.VatAmount,
-						ZipCode = inv.Debtor.Address.ZipCode,
+						ZipCode = inv.Debtor.Address?.ZipCode,
 						ProjectNumber = inv.ProjectCode.IsNumber() ? inv.ProjectCode.ToInt32Nullable() : null,
 						DepartmentNumber = inv.DepartmentCode.IsNumber() ? inv.DepartmentCode.ToInt32Nullable() : null,
 						Text = inv.Text,
@@ -280,10 +280,10 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 			public int? CreditDays { get; }
 
 			/// <summary>
-			/// Equality is by debtor number while the hash uses the debtor object, so two debtors
-			/// with the same number but unequal hashes are not merged by Distinct.
+			/// Equality and the hash are both by debtor number, so two debtors with the same
+			/// number are merged by Distinct.
 			/// </summary>
-			public override int GetHashCode() => Actor?.GetHashCode() ?? 0;
+			public override int GetHashCode() => (Actor?.Number)?.GetHashCode() ?? 0;
 
 			public override bool Equals(object obj)
 			{
