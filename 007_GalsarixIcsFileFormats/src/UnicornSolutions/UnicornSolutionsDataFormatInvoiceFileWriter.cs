@@ -73,20 +73,20 @@ namespace Galsarix.Ics.FileFormats.UnicornSolutions
                     }
             }
 
-            // A single transfer object is reused for every debtor. Its case list is replaced each
-            // time, and a full XML document is serialized to the same stream on each pass. Three
-            // debtors therefore give three root elements one after another.
+            // A single transfer object collects the cases of every debtor, and one XML document
+            // is serialized to the stream after all of them are gathered.
+            List<Case<InvoiceTransaction>> cases = new List<Case<InvoiceTransaction>>();
+
             foreach (IGrouping<int, IVoucher> grouping in vouchers.GroupBy(v => v.Debtor.Number.ToInt32()))
             {
                 int debtorNumber = grouping.Key;
 
-                // Setting the header inside the loop gives each serialized document the same
-                // header values.
+                // The header values are the same on every pass.
                 transfer.HeaderInfo.PrincipalId = PrincipalId;
                 transfer.HeaderInfo.FileVersion = "1.0";
                 transfer.HeaderInfo.FileCreator = "melvilio";
 
-                ((IInvoiceTransferCase) transfer).Cases = grouping.Select(v => new Case<InvoiceTransaction>
+                cases.AddRange(grouping.Select(v => new Case<InvoiceTransaction>
                                                               {
                                                                   PrincipalId = PrincipalId,
                                                                   DebtorNumber = debtorNumber,
@@ -95,24 +95,25 @@ namespace Galsarix.Ics.FileFormats.UnicornSolutions
                                                                   DebtorList = AsUnicornDebtorList(debtorNumber, v),
                                                                   CaseDebtWarning = TransferCondition == InvoiceTransferCondition.CreditorSendsCollectionWarningFirst ? (v.Properties.TryGet("CollectionWarningDate").ParseDateNullable(CultureInfo.InvariantCulture) ?? DateTime.Today).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture): null,
                                                                   TransactionList = AsUnicornInvoiceTransactions(debtorNumber, v)
-                                                              }).ToList();
-
-                // Validates every nested object. A failure throws with the results and the whole
-                // transfer as indented JSON, after the documents of earlier debtors have already
-                // been written.
-                ValidationContext context = new ValidationContext(transfer, null, null);
-                List<ValidationResult> validationResults = new List<ValidationResult>();
-
-                if (!Validator.TryValidateObject(transfer, context, validationResults, true))
-                {
-                    throw new Exception("Validation failed because of: " + Environment.NewLine + Newtonsoft.Json.JsonConvert.SerializeObject(validationResults, Newtonsoft.Json.Formatting.Indented) + Environment.NewLine + "Validated object: " + Environment.NewLine + Newtonsoft.Json.JsonConvert.SerializeObject(transfer, Newtonsoft.Json.Formatting.Indented));
-                }
-
-                // The actual type is needed because the three invoice file types are separate
-                // classes under the same root name.
-                XmlSerializer xmlSerializer = new XmlSerializer(transfer.GetType());
-                xmlSerializer.Serialize(stream, transfer);
+                                                              }));
             }
+
+            ((IInvoiceTransferCase) transfer).Cases = cases;
+
+            // Validates every nested object. A failure throws with the results and the whole
+            // transfer as indented JSON, before anything has been written.
+            ValidationContext context = new ValidationContext(transfer, null, null);
+            List<ValidationResult> validationResults = new List<ValidationResult>();
+
+            if (!Validator.TryValidateObject(transfer, context, validationResults, true))
+            {
+                throw new Exception("Validation failed because of: " + Environment.NewLine + Newtonsoft.Json.JsonConvert.SerializeObject(validationResults, Newtonsoft.Json.Formatting.Indented) + Environment.NewLine + "Validated object: " + Environment.NewLine + Newtonsoft.Json.JsonConvert.SerializeObject(transfer, Newtonsoft.Json.Formatting.Indented));
+            }
+
+            // The actual type is needed because the three invoice file types are separate
+            // classes under the same root name.
+            XmlSerializer xmlSerializer = new XmlSerializer(transfer.GetType());
+            xmlSerializer.Serialize(stream, transfer);
         }
 
         /// <summary>
