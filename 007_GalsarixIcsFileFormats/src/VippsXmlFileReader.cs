@@ -175,7 +175,7 @@ namespace Galsarix.Ics.FileFormats
                         Text = "Vipps " + transactionId,
                         DepartmentCode = vippsNumber,
                         Properties = new Dictionary<string, string> { { "Vipps.TransactionId", transactionId }, { "Vipps.OrderId", orderId } }
-                    }.SetContraAmount(grossAmount);
+                    }.SetContraAmount(grossAmount - refundAmount);
                 }
             }
             else
