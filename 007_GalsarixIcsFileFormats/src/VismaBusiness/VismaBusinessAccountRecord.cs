@@ -30,7 +30,7 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
 
         /// <summary>
         /// Builds a new actor record from a debtor for export. No settings are kept, so reading
-        /// Number on this instance dereferences a null _settings.
+        /// Number on this instance treats a debtor number of zero as null.
         /// </summary>
         public VismaBusinessAccountRecord(IDebtor debtor, string currency, int paymentTerms, IVismaBusinessCurrencyResolver currencyResolver, IVismaBusinessCountryCodeResolver countryCodeResolver)
             : base("Actor")
@@ -75,10 +75,10 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
                 // setter only writes "=CustNo".
                 if (ContainsKey("=CustNo"))
                 {
-                    return GetAccountNumber("=CustNo", _settings.DoNotTreatDebtorZeroAsNull);
+                    return GetAccountNumber("=CustNo", _settings?.DoNotTreatDebtorZeroAsNull ?? false);
                 }
 
-                return GetAccountNumber("CustNo", _settings.DoNotTreatDebtorZeroAsNull);
+                return GetAccountNumber("CustNo", _settings?.DoNotTreatDebtorZeroAsNull ?? false);
             }
             set => this["=CustNo"] = value;
         }
