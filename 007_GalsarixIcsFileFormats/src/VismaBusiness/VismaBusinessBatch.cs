@@ -267,10 +267,10 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
 
                                 totalCashInvoice.CashInvoice = true;
 
-                                // A cash sale is turned into a credit note when the main records
-                                // sum below zero, and into an invoice otherwise.
+                                // A cash sale is turned into a credit note when the matching main
+                                // record is below zero, and into an invoice otherwise.
                                 if (totalCashInvoice.VoucherType == VoucherType.CashSale)
-                                    totalCashInvoice.VoucherType = records.Sum(r => r.Amount) < 0 ? VoucherType.CreditNote : VoucherType.Invoice;
+                                    totalCashInvoice.VoucherType = totalCashInvoice.Amount < 0 ? VoucherType.CreditNote : VoucherType.Invoice;
 
                                 totalCashInvoice.AddLedgerTransactions(number);
 
