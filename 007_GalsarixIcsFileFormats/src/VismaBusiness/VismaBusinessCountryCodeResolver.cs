@@ -59,6 +59,14 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
                     return "65";
                 case "AE":
                     return "971";
+                case "ZA":
+                    return "27";
+                case "GR":
+                    return "30";
+                case "IN":
+                    return "91";
+                case "AL":
+                    return "355";
                 default:
                     // Unknown letter codes throw a plain Exception, which TryGet does not catch.
                     throw new Exception("Unknown country code " + countryCode);
@@ -124,6 +132,10 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
                     return "LT";
                 case 371:
                     return "LV";
+                case 65:
+                    return "SG";
+                case 971:
+                    return "AE";
                 default:
                     // This exception type, like the ArgumentException above, is what TryGet turns
                     // into null.
