@@ -31,9 +31,8 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
         {
             if (currencyCode.IsNullOrDefault("0"))
             {
-                // Empty or "0" becomes the default currency's numeric code. Get recurses here
-                // while UseVismaBusinessCodes is true.
-                return Get(DefaultCurrencyCode);
+                // Empty or "0" becomes the default currency's numeric code.
+                return GetVismaBusinessCode(DefaultCurrencyCode);
             }
 
             if (currencyCode.IsNumber())
