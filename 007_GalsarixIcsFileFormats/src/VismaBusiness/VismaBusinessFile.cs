@@ -173,7 +173,7 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
         {
             if (!string.IsNullOrEmpty(logFilePath))
             {
-                writer.WriteLine(@"@OPEN_LOG_FILE(\" + logFilePath + "\")");
+                writer.WriteLine("@OPEN_LOG_FILE(\"" + logFilePath + "\")");
             }
 
             if (!string.IsNullOrEmpty(ClientNumber))
