@@ -604,7 +604,7 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
 		/// <summary>
 		/// Signed amount in currency (signed).
 		/// </summary>
-		public decimal? CurrencyAmount { get { return IsCreditNote ? -UnsignedCurrencyAmount : UnsignedCurrencyAmount; } set { UnsignedCurrencyAmount = value != null ? Math.Abs(value.Value) : (decimal?)null; } }
+		public decimal? CurrencyAmount { get { return IsCreditRecord ? -UnsignedCurrencyAmount : UnsignedCurrencyAmount; } set { UnsignedCurrencyAmount = value != null ? Math.Abs(value.Value) : (decimal?)null; } }
 
 		/// <inheritdoc />
 		public decimal? ExchangeRate
