@@ -21,7 +21,7 @@ namespace Galsarix.Ics.FileFormats
 				text = reader.ReadToEnd();
 			}
 			// Splits on '\n' and trims, which also drops a trailing '\r'. Lines with one field or
-			// fewer are skipped. A line with two to four fields throws on the missing index.
+			// fewer are skipped. Missing trailing fields are left null.
 			foreach (var csv in text
 				.Split('\n')
 				.Select(l => CsvExtensions.SplitCsv(l.Trim(), ";", ';', true, '"', false))
@@ -34,9 +34,9 @@ namespace Galsarix.Ics.FileFormats
 					Name = csv[1],
 					Address = new Address
 					{
-						Address1 = csv[2],
-						ZipCode = csv[3] == "0" ? null : csv[3],
-						City = csv[4]
+						Address1 = csv.Length > 2 ? csv[2] : null,
+						ZipCode = csv.Length > 3 && csv[3] != "0" ? csv[3] : null,
+						City = csv.Length > 4 ? csv[4] : null
 					}
 				};
 			}
