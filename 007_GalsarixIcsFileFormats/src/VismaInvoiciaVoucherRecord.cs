@@ -115,7 +115,7 @@ namespace Galsarix.Ics.FileFormats
         {
             { "VismaInvoiciaInvoiceRecord", GetText() }
         };
-        public VoucherType VoucherType => VoucherType.SupplierInvoice;
+        public VoucherType VoucherType => VoucherType.CustomerInvoice;
         public string VoucherTypeCode => null;
         string IVoucher.Text => null;
     }
