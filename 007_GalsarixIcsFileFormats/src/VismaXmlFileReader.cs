@@ -28,12 +28,12 @@ namespace Galsarix.Ics.FileFormats
             // front.
             var invoicee = xmlInvoice.Invoicee ?? throw new Exception("Invoicee was null");
 
-            // First() throws when attachments exist but none has Type "Invoice"; when
+            // FirstOrDefault() gives null when no attachment has Type "Invoice"; when
             // InvoiceDocuments is absent the result is null and PrintedInvoice stays null.
             var printedInvoice = xmlInvoice.InvoiceDocuments?.Attachments
                 .Where(at => at.Attachment.Type == "Invoice")
                 .Select(at => new Attachment(System.Convert.FromBase64String(at.Attachment.Data), at.Attachment.FileName, at.Attachment.MimeCode))
-                .First();
+                .FirstOrDefault();
 
             // Everything not typed "Invoice" is carried as an extra attachment, so the printed
             // invoice never appears twice.
