@@ -303,7 +303,7 @@ namespace Galsarix.Ics.FileFormats.VoucherValidation
 			{
 				// Also true for an empty collection, so requiring the setting with no vouchers
 				// always reports this.
-				if (voucherCollection.All(v => v.Debtor.OrganisationNumber.IsNullOrEmpty() && v.Debtor.PersonNumber.IsNullOrEmpty()))
+				if (voucherCollection.All(v => (v.Debtor?.OrganisationNumber).IsNullOrEmpty() && (v.Debtor?.PersonNumber).IsNullOrEmpty()))
 				{
 					results.AddResult(new ValidationMessage(new Exception("A setting requires that at least one voucher have an organisation number or a person number set. None was found.")));
 				}
