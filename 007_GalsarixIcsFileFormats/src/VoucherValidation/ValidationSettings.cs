@@ -40,9 +40,9 @@ namespace Galsarix.Ics.FileFormats.VoucherValidation
                     this.AllowLedgerTransactionDifference = false;
                     this.RequireLines = true;
                     this.ValidateOrganisationNumberIfSet = true;
-                    // The Strict preset sets this to true, the same as allowing duplicates, even
-                    // though the other Strict settings tighten the checks.
-                    this.AllowDuplicates = true;
+                    // The Strict preset rejects duplicates, the same as the default settings,
+                    // in line with the other Strict settings that tighten the checks.
+                    this.AllowDuplicates = false;
                     this.RequireAnyVouchers = true;
                     this.RequireLedgerTransactions = true;
                     this.RequireTotals = true;
