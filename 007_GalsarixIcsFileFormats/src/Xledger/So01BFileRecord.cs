@@ -28,8 +28,8 @@ namespace Galsarix.Ics.FileFormats.Xledger
         /// </summary>
         private void CsvInitializer()
         {
-            SetStringByColumnNumber(10, "1", 1);
-            SetStringByColumnNumber(43, "1", 1);
+            if (GetByColumnNumber(10).IsNullOrEmpty()) SetStringByColumnNumber(10, "1", 1);
+            if (GetByColumnNumber(43).IsNullOrEmpty()) SetStringByColumnNumber(43, "1", 1);
             SetStringByColumnNumber(83, "x", 1); // Field to identify end of line (x)
         }
 
