@@ -157,7 +157,7 @@ namespace Galsarix.Ics.FileFormats.Xledger
                             SubledgerName = transaction.Debtor?.Name,
 
                             SubledgerGroup = transaction.Debtor?.CustomerGroup,
-                            SubledgerNo = transaction.Debtor?.Number.GetValueOrDefault(transaction.LedgerType == LedgerType.AccountsPayable || transaction.LedgerType == LedgerType.AccountsReceivable ? transaction.AccountNumber : null),
+                            SubledgerNo = (transaction.Debtor?.Number).GetValueOrDefault(transaction.LedgerType == LedgerType.AccountsPayable || transaction.LedgerType == LedgerType.AccountsReceivable ? transaction.AccountNumber : null),
                             Posting1 = transaction.Properties?.ContainsKey("Xledger.GLObject1ValueCode") ?? false ? transaction.Properties["Xledger.GLObject1ValueCode"] : transaction.DepartmentCode,
                             Posting2 = transaction.Properties?.ContainsKey("Xledger.GLObject2ValueCode") ?? false ? transaction.Properties["Xledger.GLObject2ValueCode"] : transaction.ProjectCode,
                             Posting3 = transaction.Properties.TryGet("Xledger.GLObject3ValueCode"),
