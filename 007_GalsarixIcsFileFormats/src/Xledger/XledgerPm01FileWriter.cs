@@ -48,10 +48,10 @@ namespace Galsarix.Ics.FileFormats.Xledger
                 if (voucher == null)
                     throw new Exception("Only supports one voucher per project, got two for project: " + v.Key);
 
-                // The result is true unless the property is exactly the lowercase "true". A
+                // The result is true unless the property is "true", compared without regard to case. A
                 // missing or "False" value gives true, and that value drives the ExternalProject,
                 // AllowPosting and InvoiceableProject flags.
-                var internalOrder = (voucher.Properties?["Handyman.InternalOrder"] ?? "False") != "true";
+                var internalOrder = !string.Equals(voucher.Properties?["Handyman.InternalOrder"] ?? "False", "true", StringComparison.OrdinalIgnoreCase);
 
                 var pm01 = new Pm01FileRecord(++number)
                 {
