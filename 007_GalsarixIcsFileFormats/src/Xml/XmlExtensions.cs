@@ -145,7 +145,10 @@ namespace Galsarix.Ics.FileFormats.Xml
             // are copied out first.
             var resource = SerializeXml(mem, data, standaloneXml, encoding, clearDefaultNamespaces, xmlSerializerNamespaces);
             mem.Position = 0;
-            var xml = encoding.GetString(mem.ToArray());
+            var bytes = mem.ToArray();
+            var preamble = encoding.GetPreamble();
+            var offset = preamble.Length > 0 && bytes.Take(preamble.Length).SequenceEqual(preamble) ? preamble.Length : 0;
+            var xml = encoding.GetString(bytes, offset, bytes.Length - offset);
             resource.Dispose();
             return xml;
         }
