@@ -40,7 +40,7 @@ namespace Galsarix.Ics.FileFormats.Xml
 			var settings = new XmlReaderSettings
 			{
 				ValidationType = ValidationType.Schema,
-				ValidationFlags = XmlSchemaValidationFlags.ReportValidationWarnings
+				ValidationFlags = XmlSchemaValidationFlags.ReportValidationWarnings | XmlSchemaValidationFlags.ProcessIdentityConstraints
 			};
 			settings.Schemas.Add(schemaSet);
 			var stringReader = new StringReader(xml);
@@ -49,7 +49,7 @@ namespace Galsarix.Ics.FileFormats.Xml
 				// Schema validation runs while loading, so invalid documents already fail here
 				// because the reader has no handler for the errors.
 				var xdocument = XDocument.Load(validatingReader);
-				// The handler receives these validation events but throws on none of them.
+				// The handler receives these validation events and throws on errors.
 				xdocument.Validate(schemaSet, XmlValidationEventHandler);
 			}
 		}
@@ -57,13 +57,13 @@ namespace Galsarix.Ics.FileFormats.Xml
 		//XmlValidationEventHandler receives the validation events raised while validating the document
 		private static void XmlValidationEventHandler(object sender, ValidationEventArgs e)
 		{
-			// Both severities are received and neither stops validation.
+			// Both severities are received; errors stop validation.
 			switch( e.Severity )
 			{
 				case XmlSeverityType.Warning:
 					break;
 				case XmlSeverityType.Error:
-					break;
+					throw new Exception(e.Message, e.Exception);
 			}
 		}
 	}
