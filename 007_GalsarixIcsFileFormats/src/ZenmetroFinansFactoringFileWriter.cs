@@ -156,7 +156,7 @@ namespace Galsarix.Ics.FileFormats
         {
             return invoice.PaymentMethod.GetValueOrDefault(invoice.CashInvoice.GetValueOrDefault()
                 ? Library.Translation.Translations.Cash
-                : Library.Translation.Translations.XDays.FormatString(Convert.ToInt32((invoice.DateDue.GetValueOrDefault(invoice.Date).Date - invoice.Date).TotalDays)));
+                : Library.Translation.Translations.XDays.FormatString(Convert.ToInt32((invoice.DateDue.GetValueOrDefault(invoice.Date).Date - invoice.Date.Date).TotalDays)));
         }
 
         private static XElement GenerateInvoiceLineXml(IInvoiceLine l, XNamespace ns)
