@@ -35,8 +35,8 @@ namespace Galsarix.Ics.FileFormats.ZenmetroFinsight
 				// then DefaultBankAccountNumber; if none is set the export throws.
 				WriteColumn(columnWriter,
 					voucher.Properties!.TryGet("ZenmetroFinsight.BankAccountNumber").GetValueOrDefault(
-						voucher.BankAccountNumber.GetValueOrDefault(DefaultBankAccountNumber)
-							.ThrowIfNullOrWhiteSpace(nameof(DefaultBankAccountNumber) + " must be specified when bank account is not set on all vouchers")));
+						voucher.BankAccountNumber.GetValueOrDefault(DefaultBankAccountNumber))
+							.ThrowIfNullOrWhiteSpace(nameof(DefaultBankAccountNumber) + " must be specified when bank account is not set on all vouchers"));
 				WriteColumn(columnWriter, voucher.DateDue.ToShortDateString(norwegian));
 				WriteColumn(columnWriter, DebtorNameInDescription ? "[" + voucher.Debtor?.Name + "] - " + voucher.Text : voucher.Text);
 				// The reference column is capped at 200 characters.
