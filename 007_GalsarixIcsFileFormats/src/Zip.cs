@@ -103,10 +103,10 @@ namespace Galsarix.Ics.FileFormats
                                         ContentType = data.TryGetMimeType()
                                     };
                                     // The source id combines the given file name, or "archive.zip"
-                                    // when none is given, with the archive name; the timestamp
+                                    // when none is given, with the entry name; the timestamp
                                     // uses the sortable "s" format.
                                     attachment.Properties = attachment.Properties
-                                        .AddOrCreate("Attachment.SourceEntryId", sourceFileName.GetValueOrDefault("archive.zip") + "/" + zf.Name)
+                                        .AddOrCreate("Attachment.SourceEntryId", sourceFileName.GetValueOrDefault("archive.zip") + "/" + zipEntry.Name)
                                         .AddOrCreate("Attachment.ModifiedTimestamp", zipEntry.DateTime.ToInvariantCultureString("s"));
                                     // Items are produced lazily, so the archive stays open until
                                     // enumeration ends or is abandoned.
