@@ -116,7 +116,8 @@ namespace Galsarix.Ics.ServiceContracts
                 {
                     bool lastNumberExcludeRangeInPart = rangePart.InRange(lastNumberExcludeRange);
                     bool lastNumberExcludeRangeEndInPart = rangePart.InRange(lastNumberExcludeRangeEnd);
-                    if(lastNumberExcludeRangeInPart || lastNumberExcludeRangeEndInPart)
+                    bool partInExcludeRange = lastNumberExcludeRange < (rangePart.From ?? 1) && lastNumberExcludeRangeEnd > (rangePart.To ?? long.MaxValue);
+                    if(lastNumberExcludeRangeInPart || lastNumberExcludeRangeEndInPart || partInExcludeRange)
                     {
                         // Every equal part is removed, so duplicate parts disappear together.
                         foreach(var containedRange in outputRanges.Where(r => r.Equals(rangePart)).ToReadOnlyList())
@@ -149,14 +150,25 @@ namespace Galsarix.Ics.ServiceContracts
                     {
                         // Only the exclusion start is inside the part, so the part is cut down to
                         // the numbers below it.
-                        outputRanges.Add(rangePart.RangeWith(rangePart.From, lastNumberExcludeRange - 1));
+                        if(lastNumberExcludeRange > (rangePart.From ?? 1))
+                        {
+                            outputRanges.Add(rangePart.RangeWith(rangePart.From, lastNumberExcludeRange - 1));
+                        }
                         return false;
                     }
                     else if(lastNumberExcludeRangeEndInPart)
                     {
                         // Only the exclusion end is inside the part, so the part keeps the numbers
                         // above it.
-                        outputRanges.Add(rangePart.RangeWith(lastNumberExcludeRangeEnd + 1, rangePart.To));
+                        if(lastNumberExcludeRangeEnd < (rangePart.To ?? long.MaxValue))
+                        {
+                            outputRanges.Add(rangePart.RangeWith(lastNumberExcludeRangeEnd + 1, rangePart.To));
+                        }
+                        return false;
+                    }
+                    else if(partInExcludeRange)
+                    {
+                        // The exclusion covers the whole part, so nothing is added back.
                         return false;
                     }
                 }
