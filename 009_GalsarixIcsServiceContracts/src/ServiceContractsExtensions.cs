@@ -51,8 +51,8 @@ namespace Galsarix.Ics.ServiceContracts
 
         public static IEnumerable<Range> AsRanges(this IEnumerable<(string from, string to, DateTime? newestDate)> ranges, RangeLastNumberMode lastNumberMode = RangeLastNumberMode.LastForSingle)
         {
-            // This overload ignores its lastNumberMode argument and always passes NotDefined.
-            return ranges.Select(pair => new Range(new FormattedNumber(pair.from), new FormattedNumber(pair.to), RangeLastNumberMode.NotDefined) { NewestDate = pair.newestDate }).ToReadOnlyCollection();
+            // This overload passes its lastNumberMode argument on to each range.
+            return ranges.Select(pair => new Range(new FormattedNumber(pair.from), new FormattedNumber(pair.to), lastNumberMode) { NewestDate = pair.newestDate }).ToReadOnlyCollection();
         }
 
         /// <summary>
