@@ -163,6 +163,7 @@ namespace Galsarix.Ics.Client.Core
             var schedule = (Schedule)state;
             if (schedule != null)
             {
+                var started = false;
                 try
                 {
                     Log.Info("Running schedule " + schedule);
@@ -192,6 +193,7 @@ namespace Galsarix.Ics.Client.Core
                     }
 
                     IsScheduleRunning[schedule.UniqueId] = true;
+                    started = true;
 
                     NumberSeriesSelectionInfo numberSeries = null;
                     this._client.Run(c => { numberSeries = c.Service.GetNumberSeriesSelectionInfo(c.Session.SessionData.Id, schedule.SelectionId); });
@@ -245,9 +247,11 @@ namespace Galsarix.Ics.Client.Core
                 }
                 finally
                 {
-                    // Also runs on the early return for an already running schedule, which clears
-                    // the flag while the first run is still going.
-                    IsScheduleRunning[schedule.UniqueId] = false;
+                    // Only the run that set the flag clears it.
+                    if (started)
+                    {
+                        IsScheduleRunning[schedule.UniqueId] = false;
+                    }
                 }
             }
         }
