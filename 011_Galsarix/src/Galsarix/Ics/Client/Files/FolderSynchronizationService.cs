@@ -60,6 +60,7 @@ namespace Galsarix.Ics.Client.Files
 
         public void OnSessionCreated(object sender, EventArgs e)
         {
+            _clearTimer?.Dispose();
             _clearDate = DateTime.Now;
             // One-shot timer: an infinite period means CleanupCallback fires once, after
             // _persistDelay.
