@@ -57,7 +57,7 @@ namespace Galsarix.Ics.Client.Files
                 return new Disposable<FtpClient>(_ftp, client => { return; });
             }
             _ftp = FtpUtility.CreateConnection(Settings.ServerAddress, Settings.ServerUsername, Settings.ServerPassword, Settings.UseActiveMode, Settings.Port, Settings.UseLegacyConnectionMode);
-            return new Disposable<FtpClient>(_ftp, client => client.Dispose());
+            return new Disposable<FtpClient>(_ftp, client => { client.Dispose(); _ftp = null; });
         }
 
         public static string[] ListFiles(FtpClient ftp, string uri)
@@ -72,7 +72,7 @@ namespace Galsarix.Ics.Client.Files
                 {
                     results = ftp.GetListing(folder);
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is FtpCommandException))
                 {
                     throw new Exception("Failed to list files in " + folder, ex);
                 }
