@@ -17,7 +17,7 @@ namespace Galsarix.Ics.Client.Files
             attachments.AddRange(message.BodyParts.Where(IsAttachmentExtended));
 
             // Sometimes the body part can be an atachment (if there are no text body)
-            if (IsAttachmentExtended(message.Body))
+            if (message.Body != null && IsAttachmentExtended(message.Body) && !attachments.Contains(message.Body))
             {
                 attachments.Add(message.Body);
             }
@@ -26,7 +26,8 @@ namespace Galsarix.Ics.Client.Files
         }
 
         /// <summary>
-        /// Throws on null. This includes message.Body, which is null for a message with no body.
+        /// Throws on null, so FindAttachments checks message.Body, which is null for a message with no
+        /// body, before it calls this.
         /// </summary>
         private static bool IsAttachmentExtended(MimeEntity entity)
         {
