@@ -100,7 +100,7 @@ f.mvabelop AS VatAmount,
 valuta.valutakode AS CurrencyCode,
 land.land_e AS Country
 FROM r_faktur AS f, r_lev AS k, [../a_land] AS land, [../a_land] AS valuta
-Where k.levkunid = f.levkunid AND valuta.valutaid = f.valutaid AND land.valutaid = k.landid AND (f.transtype='F' OR f.transtype='K')";
+Where k.levkunid = f.levkunid AND valuta.valutaid = f.valutaid AND land.landid = k.landid AND (f.transtype='F' OR f.transtype='K')";
 
             if (range.From != null)
                 sql += string.Format(" and f.faktnr >= '{0}'", range.From.Value.ToString().PadLeft(8, '0'));
@@ -157,12 +157,12 @@ Where k.levkunid = f.levkunid AND valuta.valutaid = f.valutaid AND land.valutaid
                             l.varetekst AS [Text],
                             l.antall AS Quantity
                             FROM r_fakvar AS l, r_faktur AS f
-                            WHERE f.transid = l.transid and f.transtype='F'";
+                            WHERE f.transid = l.transid and (f.transtype='F' OR f.transtype='K')";
 
 
             // Line numbers are padded to eight characters to match the stored invoice numbers. An
-            // empty array gives IN (''), which matches no rows. Only transaction type 'F' is read
-            // here.
+            // empty array gives IN (''), which matches no rows. Transaction types 'F' and 'K' are
+            // read, as in the invoice query.
             sql += string.Format(" AND f.faktnr IN ('{0}')",
                 string.Join("','", invoices.Select(i => i.Number.ToString().PadLeft(8, '0')).ToArray()));
 
