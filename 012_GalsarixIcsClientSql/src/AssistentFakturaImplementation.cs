@@ -18,7 +18,7 @@ namespace Galsarix.Ics.Client.Sql
                 Debtor = debtor,
                 Number = Convert.ToInt32(reader[0]),
                 Date = ReadClarionDate(reader, 1) ?? DateTime.MinValue,
-                DateDue = Convert.ToDateTime(reader[2]),
+                DateDue = ReadClarionDate(reader, 2) ?? DateTime.MinValue,
                 DebtorReference = reader[3].ToString(),
                 Amount = Convert.ToDecimal(reader[4]),
                 VatAmount = Convert.ToDecimal(reader[5]),
