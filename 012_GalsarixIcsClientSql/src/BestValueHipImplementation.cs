@@ -75,10 +75,10 @@ GROUP BY p.InvoiceHeaderId) payments ON payments.InvoiceHeaderId = i.InvoiceHead
     i.DueDate DueDate, 
 " + (exportOpenOnly ?
 		@"
-    ISNULL(i.bankAmount, lines.Amount) Amount, 
+    COALESCE(NULLIF(i.bankAmount, 0), lines.Amount, i.bankAmount) Amount, 
     lines.NetAmount NetAmount,
     lines.VatAmount VatAmount,
-    ISNULL(i.bankAmount, lines.Amount) - ISNULL(payments.PaidAmount, 0) AS Remainder, 
+    COALESCE(NULLIF(i.bankAmount, 0), lines.Amount, i.bankAmount) - ISNULL(payments.PaidAmount, 0) AS Remainder, 
 " : "i.bankAmount Amount,") +
 	@"
     i.YourRef Reference, 
