@@ -118,11 +118,10 @@ namespace Galsarix.Ics.Client.Sql
                 "[Ansatt] SalesPerson";
             if (exportOpenOnly)
             {
-                // Open-only exports always report NOK as currency while taking the currency amount
-                // when one exists.
+                // Open-only exports always report NOK as currency and take the NOK amount.
                 commandText += ", [Restbeløp] Remainder,\r\n" +
                                "'NOK' CurrencyCode, \r\n" +
-                               "ISNULL([Valutabeløp], [Beløp]) Amount";
+                               "[Beløp] Amount";
             }
             else
             {
@@ -157,7 +156,7 @@ namespace Galsarix.Ics.Client.Sql
 		    }
 		    else
 		    {
-				commandText += " and Art in (" + String.Join(",", DuettVoucherTypes.Invoice) + ")";
+				commandText += " and Art in (" + String.Join(",", DuettVoucherTypes.Invoice.Concat(DuettVoucherTypes.CashInvoice).Concat(DuettVoucherTypes.InterestNote)) + ")";
 		    }
 
 			if (!string.IsNullOrEmpty(Settings.SqlFilter))
@@ -210,6 +209,8 @@ namespace Galsarix.Ics.Client.Sql
                 return null;
             }
 
+            var invoiceNumbers = String.Join(", ", invoices.Where(i => i.VoucherType.IsInvoice()).Select(i => i.InvoiceNumber));
+
             var command = connection.CreateCommand();
             command.Transaction = transaction;
 
@@ -222,7 +223,7 @@ namespace Galsarix.Ics.Client.Sql
                 "l.VL_text Text, " +
                 "l.AR_key ProductNumber " +
                 "FROM [{0}].[{1}].[vwsOrderLine] l INNER JOIN [{0}].[{1}].[vwsOrderHeader] o ON o.VH_Number = l.VH_Number AND o.VHC_year = l.VHC_year " +
-                "WHERE o.VL_refno IN (" + String.Join(", ", invoices.Where(i => i.VoucherType.IsInvoice()).Select(i => i.InvoiceNumber)) + ") AND (datalength(l.VL_text) > 1 OR l.VL_count_comitted IS NOT NULL OR l.VL_calc_amount IS NOT NULL) " +
+                "WHERE o.VL_refno IN (" + (invoiceNumbers.Length == 0 ? "NULL" : invoiceNumbers) + ") AND (datalength(l.VL_text) > 1 OR l.VL_count_comitted IS NOT NULL OR l.VL_calc_amount IS NOT NULL) " +
                 "ORDER BY o.VH_ref, l.VL_line_number";
 
             command.CommandText = String.Format(commandText, connection.Database, Settings.ObjectOwner);
