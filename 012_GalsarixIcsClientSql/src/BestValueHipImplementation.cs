@@ -193,7 +193,7 @@ WHERE 1=1";
 #pragma warning disable S1192 // String literals should not be duplicated
 
 			return @"
-SELECT " + (settings.MaximumRows.HasValue ? string.Format("TOP {0} ", settings.MaximumRows) : "") + @" 
+SELECT 
     i.InvoiceNo InvoiceNumber, 
     STR(l.InvoiceDetailId) As SourceEntryId, 
     l.articleId ProductNumber, 

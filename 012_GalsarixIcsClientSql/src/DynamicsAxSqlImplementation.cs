@@ -341,9 +341,9 @@ namespace Galsarix.Ics.Client.Sql
             if (database == null) throw new ArgumentNullException("database");
             if (invoiceNumbers == null) throw new ArgumentNullException("invoiceNumbers");
 
-            // The TOP clause ends without a space; the newline that opens the verbatim column list
-            // separates it from the first column.
-            return @"SELECT " + (settings.MaximumRows.HasValue ? "TOP " + settings.MaximumRows + "" : "") + @"
+            // MaximumRows limits invoice headers, not the lines of a batch. The newline that opens
+            // the verbatim column list separates SELECT from the first column.
+            return @"SELECT 
     l.INVOICEID InvoiceNumber,
     l.ITEMID ProductNumber,
     l.[NAME] [Text],
