@@ -72,14 +72,14 @@ namespace Galsarix.Ics.Client.Sql
                 catch { }
             }
 
-            // This probe runs even when CreditNoteTableName is configured, so a found Cr_Memo Line
-            // table decides the lines table name on its own.
+            // Without a configured CreditNoteTableName, a found Cr_Memo Line table decides the
+            // lines table name on its own.
             var l = connection.CreateCommand();
             l.Transaction = transaction;
             l.CommandText = string.Format("SELECT COUNT(*) FROM [{0}].[{1}].[{2}$" + _tableBase + " Cr_Memo Line]", connection.Database, Settings.ObjectOwner, Settings.CompanyName);
             try
             {
-                if (l.ExecuteScalar().ToInt32() >= 0)
+                if (String.IsNullOrEmpty(this.Settings.CreditNoteTableName) && l.ExecuteScalar().ToInt32() >= 0)
                 {
                     _creditNoteLinesTableName = "Cr_Memo";
                 }

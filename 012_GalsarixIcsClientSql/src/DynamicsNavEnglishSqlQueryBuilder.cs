@@ -93,6 +93,11 @@ namespace Galsarix.Ics.Client.Sql
 
         private void ConfigureCreditNoteLinesTableName(IDbConnection connection, IDbTransaction transaction)
         {
+            if (!Settings.CreditNoteTableName.IsNullOrEmpty())
+            {
+                return;
+            }
+
             var configCommand = connection.CreateCommand();
             configCommand.Transaction = transaction;
             configCommand.CommandText = $"SELECT COUNT(*) FROM [{connection.Database}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_tableBase} Cr_Memo Line{Settings.TableSuffix}]";
