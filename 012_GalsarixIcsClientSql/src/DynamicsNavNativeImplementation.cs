@@ -271,12 +271,12 @@ namespace Galsarix.Ics.Client.Sql
 			{
                 if (range.From != null)
                 {
-                        commandText += String.Format(" and i.\"No_\" >= '{0}'", range.From.Value);
+                        commandText += String.Format(" and (LEN(i.\"No_\") > {1} or (LEN(i.\"No_\") = {1} and i.\"No_\" >= '{0}'))", range.From.Value, range.From.Value.ToString().Length);
                 }
 
                 if (range.To != null)
                 {
-                        commandText += String.Format(" and i.\"No_\" <= '{0}'", range.To.Value);
+                        commandText += String.Format(" and (LEN(i.\"No_\") < {1} or (LEN(i.\"No_\") = {1} and i.\"No_\" <= '{0}'))", range.To.Value, range.To.Value.ToString().Length);
                 }
 
                 // Filtering by invoice date if set
@@ -354,12 +354,12 @@ namespace Galsarix.Ics.Client.Sql
             {
                 if (range.From != null)
                 {
-                    commandText += String.Format(" and i.\"Nr_\" >= '{0}'", range.From.Value);
+                    commandText += String.Format(" and (LEN(i.\"Nr_\") > {1} or (LEN(i.\"Nr_\") = {1} and i.\"Nr_\" >= '{0}'))", range.From.Value, range.From.Value.ToString().Length);
                 }
 
                 if (range.To != null)
                 {
-                    commandText += String.Format(" and i.\"Nr_\" <= '{0}'", range.To.Value);
+                    commandText += String.Format(" and (LEN(i.\"Nr_\") < {1} or (LEN(i.\"Nr_\") = {1} and i.\"Nr_\" <= '{0}'))", range.To.Value, range.To.Value.ToString().Length);
                 }
 
                 // Filtering by invoice date if set
