@@ -81,7 +81,7 @@ t.KreditNotaTil CreditInvoiceNumber
                 // Settings criteria are inserted as raw SQL and must be valid expressions over the
                 // aliases t, i, c and p.
                 select +=
-                    $", CASE WHEN t.Kontant OR ({Settings.CashInvoiceCriteria}) THEN 1 ELSE 0 END CashInvoice";
+                    $", CASE WHEN t.Kontant = 1 OR ({Settings.CashInvoiceCriteria}) THEN 1 ELSE 0 END CashInvoice";
             }
             else
                 select += ", t.Kontant CashInvoice";
@@ -99,7 +99,7 @@ t.KreditNotaTil CreditInvoiceNumber
             select += " FROM [Regnskap] t ";
             // A credit note joins to the voucher it credits, so it takes that voucher's customer;
             // an ordinary voucher joins to itself.
-            select += "LEFT OUTER JOIN [Regnskap] i ON i.BilagsNr = ISNULL(t.KreditNotaTil, t.BilagsNr) ";
+            select += "LEFT OUTER JOIN [Regnskap] i ON i.EnhetID = t.EnhetID AND i.BilagsNr = ISNULL(t.KreditNotaTil, t.BilagsNr) ";
             select +=
                 $@"LEFT OUTER JOIN [Bedrifter] c ON c.RegID = i.BedriftID
              LEFT OUTER JOIN [Pasientinformasjon] p ON p.PasientID = i.PersonID
@@ -120,7 +120,7 @@ t.KreditNotaTil CreditInvoiceNumber
                 select += " AND t.BilagsNr <= " + range.To.Value;
             }
             if (Settings.StartDate.HasValue)
-                select += $@" AND t.Dato >= '{Settings.StartDate.Value.ToString("yyyy/MM/dd",
+                select += $@" AND t.Dato >= '{Settings.StartDate.Value.ToString("yyyyMMdd",
                               System.Globalization.CultureInfo.InvariantCulture)}'";
 
             command.CommandText = select;
