@@ -139,16 +139,15 @@ namespace Galsarix.Ics.Client.Sql
                 UNION
                 ({GenerateSqlQueryGetInvoicesPartial(settings, range, exportOpenOnly, true)})";
 
-            statement = $"select * from ({statement})";
+            statement = $"select * from ({statement}) order by INVOICENUMBER";
 
             if (settings.MaximumRows.HasValue)
             {
-                // ROWNUM is applied in the outer select before ORDER BY, so the limited rows are
-                // not chosen by invoice number.
-                statement += string.Format(" where ROWNUM <= {0}", settings.MaximumRows);
+                // ROWNUM is applied in an outer select after ORDER BY, so the limited rows are
+                // the lowest invoice numbers.
+                statement = $"select * from ({statement})" + string.Format(" where ROWNUM <= {0}", settings.MaximumRows);
             }
 
-            statement += $" order by INVOICENUMBER";
             return statement;
         }
 
