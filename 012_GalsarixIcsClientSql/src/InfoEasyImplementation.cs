@@ -204,10 +204,11 @@ namespace Galsarix.Ics.Client.Sql
                             LEFT OUTER JOIN (SELECT DISTINCT Tekst, Dato, ForfallsDato, F_FIRMA, KontoNummer, ValutaKode, TekstKode, BelopOrgValuta, PostNummer, BilagsNummer, Periode, Aar";
 				if (Settings.GetDimensions)
 					sel += @", DimensjonA, DimensjonB";
-				// The {d1PrJoinCriteria} placeholder is left in the returned text as written and
-				// is not substituted inside this method; the DISTINCT subquery keeps repeated
+				// The {d1PrJoinCriteria} value matches PR rows to their D1 row on the same
+				// columns as the full export; the DISTINCT subquery keeps repeated
 				// Reskontro_PR rows from multiplying D1 rows.
-				sel += @" FROM Reskontro_PR) PR ON {d1PrJoinCriteria} ";
+				var d1PrJoinCriteria = "PR.F_FIRMA = D1.F_FIRMA and PR.KontoNummer = D1.ReskontroNummer and PR.BilagsNummer = D1.BilagsNummer and PR.Dato = D1.BilagsDato and PR.Periode = D1.Periode and PR.Aar = D1.Ar and PR.BelopOrgValuta = D1.OpprBelopOrginal and PR.TekstKode = D1.TekstKode";
+				sel += $@" FROM Reskontro_PR) PR ON {d1PrJoinCriteria} ";
 			}
 			else
 				sel += @" " + Environment.NewLine + @"FROM Reskontro_PR PR
@@ -495,7 +496,7 @@ LEFT JOIN Navn_NV NV ON UF.Dictionary_ID = NV.NVDictionary_ID AND NV.NavnNummer 
 					  "                                ) As Lines");
 			// Filters are applied on the outer alias columns, so they cover every branch of the
 			// union.
-			sb.AppendLine($"WHERE CompanyNumber = {settings.CompanyNumber} ");
+			sb.AppendLine(settings.CompanyNumber.HasValue ? $"WHERE CompanyNumber = {settings.CompanyNumber.Value} " : "WHERE 1 = 1 ");
 			sb.AppendLine("AND InvoiceNumber IN (" + string.Join(",", invoiceNumbers) + ") ");  // should be allowed to use invoice lines for invoices which aren't open
 			sb.AppendLine("ORDER BY LineNumberSort");
 			return sb.ToString();
