@@ -239,7 +239,7 @@ LEFT OUTER JOIN KUNREG_EMAIL INVEM ON INVEM.KUND_NR = KUN_KUNR AND INVEM.EMAIL_T
             if (!string.IsNullOrEmpty(Settings.NoInvoiceMonitoringCriteria))
                 throw new NotSupportedException("NoInvoiceMonitoringCriteria is not supported");
 
-            if (!string.IsNullOrEmpty(Settings.NoInvoiceMonitoringCriteria))
+            if (!string.IsNullOrEmpty(Settings.NoDebtorMonitoringCriteria))
                 throw new NotSupportedException("NoDebtorMonitoringCriteria is not supported");
 
             if (!string.IsNullOrEmpty(Settings.CashInvoiceCriteria))
