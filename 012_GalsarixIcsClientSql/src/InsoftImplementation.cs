@@ -51,8 +51,8 @@ select Klientnr as CreditorNumber,
     PrisValutaeksmva as NetUnitPrice,
     Mvapct as VatPercentage,
     BeløpEksMva as NetAmount,
-    TekstEtter as TextBeforeInvoiceLines,
-    TekstFør as TextAfterInvoiceLines,
+    TekstFør as TextBeforeInvoiceLines,
+    TekstEtter as TextAfterInvoiceLines,
     ordrenr as OrderNumber,
     ordredato as OrderDate
 from dba.special_v_melvilio_zenmetro_factoring i
@@ -69,7 +69,7 @@ where 1=1";
       if (range.To.HasValue)
         query += $" AND i.Fakturanr <= {range.To.Value}";
       if (Settings.StartDate.HasValue)
-        query += $" AND InvoiceDate >= {Settings.StartDate.Value.ToString("yyyyMMdd")}";
+        query += $" AND i.Fakturadato >= '{Settings.StartDate.Value.ToString("yyyyMMdd")}'";
       // Sorting by invoice number keeps all rows of one invoice together, which the per-invoice
       // line buffer and the order header lines rely on.
       query += " ORDER BY i.Fakturanr";
@@ -112,7 +112,7 @@ where 1=1";
       
       properties.Add("Dato_Rab_Forfall", reader.ReadString("Dato_Rab_Forfall"));
       properties.Add("Merking", reader.ReadString("Merking"));
-      properties.Add("PaymentTerms", reader.ReadString("PaymentTerms"));
+      properties.Add("PaymentTerms", reader.ReadString("PaymentMethod"));
       properties.Add("Insoft.TextBeforeInvoiceLines", reader.ReadString("TextBeforeInvoiceLines"));
       properties.Add("Insoft.TextAfterInvoiceLines", reader.ReadString("TextAfterInvoiceLines"));
     }
