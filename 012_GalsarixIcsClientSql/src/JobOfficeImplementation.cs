@@ -201,10 +201,10 @@ SELECT
        CASE WHEN l.ParentItemID IS NULL THEN l.SumGrossPrice ELSE 0 END Amount, 
        u.Name UnitCode, 
        (CASE WHEN g.AccountNo <> 0 THEN g.AccountNo ELSE NULL END) AS SalesAccount 
-FROM ShoppingCartItem l 
-    INNER JOIN Invoice i ON i.CartId = l.ShoppingCartId 
-    LEFT OUTER JOIN ProductUnit u ON u.ID = l.UnitID 
-    LEFT OUTER JOIN AccountGroup g ON g.GAccountGroupID = l.AccountGroupID 
+FROM [" + Settings.ObjectOwner + @"].ShoppingCartItem l 
+    INNER JOIN [" + Settings.ObjectOwner + @"].Invoice i ON i.CartId = l.ShoppingCartId 
+    LEFT OUTER JOIN [" + Settings.ObjectOwner + @"].ProductUnit u ON u.ID = l.UnitID 
+    LEFT OUTER JOIN [" + Settings.ObjectOwner + @"].AccountGroup g ON g.GAccountGroupID = l.AccountGroupID 
 WHERE i.GInvoiceID IN ('" + escapedIds.Implode("','") + @"') 
 ORDER BY l.SortIndex";
 
