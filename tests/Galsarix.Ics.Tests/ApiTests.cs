@@ -121,6 +121,38 @@ public class ApiTests : IDisposable
         }
     }
 
+    // A delivery of the invoiced order row that is not invoiced yet (no invoice id) is no earlier invoice of that row:
+    // the invoice is fetched with its own line.
+    [Fact]
+    public void MonitorG5InvoiceWithADeliveryNotYetInvoicedIsFetched()
+    {
+        var data = Path.Combine(Stubs, "ApiServer", "data");
+        var folder = Path.Combine(Path.GetTempPath(), "ApiTests-" + Guid.NewGuid().ToString("N"));
+        foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file.Substring(data.Length + 1))));
+            File.Copy(file, Path.Combine(folder, file.Substring(data.Length + 1)));
+        }
+        var rows = Path.Combine(folder, "monitor", "NO", "001", "api", "v1", "Sales", "CustomerOrderDeliveryRows.json");
+        File.WriteAllText(rows, File.ReadAllText(rows).TrimEnd().TrimEnd(']') + ",{\"Id\":53,\"CustomerOrderId\":31,\"CustomerOrderRowId\":61,\"InvoiceId\":null,\"DeliveryDate\":\"2026-11-20T00:00:00+01:00\"}\n]");
+        var url = "http://127.0.0.1:" + FreePort() + "/";
+        var server = new ApiServer.Program(url, folder);
+        server.Start();
+        try
+        {
+            var settings = Monitor();
+            settings.BaseUrl = url + "monitor";
+            var vouchers = new MonitorG5Implementation(settings).FetchInvoiceRanges(new List<Range> { new Range(100, 199) }).Cast<Voucher>().ToList();
+            Assert.Equal(new[] { "101", "102" }, vouchers.Select(v => v.NumberFormatted));
+            Assert.Equal(1000m, vouchers[0].Lines.Single().NetAmount);
+        }
+        finally
+        {
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+    }
+
     private InforM3Settings M3(string password = "secret") =>
         new InforM3Settings
         {

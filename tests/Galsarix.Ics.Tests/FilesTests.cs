@@ -145,6 +145,15 @@ public class FilesTests : IDisposable
         Empty(maildir + "cur");
     }
 
+    // A mail whose whole body is the attachment: the body is one of the message's body parts, so it is found once.
+    [Fact]
+    public void Pop3FindsAnAttachmentThatIsTheWholeBodyOnce()
+    {
+        var attachment = new MimePart("text", "csv") { Content = new MimeContent(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Csv(31)))), ContentDisposition = new ContentDisposition(ContentDisposition.Attachment) { FileName = "inv.csv" } };
+        var message = new MimeMessage(new[] { new MailboxAddress("ERP", "erp@example.test") }, new[] { new MailboxAddress("Invoices", "invoices@example.test") }, "Invoices", attachment);
+        Assert.Same(attachment, Assert.Single(message.FindAttachments()));
+    }
+
     [Fact]
     public void ExecutionSourceRunsTheProgramAndReadsItsFile()
     {
