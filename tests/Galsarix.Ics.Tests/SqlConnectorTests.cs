@@ -368,6 +368,33 @@ public class SqlConnectorTests
         Assert.Equal(new[] { "50 99", "100 999", "1000 1200" }, rows.Sql.Select(q => string.Join(" ", System.Text.RegularExpressions.Regex.Matches(q, @"[<>]= '(\d+)'").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value))));
     }
 
+    // a zero-padded range ("0501-0600") is compared like the text column, its leading zeros stripped
+    [Fact]
+    public void ZeroPaddedRange()
+    {
+        var rows = new Rows(Table(Extra("VoucherTypeCode=1")));
+        Run<IEnumerable<IVoucher>>(Connector(typeof(DuettImplementation), "", rows), "FetchInvoiceRanges", new List<Range> { new Range(501, 600, "{0:0000}") });
+        Assert.Equal("3 501 600", string.Join(" ", System.Text.RegularExpressions.Regex.Matches(rows.Sql.Single(), @"\) = (\d+)|[<>]= '(\d+)'").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value + m.Groups[2].Value)));
+    }
+
+    // the open invoices of Future include those with no payment yet
+    [Fact]
+    public void FutureOpenInvoicesWithoutPayments()
+    {
+        var rows = new Rows(Table(Extra("Remainder=125")));
+        Run<IEnumerable<IVoucher>>(Connector(typeof(FutureImplementation), "", rows), "FetchOpenInvoices", Ranges(null, null));
+        Assert.Contains("AND ISNULL(b.PaidAmount, 0) <> (o.OR_SUM_INKL_MVA + o.OR_SUM_OREAVR)", rows.Sql.First());
+    }
+
+    // Dynamics AX's maximum rows limit the invoices, not the lines of the invoices read
+    [Fact]
+    public void DynamicsAxLinesAreNotLimited()
+    {
+        var rows = new Rows(Table(Generic));
+        Run<IEnumerable<IVoucher>>(Connector(typeof(DynamicsAxSqlImplementation), "'CultureName':'nb-NO','Version':'2009','GetInvoiceLines':true,'MaximumRows':1", rows), "FetchInvoiceRanges", Ranges(null, null));
+        Assert.DoesNotContain("TOP", rows.Sql.Single(q => q.Contains("CustInvoiceTrans")));
+    }
+
     // open invoices keep their remainder and get lines only when an extender asks for them; Dynamics NAV without
     // transactions asks its query builder for the open invoices and their remainder
     [Theory]
