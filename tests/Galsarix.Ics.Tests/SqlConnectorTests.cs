@@ -84,6 +84,7 @@ public class SqlConnectorTests
     [InlineData(typeof(IsPremiumImplementation), PgOdbc, 3001, 3004, "3001 70001 125 1|3002 13 250 2|3004 70001 -125 0")]
     [InlineData(typeof(Bas2000Implementation), PgOdbc + ",'ClientNumber':1", 4001, 4003, "4001 801 250 7|4002 802 125 2")]
     [InlineData(typeof(InsoftImplementation), PgOdbc, 5001, 5002, "5001 901 375 5|5002 902 125 2")]
+    [InlineData(typeof(InsoftImplementation), PgOdbc + ",'StartDate':'2024-05-03'", 5001, 5002, "5002 902 125 2")]
     [InlineData(typeof(SapImplementation), PgOdbc + ",'ObjectOwner':'sap','CompanyCode':'1000'", 90000001, 90000004, "90000001 100001 500 -|90000002 100002 300 -|90000003 100001 -200 -")]
     public void FetchInvoiceRange(Type implementation, string settings, int? from, int? to, string expected)
     {
@@ -102,6 +103,7 @@ public class SqlConnectorTests
     [Theory]
     [InlineData(typeof(EcsRetailImplementation), Pg, "1001 501 125/125 -")]
     [InlineData(typeof(ZiriusImplementation), Zirius, "6002 701 500/300 -")]
+    [InlineData(typeof(ZiriusImplementation), Zirius + ",'ContraEntryTypes':'1,3'", "6002 701 500/300 -")]
     [InlineData(typeof(EasynetbookingImplementation), Enb, "8002 12 1245/1245 -|8003 12 -125/-125 -")]
     [InlineData(typeof(AgroImplementation), Fb, "202400000601003 10001 -75/-75 -|9002 10001 500/300 -")]
     [InlineData(typeof(NextsysFlexiImplementation), Fb, "11001 301 650/650 -")]
@@ -119,6 +121,14 @@ public class SqlConnectorTests
     public void FetchPaymentRange(Type implementation, string settings, int? from, int? to, string expected)
     {
         Assert.Equal(expected, Summary(Run<IEnumerable<IVoucher>>(Connector(implementation, settings), "FetchPaymentRanges", Ranges(from, to))));
+    }
+
+    // Insoft puts the text before the lines first and the text after them last
+    [Fact]
+    public void InsoftTextsAroundLines()
+    {
+        var lines = Run<IEnumerable<IVoucher>>(Connector(typeof(InsoftImplementation), PgOdbc), "FetchInvoiceRanges", Ranges(5001, 5001)).Single().Lines;
+        Assert.Equal("Hei Takk", lines.First().Text + " " + lines.Last().Text);
     }
 
     // Easynetbooking takes each invoice's PDF from the HTTP address in its row
@@ -304,6 +314,7 @@ public class SqlConnectorTests
     [InlineData(typeof(MamutSqlImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(MidasImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(MultiCaseImplementation), "", "VatApplicableAmount=100", "101 1 125 1|102 2 250 1")]
+    [InlineData(typeof(MultiCaseImplementation), "", "VatApplicableAmount=", "101 1 125 1|102 2 250 1")]
     [InlineData(typeof(NtfTakstnokkelenImplementation), ",'CustomerDatabasePath':'D_ADD.MDB'", "TaxBound=1;TaxPercentage=25", "101 1 125 1|102 2 250 1")]
     [InlineData(typeof(PcKasseImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(PowerOfficeImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
