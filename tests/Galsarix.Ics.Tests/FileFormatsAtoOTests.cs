@@ -76,6 +76,19 @@ public class FileFormatsAtoOTests
         Assert.Equal(("Bergen", "A", "99999999"), (vouchers[0].Debtor.Address.City, vouchers[0].Debtor.CustomerGroup, vouchers[0].Debtor.CellPhone));
     }
 
+    // A currency code other than 0 is the invoice's currency.
+    [Fact]
+    public void ConcordeInvoiceKeepsItsCurrency()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(folder);
+        var reader = Reader<Galsarix.Ics.FileFormats.Concorde.ConcordeInvoiceFileReader>("DebtorFilesFolder", Newtonsoft.Json.JsonConvert.SerializeObject(folder));
+
+        var voucher = Assert.Single(reader.Read(In("31.01.26,14.02.26,10,Fjord AS,1001,,,EUR,125.50,,,,,,0,,OLA\n")));
+
+        Assert.Equal(("EUR", 125.50m), (voucher.Currency, voucher.Amount));
+    }
+
     // The invoice fee becomes a line with VAT, and a difference below 1 to the invoice amount is rounding.
     [Fact]
     public void CordelInvoicesGetTheirFeeLineAndRounding()
@@ -182,6 +195,24 @@ public class FileFormatsAtoOTests
 
         Assert.Equal((VoucherType.SalesOrder, 5001L, "42", "0010015", "Bergen"), (order.VoucherType, order.Number, order.OrderNumber, order.Kid, order.Debtor.Address.City));
         Assert.Equal(("978", (decimal?)2m), (order.Lines.Single().ProductNumber, order.Lines.Single().Quantity));
+    }
+
+    // The debtor number is the buyer's identifier with a D added, and the order response number when the buyer has none.
+    [Fact]
+    public void DalnerexOrderResponseDebtorNumberIsTheBuyersIdentifier()
+    {
+        string Xml(string number, string buyer) => "<OrderResponse><Header><OrderResponseNumber>" + number + "</OrderResponseNumber><IssueDateTime>20260131120000</IssueDateTime>"
+            + "<ReferenceCoded><ReferenceTypeCode>BuyersOrderNumber</ReferenceTypeCode><ReferenceNumber>P7-42</ReferenceNumber></ReferenceCoded>"
+            + "<BuyerParty>" + buyer + "</BuyerParty>"
+            + "<ShipToParty><PartyName><NameLine>Fjord AS</NameLine></PartyName><PostalAddress><AddressLine>Kaia 1</AddressLine><PostalTownCity>Bergen</PostalTownCity><PostalCode>5003</PostalCode><CountryCode>NO</CountryCode></PostalAddress></ShipToParty></Header>"
+            + "<ItemDetail><ProductID><Identifier>978</Identifier></ProductID><ItemDescription><TitleDetail>Bok</TitleDetail></ItemDescription><Quantity>2</Quantity></ItemDetail></OrderResponse>";
+        var reader = Reader<Galsarix.Ics.FileFormats.Dalnerex.DalnerexsOrderResponseXmlFileReader>("PartnerNumber", "'P7'");
+
+        var first = Assert.Single(reader.Read(In(Xml("5001", "<AdditionalPartyID><PartyIDType>KID</PartyIDType><Identifier>0010015</Identifier></AdditionalPartyID>"))));
+        var second = Assert.Single(reader.Read(In(Xml("5002", "<AdditionalPartyID><PartyIDType>KID</PartyIDType><Identifier>0010023</Identifier></AdditionalPartyID>"))));
+        var withoutId = Assert.Single(reader.Read(In(Xml("5003", ""))));
+
+        Assert.Equal(new[] { "0010015D", "0010023D", "5003D" }, new[] { first, second, withoutId }.Select(o => o.Debtor.Number));
     }
 
     [Fact]

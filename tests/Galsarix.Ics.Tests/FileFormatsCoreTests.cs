@@ -37,6 +37,18 @@ public class FileFormatsCoreTests
         Assert.Throws<Exception>(() => reader.Read(Text("Konto;Beløp;Bilag;Dato\n1920;125.50;7;2026-01-31\n")).ToList());
     }
 
+    // Each voucher takes the date and KID of its own rows, not the latest date or the KIDs of the whole file.
+    [Fact]
+    public void CsvLedgerTransactionVouchersKeepTheirOwnDateAndKid()
+    {
+        var reader = CreateReader(nameof(GenericCsvLedgerTransactionsFileReader),
+            ("AccountNumberColumn", "0"), ("AmountColumn", "1"), ("VoucherNumberColumn", "2"), ("DateColumn", "3"), ("KidColumn", "4"), ("DateFormat", "\"yyyy-MM-dd\""));
+
+        var vouchers = reader.Read(Text("Konto;Beløp;Bilag;Dato;KID\n1500;100;7;2026-01-31;0010015\n3000;-100;7;2026-01-31;\n1500;50;8;2026-02-14;0010023\n3000;-50;8;2026-02-14;\n")).ToList();
+
+        Assert.Equal(new[] { ("7", new DateTime(2026, 1, 31), "0010015"), ("8", new DateTime(2026, 2, 14), "0010023") }, vouchers.Select(v => (v.NumberFormatted, v.Date, v.Kid)));
+    }
+
     /// <summary>
     /// The debtor's name joins its two name columns; an empty second column adds no blank.
     /// </summary>
@@ -141,6 +153,18 @@ public class FileFormatsCoreTests
 
         Assert.Equal((-100m, "NOK", "98765432109", "12345678903"), (payment.Amount, payment.Currency, payment.BankAccountNumber, payment.CreditorBankAccountNumber));
         Assert.Equal(new DateTime(2026, 1, 30), payment.PostingDate);
+    }
+
+    // A CREMUL amount has the file's decimal mark, whatever the culture of the machine.
+    [Fact]
+    public void CremulAmountsAreReadInANorwegianCulture()
+    {
+        const string cremul = "UNA:+.? 'UNB+UNOC:3+00810506482+00987654321+260131:1200+1'UNH+1+CREMUL:D:96A:UN'BGM+435+1'" +
+                              "LIN+1'MOA+60:1250.50:NOK'FII+BF+12345678903'SEQ++1'DTM+203:20260130:102'FII+OR+98765432109'" +
+                              "MOA+60:1250.50:NOK'UNT+10+1'UNZ+1+1'";
+
+        using (new ThreadCultureOverride(new CultureInfo("nb-NO")))
+            Assert.Equal(-1250.50m, new CremulPaymentFileReader().Read(Text(cremul)).Single().Amount);
     }
 
     [Fact]
