@@ -347,4 +347,20 @@ public class FileFormatsAtoOTests
 
         Assert.Equal((-99.95m, "100426", "12345678903", new DateTime(2026, 1, 31)), (payment.Amount, payment.Kid, payment.CreditorBankAccountNumber, payment.Date));
     }
+
+    /// <summary>
+    /// A KID written twice is skipped once, and the end and stop records count only the change records written.
+    /// </summary>
+    [Fact]
+    public void AvtalegiroKidBytteCountsOnlyTheWrittenChangeRecords()
+    {
+        var kid = Kid.GenerateStandardKid("{C:5}{I:4}{M10}", "123", "45", null);
+        var vouchers = new IVoucher[] { new Voucher { VoucherType = VoucherType.Invoice, Amount = 100m, Date = new DateTime(2026, 1, 31), Kid = kid }, new Voucher { VoucherType = VoucherType.Invoice, Amount = 100m, Date = new DateTime(2026, 1, 31), Kid = kid } };
+        var written = new MemoryStream();
+
+        new Galsarix.Ics.FileFormats.Ocr.AvtalegiroKidBytteFileWriter { OldKidFormat = "{C:5}{I:4}{M10}", NewKidFormat = "{C:6}{I:6}{M10}", OldAccountNumber = "12345678903", NewAccountNumber = "12345678903" }.Write(written, vouchers);
+
+        var lines = Encoding.ASCII.GetString(written.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(new[] { "00000001", "00000001" }, lines.Where(l => l.Substring(6, 2) == "88" || l.Substring(6, 2) == "89").Select(l => l.Substring(8, 8)));
+    }
 }

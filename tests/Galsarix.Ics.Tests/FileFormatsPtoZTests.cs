@@ -105,6 +105,40 @@ public class FileFormatsPtoZTests
             read.LedgerTransactions.Select(t => (t.AccountNumber, t.Debit, t.Credit)).OrderBy(t => t.Item1));
     }
 
+    /// <summary>
+    /// A verification text with a quote, which the SIE writer escapes as \", is read back whole.
+    /// </summary>
+    [Fact]
+    public void SieTextWithAQuoteIsReadBack()
+    {
+        LedgerTransaction T(string account, decimal amount) =>
+            new LedgerTransaction { VoucherNumber = "1001", VoucherTypeCode = "A", Date = new DateTime(2026, 1, 31), AccountNumber = account, Text = "Salg" }.SetAmount(amount);
+        var voucher = new Voucher { NumberFormatted = "1001", Date = new DateTime(2026, 1, 31), LedgerTransactions = new[] { T("1510", 125m), T("3000", -125m) } };
+        var file = new MemoryStream();
+        new Galsarix.Ics.FileFormats.Sie.Sie4IFileWriter { Creditor = new Creditor { Name = "Kreditor AB" }, VerificationText = "Skjerm 24\" svart" }.Write(file, new[] { voucher });
+
+        var read = Assert.Single(Reader<Galsarix.Ics.FileFormats.Sie.SieFileReader>().Read(new MemoryStream(file.ToArray())));
+
+        Assert.Equal(("Skjerm 24\" svart", 2), (read.Text, read.LedgerTransactions.Count()));
+    }
+
+    /// <summary>
+    /// Transactions of the year before the latest one give a second #RAR with year number -1, after year 0.
+    /// </summary>
+    [Fact]
+    public void SieEarlierFiscalYearGetsANegativeRarNumber()
+    {
+        LedgerTransaction T(DateTime date, string account, decimal amount) =>
+            new LedgerTransaction { VoucherNumber = "1001", VoucherTypeCode = "A", Date = date, AccountNumber = account, Text = "Salg" }.SetAmount(amount);
+        var vouchers = new[] { new DateTime(2025, 12, 30), new DateTime(2026, 1, 31) }.Select(d => new Voucher { NumberFormatted = "1001", Date = d, LedgerTransactions = new[] { T(d, "1510", 125m), T(d, "3000", -125m) } });
+        var file = new MemoryStream();
+        new Galsarix.Ics.FileFormats.Sie.Sie4IFileWriter { Creditor = new Creditor { Name = "Kreditor AB" } }.Write(file, vouchers.ToArray());
+
+        var rar = Encoding.ASCII.GetString(file.ToArray()).Split('\n').Where(l => l.StartsWith("#RAR ")).Select(l => l.Trim());
+
+        Assert.Equal(new[] { "#RAR 0 20260101 20261231", "#RAR -1 20250101 20251231" }, rar);
+    }
+
     [Fact]
     public void ZenmetroFactoringBalanceRecordGivesTheDebtorsLastPayment()
     {
