@@ -75,6 +75,24 @@ public class FileFormatsPtoZTests
     }
 
     /// <summary>
+    /// An invoice record with no invoice-line records after it gives the voucher its amounts and no lines.
+    /// </summary>
+    [Fact]
+    public void UniMicroInvoiceRecordWithoutLinesGivesTheVoucherItsAmounts()
+    {
+        var file = string.Join("\r\n",
+            Csv(29, 0, "80", 1, "1001", 2, "10001", 3, "1", 4, "125.00", 6, "25.00", 10, "Fjord AS", 17, "31.01.2026", 18, "14.02.2026"),
+            Csv(24, 0, "60", 1, "1", 2, "310126", 3, "10001", 7, "Faktura", 8, "125,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
+            Csv(21, 0, "60", 1, "1", 2, "310126", 3, "3000", 7, "Salg", 8, "-100,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
+            Csv(21, 0, "60", 1, "1", 2, "310126", 3, "2700", 7, "Mva", 8, "-25,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"));
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.UniMicro.UniMicroFileReader>().Read(In(file)));
+
+        Assert.Equal(("1001", 125m, 25m, 100m), (voucher.NumberFormatted, voucher.Amount, voucher.VatAmount, voucher.NetAmount));
+        Assert.Empty(voucher.Lines);
+    }
+
+    /// <summary>
     /// A VAT record's rate field is in hundredths of a percent: 2500 is 25 %, the high Norwegian rate.
     /// </summary>
     [Fact]
@@ -273,6 +291,60 @@ public class FileFormatsPtoZTests
         writer.Write(file, new[] { invoice });
 
         Assert.Contains(expected, Encoding.GetEncoding(1252).GetString(file.ToArray()));
+    }
+
+    /// <summary>
+    /// A voucher of unspecified type is written as an invoice when its amount is positive and as a credit note when
+    /// it is negative.
+    /// </summary>
+    [Theory]
+    [InlineData(125.50, "\tIN\t")]
+    [InlineData(-125.50, "\tCN\t")]
+    public void SmartEdgeUnspecifiedVoucherTakesItsTransactionCodeFromTheSign(decimal amount, string code)
+    {
+        var debtor = new Debtor { Number = "42", Name = "Fjord AS", Address = new Address { City = "Bergen" } };
+        var voucher = new Voucher { NumberFormatted = "1001", VoucherType = VoucherType.Unspecified, Date = new DateTime(2026, 1, 31), Amount = amount, Currency = "NOK", Debtor = debtor,
+            Lines = new[] { new InvoiceLine { Text = "Plakat", Quantity = 1, Amount = amount, NetAmount = amount * 0.8m, VatAmount = amount * 0.2m } } };
+        var file = new MemoryStream();
+
+        new Galsarix.Ics.FileFormats.SmartEdge.SmartEdgeImportFinancialTransactionsFileWriter().Write(file, new[] { voucher });
+
+        Assert.Contains(code, Encoding.GetEncoding(1252).GetString(file.ToArray()));
+    }
+
+    /// <summary>
+    /// Invoices of two debtors are written as one XML document holding the cases of both.
+    /// </summary>
+    [Fact]
+    public void UnicornInvoicesOfTwoDebtorsAreOneDocument()
+    {
+        Voucher Invoice(string number, string debtor) => new Voucher { NumberFormatted = number, VoucherType = VoucherType.Invoice, Date = new DateTime(2026, 1, 31), DateDue = new DateTime(2026, 2, 14),
+            Amount = 125m, Remainder = 125m, Currency = "NOK", Debtor = new Debtor { Number = debtor, Name = "Fjord AS", Address = new Address { Address1 = "Kaia 1", ZipCode = "5003", City = "Bergen", CountryCode = "NO" } } };
+        var file = new MemoryStream();
+
+        new Galsarix.Ics.FileFormats.UnicornSolutions.UnicornSolutionsDataFormatInvoiceFileWriter { PrincipalId = "123", TransferCondition = Galsarix.Ics.FileFormats.UnicornSolutions.InvoiceTransferCondition.SendAll }
+            .Write(file, new[] { Invoice("1001", "42"), Invoice("1002", "43") });
+
+        var document = System.Xml.Linq.XDocument.Load(new MemoryStream(file.ToArray()));
+        Assert.Equal(new[] { "1001", "1002" }, document.Descendants().Where(e => e.Name.LocalName == "CaseNumber").Select(e => e.Value));
+    }
+
+    /// <summary>
+    /// With individual transactions, a payment refunded in full is posted at nothing, so the settlement still balances.
+    /// </summary>
+    [Fact]
+    public void VippsRefundedPaymentLeavesTheSettlementBalanced()
+    {
+        string Payment(string id, string gross, string refund) => "<TransactionInfo><TransactionID>" + id + "</TransactionID><TransactionGrossAmount>" + gross
+            + "</TransactionGrossAmount><TransactionRefundAmount>" + refund + "</TransactionRefundAmount><OrderID>" + id + "</OrderID></TransactionInfo>";
+        var file = "<RepPayAutoSettlement><SettlementDetailsInfo><SerialNumber>555</SerialNumber><PaymentsInfo><SettlementInfo><SettlementID>335</SettlementID>"
+                   + "<GrossSettlementAmount>100.00</GrossSettlementAmount><NetSettlementAmount>98.00</NetSettlementAmount><FeeSettlementAmount>2.00</FeeSettlementAmount>"
+                   + "<SettlementCurrencyCode>NOK</SettlementCurrencyCode><SettlementDate>2026-01-31</SettlementDate>"
+                   + Payment("1", "100.00", "0.00") + Payment("2", "50.00", "50.00") + "</SettlementInfo></PaymentsInfo></SettlementDetailsInfo></RepPayAutoSettlement>";
+
+        var voucher = Assert.Single(Reader<VippsXmlFileReader>("FeeAccountNumber", "'7770'", "CustomerAccountNumber", "'1500'", "NetSettlementAcountNumber", "'1920'", "ReadIndividualTransactions", "true").Read(In(file)));
+
+        Assert.Equal(0m, voucher.LedgerTransactions.Sum(t => t.Debit - t.Credit));
     }
 
     class Processor : Galsarix.Ics.Client.Core.ICommandProcessor
