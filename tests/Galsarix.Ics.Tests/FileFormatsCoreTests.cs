@@ -142,6 +142,26 @@ public class FileFormatsCoreTests
         Assert.Equal(("10042.pdf", "application/pdf", "3"), (invoice.PrintedInvoice.Name, invoice.PrintedInvoice.ContentType, invoice.Properties["VismaXml.VAT.Code"]));
     }
 
+    /// <summary>
+    /// An Invoice60 document whose only attachment is an extra file is read, with no printed invoice.
+    /// </summary>
+    [Fact]
+    public void VismaXmlInvoiceWithOnlyAnExtraAttachmentIsRead()
+    {
+        const string xml = "<Invoice xmlns=\"http://www.vismasoftware.com/EDI/Schemas/Invoice60\"><Invoicee><ID>501</ID><Name>Fjordkraft Test AS</Name></Invoicee>" +
+                           "<InvoiceDocuments><Attachments><Attachment fileName=\"timer.pdf\" type=\"Other\" mimeCode=\"application/pdf\">JVBERg==</Attachment></Attachments></InvoiceDocuments>" +
+                           "<InvoiceNumber>10042</InvoiceNumber><InvoiceDate>2026-01-31</InvoiceDate><PaymentDate>2026-02-14</PaymentDate>" +
+                           "<OrderInfo><DetailLines><DetailLine><Item><SuppliersArticleNo>A1</SuppliersArticleNo><UnitNetPrice>500</UnitNetPrice>" +
+                           "<UnitQtyOrdered>2</UnitQtyOrdered><UnitQtyDelivered>2</UnitQtyDelivered><NetAmount>1000</NetAmount></Item></DetailLine></DetailLines></OrderInfo>" +
+                           "<Currency><CurrencyCode>NOK</CurrencyCode></Currency><TotalAmountInclVAT>1250</TotalAmountInclVAT><TotalAmountExclVAT>1000</TotalAmountExclVAT></Invoice>";
+
+        var invoice = CreateReader("VismaXmlFileReader").Read(Text(xml)).Single();
+
+        Assert.Equal(("10042", 1250m), (invoice.NumberFormatted, invoice.Amount));
+        Assert.Null(invoice.PrintedInvoice);
+        Assert.Equal("timer.pdf", invoice.Attachments.Single().Name);
+    }
+
     [Fact]
     public void CremulPaymentsAreRead()
     {

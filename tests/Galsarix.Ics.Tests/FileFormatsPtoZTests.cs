@@ -347,6 +347,42 @@ public class FileFormatsPtoZTests
         Assert.Equal(0m, voucher.LedgerTransactions.Sum(t => t.Debit - t.Credit));
     }
 
+    /// <summary>
+    /// A voucher's own ZenmetroFinsight bank account property is written when no default account is set.
+    /// </summary>
+    [Fact]
+    public void ZenmetroFinsightWritesTheBankAccountOfTheVoucherProperty()
+    {
+        var invoice = new Voucher { NumberFormatted = "1001", DateDue = new DateTime(2026, 2, 14), Amount = 125.50m, Debtor = new Debtor { Name = "Fjord AS" } };
+        invoice.Properties["ZenmetroFinsight.BankAccountNumber"] = "15030012345";
+        var file = new MemoryStream();
+
+        new Galsarix.Ics.FileFormats.ZenmetroFinsight.ZenmetroFinsightOpenEntriesCsvFileWriter().Write(file, new[] { invoice });
+
+        Assert.StartsWith("15030012345;14.02.2026;", Encoding.GetEncoding(1252).GetString(file.ToArray()));
+    }
+
+    /// <summary>
+    /// The Handyman reader marks an internal order "True": its PM01 project is written as not external, not invoiceable
+    /// and closed for posting, while an external order's project is all three.
+    /// </summary>
+    [Fact]
+    public void XledgerPm01WritesTheProjectOfAnInternalOrderAsInternal()
+    {
+        Voucher Order(string project, bool internalOrder)
+        {
+            var voucher = new Voucher { ProjectCode = project, ProjectName = "Prosjekt " + project };
+            voucher.Properties["Handyman.InternalOrder"] = internalOrder.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            return voucher;
+        }
+        var file = new MemoryStream();
+
+        new Galsarix.Ics.FileFormats.Xledger.XledgerPm01FileWriter().Write(file, new[] { Order("P1", true), Order("P2", false) });
+
+        var lines = Encoding.UTF8.GetString(file.ToArray()).Split('\n');
+        Assert.Equal(("P1;Prosjekt P1;;;;0;0;0;0", "P2;Prosjekt P2;;;;1;1;0;1"), (lines[1].Substring(0, 25), lines[2].Substring(0, 25)));
+    }
+
     class Processor : Galsarix.Ics.Client.Core.ICommandProcessor
     {
         public string File;
