@@ -183,6 +183,20 @@ public class FileFormatsAtoOTests
         Assert.Equal((37.525m, 30.02m), (order.Amount, order.NetAmount));
     }
 
+    // Contact and document ids are database ids, well above 255.
+    [Fact]
+    public void HandymanOrderWithLargeContactAndDocumentIdsIsRead()
+    {
+        const string xml = "<OrderList><Order><OrderNo>7-1</OrderNo><OrderHead><OrderDate>2026-01-31T00:00:00</OrderDate><Location><Address1>Kaia</Address1></Location><Department><DepartmentID>2</DepartmentID></Department></OrderHead>"
+            + "<Customer><CustomerNo>10</CustomerNo><CustomerName>Fjord AS</CustomerName></Customer>"
+            + "<ContactList><Contact><HSContactId>1001</HSContactId><ContactName>Ola</ContactName></Contact></ContactList>"
+            + "<DocumentList><Document><HSDocumentId>4711</HSDocumentId><Name>Rapport</Name><DocumentData>JVBERg==</DocumentData></Document></DocumentList></Order></OrderList>";
+
+        var order = Assert.Single(Reader<Galsarix.Ics.FileFormats.Handyman.HandymanOrderFileReader>().Read(In(xml)));
+
+        Assert.Equal(("71", "Rapport.pdf"), (order.NumberFormatted, order.PrintedInvoice.Name));
+    }
+
     [Fact]
     public void DalnerexOrderResponseBecomesASalesOrder()
     {
@@ -226,6 +240,18 @@ public class FileFormatsAtoOTests
 
         Assert.Equal(new[] { (1001L, VoucherType.Invoice, 125.50m), (1002L, VoucherType.CreditNote, -50m) }, vouchers.Select(v => (v.Number, v.VoucherType, v.Amount)));
         Assert.Equal(("Kunde AS", "0150", "OSLO"), (vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.ZipCode, vouchers[0].Debtor.Address.City));
+    }
+
+    // A file with Windows line endings reads as the same file.
+    [Fact]
+    public void ElconFinansFileWithWindowsLineEndingsIsRead()
+    {
+        var file = Rec(110, 1, "1", 6, "000004711", 15, "00001001", 23, "260131260214", 35, "00000012550") + "\r\n"
+            + Rec(214, 1, "K", 10, "000004711", 30, "Kunde AS", 85, "Veien 1", 115, "0150OSLO") + "\r\n";
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.ElconFinans.ElconFinansFileReader>().Read(In(file)));
+
+        Assert.Equal((1001L, 125.50m, "Kunde AS", "OSLO"), (voucher.Number, voucher.Amount, voucher.Debtor.Name, voucher.Debtor.Address.City));
     }
 
     // The lines of one file voucher make one voucher, numbered and owned by its customer ledger line.
@@ -300,6 +326,32 @@ public class FileFormatsAtoOTests
 
         Assert.Equal(("5001", "9001", new DateTime(2026, 1, 31, 12, 0, 0), (decimal?)250.025m), (invoice.NumberFormatted, invoice.InvoiceNumber, invoice.Date, invoice.NetAmount));
         Assert.Equal(("42", (decimal?)2.5m, (decimal?)100.01m), (invoice.Lines.Single().ProductNumber, invoice.Lines.Single().Quantity, invoice.Lines.Single().NetUnitPrice));
+    }
+
+    // A decimal comma in a number padded with spaces is read as well.
+    [Fact]
+    public void LnPInvoiceExportReadsPaddedNumbersWithADecimalComma()
+    {
+        const string xml = "<InvoiceExportData><Header><Date>31.01.2026 12.00.00</Date><IntfCode>FL130</IntfCode></Header><Invoice><InvoiceNo>9001</InvoiceNo><DeliveryNotes><DeliveryNoteData><SalesOrders>"
+            + "<SalesOrderData><SalesOrderNo>5001</SalesOrderNo><LineItems><LineItemData><ProductID>42</ProductID><Quantity> 2,5 </Quantity><UnitPrice> 100,5 </UnitPrice></LineItemData></LineItems></SalesOrderData>"
+            + "</SalesOrders></DeliveryNoteData></DeliveryNotes></Invoice></InvoiceExportData>";
+
+        var line = Assert.Single(Assert.Single(Reader<Galsarix.Ics.FileFormats.LnP.LnPInvoiceExportDataFileReader>().Read(In(xml))).Lines);
+
+        Assert.Equal(((decimal?)2.5m, (decimal?)100.5m), (line.Quantity, line.NetUnitPrice));
+    }
+
+    // The due date is read with the configured date format, as the date is.
+    [Fact]
+    public void MultipleAccountColumnsCsvReadsTheDueDateWithTheDateFormat()
+    {
+        var reader = Reader<MultipleAccountColumnsCsvLedgerTransactionFileReader>("ColumnAccountMapping", "'1;1920;3000\\n2;1920;3000'",
+            "DateColumn", "0", "DateDueColumn", "3", "VoucherNumberColumn", "4", "DateFormat", "'yyyyMMdd'");
+
+        var voucher = Assert.Single(reader.Read(In("Dato;Inn;Ut;Forfall;Bilag\r\n20260131;125.50;-125.50;20260214;7\r\n")));
+
+        Assert.Equal(new[] { ("1920", 125.50m, (DateTime?)new DateTime(2026, 2, 14)), ("3000", -125.50m, new DateTime(2026, 2, 14)) },
+            voucher.LedgerTransactions.Select(t => (t.AccountNumber, t.GetAmount(), t.DateDue)));
     }
 
     // The transaction type gives the sign; the records read are written back as they were.
