@@ -255,10 +255,13 @@ namespace IcsServer
         private void Write(string operation, object posted)
         {
             var file = Path.Combine(OutputFolder, Interlocked.Increment(ref _outputCount).ToString("0000") + "-" + operation + ".xml");
-            using (var writer = XmlWriter.Create(file, new XmlWriterSettings { Indent = true }))
+            // Written under another name and then renamed, so a file of the output folder is always whole.
+            using (var writer = XmlWriter.Create(file + ".part", new XmlWriterSettings { Indent = true }))
             {
                 new DataContractSerializer(posted.GetType()).WriteObject(writer, posted);
             }
+
+            File.Move(file + ".part", file);
         }
 
         private static void Print(string operation, string details)
