@@ -75,10 +75,10 @@ GROUP BY p.InvoiceHeaderId) payments ON payments.InvoiceHeaderId = i.InvoiceHead
     i.DueDate DueDate, 
 " + (exportOpenOnly ?
 		@"
-    ISNULL(i.bankAmount, lines.Amount) Amount, 
+    COALESCE(NULLIF(i.bankAmount, 0), lines.Amount, i.bankAmount) Amount, 
     lines.NetAmount NetAmount,
     lines.VatAmount VatAmount,
-    ISNULL(i.bankAmount, lines.Amount) - ISNULL(payments.PaidAmount, 0) AS Remainder, 
+    COALESCE(NULLIF(i.bankAmount, 0), lines.Amount, i.bankAmount) - ISNULL(payments.PaidAmount, 0) AS Remainder, 
 " : "i.bankAmount Amount,") +
 	@"
     i.YourRef Reference, 
@@ -193,7 +193,7 @@ WHERE 1=1";
 #pragma warning disable S1192 // String literals should not be duplicated
 
 			return @"
-SELECT " + (settings.MaximumRows.HasValue ? string.Format("TOP {0} ", settings.MaximumRows) : "") + @" 
+SELECT 
     i.InvoiceNo InvoiceNumber, 
     STR(l.InvoiceDetailId) As SourceEntryId, 
     l.articleId ProductNumber, 

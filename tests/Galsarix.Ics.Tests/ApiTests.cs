@@ -121,6 +121,38 @@ public class ApiTests : IDisposable
         }
     }
 
+    // A delivery of the invoiced order row that is not invoiced yet (no invoice id) is no earlier invoice of that row:
+    // the invoice is fetched with its own line.
+    [Fact]
+    public void MonitorG5InvoiceWithADeliveryNotYetInvoicedIsFetched()
+    {
+        var data = Path.Combine(Stubs, "ApiServer", "data");
+        var folder = Path.Combine(Path.GetTempPath(), "ApiTests-" + Guid.NewGuid().ToString("N"));
+        foreach (var file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, file.Substring(data.Length + 1))));
+            File.Copy(file, Path.Combine(folder, file.Substring(data.Length + 1)));
+        }
+        var rows = Path.Combine(folder, "monitor", "NO", "001", "api", "v1", "Sales", "CustomerOrderDeliveryRows.json");
+        File.WriteAllText(rows, File.ReadAllText(rows).TrimEnd().TrimEnd(']') + ",{\"Id\":53,\"CustomerOrderId\":31,\"CustomerOrderRowId\":61,\"InvoiceId\":null,\"DeliveryDate\":\"2026-11-20T00:00:00+01:00\"}\n]");
+        var url = "http://127.0.0.1:" + FreePort() + "/";
+        var server = new ApiServer.Program(url, folder);
+        server.Start();
+        try
+        {
+            var settings = Monitor();
+            settings.BaseUrl = url + "monitor";
+            var vouchers = new MonitorG5Implementation(settings).FetchInvoiceRanges(new List<Range> { new Range(100, 199) }).Cast<Voucher>().ToList();
+            Assert.Equal(new[] { "101", "102" }, vouchers.Select(v => v.NumberFormatted));
+            Assert.Equal(1000m, vouchers[0].Lines.Single().NetAmount);
+        }
+        finally
+        {
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+    }
+
     private InforM3Settings M3(string password = "secret") =>
         new InforM3Settings
         {
@@ -136,8 +168,8 @@ public class ApiTests : IDisposable
         var invoices = m3.FetchInvoiceRanges(new List<Range> { new Range(200, 299) }).ToList();
         Assert.Equal(new[] { "201", "202" }, invoices.Select(v => v.NumberFormatted));
         Assert.Equal("Invoice,Credit", string.Join(",", invoices.Select(v => v.VoucherType)));
-        var payments = m3.FetchPaymentRanges(new List<Range> { new Range(1, 9999) }).ToList();
-        Assert.Equal(new[] { "7001", "7002" }, payments.Select(v => v.NumberFormatted));
+        var payments = m3.FetchPaymentRanges(new List<Range> { new Range(1, 99999) }).ToList();
+        Assert.Equal(new[] { "70010", "70020" }, payments.Select(v => v.NumberFormatted));
         Assert.Equal(new[] { "201", "202" }, payments.Select(v => v.InvoiceNumber));
     }
 
@@ -170,7 +202,7 @@ public class ApiTests : IDisposable
     {
         var json = "{\"results\":[{\"transaction\":\"LstFSLEDG_PAID\",\"records\":[{\"ESPYNO\":\"0001001\",\"OKCUNM\":\"Kunde AS\",\"ESCUAM\":\"-50\",\"ESCINO\":\"000201\",\"ESVONO\":\"0070010\",\"ESDTP5\":\"20261110\",\"EGFEID\":\"AR30\",\"EGFNCN\":\"99\"}]}]}";
         var payment = (Voucher)InforM3Implementation.ApiResultToVouchers(Context(2), json.DeserializeJson<InforM3ApiV2ApiResult>(), All, "url").Single();
-        Assert.Equal(("7001", "201", VoucherType.Payment), (payment.NumberFormatted, payment.InvoiceNumber, payment.VoucherType));
+        Assert.Equal(("70010", "201", VoucherType.Payment), (payment.NumberFormatted, payment.InvoiceNumber, payment.VoucherType));
         Assert.Equal(bool.TrueString, payment.Properties["IsPaymentFromCollectionAgency"]);
     }
 
@@ -201,7 +233,7 @@ public class ApiTests : IDisposable
         new VismaBusinessFileImportImplementation(settings, processor, new FileCurrencyRateProvider(null)).BookTransactions(Transactions(true), Transactions(true).Select(t => t.Debtor).Where(d => d != null));
         var run = (ExecuteProcessCommand)processor.Commands.Single();
         Assert.Equal(settings.ExecutablePath, run.ExecutablePath);
-        var file = run.Arguments.Substring(2, run.Arguments.IndexOf(" /U", StringComparison.Ordinal) - 2);
+        var file = run.Arguments.Substring(3, run.Arguments.IndexOf("\" /U", StringComparison.Ordinal) - 3);
         Assert.EndsWith(" /Uvb /Ppw", run.Arguments);
         var lines = File.ReadAllLines(file, System.Text.Encoding.GetEncoding(1252));
         Assert.Equal("@FIRM_BEGIN(F1)", lines[0]);

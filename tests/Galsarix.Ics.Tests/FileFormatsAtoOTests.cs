@@ -76,6 +76,19 @@ public class FileFormatsAtoOTests
         Assert.Equal(("Bergen", "A", "99999999"), (vouchers[0].Debtor.Address.City, vouchers[0].Debtor.CustomerGroup, vouchers[0].Debtor.CellPhone));
     }
 
+    // A currency code other than 0 is the invoice's currency.
+    [Fact]
+    public void ConcordeInvoiceKeepsItsCurrency()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        Directory.CreateDirectory(folder);
+        var reader = Reader<Galsarix.Ics.FileFormats.Concorde.ConcordeInvoiceFileReader>("DebtorFilesFolder", Newtonsoft.Json.JsonConvert.SerializeObject(folder));
+
+        var voucher = Assert.Single(reader.Read(In("31.01.26,14.02.26,10,Fjord AS,1001,,,EUR,125.50,,,,,,0,,OLA\n")));
+
+        Assert.Equal(("EUR", 125.50m), (voucher.Currency, voucher.Amount));
+    }
+
     // The invoice fee becomes a line with VAT, and a difference below 1 to the invoice amount is rounding.
     [Fact]
     public void CordelInvoicesGetTheirFeeLineAndRounding()
@@ -170,6 +183,20 @@ public class FileFormatsAtoOTests
         Assert.Equal((37.525m, 30.02m), (order.Amount, order.NetAmount));
     }
 
+    // Contact and document ids are database ids, well above 255.
+    [Fact]
+    public void HandymanOrderWithLargeContactAndDocumentIdsIsRead()
+    {
+        const string xml = "<OrderList><Order><OrderNo>7-1</OrderNo><OrderHead><OrderDate>2026-01-31T00:00:00</OrderDate><Location><Address1>Kaia</Address1></Location><Department><DepartmentID>2</DepartmentID></Department></OrderHead>"
+            + "<Customer><CustomerNo>10</CustomerNo><CustomerName>Fjord AS</CustomerName></Customer>"
+            + "<ContactList><Contact><HSContactId>1001</HSContactId><ContactName>Ola</ContactName></Contact></ContactList>"
+            + "<DocumentList><Document><HSDocumentId>4711</HSDocumentId><Name>Rapport</Name><DocumentData>JVBERg==</DocumentData></Document></DocumentList></Order></OrderList>";
+
+        var order = Assert.Single(Reader<Galsarix.Ics.FileFormats.Handyman.HandymanOrderFileReader>().Read(In(xml)));
+
+        Assert.Equal(("71", "Rapport.pdf"), (order.NumberFormatted, order.PrintedInvoice.Name));
+    }
+
     [Fact]
     public void DalnerexOrderResponseBecomesASalesOrder()
     {
@@ -184,6 +211,24 @@ public class FileFormatsAtoOTests
         Assert.Equal(("978", (decimal?)2m), (order.Lines.Single().ProductNumber, order.Lines.Single().Quantity));
     }
 
+    // The debtor number is the buyer's identifier with a D added, and the order response number when the buyer has none.
+    [Fact]
+    public void DalnerexOrderResponseDebtorNumberIsTheBuyersIdentifier()
+    {
+        string Xml(string number, string buyer) => "<OrderResponse><Header><OrderResponseNumber>" + number + "</OrderResponseNumber><IssueDateTime>20260131120000</IssueDateTime>"
+            + "<ReferenceCoded><ReferenceTypeCode>BuyersOrderNumber</ReferenceTypeCode><ReferenceNumber>P7-42</ReferenceNumber></ReferenceCoded>"
+            + "<BuyerParty>" + buyer + "</BuyerParty>"
+            + "<ShipToParty><PartyName><NameLine>Fjord AS</NameLine></PartyName><PostalAddress><AddressLine>Kaia 1</AddressLine><PostalTownCity>Bergen</PostalTownCity><PostalCode>5003</PostalCode><CountryCode>NO</CountryCode></PostalAddress></ShipToParty></Header>"
+            + "<ItemDetail><ProductID><Identifier>978</Identifier></ProductID><ItemDescription><TitleDetail>Bok</TitleDetail></ItemDescription><Quantity>2</Quantity></ItemDetail></OrderResponse>";
+        var reader = Reader<Galsarix.Ics.FileFormats.Dalnerex.DalnerexsOrderResponseXmlFileReader>("PartnerNumber", "'P7'");
+
+        var first = Assert.Single(reader.Read(In(Xml("5001", "<AdditionalPartyID><PartyIDType>KID</PartyIDType><Identifier>0010015</Identifier></AdditionalPartyID>"))));
+        var second = Assert.Single(reader.Read(In(Xml("5002", "<AdditionalPartyID><PartyIDType>KID</PartyIDType><Identifier>0010023</Identifier></AdditionalPartyID>"))));
+        var withoutId = Assert.Single(reader.Read(In(Xml("5003", ""))));
+
+        Assert.Equal(new[] { "0010015D", "0010023D", "5003D" }, new[] { first, second, withoutId }.Select(o => o.Debtor.Number));
+    }
+
     [Fact]
     public void ElconFinansFileGivesInvoicesAndCreditNotesWithCustomersFoundLaterInTheFile()
     {
@@ -195,6 +240,18 @@ public class FileFormatsAtoOTests
 
         Assert.Equal(new[] { (1001L, VoucherType.Invoice, 125.50m), (1002L, VoucherType.CreditNote, -50m) }, vouchers.Select(v => (v.Number, v.VoucherType, v.Amount)));
         Assert.Equal(("Kunde AS", "0150", "OSLO"), (vouchers[0].Debtor.Name, vouchers[0].Debtor.Address.ZipCode, vouchers[0].Debtor.Address.City));
+    }
+
+    // A file with Windows line endings reads as the same file.
+    [Fact]
+    public void ElconFinansFileWithWindowsLineEndingsIsRead()
+    {
+        var file = Rec(110, 1, "1", 6, "000004711", 15, "00001001", 23, "260131260214", 35, "00000012550") + "\r\n"
+            + Rec(214, 1, "K", 10, "000004711", 30, "Kunde AS", 85, "Veien 1", 115, "0150OSLO") + "\r\n";
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.ElconFinans.ElconFinansFileReader>().Read(In(file)));
+
+        Assert.Equal((1001L, 125.50m, "Kunde AS", "OSLO"), (voucher.Number, voucher.Amount, voucher.Debtor.Name, voucher.Debtor.Address.City));
     }
 
     // The lines of one file voucher make one voucher, numbered and owned by its customer ledger line.
@@ -271,6 +328,32 @@ public class FileFormatsAtoOTests
         Assert.Equal(("42", (decimal?)2.5m, (decimal?)100.01m), (invoice.Lines.Single().ProductNumber, invoice.Lines.Single().Quantity, invoice.Lines.Single().NetUnitPrice));
     }
 
+    // A decimal comma in a number padded with spaces is read as well.
+    [Fact]
+    public void LnPInvoiceExportReadsPaddedNumbersWithADecimalComma()
+    {
+        const string xml = "<InvoiceExportData><Header><Date>31.01.2026 12.00.00</Date><IntfCode>FL130</IntfCode></Header><Invoice><InvoiceNo>9001</InvoiceNo><DeliveryNotes><DeliveryNoteData><SalesOrders>"
+            + "<SalesOrderData><SalesOrderNo>5001</SalesOrderNo><LineItems><LineItemData><ProductID>42</ProductID><Quantity> 2,5 </Quantity><UnitPrice> 100,5 </UnitPrice></LineItemData></LineItems></SalesOrderData>"
+            + "</SalesOrders></DeliveryNoteData></DeliveryNotes></Invoice></InvoiceExportData>";
+
+        var line = Assert.Single(Assert.Single(Reader<Galsarix.Ics.FileFormats.LnP.LnPInvoiceExportDataFileReader>().Read(In(xml))).Lines);
+
+        Assert.Equal(((decimal?)2.5m, (decimal?)100.5m), (line.Quantity, line.NetUnitPrice));
+    }
+
+    // The due date is read with the configured date format, as the date is.
+    [Fact]
+    public void MultipleAccountColumnsCsvReadsTheDueDateWithTheDateFormat()
+    {
+        var reader = Reader<MultipleAccountColumnsCsvLedgerTransactionFileReader>("ColumnAccountMapping", "'1;1920;3000\\n2;1920;3000'",
+            "DateColumn", "0", "DateDueColumn", "3", "VoucherNumberColumn", "4", "DateFormat", "'yyyyMMdd'");
+
+        var voucher = Assert.Single(reader.Read(In("Dato;Inn;Ut;Forfall;Bilag\r\n20260131;125.50;-125.50;20260214;7\r\n")));
+
+        Assert.Equal(new[] { ("1920", 125.50m, (DateTime?)new DateTime(2026, 2, 14)), ("3000", -125.50m, new DateTime(2026, 2, 14)) },
+            voucher.LedgerTransactions.Select(t => (t.AccountNumber, t.GetAmount(), t.DateDue)));
+    }
+
     // The transaction type gives the sign; the records read are written back as they were.
     [Fact]
     public void M21RecordsReadAndWriteBackTheSameFile()
@@ -315,5 +398,21 @@ public class FileFormatsAtoOTests
         var payment = Assert.Single(Reader<OcrPaymentFileReader>().Read(new MemoryStream(written.ToArray())));
 
         Assert.Equal((-99.95m, "100426", "12345678903", new DateTime(2026, 1, 31)), (payment.Amount, payment.Kid, payment.CreditorBankAccountNumber, payment.Date));
+    }
+
+    /// <summary>
+    /// A KID written twice is skipped once, and the end and stop records count only the change records written.
+    /// </summary>
+    [Fact]
+    public void AvtalegiroKidBytteCountsOnlyTheWrittenChangeRecords()
+    {
+        var kid = Kid.GenerateStandardKid("{C:5}{I:4}{M10}", "123", "45", null);
+        var vouchers = new IVoucher[] { new Voucher { VoucherType = VoucherType.Invoice, Amount = 100m, Date = new DateTime(2026, 1, 31), Kid = kid }, new Voucher { VoucherType = VoucherType.Invoice, Amount = 100m, Date = new DateTime(2026, 1, 31), Kid = kid } };
+        var written = new MemoryStream();
+
+        new Galsarix.Ics.FileFormats.Ocr.AvtalegiroKidBytteFileWriter { OldKidFormat = "{C:5}{I:4}{M10}", NewKidFormat = "{C:6}{I:6}{M10}", OldAccountNumber = "12345678903", NewAccountNumber = "12345678903" }.Write(written, vouchers);
+
+        var lines = Encoding.ASCII.GetString(written.ToArray()).Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
+        Assert.Equal(new[] { "00000001", "00000001" }, lines.Where(l => l.Substring(6, 2) == "88" || l.Substring(6, 2) == "89").Select(l => l.Substring(8, 8)));
     }
 }

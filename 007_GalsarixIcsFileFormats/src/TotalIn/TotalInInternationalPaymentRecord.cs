@@ -1,8 +1,7 @@
 namespace Galsarix.Ics.FileFormats.TotalIn
 {
     /// <summary>
-    /// International payment record, code "70"; the parameterless constructor sets no transaction
-    /// code.
+    /// International payment record, code "70".
     /// </summary>
     public class TotalInInternationalPaymentRecord : TotalInRecord
     {
@@ -14,14 +13,15 @@ namespace Galsarix.Ics.FileFormats.TotalIn
 
         public TotalInInternationalPaymentRecord()
         {
+            TransactionCode = "70";
         }
 
         public decimal CostsOtherBanks { get => GetAmount(3, 17, 2); set => SetAmount(3, 17, value, 2); }
         /// <summary>
-        /// This reads the same columns 3 to 17 as CostsOtherBanks, so setting either one overwrites
-        /// the other.
+        /// This reads columns 18 to 20, directly after the CostsOtherBanks amount in columns 3 to
+        /// 17.
         /// </summary>
-        public string CostsOtherBanksCurrency { get => GetField(3, 17); set => SetField(3, 17, value); }
+        public string CostsOtherBanksCurrency { get => GetField(18, 20); set => SetField(18, 20, value); }
         public decimal AmountFromSendingBank { get => GetAmount(39, 53, 2); set => SetAmount(39, 53, value, 2); }
         public string AmountFromSendingBankCurrency { get => GetField(54, 56); set => SetField(54, 56, value); }
         /// <summary>
