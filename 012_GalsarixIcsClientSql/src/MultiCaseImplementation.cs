@@ -453,9 +453,9 @@ namespace Galsarix.Ics.Client.Sql
                     voucherList.Append($"'{i.Debtor.Number.ToInt32()}',"); // spesCode
                     voucherList.Append((i.Currency.IsNotNullOrEmpty() ? "'" + Escape(i.Currency) + "'" : "NULL") + ","); // curcCode
                     voucherList.Append("'',"); // codeCode
-                    // The name is escaped before it is cut to 15 characters, so a doubled quote
-                    // counts as two of them.
-                    voucherList.Append("'" + Escape(i.Debtor.Name).MaxLength(15) + "',"); // nameName
+                    // The name is cut to 15 characters before it is escaped, so a doubled quote
+                    // is never split.
+                    voucherList.Append("'" + Escape(i.Debtor.Name.MaxLength(15)) + "',"); // nameName
                     voucherList.Append((i.Properties.TryGet("NumberOfReminders").ToInt32Nullable() ?? 0) + ",");
                     var reminderDate = i.Properties.TryGet("ReminderDate").ParseDateNullable(CultureInfo.InvariantCulture);
                     voucherList.Append((reminderDate.HasValue ? "'" + reminderDate.Value.ToString("yyyyMMdd") + "'" : "NULL") + ",");
