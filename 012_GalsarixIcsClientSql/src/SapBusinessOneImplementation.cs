@@ -228,7 +228,7 @@ namespace Galsarix.Ics.Client.Sql
 					FROM [{0}].[{1}].ODPI ODPI
 					INNER JOIN [{0}].[{1}].OCRD OCRD ON (OCRD.CardCode = ODPI.CardCode)
 					LEFT JOIN [{0}].[{1}].CRD1 CRDI ON (CRDI.CardCode = OCRD.CardCode AND CRDI.AdresType = 'B')
-					LEFT JOIN [{0}].[{1}].RIN12 i ON i.DocEntry = ODPI.DocEntry
+					LEFT JOIN [{0}].[{1}].DPI12 i ON i.DocEntry = ODPI.DocEntry
 				) combined ";
 
 			if (exportOpenOnly)
