@@ -4,6 +4,7 @@ using System;
 using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
+using System.Globalization;
 using System.Linq;
 
 namespace Galsarix.Ics.Client.Sql
@@ -16,8 +17,9 @@ namespace Galsarix.Ics.Client.Sql
     {
         /// <summary>
         /// Renders the parameter value as a SQL literal for its DbType; text types double embedded
-        /// single quotes, while date, Guid, binary and VarNumeric values are wrapped in quotes as
-        /// their ToString output without escaping.
+        /// single quotes, Date and DateTime values are quoted in an invariant format, while other
+        /// date, Guid, binary and VarNumeric values are wrapped in quotes as their ToString output
+        /// without escaping.
         /// </summary>
         public static string GetRawValue([NotNull] this IDbDataParameter dataParameter)
         {
@@ -38,8 +40,8 @@ namespace Galsarix.Ics.Client.Sql
                 // Parsing uses the current culture, so a value whose decimal separator differs
                 // from that culture can fail or parse to a different number.
                 case DbType.Currency: return decimal.Parse(value.ToString()).ToInvariantCultureString();
-                case DbType.Date: return $"'{value}'";
-                case DbType.DateTime: return $"'{value}'";
+                case DbType.Date: return QuoteDate(value, "yyyyMMdd");
+                case DbType.DateTime: return QuoteDate(value, "yyyy-MM-ddTHH:mm:ss.fff");
                 case DbType.Decimal: return decimal.Parse(value.ToString()).ToInvariantCultureString();
                 // Going through decimal throws for doubles beyond the decimal range, such as
                 // 1e300.
@@ -75,6 +77,13 @@ namespace Galsarix.Ics.Client.Sql
         private static string QuoteText(object value)
         {
             return $"'{value?.ToString().Replace("'", "''")}'";
+        }
+
+        private static string QuoteDate(object value, string format)
+        {
+            return value is DateTime dateTime
+                ? $"'{dateTime.ToString(format, CultureInfo.InvariantCulture)}'"
+                : $"'{value}'";
         }
 
         public static void AddWithValue(this IDataParameterCollection dataParameterCollection, string parameterName, object parameterValue)
