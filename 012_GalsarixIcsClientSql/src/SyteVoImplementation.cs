@@ -253,10 +253,10 @@ namespace Galsarix.Ics.Client.Sql
 
 		public static long GetUniqueId([NotNull] SyteVoSettings settings, FbConnection connection, FbTransaction transaction)
 		{
-			FbCommand command = new FbCommand("SELECT NEXT VALUE FOR GEN_TMP_API_ID FROM RDB$DATABASE;", connection, transaction);
+			FbCommand command = new FbCommand("SELECT NEXT VALUE FOR GEN_TMP_API_ID AS GEN_ID FROM RDB$DATABASE;", connection, transaction);
 
 			// First throws if the select gives no row.
-			return ExecuteQuery(settings, command, reader => reader.ReadBigInt(0), parameters: null).First();
+			return ExecuteQuery(settings, command, reader => reader.ReadBigInt("GEN_ID"), parameters: null).First();
 		}
 
 		public static int ExecuteQuery([NotNull] FbConnection connection, [NotNull] FbTransaction transaction, [NotNull] string queryString, IReadOnlyCollection<FbParameter> parameters = null)
