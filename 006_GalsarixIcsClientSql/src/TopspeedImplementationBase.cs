@@ -41,9 +41,8 @@ namespace Galsarix.Ics.Client.Sql
             if (date < ClarionBaseDate)
                 throw new ArgumentOutOfRangeException("date", "Date must be after " + ClarionBaseDate);
 
-            // Days are rounded to the nearest whole day, so a time of day past noon counts as the
-            // next day.
-            var days = Convert.ToInt32((date - ClarionBaseDate).TotalDays);
+            // Any time of day is dropped before the whole days are counted.
+            var days = Convert.ToInt32((date.Date - ClarionBaseDate).TotalDays);
             return days;
         }
 

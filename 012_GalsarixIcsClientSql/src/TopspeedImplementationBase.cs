@@ -42,9 +42,9 @@ namespace Galsarix.Ics.Client.Sql
                 throw new ArgumentOutOfRangeException(nameof(date), "Date must be after " + this.ClarionBaseDate);
             }
 
-            // The inverse of ReadClarionDate, so 1800-12-29 gives 1. Any time of day is included
-            // in TotalDays before Convert.ToInt32 rounds it.
-            return Convert.ToInt32((date - this.ClarionBaseDate).TotalDays);
+            // The inverse of ReadClarionDate, so 1800-12-29 gives 1. Any time of day is dropped
+            // before the whole days are counted.
+            return Convert.ToInt32((date.Date - this.ClarionBaseDate).TotalDays);
         }
 
         public override IDbConnection CreateDatabaseConnection()
