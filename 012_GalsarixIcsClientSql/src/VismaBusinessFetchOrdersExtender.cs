@@ -131,7 +131,7 @@ WHERE
             }
 
             // The ORDER BY must be appended last, after all optional filters.
-            command.CommandText += " order by o.OrdDt";
+            command.CommandText += " order by o.OrdNo";
 
             return command;
         }
