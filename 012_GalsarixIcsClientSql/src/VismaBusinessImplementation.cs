@@ -891,8 +891,8 @@ od.SelBuy SalesPerson,
                     Actor.Nm Name,
                     Actor.Ad1 Address1,
                     Actor.Ad2 Address2,
-                    Actor.Ad2 Address3,
-                    Actor.Ad2 Address4,
+                    Actor.Ad3 Address3,
+                    Actor.Ad4 Address4,
                     Actor.PNo ZipCode,
                     Actor.PArea City,
                     Ctry.ISO CountryCode,
@@ -1229,7 +1229,7 @@ od.SelBuy SalesPerson,
                 Log.Debug($"Writing EDI file to: \"{path}\".");
             }
 
-            using (FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate))
+            using (FileStream fileStream = new FileStream(path, FileMode.Create))
             {
                 writer.Write(fileStream, vouchers);
             }
