@@ -477,7 +477,7 @@ string.Format(
 			{
 				// ChainNo 0 means the customer belongs to no chain, so the customer number is used
 				// instead.
-				customerNumberExpression = "(case when o.ChainNo = 0 then o.CustomerNo else o.ChainNo end)";
+				customerNumberExpression = "(case when isnull(o.ChainNo, 0) = 0 then o.CustomerNo else o.ChainNo end)";
 			}
 
 			string sql = "SELECT ";

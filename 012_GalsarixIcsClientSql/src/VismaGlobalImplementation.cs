@@ -685,10 +685,10 @@ namespace Galsarix.Ics.Client.Sql
             //can be null if not in a chain.
             else
             {
-                // Unlike the transaction queries, this one does not wrap ChainNo in isnull, so a
-                // null chain number falls through to the chain branch and yields null. The outer
-                // ISNULL then turns it into an empty string.
-                customerNumber_Expression = "(case when o.ChainNo = 0 then o.CustomerNo else o.ChainNo end)";
+                // As in the transaction queries, a chain number that is 0 or null falls back to
+                // the customer's own number. The outer ISNULL then turns any remaining null into
+                // an empty string.
+                customerNumber_Expression = "(case when isnull(o.ChainNo, 0) = 0 then o.CustomerNo else o.ChainNo end)";
             }
 
             string commandText = "SELECT ";
