@@ -108,6 +108,7 @@ public class SqlConnectorTests
     [InlineData(typeof(AgroImplementation), Fb, "202400000601003 10001 -75/-75 -|9002 10001 500/300 -")]
     [InlineData(typeof(NextsysFlexiImplementation), Fb, "11001 301 650/650 -")]
     [InlineData(typeof(AssistentFakturaImplementation), Lite, " 51 125 -")]
+    [InlineData(typeof(AssistentFakturaImplementation), Lite + ",'StartDate':'2024-07-01T13:00:00'", " 51 125 -")]
     public void FetchOpenInvoices(Type implementation, string settings, string expected)
     {
         Assert.Equal(expected, Invoices(implementation, settings, null, null, open: true));
@@ -454,6 +455,16 @@ public class SqlConnectorTests
     {
         var connector = Connector(implementation, "'CultureName':'nb-NO'", new Rows(Table(rows)));
         Assert.Equal(expected, Summary(Run<IEnumerable<IVoucher>>(connector, "FetchDebtorRanges", Ranges(from, null), null)));
+    }
+
+    // MultiCase takes open entries into its ledger with the debtor's name cut to 15 characters, an apostrophe kept whole
+    [Fact]
+    public void MultiCaseOpenEntryNameWithAnApostrophe()
+    {
+        var rows = new Rows(Table("vOkoService=IsTransferring|0"));
+        Run<object>(Connector(typeof(MultiCaseImplementation), "'CultureName':'nb-NO','ImportServiceId':1", rows), "DeliverVouchers", (object)new IVoucher[] { new Invoice { Number = 101, NumberFormatted = "101",
+            VoucherType = VoucherType.Invoice, Date = new DateTime(2024, 1, 10), Amount = 125, Debtor = new Debtor { Number = "1", Name = "Ola Nordmann D'Angelo" } } });
+        Assert.Contains("'Ola Nordmann D''',", string.Join("\n", rows.Sql));
     }
 
     // the extender hooks: each one sees and may change what the connector reads
