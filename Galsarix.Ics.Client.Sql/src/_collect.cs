@@ -183,7 +183,7 @@ namespace Galsarix.Ics.Client.Sql
         }
     }
 
-#if SQLEXTENSIONS_006 // other copy: 012's SqlExtensions.cs builds
+#if SQLEXTENSIONS_OTHER_COPY // other copy: src/SqlExtensions.cs builds
     static class SqlExtensions
     {
         /// <summary>
