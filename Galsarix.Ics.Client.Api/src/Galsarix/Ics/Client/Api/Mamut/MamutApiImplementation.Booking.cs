@@ -35,10 +35,10 @@ namespace Galsarix.Ics.Client.Api.Mamut
 			{
 				// Reuses the sequence when it is already a collection so a lazy source is
 				// enumerated only once here.
-				var debtors_ = debtors as ICollection<IDebtor> ?? debtors.ToList();
-				if (debtors_.Any())
+				var debtorCollection = debtors as ICollection<IDebtor> ?? debtors.ToList();
+				if (debtorCollection.Any())
 				{
-					customersCreated = EnsureDebtors(debtors_);
+					customersCreated = EnsureDebtors(debtorCollection);
 				}
 			}
 
@@ -181,9 +181,9 @@ namespace Galsarix.Ics.Client.Api.Mamut
 			{
 				if (_bookedInterestNotes == null) throw new Exception(nameof(_bookedInterestNotes) + " is not initialized");
 
-				var interestNote = _bookedInterestNotes.FindOpenInterestNotes(invoiceNumbers.ToArray());
+				var interestNotes = _bookedInterestNotes.FindOpenInterestNotes(invoiceNumbers.ToArray());
 
-				foreach (var debtorCurrency in interestNote.GroupBy(v => new { DebtorNumber = v.InvoiceNumber, v.Currency }))
+				foreach (var debtorCurrency in interestNotes.GroupBy(v => new { DebtorNumber = v.InvoiceNumber, v.Currency }))
 				{
 					// Using newer notes if multiple exists
 					var openInterestNotes = debtorCurrency.OrderByDescending(i => i.SynchronizationReference.ToInt32()).ToList();
