@@ -39,8 +39,8 @@ namespace Galsarix.Ics.Client.Api.Mamut
                     throw new Exception("_existingDebtors is not initialized");
                 }
 
-                var _debtors = debtors.Where(d => !_existingDebtors.Exists(d.Number)).ToList();
-                if (_debtors.Any())
+                var newDebtors = debtors.Where(d => !_existingDebtors.Exists(d.Number)).ToList();
+                if (newDebtors.Any())
                 {
                     // create company connection
                     var gba = CreateConnection();
@@ -52,7 +52,7 @@ namespace Galsarix.Ics.Client.Api.Mamut
                     }
 
                     // Create contact
-                    foreach (var debtor in _debtors)
+                    foreach (var debtor in newDebtors)
                     {
                         pos = 2;
                         // A Number that ToInt32 cannot convert fails here with position 2
