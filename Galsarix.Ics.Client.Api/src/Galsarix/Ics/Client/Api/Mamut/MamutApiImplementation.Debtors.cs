@@ -107,11 +107,11 @@ namespace Galsarix.Ics.Client.Api.Mamut
 
                         if (!String.IsNullOrEmpty(debtor.OrganisationNumber))
                         {
-                            contact.Typecontact = 1;
+                            contact.Typecontact = (int)MamutContactType.Organization;
                         }
                         else if (!String.IsNullOrEmpty(debtor.PersonNumber))
                         {
-                            contact.Typecontact = 2;
+                            contact.Typecontact = (int)MamutContactType.Individual;
                         }
 
                         // Set contact as client
