@@ -19,20 +19,20 @@ namespace Galsarix.Ics.Client.Api.Mamut {
         /// </summary>
         public void Test()
         {
-            var dynSystemKonto = CreateConnection();
-            var dynTransElement = CreateInstance(MamutApi.Trans);
+            var connection = CreateConnection();
+            var trans = CreateInstance(MamutApi.Trans);
 
             // The voucher must be initialised against the connection before its header fields are
             // set.
-            dynTransElement.NewInit(dynSystemKonto);
-            dynTransElement.regdate = DateTime.Today;
-            dynTransElement.Data59 = 1;
+            trans.NewInit(connection);
+            trans.regdate = DateTime.Today;
+            trans.Data59 = 1;
             // Period and year come from the same clock as regdate, so the voucher lands in the
             // current period.
-            dynTransElement.Period = DateTime.Now.Month;
-            dynTransElement.Accyear = DateTime.Now.Year;  
+            trans.Period = DateTime.Now.Month;
+            trans.Accyear = DateTime.Now.Year;  
 
-            var firstLine = dynTransElement.Newline();
+            var firstLine = trans.Newline();
             firstLine.Accid = "1910";
             firstLine.Currencyid = 3;
             firstLine.Saldo = 100;
@@ -40,7 +40,7 @@ namespace Galsarix.Ics.Client.Api.Mamut {
             firstLine.Data15 = 2;
             firstLine.Data57 = 1;
 
-            var secondLine = dynTransElement.Newline();
+            var secondLine = trans.Newline();
             secondLine.Accid = "1930";
             secondLine.Currencyid = 3;
             // Saldo mirrors the first line's 100, so the two lines balance to zero at the same
@@ -50,7 +50,7 @@ namespace Galsarix.Ics.Client.Api.Mamut {
             secondLine.Data15 = 1;
             secondLine.Data57 = 1;
 
-            var result = dynTransElement.Save();
+            var result = trans.Save();
             // Only 1 counts as success.
             if (result != 1) {
                 throw new Exception("Result was " + result);
