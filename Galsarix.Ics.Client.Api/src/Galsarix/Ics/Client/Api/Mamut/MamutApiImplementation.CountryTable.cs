@@ -14,12 +14,12 @@ namespace Galsarix.Ics.Client.Api.Mamut
 			if (_countries != null) return;
 			try {
 				_countries = new List<MamutCountry>();
-				dynamic dyn = gba.executequeryADORS("SELECT COUNTRYID, COUNTRYNAME, COUNTRIES, SUFFIX FROM G_COUNTRY", string.Empty, "ADORS", 1);
+				dynamic recordset = gba.executequeryADORS("SELECT COUNTRYID, COUNTRYNAME, COUNTRIES, SUFFIX FROM G_COUNTRY", string.Empty, "ADORS", 1);
 				// Reads rows until the recordset reports EOF; an empty table leaves an empty list
 				// cached.
-				while (!dyn.EOF) {
-					_countries.Add(new MamutCountry(dyn.Fields[0].Value, Galsarix.Ics.Library.StringExtensions.TrimSafe(dyn.Fields[1].Value.ToString()), Galsarix.Ics.Library.StringExtensions.TrimSafe(dyn.Fields[2].Value.ToString()), Galsarix.Ics.Library.StringExtensions.TrimSafe(dyn.Fields[3].Value.ToString())));
-					dyn.MoveNext();
+				while (!recordset.EOF) {
+					_countries.Add(new MamutCountry(recordset.Fields[0].Value, Galsarix.Ics.Library.StringExtensions.TrimSafe(recordset.Fields[1].Value.ToString()), Galsarix.Ics.Library.StringExtensions.TrimSafe(recordset.Fields[2].Value.ToString()), Galsarix.Ics.Library.StringExtensions.TrimSafe(recordset.Fields[3].Value.ToString())));
+					recordset.MoveNext();
 				}
 			}
 			catch (Exception x) {
