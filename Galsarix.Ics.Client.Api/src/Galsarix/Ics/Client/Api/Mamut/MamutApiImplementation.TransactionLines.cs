@@ -148,7 +148,6 @@ namespace Galsarix.Ics.Client.Api.Mamut
                                 VoucherTypeCode = accountsReceivableTransaction.VoucherTypeCode
                             })
                             {
-                                // DisableMatching = true comes from the existing comment.
                                 DisableMatching = true /* When we make the update the interest notes will not be matched. We need to do this in another batch */
                             });
 
