@@ -210,14 +210,14 @@ namespace Galsarix.Ics.Client.Api.InforM3
         {
             var context = Authenticate();
 
-            var endYear = DateTime.Today;
+            var endDate = DateTime.Today;
             var allVouchers = new List<IVoucher>();
             // One request per calendar year, e.g. a start of 2020-06-30 and today 2022-03-01 gives
             // 2020-06-30..2020-12-31, 2021-01-01..2021-12-31 and 2022-01-01..2022-03-01.
-            for (var year = context.StartDate.Year; year <= endYear.Year; year++)
+            for (var year = context.StartDate.Year; year <= endDate.Year; year++)
             {
                 var yearStart = context.StartDate.Max(new DateTime(year, 1, 1));
-                var yearEnd = endYear.Min(new DateTime(year, 1, 1).AddYears(1).AddDays(-1));
+                var yearEnd = endDate.Min(new DateTime(year, 1, 1).AddYears(1).AddDays(-1));
                 string url;
                 switch (context.ApiVersion)
                 {
@@ -495,11 +495,11 @@ namespace Galsarix.Ics.Client.Api.InforM3
 
                 if (isOpen)
                 {
-                    var trnsx = fields.TryGet("ESTRCD");
-                    v.AddToProperties("InforM3.TransactionNumber", trnsx);
+                    var transactionCode = fields.TryGet("ESTRCD");
+                    v.AddToProperties("InforM3.TransactionNumber", transactionCode);
                     // Code "20" rows are marked as payments so they keep their voucher number and
                     // are later folded into the main invoice's remainder by MergeUnpaidVouchers.
-                    if (trnsx == "20")
+                    if (transactionCode == "20")
                     {
                         v.VoucherType = VoucherType.Payment; //skip
                     }
