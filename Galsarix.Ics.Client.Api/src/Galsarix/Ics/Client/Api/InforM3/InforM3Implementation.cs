@@ -134,8 +134,7 @@ namespace Galsarix.Ics.Client.Api.InforM3
                     throw new ArgumentOutOfRangeException();
             }
             // We don't filter by number format here, since open invoices can have some very high, but valid InvoiceNumbers.
-            var vouchers = await VouchersFromUrl(context, url, ranges, cancellationToken);
-            return vouchers;
+            return await VouchersFromUrl(context, url, ranges, cancellationToken);
         }
 
         [SuppressMessage("ReSharper", "MaximumChainedReferences")]
@@ -193,9 +192,7 @@ namespace Galsarix.Ics.Client.Api.InforM3
         private InforM3Context Authenticate()
         {
             // Without a configured start date the window begins one year before today.
-            var context = new InforM3Context(Settings.BaseUrl, Settings.TokenUrl, Settings.Username, Settings.Password, Settings.CompanyCode, Settings.CompanyDivisionCode, Debug, Settings.IgnoreCertificateValidationErrors, Settings.BasicAuthUsernameOverride, Settings.BasicAuthPasswordOverride, Settings.ApiVersion, Settings.StartDate ?? DateTime.Today.AddYears(-1));
-
-            return context;
+            return new InforM3Context(Settings.BaseUrl, Settings.TokenUrl, Settings.Username, Settings.Password, Settings.CompanyCode, Settings.CompanyDivisionCode, Debug, Settings.IgnoreCertificateValidationErrors, Settings.BasicAuthUsernameOverride, Settings.BasicAuthPasswordOverride, Settings.ApiVersion, Settings.StartDate ?? DateTime.Today.AddYears(-1));
         }
 
         /// <summary>
