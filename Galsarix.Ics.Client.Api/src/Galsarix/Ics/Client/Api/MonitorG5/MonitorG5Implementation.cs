@@ -643,10 +643,10 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
             if (invoice.LedgerId.HasValue)
             {
                 var invoices = await GetAccountReceivablesByIds(context, new[] { invoice.LedgerId.Value }).ConfigureAwait();
-                var aInvoice = invoices.FirstOrDefault();
-                if (aInvoice != null)
+                var accountsReceivable = invoices.FirstOrDefault();
+                if (accountsReceivable != null)
                 {
-                    return GenerateTextInvoiceLine("", $"{partialInvoiceTypePhrase}: {aInvoice.InvoiceNumber}");
+                    return GenerateTextInvoiceLine("", $"{partialInvoiceTypePhrase}: {accountsReceivable.InvoiceNumber}");
                 }
             }
 
