@@ -544,7 +544,7 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
             // Countries are resolved through the context. LoadCountries is passed in so the
             // context can load the list when it needs to.
             var country = context.GetCountry(address.CountryId, LoadCountries);
-            var resultAddress = new Address
+            return new Address
             {
                 Name = address.Addressee,
                 ZipCode = address.PostalCode,
@@ -554,7 +554,6 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
                 Country = country?.Description,
                 CountryCode = country?.Code
             };
-            return resultAddress;
         }
 
         public static IEnumerable<InvoiceLine> ToVoucherLine(MonitorG5Context context,
