@@ -581,7 +581,7 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
             var discountAmount = (grossAmount * (invoiceRow.Discount / percentageConvertFactor)).RoundAmount(2).GetValueOrDefault();
             var netAmount = grossAmount - discountAmount;
             // VAT is not rounded. A net of 28.50 at 25% gives 7.125.
-            var vatAmount = netAmount * (vatRate.Percentage / 100);
+            var vatAmount = netAmount * (vatRate.Percentage / percentageConvertFactor);
             var lines = new List<InvoiceLine>();
             var invoiceLine = new InvoiceLine
             {
@@ -615,14 +615,14 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
             {
                 // Phrase lookups use the customer's language with a fallback to the default. A
                 // missing phrase still leaves ": number" in the text.
-                var phrase = GetTranslation(context, 47, customerLanguage.Id);
+                var phrase = GetTranslation(context, MonitorG5Context.ArticleNumberPhraseId, customerLanguage.Id);
                 lines.Add(GenerateTextInvoiceLine(partLink.Id.ToInvariantCultureString(), phrase?.Phrase + ": " + partLink.CustomerPartNumber));
             }
 
             // The GS1 code line is added only when the order row's part carries a code.
             if (orderRow?.Part?.Gs1Code.IsNotNullOrEmpty() == true)
             {
-                var phrase = GetTranslation(context, 48, customerLanguage.Id);
+                var phrase = GetTranslation(context, MonitorG5Context.Gs1CodePhraseId, customerLanguage.Id);
                 lines.Add(GenerateTextInvoiceLine(orderRow.Part.Id.ToInvariantCultureString(), phrase?.Phrase + ": " + orderRow.Part.Gs1Code));
             }
 
@@ -691,7 +691,7 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
                 result = externalComment.RawText;
             }
 
-            var phrase = GetTranslation(context, 662, customerLanguage.Id);
+            var phrase = GetTranslation(context, MonitorG5Context.PartialInvoicePhraseId, customerLanguage.Id);
             var rowIndex = 1;
             // Only delivery, advance and arrears plan rows are listed, in RowIndex order and
             // numbered from 1.
@@ -732,8 +732,8 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
             // Only delivery and advance have phrases. An enum value not listed here throws.
             string? phrase = invoiceType switch
             {
-                MonitorG5PartialInvoiceType.Delivery => GetTranslation(context, 664, customerLanguage.Id)?.Phrase,
-                MonitorG5PartialInvoiceType.InAdvance => GetTranslation(context, 667, customerLanguage.Id)?.Phrase,
+                MonitorG5PartialInvoiceType.Delivery => GetTranslation(context, MonitorG5Context.InvoiceOnDeliveryPhraseId, customerLanguage.Id)?.Phrase,
+                MonitorG5PartialInvoiceType.InAdvance => GetTranslation(context, MonitorG5Context.AdvanceInvoicePhraseId, customerLanguage.Id)?.Phrase,
                 MonitorG5PartialInvoiceType.NotInitialized => null,
                 MonitorG5PartialInvoiceType.InArrears => null,
                 MonitorG5PartialInvoiceType.Text => null,
