@@ -217,16 +217,16 @@ namespace Galsarix.Ics.Client.Core
 
                     if (schedule.Interval != null)
                     {
-                        bool error = false;
+                        bool saveChanged = false;
                         // Moves NextRun past now so the saved settings stay current for the next
                         // start.
                         while (schedule.NextRun < DateTime.Now)
                         {
                             schedule.NextRun = schedule.NextRun + schedule.Interval.Value;
-                            error = true;
+                            saveChanged = true;
                         }
 
-                        if (error)
+                        if (saveChanged)
                         {
                             settings.Save();
                         }
