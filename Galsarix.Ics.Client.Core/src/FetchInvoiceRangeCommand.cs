@@ -128,12 +128,10 @@ namespace Galsarix.Ics.Client.Core
 			    }
                 finally
 			    {
-			        var extender = position;
-
                     var receiver = importingPlugin as IReceiveBatchFetchedNotification;
 
 			        if (receiver != null)
-			            receiver.OnBatchFetched(clientCommand, extender);
+			            receiver.OnBatchFetched(clientCommand, position);
 			    }
 
 			    _commandProcessor.ProcessCommand(newCommand);
