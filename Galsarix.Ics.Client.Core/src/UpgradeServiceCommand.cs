@@ -28,10 +28,10 @@ namespace Galsarix.Ics.Client.Core
 
       #region Download Package
 
-      var ownPath = Path.Combine(Path.GetTempPath(), clientCommand.Uri.Segments.Last());
+      var packagePath = Path.Combine(Path.GetTempPath(), clientCommand.Uri.Segments.Last());
       using (var webClient = new WebClient())
       {
-        webClient.DownloadFile(clientCommand.Uri, ownPath);
+        webClient.DownloadFile(clientCommand.Uri, packagePath);
       }
 
       #endregion
@@ -46,7 +46,7 @@ namespace Galsarix.Ics.Client.Core
 
       Directory.CreateDirectory(upgradingPath);
 
-      using (FileStream source = new FileStream(ownPath, FileMode.Open, FileAccess.Read))
+      using (FileStream source = new FileStream(packagePath, FileMode.Open, FileAccess.Read))
       {
         DecompressToDirectory(source, upgradingPath);
       }
