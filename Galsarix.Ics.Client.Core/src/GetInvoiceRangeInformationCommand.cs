@@ -62,8 +62,7 @@ namespace Galsarix.Ics.Client.Core
                     // and existingRanges stays null.
                     try
                     {
-                        var invoicesObject = ExecuteDynamically<IEnumerable<IVoucher>>(fetcher, implementationInterface, "FetchInvoiceRanges", initialRange);
-                        var invoices = invoicesObject.ToList();
+                        var invoices = ExecuteDynamically<IEnumerable<IVoucher>>(fetcher, implementationInterface, "FetchInvoiceRanges", initialRange).ToList();
                         // Compact requests ask GetRanges for a limit of 20 and drop the up-to-date
                         // flag; otherwise there is no limit.
                         existingRanges = invoices
