@@ -124,7 +124,7 @@ namespace Galsarix.Ics.Client.Files
 
             if (_client != null)
             {
-                Exception archiveAttachmentFailure = null;
+                Exception deleteMessagesFailure = null;
 
                 // Messages are deleted once the batch has reached Processing, or in archive mode
                 // as soon as the attachments are archived, even if the batch stopped earlier.
@@ -136,7 +136,7 @@ namespace Galsarix.Ics.Client.Files
                     }
                     catch (Exception ex)
                     {
-                        archiveAttachmentFailure = ex;
+                        deleteMessagesFailure = ex;
                     }
                 }
 
@@ -167,9 +167,9 @@ namespace Galsarix.Ics.Client.Files
 
                 // A delete failure is rethrown only after the client is released and the state is
                 // cleared, so the next fetch always opens a fresh connection.
-                if (archiveAttachmentFailure != null)
+                if (deleteMessagesFailure != null)
                 {
-                    throw new Exception("Deleting messages failed", archiveAttachmentFailure);
+                    throw new Exception("Deleting messages failed", deleteMessagesFailure);
                 }
             }
 
