@@ -63,8 +63,7 @@ namespace Galsarix.Ics.Client.Files
                 {
                     // Blank lines are dropped, and only the last 30 new lines are returned.
                     var additionalLines = File.ReadAllLines(_logFilePath, _encoding).Skip(_previousLines).Where(l => !string.IsNullOrEmpty(l)).TakeLast(30);
-                    var log = string.Join(Environment.NewLine, additionalLines);
-                    return log;
+                    return string.Join(Environment.NewLine, additionalLines);
                 }
                 catch (IOException e)
                 {
