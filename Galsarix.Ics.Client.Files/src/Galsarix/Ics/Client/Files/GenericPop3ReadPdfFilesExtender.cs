@@ -100,7 +100,7 @@ namespace Galsarix.Ics.Client.Files
         /// </summary>
         private static IEnumerable<IVoucher> GetVouchers(IEnumerable<IAttachment> attachments, string operationTimestamp, int messageNumber)
         {
-            var vouchers = attachments.Select((a, i) => new
+            return attachments.Select((a, i) => new
             {
                 Attachment = a,
                 MessageAttachmentNumber = i + 1
@@ -112,8 +112,6 @@ namespace Galsarix.Ics.Client.Files
                                                           PrintedInvoice = a.Attachment.AsAttachment(),
                                                           Date = operationTimestamp.ParseDateExact("yyyyMMddHHmmss")
                                                       });
-
-            return vouchers;
         }
     }
 }
