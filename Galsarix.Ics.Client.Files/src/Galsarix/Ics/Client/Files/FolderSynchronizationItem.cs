@@ -137,8 +137,7 @@ namespace Galsarix.Ics.Client.Files
             bool copied = false;
             foreach (string file in Directory.GetFiles(SourceFolder, FileFilter))
             {
-                bool result = ProcessFile(file);
-                if (result) copied = true;
+                if (ProcessFile(file)) copied = true;
             }
             return copied;
         }
