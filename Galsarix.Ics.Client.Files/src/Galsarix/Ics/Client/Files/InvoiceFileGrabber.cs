@@ -78,19 +78,19 @@ namespace Galsarix.Ics.Client.Files
 
             // Paths are compared lower-cased so the same file reported with different casing is
             // handled only once at a time.
-            var caseInsensativeFullPath = fullPath.ToLower();
+            var caseInsensitiveFullPath = fullPath.ToLower();
 
             // The watcher can raise several events for one save; the lock makes only the first one
             // handle the path.
             lock (_filesBeingHandled)
             {
                 //Each create save will create 2 created events and change events, ensure no duplicate handling occurr
-                if (_filesBeingHandled.Contains(caseInsensativeFullPath))
+                if (_filesBeingHandled.Contains(caseInsensitiveFullPath))
                 {
                     return;
                 }
 
-                _filesBeingHandled.Add(caseInsensativeFullPath);
+                _filesBeingHandled.Add(caseInsensitiveFullPath);
             }
 
             try
@@ -120,7 +120,7 @@ namespace Galsarix.Ics.Client.Files
                 // Removing the path in finally lets a later change to the same file be handled
                 // again, even if a handler throws.
                 lock (_filesBeingHandled)
-                    _filesBeingHandled.Remove(caseInsensativeFullPath);
+                    _filesBeingHandled.Remove(caseInsensitiveFullPath);
             }
         }
 
