@@ -49,12 +49,12 @@ public static class FileInvoiceReader
 			{
 				throw new Exception(type.Name + " does not have FileFormatType specified");
 			}
-			List<ResolverOverride> list = new List<ResolverOverride>
+			List<ResolverOverride> overrides = new List<ResolverOverride>
 			{
 				new DependencyOverride(typeof(Encoding), Encoding.GetEncoding(codepage ?? 850))
 			};
-			list.AddRange(readerParameterOverrides);
-			if (!(container.Resolve(type, list.ToArray()) is IInvoiceFileReader invoiceFileReader))
+			overrides.AddRange(readerParameterOverrides);
+			if (!(container.Resolve(type, overrides.ToArray()) is IInvoiceFileReader invoiceFileReader))
 			{
 				throw new Exception(type.FullName + " does not implement IInvoiceFileReader");
 			}
@@ -65,31 +65,31 @@ public static class FileInvoiceReader
 				{
 					// Settings are matched to properties by exact, case-sensitive name; the first
 					// match wins, and properties without a setting keep their resolved value.
-					Property property2 = settings.FirstOrDefault((Property p) => p.Name == property.Name);
-					if (property2 != null)
+					Property setting = settings.FirstOrDefault((Property p) => p.Name == property.Name);
+					if (setting != null)
 					{
-						object obj;
+						object value;
 						try
 						{
-							obj = JsonConvert.DeserializeObject(property2.JsonValue, property.PropertyType);
+							value = JsonConvert.DeserializeObject(setting.JsonValue, property.PropertyType);
 						}
-						catch (Exception inner)
+						catch (Exception exception)
 						{
-							throw new Exception($"Failed to deserialize the following value to type {property.PropertyType}: {property2.JsonValue}", inner);
+							throw new Exception($"Failed to deserialize the following value to type {property.PropertyType}: {setting.JsonValue}", exception);
 						}
 						// This is a reference comparison, so it holds for nearly every
 						// deserialized value and the property is set; a null deserialization
 						// result also differs from a new instance unless CreateInstance returns
 						// null.
-						if (obj != property.PropertyType.CreateInstance())
+						if (value != property.PropertyType.CreateInstance())
 						{
 							try
 							{
-								property.SetValue(invoiceFileReader, obj, null);
+								property.SetValue(invoiceFileReader, value, null);
 							}
-							catch (Exception inner2)
+							catch (Exception exception)
 							{
-								throw new Exception($"Failed to set property {property.Name} of type {property.PropertyType} to value {obj} (of type {obj.GetType()})", inner2);
+								throw new Exception($"Failed to set property {property.Name} of type {property.PropertyType} to value {value} (of type {value.GetType()})", exception);
 							}
 						}
 					}
@@ -97,9 +97,9 @@ public static class FileInvoiceReader
 			}
 			return invoiceFileReader;
 		}
-		catch (Exception inner3)
+		catch (Exception exception)
 		{
-			throw new Exception("Failed to create invoice reader of type " + implementation, inner3);
+			throw new Exception("Failed to create invoice reader of type " + implementation, exception);
 		}
 	}
 
