@@ -133,14 +133,14 @@ public static class FileInvoiceReader
 		{
 			(reader as IStartDateInvoiceFileReader)?.SetStartDate(startDate);
 		}
-		OverwriteableHashset<IVoucher> overwriteableHashset = new OverwriteableHashset<IVoucher>(new InvoiceEqualityComparer());
+		OverwriteableHashset<IVoucher> readVouchers = new OverwriteableHashset<IVoucher>(new InvoiceEqualityComparer());
 		// A HashSet keeps a zip file matched by both fileFilter and "*.zip" from being read twice.
-		HashSet<string> hashSet = System.IO.Directory.GetFiles(sourceFolder, fileFilter, recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).ToHashSet();
+		HashSet<string> filePaths = System.IO.Directory.GetFiles(sourceFolder, fileFilter, recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly).ToHashSet();
 		if (zipsettings != null && zipsettings.UnzipFiles)
 		{
-			hashSet.AddRange(Directory.GetFiles(sourceFolder, "*.zip", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly));
+			filePaths.AddRange(Directory.GetFiles(sourceFolder, "*.zip", recursive ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly));
 		}
-		IReadOnlyCollection<FilePathInfo> readOnlyCollection = (from f in (from f in hashSet
+		IReadOnlyCollection<FilePathInfo> files = (from f in (from f in filePaths
 				where readFileFilter == null || readFileFilter(f)
 				select f).Select(delegate(string f)
 			{
@@ -157,17 +157,17 @@ public static class FileInvoiceReader
 		{
 			// Unzipping runs after the age filter, so the age filter applies to each zip's own
 			// timestamp, not to the files inside it.
-			readOnlyCollection = UnzipFiles(readOnlyCollection, fileFilter, zipsettings).ToReadOnlyCollection();
+			files = UnzipFiles(files, fileFilter, zipsettings).ToReadOnlyCollection();
 		}
 		if (reader is IMultipleInvoicesFileReader multipleInvoicesFileReader)
 		{
 			// All files are opened at once and handed to the reader together; every stream is
 			// disposed afterwards even if reading throws.
-			List<FileStreamWrapper> streams = (from f in readOnlyCollection
+			List<FileStreamWrapper> streams = (from f in files
 				select f.Path).Select(FileStreamWrapper.OpenRead).ToList();
 			try
 			{
-				overwriteableHashset.AddRange(multipleInvoicesFileReader.Read(streams));
+				readVouchers.AddRange(multipleInvoicesFileReader.Read(streams));
 			}
 			finally
 			{
@@ -185,25 +185,25 @@ public static class FileInvoiceReader
 		}
 		else
 		{
-			foreach (FilePathInfo item in readOnlyCollection)
+			foreach (FilePathInfo file in files)
 			{
 				try
 				{
-					using FileStreamWrapper stream = FileStreamWrapper.OpenRead(item.Path);
-					foreach (IVoucher item2 in reader.Read(stream))
+					using FileStreamWrapper stream = FileStreamWrapper.OpenRead(file.Path);
+					foreach (IVoucher readVoucher in reader.Read(stream))
 					{
 						// Source file name and modification date are stamped only when either key
 						// is missing, so values a reader has set itself are kept.
-						if (item2.Properties == null || !item2.Properties.ContainsKey("SourceFileName") || !item2.Properties.ContainsKey("SourceFileModifiedDate"))
+						if (readVoucher.Properties == null || !readVoucher.Properties.ContainsKey("SourceFileName") || !readVoucher.Properties.ContainsKey("SourceFileModifiedDate"))
 						{
-							Voucher voucher = item2.AsVoucher();
-							voucher.Properties = voucher.Properties.AddOrCreate("SourceFileName", item.Path).AddOrCreate("SourceFileModifiedDate", item.LastWriteTime.ToString(CultureInfo.InvariantCulture))
-								.AddOrCreate("SourceFileModifiedDateTicks", item.LastWriteTime.Ticks.ToInvariantCultureString());
-							overwriteableHashset.Add(voucher);
+							Voucher voucher = readVoucher.AsVoucher();
+							voucher.Properties = voucher.Properties.AddOrCreate("SourceFileName", file.Path).AddOrCreate("SourceFileModifiedDate", file.LastWriteTime.ToString(CultureInfo.InvariantCulture))
+								.AddOrCreate("SourceFileModifiedDateTicks", file.LastWriteTime.Ticks.ToInvariantCultureString());
+							readVouchers.Add(voucher);
 						}
 						else
 						{
-							overwriteableHashset.Add(item2);
+							readVouchers.Add(readVoucher);
 						}
 					}
 				}
@@ -213,29 +213,29 @@ public static class FileInvoiceReader
 					// wrapped like any other, with the file path and time in the message.
 					if (ex.InnerExceptions.Count > 1)
 					{
-						throw new AggregateException($"Failed to read file {item}{Environment.NewLine}{ex.Message}", ex.InnerExceptions);
+						throw new AggregateException($"Failed to read file {file}{Environment.NewLine}{ex.Message}", ex.InnerExceptions);
 					}
-					throw new Exception($"Failed to read file {item}", ex);
+					throw new Exception($"Failed to read file {file}", ex);
 				}
 				catch (Exception innerException)
 				{
-					throw new Exception($"Failed to read file {item}", innerException);
+					throw new Exception($"Failed to read file {file}", innerException);
 				}
 			}
 		}
-		IEnumerable<IVoucher> enumerable = new List<IVoucher>(overwriteableHashset);
+		IEnumerable<IVoucher> vouchers = new List<IVoucher>(readVouchers);
 		if (startDate.HasValue)
 		{
-			enumerable = enumerable.Where((IVoucher v) => v.Date >= startDate.Value).ToList();
+			vouchers = vouchers.Where((IVoucher v) => v.Date >= startDate.Value).ToList();
 		}
 		if (ranges != null)
 		{
 			// An empty ranges list filters out every voucher, while null leaves all of them.
-			enumerable = (from i in enumerable.Where((IVoucher i) => ranges.Any((Range r) => r.InRange(i)))
+			vouchers = (from i in vouchers.Where((IVoucher i) => ranges.Any((Range r) => r.InRange(i)))
 				orderby i.Number
 				select i).ToList();
 		}
-		return from i in enumerable
+		return from i in vouchers
 			orderby i.Number
 			select i;
 	}
