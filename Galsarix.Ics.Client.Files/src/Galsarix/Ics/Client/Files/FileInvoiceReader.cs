@@ -259,34 +259,33 @@ public static class FileInvoiceReader
 				yield return file;
 				continue;
 			}
-			string text = file.Path.TrimEndOnce(".zip", StringComparison.InvariantCultureIgnoreCase) + "-zip\\";
-			if (!Directory.Exists(text))
+			string unzipFolder = file.Path.TrimEndOnce(".zip", StringComparison.InvariantCultureIgnoreCase) + "-zip\\";
+			if (!Directory.Exists(unzipFolder))
 			{
 				try
 				{
-					Zip.Extract(file.Path, zipSettings.ZipPassword, text);
+					Zip.Extract(file.Path, zipSettings.ZipPassword, unzipFolder);
 				}
 				catch (Exception innerException)
 				{
-					throw new Exception("Failed to unzip file " + file.Path + " into folder " + text + (zipSettings.ZipPassword.IsNullOrEmpty() ? null : " with password"), innerException);
+					throw new Exception("Failed to unzip file " + file.Path + " into folder " + unzipFolder + (zipSettings.ZipPassword.IsNullOrEmpty() ? null : " with password"), innerException);
 				}
 			}
-			string[] files2;
+			string[] unzippedFiles;
 			try
 			{
-				files2 = System.IO.Directory.GetFiles(text, fileFilter);
+				unzippedFiles = System.IO.Directory.GetFiles(unzipFolder, fileFilter);
 			}
-			catch (Exception innerException2)
+			catch (Exception exception)
 			{
-				throw new Exception("Failed to get unzipped files from folder " + text, innerException2);
+				throw new Exception("Failed to get unzipped files from folder " + unzipFolder, exception);
 			}
-			string[] array = files2;
-			foreach (string t in array)
+			foreach (string unzippedFile in unzippedFiles)
 			{
-				FileInfo fileInfo = new FileInfo(t);
+				FileInfo fileInfo = new FileInfo(unzippedFile);
 				yield return new FilePathInfo
 				{
-					Path = t,
+					Path = unzippedFile,
 					LastWriteTime = fileInfo.LastWriteTime
 				};
 			}
@@ -298,9 +297,9 @@ public static class FileInvoiceReader
 			{
 				System.IO.File.Delete(file.Path);
 			}
-			catch (Exception innerException3)
+			catch (Exception exception)
 			{
-				throw new Exception("Failed to delete zip file " + file.Path + " after unzipping", innerException3);
+				throw new Exception("Failed to delete zip file " + file.Path + " after unzipping", exception);
 			}
 		}
 	}
