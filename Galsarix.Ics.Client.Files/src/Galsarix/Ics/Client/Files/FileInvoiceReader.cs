@@ -366,11 +366,11 @@ public static class FileInvoiceReader
 		{
 			throw new ArgumentNullException("printedDocumentPathFormat");
 		}
-		var (text, attachmentsOnly) = new PrintedDocumentPathProvider().GeneratePrintedDocumentPath(voucher, printedDocumentPathFormat);
+		var (path, attachmentsOnly) = new PrintedDocumentPathProvider().GeneratePrintedDocumentPath(voucher, printedDocumentPathFormat);
 		// If macro expansion changed the directory part, a failed directory search returns null
 		// instead of throwing.
-		bool directoryNameHasMacros = Path.GetDirectoryName(text) != Path.GetDirectoryName(printedDocumentPathFormat);
-		return GetPrintedDocumentFromFileSystemPath(out attachments, text, directoryNameHasMacros, attachmentsOnly);
+		bool directoryNameHasMacros = Path.GetDirectoryName(path) != Path.GetDirectoryName(printedDocumentPathFormat);
+		return GetPrintedDocumentFromFileSystemPath(out attachments, path, directoryNameHasMacros, attachmentsOnly);
 	}
 
 	/// <summary>
