@@ -380,18 +380,18 @@ public static class FileInvoiceReader
 	/// </summary>
 	public static IAttachment GetPrintedDocumentFromFileSystemPath(out IReadOnlyCollection<IAttachment> attachments, string path, bool directoryNameHasMacros, bool attachmentsOnly)
 	{
-		var (text, value, searchOption) = GetDirectorySearchParameters(path);
-		string text2 = null;
+		var (searchPattern, directories, searchOption) = GetDirectorySearchParameters(path);
+		string printedDocumentPath = null;
 		try
 		{
-			if (value.IsNullOrEmpty())
+			if (directories.IsNullOrEmpty())
 			{
 				throw new Exception("There are no directories to search in");
 			}
-			foreach (string item in value)
+			foreach (string directory in directories)
 			{
-				text2 = Directory.EnumerateFiles(item, text, searchOption).FirstOrDefault();
-				if (text2 != null)
+				printedDocumentPath = Directory.EnumerateFiles(directory, searchPattern, searchOption).FirstOrDefault();
+				if (printedDocumentPath != null)
 				{
 					break;
 				}
@@ -404,30 +404,30 @@ public static class FileInvoiceReader
 			{
 				return null;
 			}
-			throw new Exception($"Failed to search for printed documents using directory name(s) '{value.Implode(" and ")}', search pattern '{text}' and search option {searchOption}", innerException);
+			throw new Exception($"Failed to search for printed documents using directory name(s) '{directories.Implode(" and ")}', search pattern '{searchPattern}' and search option {searchOption}", innerException);
 		}
-		if (text2 == null && attachmentsOnly)
+		if (printedDocumentPath == null && attachmentsOnly)
 		{
 			List<IAttachment> list = new List<IAttachment>();
-			foreach (string item2 in value)
+			foreach (string directory in directories)
 			{
-				list.AddRange(ReadAttachments(Path.Combine(item2, text)));
+				list.AddRange(ReadAttachments(Path.Combine(directory, searchPattern)));
 			}
 			attachments = list;
 			return null;
 		}
-		if (text2 != null)
+		if (printedDocumentPath != null)
 		{
-			string fileName = Path.GetFileName(text2);
+			string fileName = Path.GetFileName(printedDocumentPath);
 			string extension = Path.GetExtension(fileName);
 			byte[] file;
 			try
 			{
-				file = System.IO.File.ReadAllBytes(text2);
+				file = System.IO.File.ReadAllBytes(printedDocumentPath);
 			}
-			catch (Exception innerException2)
+			catch (Exception exception)
 			{
-				throw new Exception("Failed to read printed invoice from " + text2, innerException2);
+				throw new Exception("Failed to read printed invoice from " + printedDocumentPath, exception);
 			}
 			Attachment result = new Attachment
 			{
@@ -436,7 +436,7 @@ public static class FileInvoiceReader
 			};
 			// The content type is set only for a ".pdf" extension, compared case-insensitively.
 			result.ContentType = (string.Equals(extension, ".pdf", StringComparison.InvariantCultureIgnoreCase) ? "application/pdf" : null);
-			attachments = ReadAttachments(text2);
+			attachments = ReadAttachments(printedDocumentPath);
 			return result;
 		}
 		attachments = null;
