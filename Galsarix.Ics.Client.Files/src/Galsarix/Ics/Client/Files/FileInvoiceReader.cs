@@ -454,19 +454,19 @@ public static class FileInvoiceReader
 		// For "inv.pdf" this lists "inv*.pdf", and IsAttachmentFor filters the result.
 		string searchPattern = Path.GetFileNameWithoutExtension(filePath) + "*" + extension;
 		List<IAttachment> list = new List<IAttachment>();
-		int num = 0;
-		foreach (string item in Directory.EnumerateFiles(directoryName, searchPattern).Where((string p) => IsAttachmentFor(filePath, p)))
+		int attachmentNumber = 0;
+		foreach (string attachmentPath in Directory.EnumerateFiles(directoryName, searchPattern).Where((string p) => IsAttachmentFor(filePath, p)))
 		{
-			num++;
-			string fileName = Path.GetFileName(item);
+			attachmentNumber++;
+			string fileName = Path.GetFileName(attachmentPath);
 			byte[] file;
 			try
 			{
-				file = System.IO.File.ReadAllBytes(item);
+				file = System.IO.File.ReadAllBytes(attachmentPath);
 			}
 			catch (Exception innerException)
 			{
-				throw new Exception($"Failed to read attachment number {num} from path {item}", innerException);
+				throw new Exception($"Failed to read attachment number {attachmentNumber} from path {attachmentPath}", innerException);
 			}
 			list.Add(new Attachment
 			{
