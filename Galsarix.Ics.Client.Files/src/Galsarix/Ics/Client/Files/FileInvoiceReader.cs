@@ -490,27 +490,27 @@ public static class FileInvoiceReader
 		{
 			throw new Exception("Failed to get directory name from path " + path);
 		}
-		IReadOnlyCollection<string> readOnlyCollection = new string[1] { directoryName };
-		SearchOption item = SearchOption.TopDirectoryOnly;
+		IReadOnlyCollection<string> directories = new string[1] { directoryName };
+		SearchOption searchOption = SearchOption.TopDirectoryOnly;
 		// "dir\*" searches dir and its subfolders; "dir\ab*" searches every folder under dir
 		// matching "ab*" along with their subfolders.
 		if (directoryName.TrimEnd("\\", StringComparison.CurrentCulture).EndsWith("\\*"))
 		{
-			readOnlyCollection = new string[1] { directoryName.TrimEnd("*", StringComparison.CurrentCulture).TrimEnd("\"", StringComparison.CurrentCulture) };
-			item = SearchOption.AllDirectories;
+			directories = new string[1] { directoryName.TrimEnd("*", StringComparison.CurrentCulture).TrimEnd("\"", StringComparison.CurrentCulture) };
+			searchOption = SearchOption.AllDirectories;
 		}
 		else if (directoryName.EndsWith("*"))
 		{
-			string directoryName2 = Path.GetDirectoryName(directoryName.TrimEnd("\"", StringComparison.CurrentCulture));
-			if (directoryName2 == null)
+			string parentDirectoryName = Path.GetDirectoryName(directoryName.TrimEnd("\"", StringComparison.CurrentCulture));
+			if (parentDirectoryName == null)
 			{
 				throw new Exception("Failed to get main directory from path " + directoryName);
 			}
 			string searchPattern = directoryName.Split("\\").Last();
-			readOnlyCollection = Directory.EnumerateDirectories(directoryName2, searchPattern).ToReadOnlyCollection();
-			item = SearchOption.AllDirectories;
+			directories = Directory.EnumerateDirectories(parentDirectoryName, searchPattern).ToReadOnlyCollection();
+			searchOption = SearchOption.AllDirectories;
 		}
-		return (searchPattern: fileName, directories: readOnlyCollection, directorySearchOption: item);
+		return (searchPattern: fileName, directories: directories, directorySearchOption: searchOption);
 	}
 
 	private static bool IsAttachmentFor(string printedDocumentPath, string attachmentPath)
