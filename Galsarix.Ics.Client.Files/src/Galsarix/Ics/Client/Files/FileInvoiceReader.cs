@@ -527,15 +527,15 @@ public static class FileInvoiceReader
 			return false;
 		}
 		string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(printedDocumentPath);
-		string fileNameWithoutExtension2 = Path.GetFileNameWithoutExtension(attachmentPath);
-		if (!fileNameWithoutExtension2.StartsWith(fileNameWithoutExtension, StringComparison.InvariantCultureIgnoreCase))
+		string attachmentFileNameWithoutExtension = Path.GetFileNameWithoutExtension(attachmentPath);
+		if (!attachmentFileNameWithoutExtension.StartsWith(fileNameWithoutExtension, StringComparison.InvariantCultureIgnoreCase))
 		{
 			return false;
 		}
 		// Skips names where a digit follows the base name, so "inv1" is not treated as an
 		// attachment of "inv10". "inv_a" counts, while "inv12" does not count for "inv1". An equal
 		// base name with another extension throws here, since Substring reads past the end.
-		return !fileNameWithoutExtension2.Substring(fileNameWithoutExtension.Length, 1).IsNumber();
+		return !attachmentFileNameWithoutExtension.Substring(fileNameWithoutExtension.Length, 1).IsNumber();
 	}
 
 	public static IEnumerable<IVoucher> GetPrintedDocuments(IEnumerable<IVoucher> vouchers, string printedDocumentPathFormat)
