@@ -548,28 +548,28 @@ public static class FileInvoiceReader
 			}
 			yield break;
 		}
-		foreach (IVoucher voucher2 in vouchers)
+		foreach (IVoucher voucher in vouchers)
 		{
 			// A lookup is done when no printed invoice exists, or when the format is
 			// "{AttachmentsOnly}" and the voucher has no attachments yet.
-			if (voucher2.PrintedInvoice == null || (voucher2.Attachments.IsNullOrEmpty() && printedDocumentPathFormat.StartsWith("{AttachmentsOnly}")))
+			if (voucher.PrintedInvoice == null || (voucher.Attachments.IsNullOrEmpty() && printedDocumentPathFormat.StartsWith("{AttachmentsOnly}")))
 			{
-				IAttachment printedDocument = GetPrintedDocument(voucher2, printedDocumentPathFormat, out var attachments);
+				IAttachment printedDocument = GetPrintedDocument(voucher, printedDocumentPathFormat, out var attachments);
 				if (printedDocument != null || attachments.IsNotNullOrEmpty())
 				{
-					Voucher voucher = voucher2.AsVoucher();
-					voucher.PrintedInvoice = printedDocument.AsAttachment();
-					voucher.Attachments = attachments.AsAttachments();
-					yield return voucher;
+					Voucher voucherWithDocument = voucher.AsVoucher();
+					voucherWithDocument.PrintedInvoice = printedDocument.AsAttachment();
+					voucherWithDocument.Attachments = attachments.AsAttachments();
+					yield return voucherWithDocument;
 				}
 				else
 				{
-					yield return voucher2;
+					yield return voucher;
 				}
 			}
 			else
 			{
-				yield return voucher2;
+				yield return voucher;
 			}
 		}
 	}
