@@ -106,18 +106,18 @@ namespace Galsarix.Ics.ServiceContracts
         {
             foreach(var formattedExcludeRange in excludeRanges)
             {
-                long lastNumberExcludeRange = formattedExcludeRange.GetFrom();
+                long excludeFrom = formattedExcludeRange.GetFrom();
                 // An exclusion with no end reaches long.MaxValue, so it removes everything from
                 // its start onward.
-                long lastNumberExcludeRangeEnd = formattedExcludeRange.GetTo(long.MaxValue);
+                long excludeTo = formattedExcludeRange.GetTo(long.MaxValue);
                 // A deep copy is walked because matching parts are removed from outputRanges
                 // inside the loop.
                 foreach(var rangePart in outputRanges.DeepClone())
                 {
-                    bool lastNumberExcludeRangeInPart = rangePart.InRange(lastNumberExcludeRange);
-                    bool lastNumberExcludeRangeEndInPart = rangePart.InRange(lastNumberExcludeRangeEnd);
-                    bool partInExcludeRange = lastNumberExcludeRange < (rangePart.From ?? 1) && lastNumberExcludeRangeEnd > (rangePart.To ?? long.MaxValue);
-                    if(lastNumberExcludeRangeInPart || lastNumberExcludeRangeEndInPart || partInExcludeRange)
+                    bool excludeFromInPart = rangePart.InRange(excludeFrom);
+                    bool excludeToInPart = rangePart.InRange(excludeTo);
+                    bool partInExcludeRange = excludeFrom < (rangePart.From ?? 1) && excludeTo > (rangePart.To ?? long.MaxValue);
+                    if(excludeFromInPart || excludeToInPart || partInExcludeRange)
                     {
                         // Every equal part is removed, so duplicate parts disappear together.
                         foreach(var containedRange in outputRanges.Where(r => r.Equals(rangePart)).ToReadOnlyList())
@@ -126,43 +126,43 @@ namespace Galsarix.Ics.ServiceContracts
                         }
                     }
                     // A single-number part hit by an exclusion is removed with nothing added back.
-                    if(rangePart.From == rangePart.To && lastNumberExcludeRangeInPart)
+                    if(rangePart.From == rangePart.To && excludeFromInPart)
                     {
                         // Exclude from single number
                         return false;
                     }
-                    else if(lastNumberExcludeRangeInPart && lastNumberExcludeRangeEndInPart)
+                    else if(excludeFromInPart && excludeToInPart)
                     {
                         // The lower remainder is kept only if the exclusion starts after the part
                         // starts. Example: part 1-100 minus 40-60 gives 1-39 and 61-100.
-                        if(lastNumberExcludeRange > (rangePart.From ?? 1))
+                        if(excludeFrom > (rangePart.From ?? 1))
                         {
-                            outputRanges.Add(rangePart.RangeWith(rangePart.From, lastNumberExcludeRange - 1));
+                            outputRanges.Add(rangePart.RangeWith(rangePart.From, excludeFrom - 1));
                         }
                         // An open-ended exclusion leaves no upper remainder.
-                        if(lastNumberExcludeRangeEnd != long.MaxValue && lastNumberExcludeRangeEnd < (rangePart.To ?? long.MaxValue))
+                        if(excludeTo != long.MaxValue && excludeTo < (rangePart.To ?? long.MaxValue))
                         {
-                            outputRanges.Add(rangePart.RangeWith(lastNumberExcludeRangeEnd + 1, rangePart.To));
+                            outputRanges.Add(rangePart.RangeWith(excludeTo + 1, rangePart.To));
                         }
                         return false;
                     }
-                    else if(lastNumberExcludeRangeInPart)
+                    else if(excludeFromInPart)
                     {
                         // Only the exclusion start is inside the part, so the part is cut down to
                         // the numbers below it.
-                        if(lastNumberExcludeRange > (rangePart.From ?? 1))
+                        if(excludeFrom > (rangePart.From ?? 1))
                         {
-                            outputRanges.Add(rangePart.RangeWith(rangePart.From, lastNumberExcludeRange - 1));
+                            outputRanges.Add(rangePart.RangeWith(rangePart.From, excludeFrom - 1));
                         }
                         return false;
                     }
-                    else if(lastNumberExcludeRangeEndInPart)
+                    else if(excludeToInPart)
                     {
                         // Only the exclusion end is inside the part, so the part keeps the numbers
                         // above it.
-                        if(lastNumberExcludeRangeEnd < (rangePart.To ?? long.MaxValue))
+                        if(excludeTo < (rangePart.To ?? long.MaxValue))
                         {
-                            outputRanges.Add(rangePart.RangeWith(lastNumberExcludeRangeEnd + 1, rangePart.To));
+                            outputRanges.Add(rangePart.RangeWith(excludeTo + 1, rangePart.To));
                         }
                         return false;
                     }
