@@ -366,7 +366,7 @@ namespace Galsarix.Ics.ServiceContracts
 
             // Union keeps each key once, ordered as first seen in first and then in second; values
             // for a key are joined with first's value before second's, using that key's separator.
-            var temp =
+            var merged =
                 first.Select(f => f.Key)
                     .Union(second.Select(s => s.Key))
                     .Select(
@@ -378,7 +378,7 @@ namespace Galsarix.Ics.ServiceContracts
                             })
                     .ToArray();
 
-            return temp.Select(o => new InvoiceProperty { Key = o.key, Value = o.value })
+            return merged.Select(o => new InvoiceProperty { Key = o.key, Value = o.value })
                 .ToArray();
         }
     }
