@@ -72,11 +72,11 @@ namespace Galsarix.Ics.ServiceContracts
         {
             get
             {
-                var pps = Properties;
-                if (pps == null) return null;
+                var properties = Properties;
+                if (properties == null) return null;
                 // ToDictionary throws on a duplicate key, so two properties sharing a Key fail
                 // here.
-                return System.Linq.Enumerable.ToDictionary(pps, a => a.Key, a => a.Value);
+                return System.Linq.Enumerable.ToDictionary(properties, a => a.Key, a => a.Value);
             }
         }
 
