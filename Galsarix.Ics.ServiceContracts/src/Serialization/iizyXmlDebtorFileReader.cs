@@ -19,15 +19,15 @@ namespace Galsarix.Ics.ServiceContracts.Serialization
         {
             // Validation is turned off so the file is not checked against a schema while it is
             // read.
-            using (var sr = XmlReader.Create(stream, new XmlReaderSettings() {  ValidationType = ValidationType.None })) 
+            using (var reader = XmlReader.Create(stream, new XmlReaderSettings() {  ValidationType = ValidationType.None })) 
             {
-                var s = new XmlSerializer(typeof(XmlData<Debtor>));
+                var serializer = new XmlSerializer(typeof(XmlData<Debtor>));
 
-                var xmlData = s.Deserialize(sr) as XmlData<Debtor>;
+                var xmlData = serializer.Deserialize(reader) as XmlData<Debtor>;
                 if (xmlData == null)
                 {
                     // The message interpolates the XmlReader object itself, not the file text.
-                    throw new Exception($"Could not read file with contents: {sr}");
+                    throw new Exception($"Could not read file with contents: {reader}");
                 }
 
                 // The Select runs lazily, but it only uses the list already deserialized, so
