@@ -140,7 +140,7 @@ namespace Galsarix.Ics.ServiceContracts
 
         public override string ToString()
         {
-            return ((IFormattedRange)this).GetFormattedRange();
+            return this.GetFormattedRange();
         }
     }
 }
