@@ -219,7 +219,7 @@ namespace Galsarix.Ics.ServiceContracts
 
             // Property pairs are copied into InvoiceLineProperty entries so the line serializes as
             // a data contract array rather than a dictionary.
-            InvoiceLine invoiceLine = new InvoiceLine
+            return new InvoiceLine
             {
                 Amount = l.Amount,
                 NetAmount = l.NetAmount,
@@ -254,8 +254,6 @@ namespace Galsarix.Ics.ServiceContracts
                     }).ToArray(),
                 VatPercentage = l.VatPercentage
             };
-
-            return invoiceLine;
         }
 
         /// <summary>
