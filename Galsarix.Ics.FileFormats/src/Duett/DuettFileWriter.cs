@@ -8,7 +8,7 @@ using System.Text;
 using Galsarix.Ics.Contracts;
 using Galsarix.Ics.Library;
 using JetBrains.Annotations;
-using static Galsarix.Ics.Library.ENumerableExtensions;
+using static Galsarix.Ics.Library.EnumerableExtensions;
 using static Galsarix.Ics.Library.StringExtensions;
 
 namespace Galsarix.Ics.FileFormats.Duett

@@ -211,13 +211,6 @@ namespace Galsarix.Ics.Library
 	}
 
 	/// <summary>
-	/// Imported by name with <c>using static</c>; the members live in EnumerableExtensions.
-	/// </summary>
-	public static class ENumerableExtensions
-	{
-	}
-
-	/// <summary>
 	/// Imported by name with <c>using static</c>; no member is called through it.
 	/// </summary>
 	public static class DatedExtensions
