@@ -479,9 +479,9 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness
 		{
 			get
 			{
-				var vatVa = this["VoNo"];
+				var voucherNumber = this["VoNo"];
 				// A blank or whitespace VoNo falls back to the invoice number.
-				return vatVa.IsNotNullOrWhiteSpace() ? vatVa.Trim() : InvoiceNumber;
+				return voucherNumber.IsNotNullOrWhiteSpace() ? voucherNumber.Trim() : InvoiceNumber;
 			}
 			set { this["VoNo"] = value; }
 		}
