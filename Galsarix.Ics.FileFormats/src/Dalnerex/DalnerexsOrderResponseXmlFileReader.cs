@@ -38,9 +38,9 @@ namespace Galsarix.Ics.FileFormats.Dalnerex
                 throw new Exception("Partner number isn't set!");
             }
 
-            var stream2 = new XmlSerializer(typeof(OrderResponse));
+            var serializer = new XmlSerializer(typeof(OrderResponse));
 
-            var order = stream2.Deserialize(stream) as OrderResponse;
+            var order = serializer.Deserialize(stream) as OrderResponse;
             if (order == null)
             {
                 throw new Exception("Could not read file.");
@@ -134,7 +134,7 @@ namespace Galsarix.Ics.FileFormats.Dalnerex
                 var country = header.ShipToParty.PostalAddress.CountryCode;
                 // One Address instance serves as both the debtor address and the delivery address,
                 // so changing either one changes both.
-                Address debetorAddress = new()
+                Address debtorAddress = new()
                 {
                     Name = string.Join(", ",
                         new[]
@@ -160,9 +160,9 @@ namespace Galsarix.Ics.FileFormats.Dalnerex
                     {
                         Number = (header.BuyerParty.AdditionalPartyId?.Identifier).GetValueOrDefault(header.OrderResponseNumber, Array.Empty<string>()) + "D",
                         Name = header.ShipToParty.PartyName.NameLine,
-                        Address = debetorAddress
+                        Address = debtorAddress
                     },
-                    DeliveryAddress = debetorAddress,
+                    DeliveryAddress = debtorAddress,
                     Kid = or.Header.BuyerParty.AdditionalPartyId?.PartyIdType == "KID" ? or.Header.BuyerParty.AdditionalPartyId.Identifier : null,
                     Lines = or.ItemDetail.Select(i => new InvoiceLine
                     {
