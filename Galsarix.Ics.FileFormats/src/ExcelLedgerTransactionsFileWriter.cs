@@ -22,7 +22,7 @@ namespace Galsarix.Ics.FileFormats
 
         public void Write(Stream stream, IEnumerable<IVoucher> vouchers)
         {
-            var header = new Workbook(WorkbookFormat.Excel2007);
+            var workbook = new Workbook(WorkbookFormat.Excel2007);
 
             // Materialized once because the vouchers are enumerated twice: for the column checks
             // and again for the rows.
@@ -55,7 +55,7 @@ namespace Galsarix.Ics.FileFormats
             // carries a debtor name.
             var writeDebtor = WriteDebtorOnAllLines || transactions.Any(t => t.Debtor?.Name.IsNotNullOrEmpty() == true);
 
-            var worksheet = header.Worksheets.Add(Translations.LedgerTransactions);
+            var worksheet = workbook.Worksheets.Add(Translations.LedgerTransactions);
             var row = worksheet.Rows[0].Cells;
 
             // Header cells are filled left to right; i ends as the index of the last header
@@ -168,7 +168,7 @@ namespace Galsarix.Ics.FileFormats
                 }
             }
 
-            header.Save(stream);
+            workbook.Save(stream);
         }
     }
 }
