@@ -82,7 +82,7 @@ namespace Galsarix.Ics.FileFormats
 
                         // Line numbers start at 1 and increase across all vouchers, not per
                         // voucher.
-                        var text = new RubiconFileRecord(++lineNumber, FieldCount)
+                        var record = new RubiconFileRecord(++lineNumber, FieldCount)
                         {
                             TransType = 0,
                             EntryDate = ledgerTransaction.Date,
@@ -135,7 +135,7 @@ namespace Galsarix.Ics.FileFormats
                         };
                         // A side with zero amount gets account 0, so a record with neither Debit
                         // nor Credit above zero has no account.
-                        writer.WriteLine(text.GetText());
+                        writer.WriteLine(record.GetText());
                     }
                 }
             }
