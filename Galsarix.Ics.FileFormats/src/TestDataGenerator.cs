@@ -396,9 +396,9 @@ namespace Galsarix.Ics.FileFormats
                 
                 // Next(1, 100) < 8 gives roughly 7 in 99 lines a random account's VAT class; the
                 // rest use Normal.
-                var accountCode = (rnd.Next(1, 100) < 8 ? options.Accounts.GetRandom().VatClass : Library.VatClass.Normal);
+                var vatClass = (rnd.Next(1, 100) < 8 ? options.Accounts.GetRandom().VatClass : Library.VatClass.Normal);
                 // Lines under 10 in net amount get no VAT at all.
-                var vatRate = netLineAmount < 10m ? 0m : VatRateMapping.GetVatRate(accountCode, voucherDate, creditorCountryCode);
+                var vatRate = netLineAmount < 10m ? 0m : VatRateMapping.GetVatRate(vatClass, voucherDate, creditorCountryCode);
                 invoiceLine.VatPercentage = vatRate * 100m;
                 var vatAmount = netLineAmount * vatRate;
                 invoiceLine.VatAmount = vatAmount;
