@@ -55,11 +55,11 @@ namespace Galsarix.Ics.FileFormats
             var lines = text.Split(SegmentTerminator).Select((s,i) => new Line(i+1,s)).ToArray();
 
             #region Read GIS and UNH
-            string uhnSegment = lines.Select(s => s.ToString()).FirstOrDefault(e => e.StartsWith("UNH"));
-            if (uhnSegment == null)
+            string unhSegment = lines.Select(s => s.ToString()).FirstOrDefault(e => e.StartsWith("UNH"));
+            if (unhSegment == null)
                 throw new Exception("File does not contain message header (UNH), content was: " + Environment.NewLine + text);
 
-            var message = uhnSegment.Split(DataElementSeparator);
+            var message = unhSegment.Split(DataElementSeparator);
             // The message type is the first component of the third UNH element. Any type other
             // than CREMUL is refused.
             var messageCode = message[2].Split(ComponentSeparator)[0].ToUpper();
