@@ -27,26 +27,26 @@ namespace Galsarix.Ics.FileFormats
                 {
                     // The header is taken from an invoice with a KID if one exists, then any
                     // invoice, then any voucher with a KID.
-                    var v0 = groupedVouchers.OrderByDescending(i => i.VoucherType == VoucherType.Invoice).ThenByDescending(i => !string.IsNullOrEmpty(i.Kid)).First();
-                    writer.WriteLine("01" + v0.Kid);
+                    var headerVoucher = groupedVouchers.OrderByDescending(i => i.VoucherType == VoucherType.Invoice).ThenByDescending(i => !string.IsNullOrEmpty(i.Kid)).First();
+                    writer.WriteLine("01" + headerVoucher.Kid);
                     writer.Write("02");
-                    writer.Write(PadTextSafe(v0.Debtor.OrganisationNumber?.Replace(" ", "").IfNoLongerThan(10), 10));
+                    writer.Write(PadTextSafe(headerVoucher.Debtor.OrganisationNumber?.Replace(" ", "").IfNoLongerThan(10), 10));
                     writer.Write(new string(' ', 2));
-                    writer.Write(v0.Debtor.Number);
+                    writer.Write(headerVoucher.Debtor.Number);
                     writer.WriteLine();
                     writer.Write("03");
-                    writer.Write(PadTextSafe(v0.Debtor.Name, 72));
-                    var company = !string.IsNullOrWhiteSpace(v0.Debtor.OrganisationNumber);
+                    writer.Write(PadTextSafe(headerVoucher.Debtor.Name, 72));
+                    var company = !string.IsNullOrWhiteSpace(headerVoucher.Debtor.OrganisationNumber);
                     // An organisation number marks the debtor as a company with "F"; otherwise the
                     // field is a single blank.
                     writer.Write(PadTextSafe(company ? "F" : null, 1));
                     writer.WriteLine();
                     writer.Write("04");
-                    writer.Write(PadTextSafe(string.Join(", ", new[] { v0.Debtor.Address.Address1, v0.Debtor.Address.Address2 }.Where(a => !string.IsNullOrWhiteSpace(a))), 30));
+                    writer.Write(PadTextSafe(string.Join(", ", new[] { headerVoucher.Debtor.Address.Address1, headerVoucher.Debtor.Address.Address2 }.Where(a => !string.IsNullOrWhiteSpace(a))), 30));
                     writer.Write(PadTextSafe(null, 30));
                     writer.WriteLine();
                     writer.Write("07");
-                    writer.Write(v0.Debtor.Address.ZipCode + " " + v0.Debtor.Address.City);
+                    writer.Write(headerVoucher.Debtor.Address.ZipCode + " " + headerVoucher.Debtor.Address.City);
                     writer.WriteLine();
 
                     foreach (var v in groupedVouchers)
