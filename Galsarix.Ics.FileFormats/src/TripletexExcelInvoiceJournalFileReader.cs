@@ -71,10 +71,10 @@ namespace Galsarix.Ics.FileFormats
 
             foreach (var tr in tbody.SelectNodes(".//tr"))
             {
-                var td2 = tr.SelectNodes(".//td");
-                if (td2.Count > 0)
+                var cells = tr.SelectNodes(".//td");
+                if (cells.Count > 0)
                 {
-                    var tdInvoice = td2[0].InnerText;
+                    var tdInvoice = cells[0].InnerText;
                     string invoiceNumber = tdInvoice;
                     // Only rows whose first cell is numeric are invoices. Sum rows and empty rows
                     // are skipped.
@@ -85,7 +85,7 @@ namespace Galsarix.Ics.FileFormats
                             // The customer cell holds the name first, followed by comma-separated
                             // address parts. Empty parts are dropped before the address is
                             // extracted.
-                            var customerInfo = WebUtility.HtmlDecode(td2[5].InnerText)
+                            var customerInfo = WebUtility.HtmlDecode(cells[5].InnerText)
                                 .Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                             var debtorAddress = ae.Extract(string.Join(Environment.NewLine, customerInfo.Skip(1))).AsAddress();
 
@@ -93,7 +93,7 @@ namespace Galsarix.Ics.FileFormats
                             // rates take only a net column. With 6 leading columns, no amount
                             // pair, no turnover total and one VAT-free rate, 13 cells give
                             // (13-6-0-0-1)/2+1 = 4 rates.
-                            var vatRatesCount = (td2.Count - 6 - subtractedRightOfAmount - turnoverTotalColumns - vatFreeRates) / 2 + vatFreeRates;
+                            var vatRatesCount = (cells.Count - 6 - subtractedRightOfAmount - turnoverTotalColumns - vatFreeRates) / 2 + vatFreeRates;
                             // Every invoice row must show the same number of rates as the first
                             // one read, otherwise the column offsets below would point into the
                             // wrong cells.
@@ -105,22 +105,22 @@ namespace Galsarix.Ics.FileFormats
                             // The net cells run from column 6 up to the VAT cells. A VAT-free rate
                             // adds a net cell with no matching VAT cell, which is why vatFreeRates
                             // is added back to the bound.
-                            for (int i = 6; i < td2.Count - turnoverTotalColumns - vatRates - subtractedRightOfAmount - 1 + vatFreeRates; i++)
+                            for (int i = 6; i < cells.Count - turnoverTotalColumns - vatRates - subtractedRightOfAmount - 1 + vatFreeRates; i++)
                             {
                                 decimal? vatAmount = null;
                                 // VAT-free rates come first and have no VAT cell, so their
                                 // VatAmount stays null.
                                 if (i >= 6 + vatFreeRates)
-                                    vatAmount = ToDecimalNullable(td2[i + (vatRates - vatFreeRates) + (turnoverTotalColumns > 0 ? 1 : 0)].InnerText);
+                                    vatAmount = ToDecimalNullable(cells[i + (vatRates - vatFreeRates) + (turnoverTotalColumns > 0 ? 1 : 0)].InnerText);
 
                                 totalLines.Add(new TotalLine
                                 {
-                                    NetAmount = ToDecimalNullable(td2[i].InnerText),
+                                    NetAmount = ToDecimalNullable(cells[i].InnerText),
                                     VatAmount = vatAmount,
                                 });
                             }
 
-                            decimal amount = ToDecimalNullable(td2[td2.Count - 1].InnerText) ?? 0;
+                            decimal amount = ToDecimalNullable(cells[cells.Count - 1].InnerText) ?? 0;
 
                             var sumOfTotals = totalLines.Sum(t => (t.NetAmount ?? 0) + (t.VatAmount ?? 0));
 
@@ -145,7 +145,7 @@ namespace Galsarix.Ics.FileFormats
                                     // With the two trailing amount columns, the second to last
                                     // cell holds the net amount. If it is empty, the sum of totals
                                     // is used instead.
-                                    var netAmount = ToDecimalNullable(td2[td2.Count - 2].InnerText) ?? sumOfTotals;
+                                    var netAmount = ToDecimalNullable(cells[cells.Count - 2].InnerText) ?? sumOfTotals;
                                     var calculatedSubtractedAmount = netAmount - totalLines.Sum(n => n.NetAmount ?? 0);
 
                                     if (netAmount == 0 || calculatedSubtractedAmount == 0)
@@ -161,10 +161,10 @@ namespace Galsarix.Ics.FileFormats
                             r.Add(new Voucher
                             {
                                 NumberFormatted = invoiceNumber,
-                                Date = ToDate(td2[1].InnerText),
-                                DateDue = ToDateNullable(td2[2].InnerText),
-                                Kid = td2[3].InnerText?.Trim(),
-                                Debtor = new Debtor { Number = td2[4].InnerText?.Trim().GetValueOrDefault(invoiceNumber), Name = customerInfo.First()?.Trim(), Address = debtorAddress },
+                                Date = ToDate(cells[1].InnerText),
+                                DateDue = ToDateNullable(cells[2].InnerText),
+                                Kid = cells[3].InnerText?.Trim(),
+                                Debtor = new Debtor { Number = cells[4].InnerText?.Trim().GetValueOrDefault(invoiceNumber), Name = customerInfo.First()?.Trim(), Address = debtorAddress },
                                 Amount = amount,
                                 NetAmount = totalLines.Sum(t => t.NetAmount),
                                 VatAmount = totalLines.Sum(t => t.VatAmount),
