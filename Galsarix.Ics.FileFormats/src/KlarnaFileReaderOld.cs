@@ -55,10 +55,10 @@ namespace Galsarix.Ics.FileFormats
 
             foreach (var filegrp in transactions.GroupBy(t => t.VoucherNumber))
             {
-                var oent = filegrp.ToList();
+                var groupTransactions = filegrp.ToList();
                 var headerTrans = new LedgerTransaction
                 {
-                    Date = oent.MostFrequent(t => t.Date),
+                    Date = groupTransactions.MostFrequent(t => t.Date),
                     AccountNumber = this.ContraAccountNumber,
                     LedgerType = this.ContraTransactionLedgerType.GetValueOrDefault(LedgerType.Open),
                     Text = "Klarna import",
@@ -66,14 +66,14 @@ namespace Galsarix.Ics.FileFormats
                 };
                 // The header carries the day's total, so the voucher together with its header
                 // transactions balances.
-                headerTrans.SetContraAmount(oent.Sum(t => t.GetAmount()));
-                oent.Add(headerTrans);
+                headerTrans.SetContraAmount(groupTransactions.Sum(t => t.GetAmount()));
+                groupTransactions.Add(headerTrans);
 
                 yield return new Voucher
                 {
                     VoucherType = VoucherType.BatchSummary,
-                    Date = oent.Max(t => t.Date),
-                    LedgerTransactions = oent.ToArray(),
+                    Date = groupTransactions.Max(t => t.Date),
+                    LedgerTransactions = groupTransactions.ToArray(),
                     Amount = headerTrans.GetAmount(),
                     NumberFormatted = filegrp.Key
                 };
