@@ -66,16 +66,16 @@ namespace Galsarix.Ics.FileFormats
                 n++;
                 foreach (var payment in batch)
                 {
-                    var ceel = worksheet.Rows[n].Cells;
+                    var cells = worksheet.Rows[n].Cells;
                     fc = 0;
-                    ceel.SetValue(fc++, payment.InvoiceNumber);
-                    ceel.SetValue(fc++, payment.Debtor?.Number);
-                    ceel.SetValue(fc++, payment.Debtor?.Name);
-                    ceel.SetValue(fc++, payment.BankAccountNumber);
+                    cells.SetValue(fc++, payment.InvoiceNumber);
+                    cells.SetValue(fc++, payment.Debtor?.Number);
+                    cells.SetValue(fc++, payment.Debtor?.Name);
+                    cells.SetValue(fc++, payment.BankAccountNumber);
                     if (hasKid)
-                        ceel.SetValue(fc++, payment.Kid);
-                    ceel[fc].CellFormat.Alignment = HorizontalCellAlignment.Right;
-                    ceel.SetValue(fc++, -payment.Amount);
+                        cells.SetValue(fc++, payment.Kid);
+                    cells[fc].CellFormat.Alignment = HorizontalCellAlignment.Right;
+                    cells.SetValue(fc++, -payment.Amount);
                     n++;
                 }
                 // Leaves one blank row before the next batch title.
