@@ -52,19 +52,19 @@ namespace Galsarix.Ics.FileFormats.EuTerminalen
 		public static EuTerminalenShipments ToVouchers(string[] rawLines)
 		{
 			if (rawLines.IsNullOrEmpty()) throw new ArgumentException(nameof(rawLines));
-			var itter = rawLines.ToQueue();
+			var lineQueue = rawLines.ToQueue();
 
 			// The marker line is consumed here, so the loop below never sees it.
-			if (!itter.Dequeue().Trim().EqualText("PICKLISTNOREADY"))
+			if (!lineQueue.Dequeue().Trim().EqualText("PICKLISTNOREADY"))
 				throw new NotSupportedException(
 					"Only F945 files starting with constant PICKLISTNOREADY is supported");
 
 			var vouchers = new List<IVoucher>();
 			Voucher? currentVoucher       = null;
 			var      currentVoucherLines  = new List<InvoiceLine>();
-			while (itter.Any())
+			while (lineQueue.Any())
 			{
-				var rawLine = itter.Dequeue();
+				var rawLine = lineQueue.Dequeue();
 				if (rawLine.StartsWith("HEA"))
 				{
 					// Store voucher
