@@ -102,25 +102,25 @@ namespace Galsarix.Ics.FileFormats
                     // Each settlement becomes one voucher whose postings balance when the report
                     // is consistent: customer credit equals fee debit plus net debit, for example
                     // 228.71 = 1.32 + 227.39.
-                    foreach (var settleme in settlementInfos)
+                    foreach (var settlementInfo in settlementInfos)
                     {
-                        var currency = settleme.Element(ns + "SettlementCurrencyCode")?.Value;
+                        var currency = settlementInfo.Element(ns + "SettlementCurrencyCode")?.Value;
 
-                        var voucherNumber = settleme.Element(ns + "SettlementID")?.Value;
+                        var voucherNumber = settlementInfo.Element(ns + "SettlementID")?.Value;
                         if (voucherNumber == null)
                             throw new Exception("Failed to get settlement number");
                         if (AddVippsNumberToVoucherNumber)
                             voucherNumber = vippsNumber + voucherNumber.PadLeft(7, '0');
 
                         var grossSettlementAmount =
-                            settleme.Element(ns + "GrossSettlementAmount")?.Value
+                            settlementInfo.Element(ns + "GrossSettlementAmount")?.Value
                                 .ToDecimalNullable(CultureInfo.InvariantCulture);
                         if (!grossSettlementAmount.HasValue)
                             throw new Exception("GrossSettlementAmount should always be specified on each settlement");
 
                         // Throws when SettlementDate is missing or not exactly yyyy-MM-dd. A null
                         // format provider means the current culture.
-                        var voucherDate = DateTime.ParseExact(settleme.Element(ns + "SettlementDate")?.Value, "yyyy-MM-dd", null);
+                        var voucherDate = DateTime.ParseExact(settlementInfo.Element(ns + "SettlementDate")?.Value, "yyyy-MM-dd", null);
 
                         yield return new Voucher
                         {
@@ -132,7 +132,7 @@ namespace Galsarix.Ics.FileFormats
                             Currency = currency,
                             DepartmentCode = vippsNumber,
 
-                            LedgerTransactions = GetLedgerTransactions(voucherDate, voucherNumber, grossSettlementAmount.Value, currency, vippsNumber, settleme, ns).ToArray()
+                            LedgerTransactions = GetLedgerTransactions(voucherDate, voucherNumber, grossSettlementAmount.Value, currency, vippsNumber, settlementInfo, ns).ToArray()
                         };
                     }
                 }
