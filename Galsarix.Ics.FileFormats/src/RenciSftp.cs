@@ -120,9 +120,9 @@ namespace Galsarix.Ics.FileFormats
 				}
 
 				// The whole file is held in memory.
-				var otuStream = new MemoryStream();
-				client.DownloadFile(serverPath, otuStream);
-				return otuStream.ToArray();
+				var outStream = new MemoryStream();
+				client.DownloadFile(serverPath, outStream);
+				return outStream.ToArray();
 			}
 			catch (Exception ex)
 			{
