@@ -63,8 +63,7 @@ namespace Galsarix.Ics.FileFormats
 				var folder = new Uri(uri).AbsolutePath;
 				// Only regular files are listed, each given as a local path built from the uri
 				// plus the file name.
-				var files = client.ListDirectory(folder).Where(d => d.IsRegularFile).Select(d => d.Name).Select(f => new Uri(Path.Combine(uri, f)).LocalPath).ToArray();
-				return files;
+				return client.ListDirectory(folder).Where(d => d.IsRegularFile).Select(d => d.Name).Select(f => new Uri(Path.Combine(uri, f)).LocalPath).ToArray();
 			}
 			catch (Exception ex)
 			{
