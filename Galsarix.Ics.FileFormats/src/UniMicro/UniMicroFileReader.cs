@@ -140,18 +140,18 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 
                     // Due date, amount, debtor and KID come only from main-ledger lines. TrySingle
                     // leaves a value unset when the lines disagree or there are none.
-                    var withLedgetType = lines2.Where(t => t.LedgerType == LedgerType.Reskontro).ToReadOnlyCollection();
+                    var withLedgerType = lines2.Where(t => t.LedgerType == LedgerType.Reskontro).ToReadOnlyCollection();
                     var voucher = new Voucher()
                     {
                         NumberFormatted = voucherGroup.Key.VoucherNumber,
                         Date = voucherGroup.Key.Date,
 
-                        DateDue = withLedgetType.Select(t => t.DateDue).TrySingle(),
+                        DateDue = withLedgerType.Select(t => t.DateDue).TrySingle(),
                         LedgerTransactions = lines2.AsLedgerTransactions(),
-                        Amount = withLedgetType.GetAmount(),
-                        Debtor = withLedgetType.Select(t => t.Debtor).Distinct().TrySingle().AsDebtor(),
+                        Amount = withLedgerType.GetAmount(),
+                        Debtor = withLedgerType.Select(t => t.Debtor).Distinct().TrySingle().AsDebtor(),
                         VoucherType = GetVoucherType(transactions),
-                        Kid = withLedgetType.Select(t => t.Kid).Distinct().TrySingle(),
+                        Kid = withLedgerType.Select(t => t.Kid).Distinct().TrySingle(),
                         Currency = lines2.Select(t => t.Currency).TrySingleDistinct()
                     };
 
