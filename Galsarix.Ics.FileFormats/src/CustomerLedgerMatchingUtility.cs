@@ -108,8 +108,8 @@ namespace Galsarix.Ics.FileFormats
                             " does not match currency " + interestnote.Currency + " on " + interestnote + ", and these need to be merged.");
                     // An unset remainder falls back to the full amount.
                     var interestNoteAmount = interestnote.Remainder ?? interestnote.Amount;
-                    var invoicAmount = invoiceForInterestNote.Remainder ?? invoiceForInterestNote.Amount;
-                    invoiceForInterestNote.Remainder = invoicAmount + interestNoteAmount;
+                    var invoiceAmount = invoiceForInterestNote.Remainder ?? invoiceForInterestNote.Amount;
+                    invoiceForInterestNote.Remainder = invoiceAmount + interestNoteAmount;
                     vouchers.Remove(interestnote);
                 }
             }
