@@ -264,10 +264,10 @@ namespace Galsarix.Ics.FileFormats
             if (transaction == null) throw new ArgumentNullException(nameof(transaction));
 
             // A stored rate multiplies the amount directly, for example 200 × 0.5 = 100.
-            var currencyRateStr = transaction.Properties.TryGetDecimal("CurrencyRate");
-            if (currencyRateStr != null)
+            var currencyRate = transaction.Properties.TryGetDecimal("CurrencyRate");
+            if (currencyRate != null)
             {
-                var amount = transaction.GetAmount() * currencyRateStr.Value;
+                var amount = transaction.GetAmount() * currencyRate.Value;
                 return amount;
             }
 
