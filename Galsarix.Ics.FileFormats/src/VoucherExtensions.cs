@@ -254,9 +254,7 @@ namespace Galsarix.Ics.FileFormats
                 return fromProperties.Value;
             }
 
-            var currentRate = currencyRateProvider.GetCurrencyRate(date ?? voucher.Date, foreignCurrency.GetValueOrDefault(voucher.Currency.GetValueOrDefault(creditorCurrency)), creditorCurrency);
-
-            return currentRate;
+            return currencyRateProvider.GetCurrencyRate(date ?? voucher.Date, foreignCurrency.GetValueOrDefault(voucher.Currency.GetValueOrDefault(creditorCurrency)), creditorCurrency);
         }
 
         public static decimal GetAmountCreditorCurrency([NotNull] this ILedgerTransaction transaction, ICurrencyRateProvider currencyRates, string creditorCurrency)
@@ -267,8 +265,7 @@ namespace Galsarix.Ics.FileFormats
             var currencyRate = transaction.Properties.TryGetDecimal("CurrencyRate");
             if (currencyRate != null)
             {
-                var amount = transaction.GetAmount() * currencyRate.Value;
-                return amount;
+                return transaction.GetAmount() * currencyRate.Value;
             }
 
             // Future-dated transactions are converted at today's rate.
