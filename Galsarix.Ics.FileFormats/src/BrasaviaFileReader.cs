@@ -20,7 +20,7 @@ namespace Galsarix.Ics.FileFormats
                     // Credit notes flip the sign of every amount, both totals and lines.
                     // Quantities are not flipped. A missing CreditNote element counts as a normal
                     // invoice.
-                    var multiplik = creditNote != null && creditNote.ValueAsBoolean ? -1 : 1;
+                    var sign = creditNote != null && creditNote.ValueAsBoolean ? -1 : 1;
                     var v = new Voucher
                     {
                         NumberFormatted = item.SelectSingleNode("InvoiceNo").Value,
@@ -30,9 +30,9 @@ namespace Galsarix.Ics.FileFormats
                         DeliveryDate = item.SelectSingleNode("DeliveryDate").ValueAsDateTime,
 
                         Currency = item.SelectSingleNode("Currency").Value.GetValueOrDefault("NOK"),
-                        Amount = (decimal)item.SelectSingleNode("TotalAmount").ValueAsDouble * multiplik,
-                        VatAmount = (decimal)item.SelectSingleNode("TotalVATAmount").ValueAsDouble * multiplik,
-                        NetAmount = (decimal)item.SelectSingleNode("TotalAmountExclVAT").ValueAsDouble * multiplik,
+                        Amount = (decimal)item.SelectSingleNode("TotalAmount").ValueAsDouble * sign,
+                        VatAmount = (decimal)item.SelectSingleNode("TotalVATAmount").ValueAsDouble * sign,
+                        NetAmount = (decimal)item.SelectSingleNode("TotalAmountExclVAT").ValueAsDouble * sign,
 
                     };
 
@@ -66,13 +66,13 @@ namespace Galsarix.Ics.FileFormats
                         {
                             lines.Add(new InvoiceLine
                             {
-                                Amount = (decimal)l.SelectSingleNode("LineAmountInclVAT").ValueAsDouble * multiplik,
-                                NetAmount = (decimal)l.SelectSingleNode("LineAmountExclVAT").ValueAsDouble * multiplik,
+                                Amount = (decimal)l.SelectSingleNode("LineAmountInclVAT").ValueAsDouble * sign,
+                                NetAmount = (decimal)l.SelectSingleNode("LineAmountExclVAT").ValueAsDouble * sign,
                                 ProductNumber = l.SelectSingleNode("ArticleNo").Value,
                                 Quantity = (decimal)l.SelectSingleNode("Quantity").ValueAsDouble,
                                 Text = l.SelectSingleNode("Description").Value,
                                 UnitCode = l.SelectSingleNode("UnitMeasure").Value,
-                                VatAmount = (decimal)l.SelectSingleNode("VATAmount").ValueAsDouble * multiplik,
+                                VatAmount = (decimal)l.SelectSingleNode("VATAmount").ValueAsDouble * sign,
                             });
                         }
 
