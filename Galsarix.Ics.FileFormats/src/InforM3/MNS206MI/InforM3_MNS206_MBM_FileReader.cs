@@ -86,7 +86,7 @@ namespace Galsarix.Ics.FileFormats.InforM3.MNS206MI
 						voucher.Debtor.Number = row.PayerNumber;
 						// Payment rows without a PaymentDate abort the whole file, not just this
 						// row.
-						voucher.Date = (DateTime)(row.PaymentDate ?? throw new NullReferenceException($"PaymentDate must be set on payments. VoucherNumber: {row.VoucherNumber}"));
+						voucher.Date = row.PaymentDate ?? throw new NullReferenceException($"PaymentDate must be set on payments. VoucherNumber: {row.VoucherNumber}");
 					}
 					else
 					{
