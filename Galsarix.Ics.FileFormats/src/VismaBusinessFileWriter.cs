@@ -163,8 +163,7 @@ namespace Galsarix.Ics.FileFormats
 		{
 			// Windows-1252 code page. On .NET Core based runtimes, GetEncoding(1252) throws unless
 			// a code page encoding provider has been registered.
-			var writer = new StreamWriter(stream, Encoding.GetEncoding(1252));
-			return writer;
+			return new StreamWriter(stream, Encoding.GetEncoding(1252));
 		}
 
 		public void WriteTransactions(Stream stream, IEnumerable<ILedgerTransaction> transactions, IEnumerable<IDebtor> debtors)
