@@ -10,8 +10,7 @@ namespace Galsarix.Ics.FileFormats.DanskBetalingsservice
         public static DateTime GetDate(this IDanishPaymentFileRecord record, int start, int end)
         {
             var dateString = record.GetValue(start, end);
-            var date = DateTime.ParseExact(dateString, "ddMMyy", null);
-            return date;
+            return DateTime.ParseExact(dateString, "ddMMyy", null);
         }
 
         /// <summary>
@@ -20,8 +19,7 @@ namespace Galsarix.Ics.FileFormats.DanskBetalingsservice
         public static decimal GetAmount(this IDanishPaymentFileRecord record, int start, int end)
         {
             var integerValue = record.GetDecimal(start, end);
-            var amount = integerValue / 100;
-            return amount;
+            return integerValue / 100;
         }
     }
 }
