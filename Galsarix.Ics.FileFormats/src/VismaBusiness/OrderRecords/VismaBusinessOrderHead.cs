@@ -96,7 +96,7 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness.OrderRecords
             _b.Set(this, "Ord.OurRef", _v.Properties.TryGet("OurReference"));
             _b.Set(this, "Ord.YrRef", _v.DebtorReference.IfNotNullOrWhiteSpace() ?? _v.Debtor.DebtorReference);
             // The header status is 4 for an update and -1 for a new order.
-            _b.Set(this, "HeadStatus", updateExistingOrder ? 4 : -1);
+            _b.Set(this, "HeadStatus", updateExistingOrder ? (int)VismaBusinessOrderHeadStatus.Update : (int)VismaBusinessOrderHeadStatus.New);
         }
     }
 }

@@ -98,7 +98,7 @@ namespace Galsarix.Ics.FileFormats.VismaBusiness.OrderRecords
             _b.Set(this, "KeepPrice", isNewLine && !isSupplierInvoice ? 1 : 0);
 
             // The line status is 1 for a new line and 3 for an updated one.
-            _b.Set(this, "LineStatus", isNewLine ? 1 : 3);
+            _b.Set(this, "LineStatus", isNewLine ? (int)VismaBusinessOrderLineStatus.New : (int)VismaBusinessOrderLineStatus.Updated);
             _b.Set(this, "OrdLn.TrInf4", line.ProductCategoryNumber);
             _b.Set(this, "OrdLn.PictFNm", line.Properties.TryGet("Line.VismaBusiness.PictFNm"));
             _b.Set(this, "OrdLn.WebPg", line.Properties.TryGet("Line.VismaBusiness.WebPg"));
