@@ -256,7 +256,7 @@ namespace Galsarix.Ics.FileFormats.InforM3.SpecializedExportFormat
         public string? CollectionInvoice { get; set; }
 
         /// <summary>
-        /// specified in PDE-6760 - Economy vouchers - field "Booked amount gross" not filled after import
+        /// Economy vouchers - field "Booked amount gross"
         /// </summary>
         [XmlElement("CUVA", Namespace = "http://www.intentia.com/MBM", IsNullable = true)]
         public string? _bookedAmountGross { get; set; }
