@@ -41,7 +41,7 @@ namespace Galsarix.Ics.Client.Sql
         private void SetTotals(Invoice invoice, IDataRecord reader)
         {
             // Vat
-            var group0 = new List<TotalLine>
+            var linesWithVat = new List<TotalLine>
             {
                 new TotalLine
                 {
@@ -51,7 +51,7 @@ namespace Galsarix.Ics.Client.Sql
             };
 
             // No Vat
-            var group25 = new List<TotalLine>
+            var linesWithoutVat = new List<TotalLine>
             {
                 new TotalLine
                 {
@@ -60,7 +60,7 @@ namespace Galsarix.Ics.Client.Sql
                 }
             };
 
-            invoice.Totals = group0.Concat(group25)
+            invoice.Totals = linesWithVat.Concat(linesWithoutVat)
                 .Where(l => l.HasAmounts())
                 .ToArray();
         }
