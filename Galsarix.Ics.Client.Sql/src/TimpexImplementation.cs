@@ -236,7 +236,7 @@ WHERE 1 = 1";
             // SortKey, that carries the case handler, references and route dates. The second
             // branch adds the priced lines. UNION removes any duplicate rows, and the ordering
             // puts each order's text row with its lines, using the null SortKey.
-            var query = $@"SELECT * FROM ( 
+            return $@"SELECT * FROM ( 
 
 	                        SELECT DISTINCT
                                 NULL AS SortKey,
@@ -312,8 +312,6 @@ WHERE 1 = 1";
                             ) line
                             WHERE InvoiceNumber IN ('{string.Join("','", escapedInvoiceNumbers)}')
                             ORDER BY InvoiceNumber, OrderNumber, SortKey";
-
-            return query;
         }
 
         /// <summary>
