@@ -16,11 +16,11 @@ namespace Galsarix.Ics.Client.Sql
     /// </summary>
     public class NorrwinImplementation : TopspeedImplementationBase<NorrwinSettings>
     {
-        private readonly AddressExtractor _ex;
+        private readonly AddressExtractor _addressExtractor;
 
         public NorrwinImplementation(NorrwinSettings settings, AddressExtractor ex) : base(settings)
         {
-            _ex = ex;
+            _addressExtractor = ex;
         }
 
         protected override Invoice GetInvoice(IDataReader reader, Debtor debtor, Range range, bool exportOpenOnly)
@@ -66,13 +66,13 @@ namespace Galsarix.Ics.Client.Sql
         {
             // Ordinals 12 to 14 are DeliveryAddress1, DeliveryAddress2 and DeliveryZipAndCity;
             // they are joined line by line and parsed as one block of text.
-            var toAddressLines = reader.ReadString(12);
-            var ownerAddressLine1 = reader.ReadString(13);
-            var ownerAddressLine2 = reader.ReadString(14);
+            var deliveryAddress1 = reader.ReadString(12);
+            var deliveryAddress2 = reader.ReadString(13);
+            var deliveryZipAndCity = reader.ReadString(14);
             var nl = Environment.NewLine;
-            var address = toAddressLines + nl + ownerAddressLine1 + nl + ownerAddressLine2 + nl;
+            var address = deliveryAddress1 + nl + deliveryAddress2 + nl + deliveryZipAndCity + nl;
 
-            return _ex
+            return _addressExtractor
                 .Extract(address, false)
                 .AsWcfAddress();
         }
