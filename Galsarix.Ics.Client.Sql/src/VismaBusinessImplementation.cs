@@ -519,11 +519,11 @@ namespace Galsarix.Ics.Client.Sql
                     {
                         var grossPrice = line.PropertiesDictionary["Line.GrossUnitPrice"]
                             .ToDecimalNullable(CultureInfo.InvariantCulture).GetValueOrDefault();
-                        var orderDiscountPercentage = line.Quantity.Value * grossPrice;
+                        var grossAmount = line.Quantity.Value * grossPrice;
                         var discountAmount =
-                            (orderDiscountPercentage / 100) * line.DiscountPercentage.Value;
+                            (grossAmount / 100) * line.DiscountPercentage.Value;
 
-                        line.Amount = Math.Round(orderDiscountPercentage - discountAmount, 2, MidpointRounding.AwayFromZero);
+                        line.Amount = Math.Round(grossAmount - discountAmount, 2, MidpointRounding.AwayFromZero);
                         line.NetUnitPrice = grossPrice / (1 + line.VatPercentage.Value / 100);
                     }
                     else
@@ -544,10 +544,10 @@ namespace Galsarix.Ics.Client.Sql
                         if (line.DiscountPercentage.IsNotNullOrZero())
                         {
                             var basePrice = line.NetUnitPrice.Value * line.Quantity.Value;
-                            var fullPrice =
+                            var discountedPrice =
                                 basePrice -
                                 ((basePrice / 100) * line.DiscountPercentage.Value);
-                            line.NetAmount = fullPrice;
+                            line.NetAmount = discountedPrice;
                         }
                     }
 
@@ -605,11 +605,11 @@ namespace Galsarix.Ics.Client.Sql
                     throw new Exception("VatPercentage should be set on all lines");
                 }
 
-                var vatPercentageAsFractionOfOneHundred =
+                var orderDiscountFraction =
                     orderDiscountGroup.Key.OrderDiscountPercentage / 100;
                 var totalNetAmount =
                     RoundTotal(-orderDiscountGroup.Sum(g => g.NetAmount ?? 0) *
-                               vatPercentageAsFractionOfOneHundred);
+                               orderDiscountFraction);
 
                 var vatAmount =
                     RoundTotal(totalNetAmount * (orderDiscountGroup.Key.VatPercentage.GetValueOrDefault() / 100));
