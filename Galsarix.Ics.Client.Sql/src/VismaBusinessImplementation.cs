@@ -308,8 +308,7 @@ namespace Galsarix.Ics.Client.Sql
             if (!Settings.UseCustomerNoRemindersFlag)
                 return;
 
-            int custPrefFlag = custPref;
-            bool noReminders = (custPrefFlag & CustPrefNoReminders) == CustPrefNoReminders;
+            bool noReminders = (custPref & CustPrefNoReminders) == CustPrefNoReminders;
 
             if (noReminders && invoice.Debtor != null)
             {
@@ -319,7 +318,7 @@ namespace Galsarix.Ics.Client.Sql
             invoice.Properties =
                 invoice.Properties.AddArray(
                     "VismaBusiness.Actor.CustPref",
-                    Convert.ToString(custPrefFlag, toBase: 2));
+                    Convert.ToString(custPref, toBase: 2));
             invoice.Properties =
                 invoice.Properties.AddArray(
                     "VismaBusiness.Actor.CustPref.NoReminders",
