@@ -599,7 +599,7 @@ c.[MVANr] OrganisationNumber
 
         protected override InvoiceLine GetInvoiceLine(IDataReader reader)
         {
-            const decimal vatPercentage = 1;
+            const decimal wholeFactor = 1;
             const decimal discountDivider = 100;
 
             var invoiceLine = base.GetInvoiceLine(reader);
@@ -607,8 +607,8 @@ c.[MVANr] OrganisationNumber
             if (!invoiceLine.NetAmount.HasValue && invoiceLine.NetUnitPrice.HasValue)
             {
                 // NetAmount is quantity times price minus the discount percentage. Example: 2 ×
-                // 100 × (1 - 10/100) = 180. vatPercentage here is only the factor 1.
-                invoiceLine.NetAmount = invoiceLine.Quantity * invoiceLine.NetUnitPrice.Value * (vatPercentage - (invoiceLine.DiscountPercentage / discountDivider));
+                // 100 × (1 - 10/100) = 180. wholeFactor is that 1.
+                invoiceLine.NetAmount = invoiceLine.Quantity * invoiceLine.NetUnitPrice.Value * (wholeFactor - (invoiceLine.DiscountPercentage / discountDivider));
             }
             invoiceLine.VatAmount = invoiceLine.VatAmount ?? 0;
             // Amount is filled in only when the line has none, using net plus VAT, with VAT
@@ -668,9 +668,9 @@ c.[MVANr] OrganisationNumber
                         var totalNetAmount = invoice.Lines.Sum(l => l.NetAmount.GetValueOrDefault());
                         var netCorrection = invoice.NetAmount.Value - totalNetAmount;
 
-                        // totalAmount is the gross difference between the invoice and its lines.
+                        // amountCorrection is the gross difference between the invoice and its lines.
                         // It becomes the Amount of any correction line.
-                        var totalAmount = invoice.Amount - invoice.Lines.Sum(l => l.Amount.GetValueOrDefault());
+                        var amountCorrection = invoice.Amount - invoice.Lines.Sum(l => l.Amount.GetValueOrDefault());
                         var totalVatAmount = invoice.Lines.Sum(l => l.VatAmount.GetValueOrDefault());
                         var vatCorrection = invoice.VatAmount.GetValueOrDefault() - totalVatAmount;
 
@@ -703,7 +703,7 @@ c.[MVANr] OrganisationNumber
                                     {
                                         Text = Translations.Correction,
                                         NetAmount = netCorrection,
-                                        Amount = totalAmount,
+                                        Amount = amountCorrection,
                                         VatAmount = vatCorrection,
                                         InvoiceLineType = InvoiceLineType.InvoiceLineCorrection
                                     }
