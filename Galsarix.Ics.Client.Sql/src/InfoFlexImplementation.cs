@@ -319,7 +319,7 @@ LEFT OUTER JOIN KUNREG_EMAIL INVEM ON INVEM.KUND_NR = KUN_KUNR AND INVEM.EMAIL_T
 
         protected override void AddLinesToInvoice(List<InvoiceLine> lines, Invoice invoice)
         {
-            const int quantityPercent = 100;
+            const int percentDivisor = 100;
             const int quantityOne = 1;
 
             var carMake = invoice.Properties.TryGet("CarMake");
@@ -365,7 +365,7 @@ LEFT OUTER JOIN KUNREG_EMAIL INVEM ON INVEM.KUND_NR = KUN_KUNR AND INVEM.EMAIL_T
                     // VAT is worked out on the rounded net total of the bucket, not taken from
                     // each line. Example: net 123.45 at 25 percent gives RoundTotal(0.25 * 123.45)
                     // as the VAT amount.
-                    var consumablesOnThisVatRatioVatAmount = RoundTotal((consumablesOnThisVatRatioLine.VatPercentage / quantityPercent) * consumablesNetAmount);
+                    var consumablesOnThisVatRatioVatAmount = RoundTotal((consumablesOnThisVatRatioLine.VatPercentage / percentDivisor) * consumablesNetAmount);
 
                     lines.Add(new InvoiceLine
                     {
