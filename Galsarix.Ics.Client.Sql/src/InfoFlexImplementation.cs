@@ -361,11 +361,10 @@ LEFT OUTER JOIN KUNREG_EMAIL INVEM ON INVEM.KUND_NR = KUN_KUNR AND INVEM.EMAIL_T
                 foreach (var consumablesOnThisVatRatioLine in _consumables[invoice.NumberFormatted])
                 {
                     var roundedConsumablesNetAmount = RoundTotal(consumablesOnThisVatRatioLine.ConsumablesNetAmount);
-                    var consumablesNetAmount = roundedConsumablesNetAmount;
                     // VAT is worked out on the rounded net total of the bucket, not taken from
                     // each line. Example: net 123.45 at 25 percent gives RoundTotal(0.25 * 123.45)
                     // as the VAT amount.
-                    var consumablesOnThisVatRatioVatAmount = RoundTotal((consumablesOnThisVatRatioLine.VatPercentage / percentDivisor) * consumablesNetAmount);
+                    var consumablesOnThisVatRatioVatAmount = RoundTotal((consumablesOnThisVatRatioLine.VatPercentage / percentDivisor) * roundedConsumablesNetAmount);
 
                     lines.Add(new InvoiceLine
                     {
@@ -373,7 +372,7 @@ LEFT OUTER JOIN KUNREG_EMAIL INVEM ON INVEM.KUND_NR = KUN_KUNR AND INVEM.EMAIL_T
                         Quantity = quantityOne,
                         NetAmount = roundedConsumablesNetAmount,
                         VatAmount = consumablesOnThisVatRatioVatAmount,
-                        Amount = consumablesNetAmount + consumablesOnThisVatRatioVatAmount,
+                        Amount = roundedConsumablesNetAmount + consumablesOnThisVatRatioVatAmount,
                         VatPercentage = consumablesOnThisVatRatioLine.VatPercentage,
                         SalesAccount = consumablesOnThisVatRatioLine.ConsumablesSalesAccount,
                     });
