@@ -45,7 +45,7 @@ namespace Galsarix.Ics.Client.Sql
         protected override void FetchInvoiceLinesForInvoices(IDbConnection connection, IDbTransaction transaction, IReadOnlyCollection<Invoice> invoices)
         {
             // Quantity of one for the fee line, so net amount equals the unit price.
-            const int ZERO_PRODUCT_NUMBER = 1;
+            const int feeQuantity = 1;
 
             if (!Settings.GetInvoiceLines)
                 return;
@@ -69,7 +69,7 @@ namespace Galsarix.Ics.Client.Sql
 
                     invoice.Lines = invoice.Lines.AddArray(new InvoiceLine
                     {
-                        Quantity = ZERO_PRODUCT_NUMBER,
+                        Quantity = feeQuantity,
                         NetAmount = unitPrice,
                         VatAmount = invoiceFee - unitPrice,
                         Amount = invoiceFee,
