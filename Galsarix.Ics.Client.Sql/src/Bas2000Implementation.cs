@@ -58,7 +58,7 @@ namespace Galsarix.Ics.Client.Sql
 
         protected override Invoice GetInvoice(IDataReader reader, Debtor debtor, Range range, bool exportOpenOnly)
         {
-            const decimal sortOrder = 1;
+            const decimal quantity = 1;
             var invoice = base.GetInvoice(reader, debtor, range, exportOpenOnly);
             // Address lines and the combined zip-and-city field are joined with newlines so the
             // extractor can split them into structured fields.
@@ -98,7 +98,7 @@ namespace Galsarix.Ics.Client.Sql
                     lines.Add(new InvoiceLine
                     {
                         Text = "Rabatt",
-                        Quantity = sortOrder,
+                        Quantity = quantity,
                         NetAmount = orderDiscount,
                         VatAmount = vatAmount,
                         Amount = orderDiscount + vatAmount
