@@ -302,7 +302,7 @@ ORDER BY f.FAKTURANR, l.STATLINJENR";
             }
             var cmd = connection.CreateCommand();
             cmd.Transaction = transaction;
-            var dbTransaction = transaction != null ? transaction.Connection : null;
+            var transactionConnection = transaction != null ? transaction.Connection : null;
             string text =
                 @"select ";
             if (!String.IsNullOrEmpty(settings.NoDebtorMonitoringCriteria))
@@ -341,7 +341,7 @@ ORDER BY f.FAKTURANR, l.STATLINJENR";
             text += " order by f.FAKTURANR";
             // Settings may contain {0} for the database and {1} for the object owner. Any literal
             // braces in the filters must therefore be doubled.
-            cmd.CommandText = string.Format(text, dbTransaction?.Database ?? connection.Database, settings.ObjectOwner);
+            cmd.CommandText = string.Format(text, transactionConnection?.Database ?? connection.Database, settings.ObjectOwner);
             return cmd;
         }
 
@@ -443,7 +443,7 @@ ORDER BY f.FAKTURANR, l.STATLINJENR";
             cmd.Transaction = transaction;
             // This method requires a non-null transaction, because the database name is taken from
             // its connection.
-            var dbTransaction = transaction.Connection;
+            var transactionConnection = transaction.Connection;
             // Amounts are negated so that payments come out positive.
             string text = @"select t.RESKONTRONR CustomerNumber, t.BILAGSNR PaymentNumber, t.REFERANSENR InvoiceNumber, t.Tekst Text, t.ART VoucherTypeCode, k.NAVN Name, k.ADRESSE1 Address1, k.ADRESSE2 Address2, k.ADRESSE2 Address3, k.POSTNRID ZipCode, k.POSTSTED City, k.TELEFON Phone, k.ORGNR OrganisationNumber, k.MOBIL CellPhone, k.EMAIL Email, k.LANDID CountryCode, t.FORINGSDATO PaymentDate, -t.VALUTABELOP Amount, -t.BELOP Amount2, t.VALUTAKODE CurrencyCode, t.KID KID from reskontroposter t inner join kunde k on t.RESKONTRONR = k.KUNDEID ";
 
@@ -477,7 +477,7 @@ ORDER BY f.FAKTURANR, l.STATLINJENR";
             {
                 text += " limit " + settings.MaximumRows.Value.ToString();
             }
-            cmd.CommandText = string.Format(text, dbTransaction.Database, settings.ObjectOwner);
+            cmd.CommandText = string.Format(text, transactionConnection.Database, settings.ObjectOwner);
             return cmd;
         }
 
