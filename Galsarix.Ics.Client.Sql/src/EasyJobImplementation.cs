@@ -132,7 +132,7 @@ namespace Galsarix.Ics.Client.Sql
 		{
 			var cmd = connection.CreateCommand();
 			cmd.Transaction = transaction;
-			var trans = transaction.Connection;
+			var transactionConnection = transaction.Connection;
 			var sql = @"SELECT ";
 			if (Settings.MaximumRows.HasValue)
 			{
@@ -167,7 +167,7 @@ namespace Galsarix.Ics.Client.Sql
 			sql += @" ORDER BY i.CustomNumber";
 			// {0} becomes the database of the transaction's connection and {1} becomes the object
 			// owner. Literal braces in the settings text would break this format call.
-			sql = string.Format(sql, trans.Database, Settings.ObjectOwner);
+			sql = string.Format(sql, transactionConnection.Database, Settings.ObjectOwner);
 			cmd.CommandText = sql;
 			return cmd;
 		}
@@ -179,25 +179,25 @@ namespace Galsarix.Ics.Client.Sql
 
 			// An invoice is matched on both its number and its customer number. More than one
 			// match is an error, and no match returns null.
-			var matches2 = invoices.Where(i => i.NumberFormatted == invoiceNumber && i.Debtor.Number == customerNumber).ToCollection();
+			var matches = invoices.Where(i => i.NumberFormatted == invoiceNumber && i.Debtor.Number == customerNumber).ToCollection();
 			
-			if (matches2.Count > 1)
+			if (matches.Count > 1)
 			{
-				throw new Exception(@"Found " + matches2.Count + " matches for invoice " + invoiceNumber + @", customer number " + customerNumber);
+				throw new Exception(@"Found " + matches.Count + " matches for invoice " + invoiceNumber + @", customer number " + customerNumber);
 			}
 
-			return matches2.SingleOrDefault();
+			return matches.SingleOrDefault();
 		}
 
 		protected override IDbCommand CreateSelectInvoiceLinesCommand(IDbConnection connection, IDbTransaction transaction, params Invoice[] invoices)
 		{
 			var cmd = connection.CreateCommand();
 			cmd.Transaction = transaction;
-			var trans = transaction.Connection;
+			var transactionConnection = transaction.Connection;
 			// Single quotes in each invoice number are doubled for the IN list. A null number
 			// becomes an empty string.
 			var sql = "SELECT i.CustomNumber AS InvoiceNumber, ISNULL(i.CustomerCustomNumber, a.CustomNumber) CustomerNumber, l.Caption AS Text, l.Price AS NetUnitPrice, Factor*CommitmentDays AS Quantity, Price AS NetUnitPrice, (1-AllowanceFactor)*100 AS DiscountPercentage, (Price*Factor*CommitmentDays*AllowanceFactor) AS NetAmount, (Price*Factor*CommitmentDays*AllowanceFactor*TaxFactor) AS VatAmount, (Price*Factor*CommitmentDays*AllowanceFactor*(1+TaxFactor)) AS Amount FROM [{0}].[{1}].[InvoiceItem] l INNER JOIN [{0}].[{1}].[Invoice] i ON i.IdInvoice = l.IdInvoice INNER JOIN [{0}].[{1}].[Address] a ON a.IdAddress = i.IdAddress WHERE i.CustomNumber IN ('" + string.Join("','", invoices.Select(i => (i.NumberFormatted ?? string.Empty).Replace("'", "''"))) + "') ORDER BY i.CustomNumber, l.SortOrder";
-			sql = string.Format(sql, trans.Database, Settings.ObjectOwner);
+			sql = string.Format(sql, transactionConnection.Database, Settings.ObjectOwner);
 			cmd.CommandText = sql;
 			return cmd;
 		}
