@@ -87,12 +87,12 @@ namespace Galsarix.Ics.Client.Sql
 
         protected override InvoiceLine GetInvoiceLine(IDataReader reader)
         {
-            var invoiceLines = base.GetInvoiceLine(reader);
+            var invoiceLine = base.GetInvoiceLine(reader);
 
             // The line description (Text2) is added to the item name so both end up in one text.
-            invoiceLines.Text = invoiceLines.Text.Append(reader.ReadString("Text2"), null, true);
+            invoiceLine.Text = invoiceLine.Text.Append(reader.ReadString("Text2"), null, true);
 
-            return invoiceLines;
+            return invoiceLine;
         }
 
         protected override IDbCommand CreateSelectInvoicesCommand(IDbConnection connection, IDbTransaction transaction, bool exportOpenOnly, Range range)
