@@ -188,7 +188,7 @@ namespace Galsarix.Ics.Client.Sql
 
             // Child lines (ParentItemID set) keep their text but get zero quantity and amounts, so
             // only top-level lines add to the invoice totals.
-            string sqlStatement = @"
+            return @"
 SELECT 
        i.InvoiceNo InvoiceNumber, 
        l.ItemNo ProductNumber, 
@@ -207,8 +207,6 @@ FROM [" + Settings.ObjectOwner + @"].ShoppingCartItem l
     LEFT OUTER JOIN [" + Settings.ObjectOwner + @"].AccountGroup g ON g.GAccountGroupID = l.AccountGroupID 
 WHERE i.GInvoiceID IN ('" + escapedIds.Implode("','") + @"') 
 ORDER BY l.SortIndex";
-
-            return sqlStatement;
         }
     }
 }
