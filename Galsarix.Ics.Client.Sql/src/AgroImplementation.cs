@@ -181,7 +181,7 @@ namespace Galsarix.Ics.Client.Sql
 				throw new Exception("Failed to read voucher number");
 			}
 
-			var sPostNr = reader.ReadInt("Lopenr");
+			var sequenceNumber = reader.ReadInt("Lopenr");
 			var updated = ReadDate(reader, "LastModified");
 			if (!updated.HasValue)
 			{
@@ -195,7 +195,7 @@ namespace Galsarix.Ics.Client.Sql
 			var encodingSource = new[]
 			                     {
 				                     isPayment.ToInvariantCultureString(), year.ToInvariantCultureString(), number.ToInvariantCultureString(),
-				                     sPostNr.ToInvariantCultureString(),
+				                     sequenceNumber.ToInvariantCultureString(),
 				                     voucher.Debtor.Number,
 				                     voucher.Date.ToShortDateString(CultureInfo.InvariantCulture), voucher.Amount.ToInvariantCultureString(),
 				                     updated.ToInvariantCultureString("s")
@@ -212,10 +212,10 @@ namespace Galsarix.Ics.Client.Sql
 		protected override void OnInvoiceRead(IDataReader reader, Invoice invoice, List<InvoiceProperty> properties,
 			Range range)
 		{
-			var invoiceNumber = reader.ReadString("VoucherNumber");
-			if(invoiceNumber != null)
+			var voucherNumber = reader.ReadString("VoucherNumber");
+			if(voucherNumber != null)
 			{
-				properties.Add("Agro.VoucherNumber", invoiceNumber);
+				properties.Add("Agro.VoucherNumber", voucherNumber);
 			}
 		}
 
