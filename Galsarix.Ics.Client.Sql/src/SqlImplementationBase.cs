@@ -1666,14 +1666,14 @@ namespace Galsarix.Ics.Client.Sql
                                 // leaves 9999 data rows.
                                 while (result.Count < Settings.MaximumRows.GetValueOrDefault(10000) && reader.Read())
                                 {
-                                    var arr = new List<string>();
+                                    var row = new List<string>();
                                     for (var i = 0; i < reader.FieldCount; ++i)
                                     {
                                         var bytes = reader[i] as byte[];
                                         // Binary values are shown by their size only.
-                                        if (bytes != null) arr.Add("[" + ((long)bytes.Length).BytesToString() + "]"); else arr.Add(reader[i].ToString());
+                                        if (bytes != null) row.Add("[" + ((long)bytes.Length).BytesToString() + "]"); else row.Add(reader[i].ToString());
                                     }
-                                    result.Add(arr.ToArray());
+                                    result.Add(row.ToArray());
                                 }
                             }
 
@@ -1763,15 +1763,15 @@ namespace Galsarix.Ics.Client.Sql
                 try
                 {
                     // Firebird doesn't have databases as Sql server. One db = one database file. So we "fetch" the dabase based on the Database parameter in the connection string
-                    var b = new DbConnectionStringBuilder { ConnectionString = Settings.ConnectionString };
-                    var fileName = b.ContainsKey("Database") ? b["Database"].ToString() : "Unknown";
-                    DateTime? lastChanged = null;
+                    var connectionStringBuilder = new DbConnectionStringBuilder { ConnectionString = Settings.ConnectionString };
+                    var fileName = connectionStringBuilder.ContainsKey("Database") ? connectionStringBuilder["Database"].ToString() : "Unknown";
+                    DateTime? created = null;
                     if (File.Exists(fileName))
                     {
                         // The file's creation time is used as Created.
-                        lastChanged = File.GetCreationTime(fileName);
+                        created = File.GetCreationTime(fileName);
                     }
-                    return new[] {new Database {Created = lastChanged, Name = fileName}};
+                    return new[] {new Database {Created = created, Name = fileName}};
                 }
                 catch
                 {
@@ -1934,14 +1934,14 @@ namespace Galsarix.Ics.Client.Sql
 
                 foreach (System.Data.DataRow row in tables.Rows)
                 {
-                    var p = new DatabaseObject
+                    var table = new DatabaseObject
                     {
                         Name = row["TABLE_NAME"].ToString(),
                         Schema = row["TABLE_SCHEMA"].ToString()
                     };
                     try
                     {
-                        p.Created = DateTime.Parse(row["DATE_CREATED"].ToString());
+                        table.Created = DateTime.Parse(row["DATE_CREATED"].ToString());
                     }
                     catch
                     {
@@ -1949,9 +1949,9 @@ namespace Galsarix.Ics.Client.Sql
                     }
 
                     // Table names starting with "MSys" are left out.
-                    if(!p.Name.StartsWith("MSys"))
+                    if(!table.Name.StartsWith("MSys"))
                     {
-                        tableList.Add(p);
+                        tableList.Add(table);
                     }
                 }
 
