@@ -83,11 +83,11 @@ namespace Galsarix.Ics.Client.Sql
                 return null;
             }
 
-            var strInvoices = GetSelectInvoiceLinesQuery(invoices);
+            var query = GetSelectInvoiceLinesQuery(invoices);
 
             var lineCommand = connection.CreateCommand();
             lineCommand.Transaction = transaction;
-            lineCommand.CommandText = strInvoices;
+            lineCommand.CommandText = query;
             return lineCommand;
         }
 
@@ -109,17 +109,17 @@ namespace Galsarix.Ics.Client.Sql
             // Description rows (IsProductLine 0) and product rows (IsProductLine 1) are combined
             // into one set with the same column list. The description rows leave all amount and
             // equipment columns null, and rows marked Intern or Ekskluder are left out.
-            var strInvoices = "SELECT * FROM \r\n                            (\r\n                            SELECT \r\n                            0 AS IsProductLine, \r\n                            f.Fakturanummer InvoiceNumber, \r\n                            d.IdBeskr LineId, \r\n                            NULL AS Amount, \r\n                            NULL AS VatAmount, \r\n                            NULL AS NetAmount, \r\n                            d.Tekst AS [Text],\r\n                            NULL AS DiscountPercentage, \r\n                            NULL AS UnitCode, \r\n                            NULL AS Quantity, \r\n                            NULL AS ProductNumber,\r\n                            NULL AS EquipmentNumber,\r\n\t\t                    NULL AS EquipmentName,\r\n                            NULL AS EquipmentExternalNumber \r\n                            FROM [" + Settings.ObjectOwner + "].Beskrivelse d \r\n                            INNER JOIN [" + Settings.ObjectOwner + "].Ordre o ON d.IdOrdre = o.IdOrdre\r\n                            INNER JOIN [" + Settings.ObjectOwner + "].Faktura f ON f.FR_Ordre = o.IdOrdre\r\n                            WHERE d.Intern = 0\r\n\r\n                            UNION SELECT \r\n                            1 AS IsProductLine, \r\n                            f.Fakturanummer InvoiceNumber, \r\n                            l.ID_Fakturalinje LineId, \r\n                            (l.MVA + l.SUMPRIS) Amount, \r\n                            l.MVA VatAmount, \r\n                            l.SumPris NetAmount, \r\n                            l.Beskrivelse [Text],\r\n                            l.Rabatt DiscountPercentage, \r\n                            l.[Enhet] UnitCode,\r\n                            l.[Antall] Quantity,\r\n                            l.[Varenummer] ProductNumber,\r\n                            l.[FR_Installation] EquipmentNumber,\r\n                            i.[Name] EquipmentName,\r\n                            i.IdBackoffice EquipmentExternalNumber \r\n                            FROM [" + Settings.ObjectOwner + "].[Fakturalinje] l\r\n                            INNER JOIN [" + Settings.ObjectOwner + "].[Faktura] f ON f.ID_Faktura = l.FR_Faktura\r\n                            LEFT OUTER JOIN [" + Settings.ObjectOwner + "].[Installation] i ON i.ID_Installation = l.FR_Installation\r\n                            WHERE l.Ekskluder = 0 AND f.Fakturanummer <> '' AND f.Fakturanummer is NOT NULL) AS s ";
+            var query = "SELECT * FROM \r\n                            (\r\n                            SELECT \r\n                            0 AS IsProductLine, \r\n                            f.Fakturanummer InvoiceNumber, \r\n                            d.IdBeskr LineId, \r\n                            NULL AS Amount, \r\n                            NULL AS VatAmount, \r\n                            NULL AS NetAmount, \r\n                            d.Tekst AS [Text],\r\n                            NULL AS DiscountPercentage, \r\n                            NULL AS UnitCode, \r\n                            NULL AS Quantity, \r\n                            NULL AS ProductNumber,\r\n                            NULL AS EquipmentNumber,\r\n\t\t                    NULL AS EquipmentName,\r\n                            NULL AS EquipmentExternalNumber \r\n                            FROM [" + Settings.ObjectOwner + "].Beskrivelse d \r\n                            INNER JOIN [" + Settings.ObjectOwner + "].Ordre o ON d.IdOrdre = o.IdOrdre\r\n                            INNER JOIN [" + Settings.ObjectOwner + "].Faktura f ON f.FR_Ordre = o.IdOrdre\r\n                            WHERE d.Intern = 0\r\n\r\n                            UNION SELECT \r\n                            1 AS IsProductLine, \r\n                            f.Fakturanummer InvoiceNumber, \r\n                            l.ID_Fakturalinje LineId, \r\n                            (l.MVA + l.SUMPRIS) Amount, \r\n                            l.MVA VatAmount, \r\n                            l.SumPris NetAmount, \r\n                            l.Beskrivelse [Text],\r\n                            l.Rabatt DiscountPercentage, \r\n                            l.[Enhet] UnitCode,\r\n                            l.[Antall] Quantity,\r\n                            l.[Varenummer] ProductNumber,\r\n                            l.[FR_Installation] EquipmentNumber,\r\n                            i.[Name] EquipmentName,\r\n                            i.IdBackoffice EquipmentExternalNumber \r\n                            FROM [" + Settings.ObjectOwner + "].[Fakturalinje] l\r\n                            INNER JOIN [" + Settings.ObjectOwner + "].[Faktura] f ON f.ID_Faktura = l.FR_Faktura\r\n                            LEFT OUTER JOIN [" + Settings.ObjectOwner + "].[Installation] i ON i.ID_Installation = l.FR_Installation\r\n                            WHERE l.Ekskluder = 0 AND f.Fakturanummer <> '' AND f.Fakturanummer is NOT NULL) AS s ";
 
             // Single quotes in invoice numbers are doubled so that each number stays inside its
             // own SQL string literal.
-            strInvoices += "WHERE s.InvoiceNumber IN ('" + string.Join("','", invoices.Select(i => i.NumberFormatted?.Replace("'", "''")).ToArray()) + "')";
+            query += "WHERE s.InvoiceNumber IN ('" + string.Join("','", invoices.Select(i => i.NumberFormatted?.Replace("'", "''")).ToArray()) + "')";
 
             // Sorting on IsProductLine first puts all description rows before all product rows,
             // across every invoice in the batch.
-            strInvoices += " ORDER BY s.IsProductLine, s.InvoiceNumber, s.LineId";
+            query += " ORDER BY s.IsProductLine, s.InvoiceNumber, s.LineId";
 
-            return strInvoices;
+            return query;
         }
 
         protected override IDbCommand CreateSelectInvoicesCommand(IDbConnection connection, IDbTransaction transaction, bool exportOpenOnly, Range range)

@@ -32,7 +32,7 @@ namespace Galsarix.Ics.Client.Sql
         {
             #region FetchPayments WhereClause
 
-            var whereClause = @"
+            var query = @"
 SELECT
     INVOICENR as InvoiceNumber,
     PAYAMOUNT as Amount,
@@ -45,17 +45,17 @@ FROM PAYM
         COMPANY <> ''";
 
             if (!Settings.SqlFilter.IsNullOrEmpty())
-                whereClause += " AND " + Settings.SqlFilter;
+                query += " AND " + Settings.SqlFilter;
             if (range.From != null)
-                whereClause += " AND PAYDOCU >= " + range.From.Value;
+                query += " AND PAYDOCU >= " + range.From.Value;
             if (range.To != null)
-                whereClause += " AND PAYDOCU <= " + range.To.Value;
+                query += " AND PAYDOCU <= " + range.To.Value;
             if (Settings.StartDate != null)
-                whereClause += string.Format(" AND PAYDATE >= '{0:yyyy-MM-dd}'", Settings.StartDate.Value);
+                query += string.Format(" AND PAYDATE >= '{0:yyyy-MM-dd}'", Settings.StartDate.Value);
             
             // The caller's command is reused with its text replaced; its connection and
             // transaction are kept.
-            originalCommand.CommandText = whereClause;
+            originalCommand.CommandText = query;
             return originalCommand;
             #endregion
         }

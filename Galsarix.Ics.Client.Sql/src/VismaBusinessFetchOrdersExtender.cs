@@ -160,7 +160,7 @@ WHERE
             // NetAmount is price times quantity minus the line discount, and VAT is taken as a
             // percentage of that. For example, price 50, quantity 2 and discount 10 give a net of
             // 90, and at a 25 rate the VAT is 22.5. Amount adds that VAT to l.Am, not to the net.
-            string filter = $@"SELECT
+            string query = $@"SELECT
                     l.OrdNo InvoiceNumber,
                     l.LnNo SourceEntryId,
                     l.ProdNo ProductNumber,
@@ -189,20 +189,20 @@ WHERE
             // When this filter is null or empty, nothing is added.
             if (!string.IsNullOrEmpty(GetOrdersLinesSqlFilter))
             {
-                filter += $" AND ({GetOrdersLinesSqlFilter})";
+                query += $" AND ({GetOrdersLinesSqlFilter})";
             }
 
             // Each order is matched by NumberFormatted, or by Number when NumberFormatted is
             // blank. Single quotes are doubled so a quote inside a number stays part of the
             // literal.
-            filter += $" AND l.OrdNo IN ('{string.Join("','", invoiceBulk.Select(i => i.NumberFormatted.IfNotNullOrWhiteSpace().GetValueOrDefault(i.Number.ToString()).Replace("'", "''")).ToArray())}')";
-            filter += " ORDER BY l.OrdNo, l.LnNo ";
+            query += $" AND l.OrdNo IN ('{string.Join("','", invoiceBulk.Select(i => i.NumberFormatted.IfNotNullOrWhiteSpace().GetValueOrDefault(i.Number.ToString()).Replace("'", "''")).ToArray())}')";
+            query += " ORDER BY l.OrdNo, l.LnNo ";
 
             var command = original.Connection.CreateCommand();
             // The lines command reuses the header command's connection and transaction, so lines
             // are read in the same transaction as the headers.
             command.Transaction = original.Transaction;
-            command.CommandText = filter;
+            command.CommandText = query;
             return command;
         }
 
