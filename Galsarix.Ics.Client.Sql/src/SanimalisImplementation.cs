@@ -650,9 +650,8 @@ WHERE sub.col_AccountKeyEnumID IN (
             }
             // The sign is the reverse of the payment queries: here credit rows count as positive
             // net sales. Card and cash payment events are also excluded by their text.
-            var query =
+            return
                 $"SELECT sub.col_BillID InvoiceSourceEntryId, col_AccountName AccountName, col_AccountNo SalesAccount, (CASE WHEN col_DebitCreditEnumID = 1 THEN -col_Amount ELSE col_Amount END) AS NetAmount, col_TaxRate VatPercentage, col_Text Text, col_Number Quantity, col_RDate Date, col_DiscountPercent DiscountPercentage FROM tbl_Billsub sub WHERE sub.col_BillId IN ({string.Join(", ", invoiceIds)}) AND NOT col_AccountKeyEnumID IN ({string.Join(",", excludedAccountKeys.Select(e => (int)e))}) AND NOT col_Event IN ('Betaling, kort','Betaling, kontanter')";
-            return query;
         }
 
     }
