@@ -81,17 +81,17 @@ namespace Galsarix.Ics.Client.Sql
                     "-(CASE WHEN DebLTransaction.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND DebLTransaction.ExchangeAmount <> 0 THEN DebLTransaction.ExchangeAmount ELSE DebLTransaction.Amount END)";
             }
 
-            string customerNumber_Expression;
+            string customerNumberExpression;
             if (Settings.UseCustomerInsteadOfChain)
             {
-                customerNumber_Expression = "DebLTransaction.CustomerNo";
+                customerNumberExpression = "DebLTransaction.CustomerNo";
             }
             //can be null if not in a chain
             else
             {
                 // A customer whose chain number is 0 or null is reported under its own number;
                 // otherwise it is reported under the chain number.
-                customerNumber_Expression = "(case when isnull(c.ChainNo, 0) = 0 then DebLTransaction.CustomerNo else c.ChainNo end)";
+                customerNumberExpression = "(case when isnull(c.ChainNo, 0) = 0 then DebLTransaction.CustomerNo else c.ChainNo end)";
             }
 
             string commandText = "SELECT ";
@@ -103,7 +103,7 @@ namespace Galsarix.Ics.Client.Sql
 
             commandText += "*";
 
-            commandText += " FROM (SELECT " + customerNumber_Expression + @" CustomerNumber,
+            commandText += " FROM (SELECT " + customerNumberExpression + @" CustomerNumber,
                     DebLTransaction.UniqueNo SourceEntryId,
                     DebLTransaction.VoucherNo PaymentNumber, 
                     DebLTransaction.ContraEntryNo InvoiceNumber, 
@@ -488,12 +488,12 @@ namespace Galsarix.Ics.Client.Sql
                 ).ToCollection();
             if (matchedInvoices.Count != 1)
             {
-                ICollection<Invoice> matchedInvoices2 = matchedInvoices.Where(i =>
+                ICollection<Invoice> invoicesMatchedByCommonInvoiceId = matchedInvoices.Where(i =>
                 (i.PropertiesDictionary["VismaGlobal.CustomerOrderCopy.CommonInvoiceID"] == commonInvoiceId)
                 ).ToCollection();
-                if (matchedInvoices2.Count == 1)
+                if (invoicesMatchedByCommonInvoiceId.Count == 1)
                 {
-                    return matchedInvoices2.Single();
+                    return invoicesMatchedByCommonInvoiceId.Single();
                 }
                 throw new Exception("More than one invoice matched an invoice line with OrderCopyNo=" + orderCopyNo +
                                     " or CommonInvoiceID=" + commonInvoiceId + Environment.NewLine + string.Join(Environment.NewLine, matchedInvoices.Select(m => m.GetName())));
@@ -662,9 +662,9 @@ namespace Galsarix.Ics.Client.Sql
                 var invoice = invoices.Where(c => c.VoucherType == VoucherType.Invoice).TrySingle();
                 if (invoice != null)
                 {
-                    foreach (var pv in invoices.Where(v => v.VoucherType == VoucherType.Payment && string.IsNullOrEmpty(v.InvoiceNumber)))
+                    foreach (var payment in invoices.Where(v => v.VoucherType == VoucherType.Payment && string.IsNullOrEmpty(v.InvoiceNumber)))
                     {
-                        pv.InvoiceNumber = invoice.InvoiceNumber;
+                        payment.InvoiceNumber = invoice.InvoiceNumber;
                     }
                 }
             }
@@ -677,10 +677,10 @@ namespace Galsarix.Ics.Client.Sql
 
         public string CreateSelectInvoicesQuery(Range range, string database)
         {
-            string customerNumber_Expression;
+            string customerNumberExpression;
             if (Settings.UseCustomerInsteadOfChain)
             {
-                customerNumber_Expression = "o.CustomerNo";
+                customerNumberExpression = "o.CustomerNo";
             }
             //can be null if not in a chain.
             else
@@ -688,7 +688,7 @@ namespace Galsarix.Ics.Client.Sql
                 // As in the transaction queries, a chain number that is 0 or null falls back to
                 // the customer's own number. The outer ISNULL then turns any remaining null into
                 // an empty string.
-                customerNumber_Expression = "(case when isnull(o.ChainNo, 0) = 0 then o.CustomerNo else o.ChainNo end)";
+                customerNumberExpression = "(case when isnull(o.ChainNo, 0) = 0 then o.CustomerNo else o.ChainNo end)";
             }
 
             string commandText = "SELECT ";
@@ -717,7 +717,7 @@ namespace Galsarix.Ics.Client.Sql
                 commandText += ", CASE WHEN (" + Settings.NoDebtorMonitoringCriteria + ") THEN 1 ELSE 0 END NoDebtorMonitoring";
             }
 
-            commandText += " FROM (SELECT ISNULL(" + customerNumber_Expression + @", '') CustomerNumber, o.OrderCopyNo, o.CommonInvoiceID, o.InvoiceNo InvoiceNumber, o.NameContactNoInvoice Reference, ";
+            commandText += " FROM (SELECT ISNULL(" + customerNumberExpression + @", '') CustomerNumber, o.OrderCopyNo, o.CommonInvoiceID, o.InvoiceNo InvoiceNumber, o.NameContactNoInvoice Reference, ";
 
             commandText += GetCustomerNameField(Settings);
 
@@ -747,7 +747,7 @@ namespace Galsarix.Ics.Client.Sql
             commandText += @"'' Text, o.Kid KID,  o.TotalGross, o.TermsOfPayCustNo, o.PaymentTypeNo, c.CompanyNo OrganisationNumber, c.CustomerGrpNo CustomerGroup, o.CustomerProfileNo, o.DepNo, (CASE WHEN o.DepNo > 0 THEN o.DepNo ELSE NULL END) DepartmentCode, dep.Name Department, 0 VoucherTypeNo, ctry.Name Country, ctry.Alfa2Code CountryCode, (CASE WHEN o.ProjectNo > 0 THEN o.ProjectNo ELSE NULL END) ProjectCode, p.Name Project, " + (Settings.GetPrintedInvoices ? "o.PdfInvoiceLink PrintedDocumentPath, " : "") + "l.LanguageCode, o.ShipmentTypeNo, o.PrintProfileNo,o.CashierTermStan" +
                 @"  from [" + database + "].[" + Settings.ObjectOwner + "].CustomerOrderCopy o left outer join [" + database + "].[" + Settings.ObjectOwner + "].[Department] dep " +
                 @"ON dep.DepNo = o.DepNo left join [" + database + "].[" + Settings.ObjectOwner + "].[Customer] c " +
-                @"on c.CustomerNo = " + customerNumber_Expression + " ";
+                @"on c.CustomerNo = " + customerNumberExpression + " ";
 
             if (!Settings.DisableCurrencyHandling)
             {
@@ -892,18 +892,18 @@ namespace Galsarix.Ics.Client.Sql
                     "(CASE WHEN DebLTransaction.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND DebLTransaction.ExchangeAmount <> 0 THEN DebLTransaction.ExchangeAmount ELSE DebLTransaction.Amount END)";
             }
 
-            string customerNumber_Expression;
+            string customerNumberExpression;
             if (settings.UseCustomerInsteadOfChain)
             {
-                customerNumber_Expression = "DebLTransaction.CustomerNo";
+                customerNumberExpression = "DebLTransaction.CustomerNo";
             }
             //can be null if not in a chain
             else
             {
-                customerNumber_Expression = "(case when isnull(c.ChainNo, 0) = 0 then DebLTransaction.CustomerNo else c.ChainNo end)";
+                customerNumberExpression = "(case when isnull(c.ChainNo, 0) = 0 then DebLTransaction.CustomerNo else c.ChainNo end)";
             }
 
-            string commandText = "SELECT " + customerNumber_Expression + @" CustomerNumber,
+            string commandText = "SELECT " + customerNumberExpression + @" CustomerNumber,
                     o.OrderCopyNo, 
                     o.CommonInvoiceID,
                     o.CustomerProfileNo,
@@ -1201,20 +1201,20 @@ namespace Galsarix.Ics.Client.Sql
                     "(CASE WHEN GLAccountTransaction.CurrencyNo <> 0 AND cur.CurrencyCode <> 'NOK' AND GLAccountTransaction.ExchangeAmount <> 0 THEN GLAccountTransaction.ExchangeAmount ELSE GLAccountTransaction.Amount END)";
             }
 
-            string customerNumber_Expression;
+            string customerNumberExpression;
             if (Settings.UseCustomerInsteadOfChain)
             {
-                customerNumber_Expression = "GLAccountTransaction.CustomerNo";
+                customerNumberExpression = "GLAccountTransaction.CustomerNo";
             }
             //can be null if not in a chain
             else
             {
-                customerNumber_Expression = "(case when isnull(c.ChainNo, 0) = 0 then GLAccountTransaction.CustomerNo else c.ChainNo end)";
+                customerNumberExpression = "(case when isnull(c.ChainNo, 0) = 0 then GLAccountTransaction.CustomerNo else c.ChainNo end)";
             }
 
             string commandText =
                 "SELECT " + amountExpression + @" AS DebitAmount, GLAccountTransaction.VoucherTypeNo VoucherTypeCode, GLAccountTransaction.UniqueNo SourceEntryId, GLAccountTransaction.VoucherNo VoucherNumber, GLAccountTransaction.VoucherNo InvoiceNumber, " +
-                "CASE WHEN GLAccountTransaction.GLAccountNo = '1500' THEN " + customerNumber_Expression + " ELSE GLAccountTransaction.GLAccountNo END AS AccountNumber, " +
+                "CASE WHEN GLAccountTransaction.GLAccountNo = '1500' THEN " + customerNumberExpression + " ELSE GLAccountTransaction.GLAccountNo END AS AccountNumber, " +
                 "CASE WHEN GLAccountTransaction.GLAccountNo = '1500' THEN 1 ELSE 0 END AS IsDebtorRecord, " +
                 "CASE WHEN GLAccountTransaction.GLAccountNo = '1500' THEN 0 ELSE 1 END AS IsSalesRecord, " +
                 "GLAccountTransaction.Amount, GLAccountTransaction.VoucherDate Date, GLAccountTransaction.DepNo DepartmentCode, GLAccountTransaction.Description Text, DebLTransaction.*, ";
