@@ -1159,11 +1159,9 @@ namespace Galsarix.Ics.Client.Sql
                 }
                 if (_interestNoteVoucherTypes.Contains(voucherTypeNo))
                 {
-                    string _;
-                    string __;
                     // Interest notes booked with a type shared with payments count as payments
                     // unless the text is recognised as an interest and fees line.
-                    return (_paymentVoucherTypes.Contains(voucherTypeNo) && !invoice.Text.IsInterestAndFees(out _, out __)
+                    return (_paymentVoucherTypes.Contains(voucherTypeNo) && !invoice.Text.IsInterestAndFees(out _, out _)
                                ? VoucherType.Payment
                                : VoucherType.InterestNote);
                 }
