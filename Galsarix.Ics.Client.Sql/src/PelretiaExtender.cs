@@ -34,8 +34,8 @@ namespace Galsarix.Ics.Client.Sql
 			if (invoice != null)
 			{
 				var invoiceNumber = invoice.Number;
-				var kn = invoice.Debtor.Number;
-				string ekn = reader.ReadString("ExternalCustomerNumber");
+				var customerNumber = invoice.Debtor.Number;
+				string externalCustomerNumber = reader.ReadString("ExternalCustomerNumber");
 
 				int customerNumberSize = 7;
 				int bankGiroNumberSize = 7; // Always 7
@@ -52,22 +52,22 @@ namespace Galsarix.Ics.Client.Sql
 				if (isOverheadAccount)
 				{
 					prefix = "6";
-					kn = ResolveCustomerNumber(ekn, kn, "3");
+					customerNumber = ResolveCustomerNumber(externalCustomerNumber, customerNumber, "3");
 				}
 				else if (isExternalAccount)
 				{
 					prefix = "3";
-					kn = ResolveCustomerNumber(ekn, kn, "0");
+					customerNumber = ResolveCustomerNumber(externalCustomerNumber, customerNumber, "0");
 				}
 				else if (isPostAccount)
 				{
 					prefix = "4";
-					kn = ResolveCustomerNumber(ekn, kn, "2");
+					customerNumber = ResolveCustomerNumber(externalCustomerNumber, customerNumber, "2");
 				}
 				else if (isKarCustomer)
 				{
 					prefix = "5";
-					kn = ResolveCustomerNumber(ekn, kn, "1");
+					customerNumber = ResolveCustomerNumber(externalCustomerNumber, customerNumber, "1");
 				}
 				else if (invoiceNumber >= 1000000 && invoiceNumber <= 1999999)
 				{
@@ -76,10 +76,10 @@ namespace Galsarix.Ics.Client.Sql
 				}
 				else
 				{
-					kn = null;
+					customerNumber = null;
 				}
 
-				if (kn == null)
+				if (customerNumber == null)
 				{
 					invoice.Kid = null;
 				}
@@ -87,10 +87,10 @@ namespace Galsarix.Ics.Client.Sql
 				{
 					// With a 7-digit customer part, customer "123" under prefix "5" becomes
 					// "50000123", which is 8 characters before the invoice number is added.
-					invoice.Kid = Kid.GenerateStandardKid(prefix + StringExtensions.MaxLength(kn.PadLeft(customerNumberSize, '0'), customerNumberSize, true, ""), (customerNumberSize + prefix.Length), invoice.Number.ToString(), bankGiroNumberSize);
+					invoice.Kid = Kid.GenerateStandardKid(prefix + StringExtensions.MaxLength(customerNumber.PadLeft(customerNumberSize, '0'), customerNumberSize, true, ""), (customerNumberSize + prefix.Length), invoice.Number.ToString(), bankGiroNumberSize);
 				}
 
-				invoice.Properties = invoice.Properties.AddOrCreate("Pelretia.ExternalCustomerNumber", ekn);
+				invoice.Properties = invoice.Properties.AddOrCreate("Pelretia.ExternalCustomerNumber", externalCustomerNumber);
 			}
 
 			return invoice;
