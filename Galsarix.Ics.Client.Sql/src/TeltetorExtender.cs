@@ -95,9 +95,9 @@ namespace Galsarix.Ics.Client.Sql
             if (!string.IsNullOrEmpty(Settings.SqlFilter))
                 sql += String.Format(" and ({0}) ", Settings.SqlFilter);
 
-            var rf = new AlphaNumericSqlRangeFilterBuilder("CustTr.InvoNo").Get(range);
-            if (rf != null)
-                sql += " and (" + rf + ")";
+            var rangeFilter = new AlphaNumericSqlRangeFilterBuilder("CustTr.InvoNo").Get(range);
+            if (rangeFilter != null)
+                sql += " and (" + rangeFilter + ")";
 
             if (Settings.StartDate.HasValue)
                 sql += String.Format(" AND CustTr.VoDt >= {0}", Settings.StartDate.Value.ToString("yyyyMMdd"));
