@@ -46,8 +46,8 @@ namespace Galsarix.Ics.Client.Sql
                         {
                             // The probe query already excludes empty and null registration
                             // numbers, so any row it returns counts.
-                            var x = reader.ReadString("CarRegNo");
-                            if (x != null)
+                            var carRegNo = reader.ReadString("CarRegNo");
+                            if (carRegNo != null)
                             {
                                 // One non-null registration number from either the invoice or
                                 // credit note header is enough to turn on the vehicle fields. A
