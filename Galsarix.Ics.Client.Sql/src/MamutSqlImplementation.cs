@@ -981,7 +981,7 @@ c.EMAIL Email
         private IEnumerable<string> GetExistingIcsVoucherNumbers(IDbConnection connection, IDbTransaction transaction, IEnumerable<string> vouchers, IEnumerable<int> years)
         {
             var foundVouchers = vouchers.Distinct().ToArray();
-            var y = years.Distinct().ToArray();
+            var distinctYears = years.Distinct().ToArray();
 
             var equalityChecks = foundVouchers.Select(number => "(l.DESCRIPTION LIKE '%(ICS #" + EscapeSqlString(number) + ")')").ToList();
             var result = new List<string>();
@@ -999,7 +999,7 @@ c.EMAIL Email
                     }
 
                     var commandText = "SELECT DESCRIPTION FROM [{0}].[{1}].[G_MAINL] l WHERE (" + string.Join(" OR ", list) +
-                                      ") AND Accyear IN (" + string.Join(", ", y) + ") GROUP BY DESCRIPTION";
+                                      ") AND Accyear IN (" + string.Join(", ", distinctYears) + ") GROUP BY DESCRIPTION";
                     command.CommandText = string.Format(commandText, connection.Database, Settings.ObjectOwner);
 
                     using (var reader = command.ExecuteReader())
