@@ -228,7 +228,6 @@ namespace Galsarix.Ics.Client.Sql
                     // In Mamut transactions have no voucher numbers.
                     // This is emulated by using a particular way of writing the text of a transaction when booked.
                     // However, the user can manually modify that text and thereby deserve the voucher number.
-                    // See HG-7598
                     if (LocalizationUtilities.IsIcsBookedVoucher(invoice.Text, out voucherNumber, out synchronizationReference, out voucherType))
                     {
                         invoice.SynchronizationReference = synchronizationReference;
