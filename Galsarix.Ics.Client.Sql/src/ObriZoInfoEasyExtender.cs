@@ -51,15 +51,15 @@ LEFT OUTER JOIN [PMPOverordnet] ON [PMPOverordnet].PostNummer = PR.PostNummer AN
         {
             // https://www.infoeasy.no/oppslag/fakturaservice-faktura-tjenestene/formatkrav-til-besked-og-oppdragslegeme-for-innlogget-kunde/
             // https://www.infoeasy.no/oppslag/om-infoeasy/kunde/formatkrav-overordnet-for-kid-i-innkreving/
-            var top900Pnr = reader.ReadString("OverordnetPnr");
-            if (top900Pnr.IsNotNullOrEmpty())
+            var parentPostNumber = reader.ReadString("OverordnetPnr");
+            if (parentPostNumber.IsNotNullOrEmpty())
             {
                 // The reference is built from the parent post number and the invoice date using
                 // KidFormat; invoices without a parent post number keep their properties
                 // unchanged.
-                var kid = Kid.GenerateStandardKid(KidFormat, null, top900Pnr, invoice.Date);
+                var kid = Kid.GenerateStandardKid(KidFormat, null, parentPostNumber, invoice.Date);
                 invoice.Properties = invoice.Properties
-                    .AddOrCreate("InfoEasy.OverordnetPostNummer", top900Pnr)
+                    .AddOrCreate("InfoEasy.OverordnetPostNummer", parentPostNumber)
                     .AddOrCreate("InfoEasy.BetalingsspesifikasjonKID", kid);
             }
 
