@@ -144,7 +144,7 @@ namespace Galsarix.Ics.Client.Sql
                 .GroupBy(p => new { p.Date.Date })
                 .SelectMany(dateGroup =>
                 {
-                    var paymentNubmerBase = dateGroup.Key.Date.ToString("yyMMdd");
+                    var paymentNumberBase = dateGroup.Key.Date.ToString("yyMMdd");
                     var intervalNumber = 0;
                     return dateGroup
                         .OrderBy(v => v.NumberFormatted)
@@ -154,7 +154,7 @@ namespace Galsarix.Ics.Client.Sql
                                 // The counter is captured per date group, so it starts again at 1
                                 // for each day. Because the sequence is lazy, enumerating it again
                                 // keeps counting up from where it stopped.
-                                v.NumberFormatted = paymentNubmerBase + (++intervalNumber)
+                                v.NumberFormatted = paymentNumberBase + (++intervalNumber)
                                     .ToInvariantCultureString().PadLeft(3, '0');
                                 return v;
                             });
