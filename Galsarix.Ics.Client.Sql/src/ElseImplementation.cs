@@ -460,14 +460,14 @@ WHERE p.[Open] = 5 and p.[Referanse] = 'Faktura' ";
                 throw new NotSupportedException("VoucherType " + voucher.VoucherType + " is not supported");
             }
 
-            var oLeDbConnection = connection as OleDbConnection;
-            if (oLeDbConnection != null)
+            var oleDbConnection = connection as OleDbConnection;
+            if (oleDbConnection != null)
             {
                 // Positional "?" placeholders mean the parameters below must be added in exactly
                 // the column order of this INSERT.
                 var insertVoucherCommand = new OleDbCommand(
                     "INSERT INTO T30Transimport (Kundenr, Fakturanr, Dato, beløp, transtype, eksternref) VALUES (?, ?, ?, ?, ?, ?)"
-                    , oLeDbConnection, (OleDbTransaction)transaction);
+                    , oleDbConnection, (OleDbTransaction)transaction);
                 insertVoucherCommand.Parameters.AddWithValue("@Kundenr", voucher.Debtor.Number);
                 insertVoucherCommand.Parameters.AddWithValue("@Fakturanr", voucher.InvoiceNumber.ToInt32());
                 // Date and amount get explicit OLE DB types (DBDate, Currency) rather than the
