@@ -761,7 +761,7 @@ from [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_tableBa
             // When the entry is a payment (type 1), the number of the closing or closed document
             // is returned as InvoiceNumber. When it is a credit note (type 3), it is returned as
             // CreditInvoiceNumber. For other types both are NULL.
-            var closedby_sql = HasClosedByField ?
+            var closedBySql = HasClosedByField ?
                 "(CASE WHEN entry.[Document Type] = 1 THEN ISNULL(closedby.[Document No_], closed.[Document No_]) ELSE NULL END) AS InvoiceNumber, " + Environment.NewLine +
                 "(CASE WHEN entry.[Document Type] = 3 THEN ISNULL(closedby.[Document No_], closed.[Document No_]) ELSE NULL END) AS CreditInvoiceNumber, "
                 : null;
@@ -769,7 +769,7 @@ from [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_tableBa
             query +=
                 $@" details.[Document No_] VoucherNumber, 
                 entry.[Applies-to Doc_ No_] AS AppliesToDocNo, 
-                {closedby_sql} 
+                {closedBySql} 
                 entry.[Document Type] VoucherTypeCode, 
                 entry.[Customer No_] CustomerNumber, 
                 entry.[Document Date] InvoiceDate, 
@@ -865,7 +865,7 @@ from [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_tableBa
                 }
 
                 // closed finds an entry that this entry closed, and closedby is the entry that
-                // closed this one. ISNULL in closedby_sql prefers closedby.
+                // closed this one. ISNULL in closedBySql prefers closedby.
                 query +=
                     $"{Environment.NewLine}" +
                     $"OUTER APPLY (SELECT DISTINCT top 1 [Document No_], [Closed by Entry No_] FROM [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_customerLedgerTableName}{Settings.TableSuffix}] WHERE [Closed by Entry No_] = entry.[Entry No_]) AS closed " +
