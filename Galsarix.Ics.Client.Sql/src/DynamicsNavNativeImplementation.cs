@@ -130,11 +130,11 @@ namespace Galsarix.Ics.Client.Sql
             var invoiceLength = reader.ReadInt("KidInvoiceNumberLength");
 
 
-            var customer = reader.ReadString("CustomerNumber");
-			var invoice = reader.ReadString("InvoiceNumber");
+            var customerNumber = reader.ReadString("CustomerNumber");
+			var invoiceNumber = reader.ReadString("InvoiceNumber");
 
 
-			return Kid.GenerateStandardKid(customer, customerLength, invoice, invoiceLength);
+			return Kid.GenerateStandardKid(customerNumber, customerLength, invoiceNumber, invoiceLength);
         }
 
         public override IDbTransaction BeginTransaction(IDbConnection connection)
