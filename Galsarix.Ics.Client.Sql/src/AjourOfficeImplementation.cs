@@ -13,7 +13,7 @@ namespace Galsarix.Ics.Client.Sql
 {
     public class AjourOfficeImplementation : SqlImplementationBase<AjourOfficeSettings>
     {
-        private readonly AddressExtractor _address = new AddressExtractor();
+        private readonly AddressExtractor _addressExtractor = new AddressExtractor();
         private readonly DateTime _minDate = new DateTime(1900, 1, 1);
 
         public AjourOfficeImplementation(AjourOfficeSettings settings)
@@ -34,7 +34,7 @@ namespace Galsarix.Ics.Client.Sql
             // The three address lines are joined with newlines and parsed as one block, so the
             // extractor can pick out postal code and city from any line. If nothing can be
             // extracted, an empty Address is used rather than null.
-            result.Debtor.Address = _address.Extract((result.Debtor.Address.Address1 + Environment.NewLine + result.Debtor.Address.Address2 + Environment.NewLine + reader.ReadString("Address3"))
+            result.Debtor.Address = _addressExtractor.Extract((result.Debtor.Address.Address1 + Environment.NewLine + result.Debtor.Address.Address2 + Environment.NewLine + reader.ReadString("Address3"))
                                                           .Trim(), false).AsWcfAddress() ?? new Address();
             // Country is set after the address is replaced, since the freshly extracted address
             // would otherwise overwrite it.
@@ -42,7 +42,7 @@ namespace Galsarix.Ics.Client.Sql
             // Due dates before 1900-01-01 are treated as no due date.
             if (result.DateDue != null && result.DateDue.Value < _minDate)
                 result.DateDue = null;
-            result.DeliveryAddress = _address.Extract(reader.ReadString("DeliveryAddress"), false).AsWcfAddress();
+            result.DeliveryAddress = _addressExtractor.Extract(reader.ReadString("DeliveryAddress"), false).AsWcfAddress();
 
             // Leading zeros are stripped so numbers match what FindInvoiceByNumber looks up; for
             // example "00012345" becomes "12345". An all-zero number becomes an empty string.
