@@ -481,7 +481,7 @@ namespace Galsarix.Ics.Client.Sql
             command.Transaction = transaction;
             var transactionConnection = transaction.Connection;
 
-            const string cCommandText =
+            const string commandTemplate =
                 @"select {0}f.fakturabelop AS Amount, 
 f.fakturamva_grunnlag AS NetInfo, 
 f.fakturamva AS VatInfo, 
@@ -521,7 +521,7 @@ from FAKTURA AS f left join KUNDE AS k on f.kundenr = k.kundenr AND k.hotellnr =
 ";
             // The Remainder column is selected only for open-only exports. GetPrintedDocument
             // skips the PDF whenever a remainder is present.
-            var commandText = string.Format(cCommandText, exportOpenOnly ? "f.restbelop AS Remainder, " : "");
+            var commandText = string.Format(commandTemplate, exportOpenOnly ? "f.restbelop AS Remainder, " : "");
 
             commandText += " where f.hotellnr = " + Settings.HotelNumber;
             if (exportOpenOnly)
