@@ -148,15 +148,15 @@ namespace Galsarix.Ics.Client.Sql
         public Invoice GetInvoice(Invoice invoice, IDataReader reader, Debtor debtor, Range range)
         {
             if (invoice != null) {
-                var CAR_RegNo = (reader["R7"] as string ?? "").Trim();
-                if (!string.IsNullOrEmpty(CAR_RegNo)) {
+                var carRegNo = (reader["R7"] as string ?? "").Trim();
+                if (!string.IsNullOrEmpty(carRegNo)) {
                     // The registration number replaces any existing text, and the damage number is
                     // then appended after a comma when the text is non-empty.
-                    invoice.Text = "Bilreg. nr: " + CAR_RegNo;
+                    invoice.Text = "Bilreg. nr: " + carRegNo;
                 }
-                var DamageNo = (reader["Inf2"] as string ?? "").Trim();
-                if (!string.IsNullOrEmpty(DamageNo)) {
-                    invoice.Text = invoice.Text + (string.IsNullOrEmpty(invoice.Text) ? "" : ", ") + "Skadenummer: " + DamageNo;
+                var damageNo = (reader["Inf2"] as string ?? "").Trim();
+                if (!string.IsNullOrEmpty(damageNo)) {
+                    invoice.Text = invoice.Text + (string.IsNullOrEmpty(invoice.Text) ? "" : ", ") + "Skadenummer: " + damageNo;
                 }
             }
             return invoice;
@@ -172,10 +172,10 @@ namespace Galsarix.Ics.Client.Sql
 
             // The join must go before the first " where "; if none is found the index is -1 and
             // Substring throws.
-            var whereSeperatorIndex = sql.IndexOf(" where ", StringComparison.InvariantCultureIgnoreCase);
+            var whereSeparatorIndex = sql.IndexOf(" where ", StringComparison.InvariantCultureIgnoreCase);
             // The left outer join keeps invoices that have no order document, in which case Inf2
             // reads as null.
-            sql = sql.Substring(0, whereSeperatorIndex) + string.Format(" left outer join (select InvoNo OrdInvoNo, Inf2 from [{0}].[{1}].OrdDoc) ord on ord.OrdInvoNo = CustTr.InvoNo", original.Connection.Database, Settings.ObjectOwner) + sql.Substring(whereSeperatorIndex);
+            sql = sql.Substring(0, whereSeparatorIndex) + string.Format(" left outer join (select InvoNo OrdInvoNo, Inf2 from [{0}].[{1}].OrdDoc) ord on ord.OrdInvoNo = CustTr.InvoNo", original.Connection.Database, Settings.ObjectOwner) + sql.Substring(whereSeparatorIndex);
 
             original.CommandText = sql;
 
