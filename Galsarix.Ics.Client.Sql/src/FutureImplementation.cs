@@ -331,22 +331,22 @@ namespace Galsarix.Ics.Client.Sql
             // Skips vouchers already booked. existingVouchers holds the file descriptions parsed
             // from BE_TEKST, so they are matched against NumberFormatted, not against the numeric
             // Number.
-            IVoucher[] voucherChunk = voucherList.Where(v => !existingVouchers.Contains(v.NumberFormatted)).ToArray();
+            IVoucher[] vouchersToBook = voucherList.Where(v => !existingVouchers.Contains(v.NumberFormatted)).ToArray();
 
-            if (!voucherChunk.Any())
+            if (!vouchersToBook.Any())
             {
                 return null;
             }
 
             // Checked only on vouchers still to book. Those already booked may lack an invoice
             // number.
-            if (voucherChunk.Any(v => string.IsNullOrEmpty(v.InvoiceNumber)))
+            if (vouchersToBook.Any(v => string.IsNullOrEmpty(v.InvoiceNumber)))
             {
                 throw new Exception("Invoice number must be specified on all vouchers");
             }
 
             // Invoice numbers must parse as integers. Duplicates are removed before fetching.
-            var invoiceNumbers = voucherChunk.Select(v => v.InvoiceNumber.ToInt32()).Distinct().ToList();
+            var invoiceNumbers = vouchersToBook.Select(v => v.InvoiceNumber.ToInt32()).Distinct().ToList();
 
             // Fetches the orders behind the invoices as contiguous number ranges rather than one
             // query per number.
@@ -380,7 +380,7 @@ namespace Galsarix.Ics.Client.Sql
                 _orderIds[order.NumberFormatted] = order.SourceEntryId;
             }
 
-            return base.DeliverVouchers(voucherChunk, connection, transaction);
+            return base.DeliverVouchers(vouchersToBook, connection, transaction);
         }
 
         protected override IDbCommand CreateInsertVoucherCommand(IVoucher voucher, IDbConnection connection, IDbTransaction transaction)
