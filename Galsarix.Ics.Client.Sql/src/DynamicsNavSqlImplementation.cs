@@ -400,8 +400,7 @@ namespace Galsarix.Ics.Client.Sql
             var lineSum = invoice.Lines.Sum(l => l.Amount.GetValueOrDefault());
             // A zero on either side never inverts, so a voucher with no line amounts, or an amount
             // of 0, keeps its lines as read.
-            var invert = (invoiceSum > 0 && lineSum < 0) || (invoiceSum < 0 && lineSum > 0);
-            return invert;
+            return (invoiceSum > 0 && lineSum < 0) || (invoiceSum < 0 && lineSum > 0);
         }
 
         protected override IDbCommand CreateSelectInvoiceLinesCommand(IDbConnection connection,
