@@ -118,8 +118,7 @@ namespace Galsarix.Ics.Client.Sql
                 }
 
                 int ordinal = record.GetOrdinal(name);
-                var bytes = (byte[])record.GetValue(ordinal);
-                return bytes;
+                return (byte[])record.GetValue(ordinal);
             }
             catch
             {
