@@ -327,9 +327,7 @@ INNER JOIN [{connection.Database}].[{Settings.ObjectOwner}].[{Settings.CompanyNa
 
             // Select is deferred, so each query text is built only when the caller iterates over
             // it.
-            var queries = columns.Select(column => (column, GenerateConfigureDebtorCellPhoneNumberQuery(connection, column)));
-
-            return queries;
+            return columns.Select(column => (column, GenerateConfigureDebtorCellPhoneNumberQuery(connection, column)));
         }
 
         private string GenerateConfigureDebtorCellPhoneNumberQuery(IDbConnection connection, string suggestion)
@@ -727,8 +725,7 @@ from [{databaseName}].[{Settings.ObjectOwner}].[{Settings.CompanyName}${_tableBa
 
         private string GetDebtorReferenceField(string tableName)
         {
-            var referenceField = Settings.DebtorReferenceField.GetValueOrDefault(tableName.Append("[Your Reference]", "."));
-            return referenceField;
+            return Settings.DebtorReferenceField.GetValueOrDefault(tableName.Append("[Your Reference]", "."));
         }
 
         public string BuildTransactionsSql(bool exportOpenOnly, Range range, string databaseName)
