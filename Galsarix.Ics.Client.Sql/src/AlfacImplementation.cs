@@ -287,7 +287,7 @@ namespace Galsarix.Ics.Client.Sql
     /// GetInvoiceLine depends on.
     /// </summary>
     public string CreateSelectInvoiceLinesQuery(IEnumerable<int> invoiceNumbers) {
-      var query =
+      return
         "SELECT i.ID AS OrderNumber, " +
         "CAST (i.NR_RECHNUNG AS int) AS InvoiceNumber, " +
         "l.POS_NR AS LineNumber, " +
@@ -305,8 +305,6 @@ namespace Galsarix.Ics.Client.Sql
         $"WHERE i.NR_RECHNUNG IN ({string.Join(", ", invoiceNumbers)}) " +
         $"AND i.OR_MANDANT = {Settings.ClientId} " +
         "ORDER BY i.NR_RECHNUNG, l.ID, l.POS_NR";
-
-      return query;
     }
   }
 }
