@@ -53,56 +53,56 @@ namespace Galsarix.Ics.Client.Sql
 					// Lines are read in the same base amounts as the invoice header, so they are
 					// divided by the factor stored in OnInvoiceRead. A missing or zero factor
 					// leaves them unchanged.
-					decimal value = (item.Properties.TryGet("PcKasseCurrencyFactor").ToDecimalNullable(CultureInfo.InvariantCulture) ?? default(decimal));
-					if (value != 0m)
+					decimal currencyFactor = (item.Properties.TryGet("PcKasseCurrencyFactor").ToDecimalNullable(CultureInfo.InvariantCulture) ?? default(decimal));
+					if (currencyFactor != 0m)
 					{
-						foreach (InvoiceLine line2 in item.Lines)
+						foreach (InvoiceLine line in item.Lines)
 						{
-							line2.Amount = line2.Amount / value;
-							line2.NetAmount = line2.NetAmount / value;
-							line2.VatAmount = line2.VatAmount / value;
+							line.Amount = line.Amount / currencyFactor;
+							line.NetAmount = line.NetAmount / currencyFactor;
+							line.VatAmount = line.VatAmount / currencyFactor;
 						}
 					}
-					List<InvoiceLine> list = new List<InvoiceLine>();
+					List<InvoiceLine> lines = new List<InvoiceLine>();
 					// The lines are grouped by order number and date. A zero-amount heading line
 					// is placed before each group that has both values, and groups missing either
 					// value are copied through without a heading.
-					foreach (var item2 in from l in item.Lines
+					foreach (var orderGroup in from l in item.Lines
 						group l by new
 						{
 							OrderNumber = l.PropertiesDictionary.TryGet("OrderNumber"),
 							OrderDate = l.PropertiesDictionary.TryGet("OrderDate").ParseDateNullable(CultureInfo.InvariantCulture, null)
 						})
 					{
-						if (!item2.Key.OrderDate.HasValue || !item2.Key.OrderNumber.IsNotNullOrEmpty())
+						if (!orderGroup.Key.OrderDate.HasValue || !orderGroup.Key.OrderNumber.IsNotNullOrEmpty())
 						{
-							list.AddRange(item2);
+							lines.AddRange(orderGroup);
 							continue;
 						}
-						InvoiceLine invoiceLine = item2.First();
-						string value2 = invoiceLine.Properties.TryGet("Order.OurReference");
-						string value3 = invoiceLine.Properties.TryGet("Order.YourReference");
-						string value4 = invoiceLine.Properties.TryGet("Order.ProjectNumber");
-						string value5 = invoiceLine.Properties.TryGet("Order.ProjectName");
-						string value6 = invoiceLine.Properties.TryGet("Order.ProjectDescription");
-						string value7 = invoiceLine.Properties.TryGet("Order.Reference");
-						list.Add(new InvoiceLine
+						InvoiceLine invoiceLine = orderGroup.First();
+						string ourReference = invoiceLine.Properties.TryGet("Order.OurReference");
+						string yourReference = invoiceLine.Properties.TryGet("Order.YourReference");
+						string projectNumber = invoiceLine.Properties.TryGet("Order.ProjectNumber");
+						string projectName = invoiceLine.Properties.TryGet("Order.ProjectName");
+						string projectDescription = invoiceLine.Properties.TryGet("Order.ProjectDescription");
+						string orderReference = invoiceLine.Properties.TryGet("Order.Reference");
+						lines.Add(new InvoiceLine
 						{
-							Text = Translations.OrderX.FormatString(item2.Key.OrderNumber).Append(item2.Key.OrderDate.ToShortDateString() ?? "", " - ").Append(value7, "  ")
-								.Append(value3.IsNullOrEmpty() ? null : (Translations.YourReference + ": " + value3), "  ")
-								.Append(value4.IsNullOrEmpty() ? null : (Translations.ProjectCode + ": " + value4), "  ")
-								.Append(value5, "  ")
-								.Append(value6, ", ")
-								.Append(value2.IsNullOrEmpty() ? null : (Translations.OurReference + ": " + value2), "  "),
+							Text = Translations.OrderX.FormatString(orderGroup.Key.OrderNumber).Append(orderGroup.Key.OrderDate.ToShortDateString() ?? "", " - ").Append(orderReference, "  ")
+								.Append(yourReference.IsNullOrEmpty() ? null : (Translations.YourReference + ": " + yourReference), "  ")
+								.Append(projectNumber.IsNullOrEmpty() ? null : (Translations.ProjectCode + ": " + projectNumber), "  ")
+								.Append(projectName, "  ")
+								.Append(projectDescription, ", ")
+								.Append(ourReference.IsNullOrEmpty() ? null : (Translations.OurReference + ": " + ourReference), "  "),
 							Quantity = 0m,
 							Amount = 0m,
 							NetAmount = 0m,
 							VatAmount = 0m,
 							Properties = invoiceLine.Properties.Where((InvoiceLineProperty prop) => prop.Key.StartsWith("Order")).ToArray()
 						});
-						list.AddRange(item2);
+						lines.AddRange(orderGroup);
 					}
-					item.Lines = list.ToArray();
+					item.Lines = lines.ToArray();
 				}
 				yield return item;
 			}
@@ -128,30 +128,30 @@ namespace Galsarix.Ics.Client.Sql
 		/// </summary>
 		protected override IEnumerable<Invoice> ReadInvoices(IDbCommand command, Range range, bool exportOpenOnly)
 		{
-			Dictionary<string, Invoice> dictionary = new Dictionary<string, Invoice>();
+			Dictionary<string, Invoice> invoicesByNumber = new Dictionary<string, Invoice>();
 			foreach (Invoice item in base.ReadInvoices(command, range, exportOpenOnly))
 			{
-				Invoice value;
-				if (dictionary.TryGetValue(item.NumberFormatted, out value) && value != null)
+				Invoice existing;
+				if (invoicesByNumber.TryGetValue(item.NumberFormatted, out existing) && existing != null)
 				{
 					if (exportOpenOnly)
 					{
-						value.Remainder = value.GetRemainder() + item.GetRemainder();
+						existing.Remainder = existing.GetRemainder() + item.GetRemainder();
 					}
-					value.NetAmount = value.NetAmount + item.NetAmount;
-					value.VatAmount = value.VatAmount + item.VatAmount;
-					value.Amount += item.Amount;
+					existing.NetAmount = existing.NetAmount + item.NetAmount;
+					existing.VatAmount = existing.VatAmount + item.VatAmount;
+					existing.Amount += item.Amount;
 					// For PCK.Order.Info the values are joined with line breaks, so the per-order
 					// Info texts keep their line structure for ExtractCreditInvoiceNumber.
-					value.Properties = value.Properties.MergeWith(item.Properties, GetPropertyValueSeparator);
+					existing.Properties = existing.Properties.MergeWith(item.Properties, GetPropertyValueSeparator);
 				}
 				else
 				{
-					dictionary[item.NumberFormatted] = item;
+					invoicesByNumber[item.NumberFormatted] = item;
 				}
 			}
 			// Invoices come out in dictionary order, which need not match the query's ORDER BY.
-			return dictionary.Values;
+			return invoicesByNumber.Values;
 		}
 
 		/// <summary>
@@ -307,10 +307,10 @@ namespace Galsarix.Ics.Client.Sql
 				invoice.Project = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("Order.ProjectName"));
 				invoice.ProjectCode = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("Order.ProjectNumber"));
 			}
-			string propertyValue = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("Order.OurReference"));
-			string propertyValue2 = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("Order.Reference"));
-			string propertyValue3 = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("OrderDate"));
-			invoice.Properties = invoice.Properties.AddOrCreateIfNotNullOrEmpty("OurReference", propertyValue).AddOrCreateIfNotNullOrEmpty("ReferenceNumber", propertyValue2).AddOrCreateIfNotNullOrEmpty("OrderDate", propertyValue3);
+			string ourReference = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("Order.OurReference"));
+			string orderReference = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("Order.Reference"));
+			string orderDate = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("OrderDate"));
+			invoice.Properties = invoice.Properties.AddOrCreateIfNotNullOrEmpty("OurReference", ourReference).AddOrCreateIfNotNullOrEmpty("ReferenceNumber", orderReference).AddOrCreateIfNotNullOrEmpty("OrderDate", orderDate);
 			if (invoice.OrderNumber.IsNullOrEmpty())
 			{
 				invoice.OrderNumber = lines.TrySingleNotNullOrWhiteSpace((InvoiceLine l) => l.Properties.TryGet("OrderNumber"));
@@ -377,12 +377,12 @@ namespace Galsarix.Ics.Client.Sql
 		/// </summary>
 		protected override BookPaymentsResult DeliverVouchers(IEnumerable<IVoucher> vouchers, IDbConnection connection, IDbTransaction transaction)
 		{
-			ICollection<IVoucher> collection = vouchers.ToCollection();
-			if (collection.Any((IVoucher v) => !v.Remainder.HasValue))
+			ICollection<IVoucher> voucherList = vouchers.ToCollection();
+			if (voucherList.Any((IVoucher v) => !v.Remainder.HasValue))
 			{
 				throw new Exception("Remainder should be set on all vouchers (only open entries are supported)");
 			}
-			if (collection.Any((IVoucher v) => !_deliverVoucherTypes.Contains(v.VoucherType)))
+			if (voucherList.Any((IVoucher v) => !_deliverVoucherTypes.Contains(v.VoucherType)))
 			{
 				throw new Exception("Only the following voucher types are supported: " + string.Join(", ", _deliverVoucherTypes));
 			}
@@ -390,10 +390,10 @@ namespace Galsarix.Ics.Client.Sql
 			// not in this batch end up with no payment row, and the status update below then sets
 			// their State to 2.
 			DeleteAllInvoicePayments(connection, transaction);
-			ICollection<IGrouping<string, IVoucher>> collection2 = collection.GroupBy((IVoucher v) => v.InvoiceNumber).ToCollection();
+			ICollection<IGrouping<string, IVoucher>> vouchersByInvoiceNumber = voucherList.GroupBy((IVoucher v) => v.InvoiceNumber).ToCollection();
 			// Only numeric invoice numbers become ranges, joined into ranges of at most 100
 			// numbers. Non-numeric groups are never looked up and are reported as Skipped below.
-			List<Range> ranges = (from v in collection2
+			List<Range> ranges = (from v in vouchersByInvoiceNumber
 				from x in v
 				where x.InvoiceNumber.IsNumber()
 				select (INumberedFormatted)new FormattedNumber(x.InvoiceNumber)).GetRanges(equalsAllowed: false, 100).AsRanges(default(RangeLastNumberMode)).ToList();
@@ -403,7 +403,7 @@ namespace Galsarix.Ics.Client.Sql
 			bool getInvoiceLines = Settings.GetInvoiceLines;
 			Settings.GetInvoiceLines = false;
 			_disableStartDate = true;
-			ICollection<IVoucher> collection3 = FetchInvoiceRanges(ranges).ToCollection();
+			ICollection<IVoucher> invoices = FetchInvoiceRanges(ranges).ToCollection();
 			Settings.GetInvoiceLines = getInvoiceLines;
 			_disableStartDate = false;
 			BookPaymentsResult bookPaymentsResult = new BookPaymentsResult
@@ -416,10 +416,10 @@ namespace Galsarix.Ics.Client.Sql
 			{
 				throw new Exception("SystemCurrency must be specified");
 			}
-			foreach (IGrouping<string, IVoucher> item in collection2)
+			foreach (IGrouping<string, IVoucher> item in vouchersByInvoiceNumber)
 			{
 				string invoiceNumber = item.Key;
-				IVoucher invoice = collection3.FirstOrDefault((IVoucher i) => i.NumberFormatted == invoiceNumber);
+				IVoucher invoice = invoices.FirstOrDefault((IVoucher i) => i.NumberFormatted == invoiceNumber);
 				if (!invoiceNumber.IsNumber() || invoice == null)
 				{
 					bookPaymentsResult.Items.AddRange(item.Select((IVoucher i) => new BookPaymentsResult.Item
@@ -438,19 +438,19 @@ namespace Galsarix.Ics.Client.Sql
 				{
 					// The remainders are summed in system currency. A vanishing sum means the
 					// invoice is still fully open, so no payment row is written for it.
-					decimal num = item.Sum((IVoucher i) => _currencyRates.Convert(i.GetRemainder(), i.Currency.GetValueOrDefault(Settings.SystemCurrency), Settings.SystemCurrency, i.Date));
-					if (num != 0m)
+					decimal totalRemainder = item.Sum((IVoucher i) => _currencyRates.Convert(i.GetRemainder(), i.Currency.GetValueOrDefault(Settings.SystemCurrency), Settings.SystemCurrency, i.Date));
+					if (totalRemainder != 0m)
 					{
 						// The payment is the invoice total minus the open remainder. For example,
 						// a total of 1000 with remainder 250 gives a payment of 750, dated at the
 						// latest voucher date in the group.
-						decimal value = _currencyRates.Convert(invoice.Amount, invoice.Currency.GetValueOrDefault(Settings.SystemCurrency), Settings.SystemCurrency, invoice.Date) - num;
+						decimal paidAmount = _currencyRates.Convert(invoice.Amount, invoice.Currency.GetValueOrDefault(Settings.SystemCurrency), Settings.SystemCurrency, invoice.Date) - totalRemainder;
 						System.Data.SqlClient.SqlCommand sqlCommand = ((SqlConnection)connection).CreateCommand();
 						sqlCommand.Transaction = (SqlTransaction)transaction;
 						sqlCommand.CommandText = "INSERT INTO InvoicePayments (Datetime, InvoiceId, Amount, PaymentType, Ref, RefId) VALUES (@Date, (SELECT top 1 InvoiceId FROM Invoices WHERE InvoiceNo = @InvoiceNumber), @Amount, 4, '', 0)";
 						sqlCommand.Parameters.AddWithValue("@Date", item.Max((IVoucher i) => i.Date));
 						sqlCommand.Parameters.AddWithValue("@InvoiceNumber", invoiceNumber);
-						sqlCommand.Parameters.AddWithValue("@Amount", value);
+						sqlCommand.Parameters.AddWithValue("@Amount", paidAmount);
 						sqlCommand.ExecuteNonQuery();
 					}
 					// Each voucher is reported as Fulfilled, even when no payment row was needed
@@ -485,33 +485,33 @@ namespace Galsarix.Ics.Client.Sql
 			{
 				invoice.Debtor.Phone = reader.ReadString("Phone2");
 			}
-			string value = reader.ReadString("InvoiceEmail");
-			string value2 = reader.ReadString("Email");
-			string value3 = reader.ReadString("Email2");
+			string invoiceEmail = reader.ReadString("InvoiceEmail");
+			string email = reader.ReadString("Email");
+			string email2 = reader.ReadString("Email2");
 			// The invoice email is preferred, then Email, then Email2.
-			invoice.Debtor.Email = value.GetValueOrDefault(value2).GetValueOrDefault(value3);
-			properties.AddIfNotNullOrWhiteSpace("PCK.Customer.Email", value2);
-			properties.AddIfNotNullOrWhiteSpace("PCK.Customer.Email2", value3);
+			invoice.Debtor.Email = invoiceEmail.GetValueOrDefault(email).GetValueOrDefault(email2);
+			properties.AddIfNotNullOrWhiteSpace("PCK.Customer.Email", email);
+			properties.AddIfNotNullOrWhiteSpace("PCK.Customer.Email2", email2);
 			// The divisor is ExchangeRate divided by ExchangeUnit. For example, a rate of 1050 per
 			// unit 100 gives 10.5, so an amount of 2100 becomes 200. The factor is stored so the
 			// lines can later be converted in the same way.
-			decimal valueOrDefault = (reader.ReadDecimal("ExchangeRate") ?? default(decimal));
-			decimal valueOrDefault2 = (reader.ReadDecimal("ExchangeUnit") ?? default(decimal));
-			if (!invoice.Currency.IsNullOrEmpty() && valueOrDefault != 0m && valueOrDefault2 != 0m)
+			decimal exchangeRate = (reader.ReadDecimal("ExchangeRate") ?? default(decimal));
+			decimal exchangeUnit = (reader.ReadDecimal("ExchangeUnit") ?? default(decimal));
+			if (!invoice.Currency.IsNullOrEmpty() && exchangeRate != 0m && exchangeUnit != 0m)
 			{
-				decimal num = valueOrDefault / valueOrDefault2;
-				invoice.Amount = invoice.Amount / num;
-				invoice.NetAmount = invoice.NetAmount / num;
-				invoice.VatAmount = invoice.VatAmount / num;
-				properties.Add("PcKasseCurrencyFactor", num.ToString(CultureInfo.InvariantCulture));
+				decimal currencyFactor = exchangeRate / exchangeUnit;
+				invoice.Amount = invoice.Amount / currencyFactor;
+				invoice.NetAmount = invoice.NetAmount / currencyFactor;
+				invoice.VatAmount = invoice.VatAmount / currencyFactor;
+				properties.Add("PcKasseCurrencyFactor", currencyFactor.ToString(CultureInfo.InvariantCulture));
 			}
-			string propertyValue = reader.ReadString("Info");
-			properties.Add("PCK.Order.Info", propertyValue);
+			string info = reader.ReadString("Info");
+			properties.Add("PCK.Order.Info", info);
 			// Negative amounts are credit notes, and their referenced invoice is read from the
 			// order Info.
 			if (!(invoice.Amount >= 0m))
 			{
-				invoice.CreditInvoiceNumber = ExtractCreditInvoiceNumber(propertyValue);
+				invoice.CreditInvoiceNumber = ExtractCreditInvoiceNumber(info);
 			}
 		}
 
