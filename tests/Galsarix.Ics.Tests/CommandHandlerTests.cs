@@ -182,6 +182,7 @@ public class CommandHandlerTests : StandInServerTests
                 RunAndWaitForTheMarker(new SC.FetchPaymentRangeCommand(3, 4, Zirius(), new[] { new SC.Range(9000, 9999) }, "payments") { CommandId = 5 });
             }
 
+            WaitFor(() => Posted("PostBatchResult").Any());
             var posted = Posted("PostBatchResult").Single();
             Assert.Contains(commandId, posted);
             Assert.Contains("<NumberFormatted>" + number + "</NumberFormatted>", posted);
