@@ -164,6 +164,8 @@ namespace Galsarix.Ics.FileFormats
 									Number = ((ntfctnElctrncSeqNb * 1000 ?? 0) + ntryRefNumberPart).Max(1),
 									VoucherType = VoucherType.Payment,
 									Date = ntryValDt ?? ntryBookgDt ?? DateTime.Today,
+									Amount = amountSign * StringExtensions.ToDecimalNullable(transaction.GetElementValue("Amt", _ns), CultureInfo.InvariantCulture) ?? 0,
+									Currency = transaction.Element(_ns + "Amt")?.GetAttributeValue("Ccy"),
 									Creditor = notificationAccountOwner,
 									Properties = new Dictionary<string, string>
 									{
@@ -227,7 +229,8 @@ namespace Galsarix.Ics.FileFormats
 												tempPayment.Amount = transferAmountSign * transferAmount ?? 0;
 												tempPayment.Currency = transactionDetailAmtDtlsTxAmtAmt?.GetAttributeValue("Ccy");
 											}
-											else
+											// Without amount details the entry's own amount and currency stay.
+											else if (transactionDetailAmtDtls?.Element(_ns + "PrtryAmt") != null)
 											{
 												XElement transactionDetailAmtDtlsPrtryAmt = transactionDetailAmtDtls?.Element(_ns + "PrtryAmt");
 												XElement transactionDetailAmtDtlsPrtryAmtAmt = transactionDetailAmtDtlsPrtryAmt?.Element(_ns + "Amt");

@@ -62,6 +62,20 @@ public class FileFormatsAtoOTests
         Assert.Equal(lines, Encoding.GetEncoding(1252).GetString(written.ToArray()).Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
     }
 
+    // A camt.054 transaction without amount details is paid the amount of its entry.
+    [Fact]
+    public void Camt054TransactionWithoutAmountDetailsTakesTheEntryAmount()
+    {
+        var file = "<Document xmlns=\"urn:iso:std:iso:20022:tech:xsd:camt.054.001.02\"><BkToCstmrDbtCdtNtfctn><Ntfctn><Id>N1</Id><Ntry><NtryRef>7</NtryRef>"
+                   + "<Amt Ccy=\"NOK\">125.50</Amt><CdtDbtInd>CRDT</CdtDbtInd><Sts>BOOK</Sts><BookgDt><Dt>2026-01-31</Dt></BookgDt><ValDt><Dt>2026-01-31</Dt></ValDt>"
+                   + "<BkTxCd><Domn><Cd>PMNT</Cd><Fmly><Cd>RCDT</Cd><SubFmlyCd>DMCT</SubFmlyCd></Fmly></Domn></BkTxCd>"
+                   + "<NtryDtls><TxDtls><RltdPties><Dbtr><Nm>Fjord AS</Nm></Dbtr></RltdPties></TxDtls></NtryDtls></Ntry></Ntfctn></BkToCstmrDbtCdtNtfctn></Document>";
+
+        var payment = Assert.Single(Reader<Camt054PaymentFileReader>().Read(In(file)));
+
+        Assert.Equal((-125.50m, "NOK", "Fjord AS"), (payment.Amount, payment.Currency, payment.Debtor.Name));
+    }
+
     [Fact]
     public void ConcordeInvoicesTakeTheirDebtorsFromTheCustomerFilesFolder()
     {
