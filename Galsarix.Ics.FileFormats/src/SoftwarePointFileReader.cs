@@ -58,8 +58,9 @@ namespace Galsarix.Ics.FileFormats
                 .Where(l => !string.IsNullOrEmpty(l.Text));
             foreach (Line baseLine in source)
             {
-                // Record 1 starts a new current debtor for the following 10, 11 and 23 records. A
-                // repeated number replaces the earlier debtor in the lookup.
+                // Record 1 starts a new current debtor for the following 10, 11 and 23 records. The
+                // lookup is keyed without leading zeros, as record 3 gives the number, and a
+                // repeated number replaces the earlier debtor in it.
                 if (baseLine.Text.StartsWith("31111001"))
                 {
                     var customerRecord = new SoftwarePointCustomerRecord1(baseLine);
@@ -68,7 +69,7 @@ namespace Galsarix.Ics.FileFormats
                         Number = customerRecord.Number,
                         Name = customerRecord.Name
                     };
-                    debtors[debtor.Number] = debtor;
+                    debtors[debtor.Number.TrimStart('0')] = debtor;
                 }
                 else if (baseLine.Text.StartsWith("31111010"))
                 {

@@ -180,6 +180,17 @@ public class FileFormatsPtoZTests
     }
 
     [Fact]
+    public void SoftwarePointCustomerNumberWithLeadingZerosIsFoundByItsTransactions()
+    {
+        var file = string.Join("\r\n", Rec(51, 1, "3111100100042", 22, "Fjord AS"), Rec(28, 1, "11119902", 11, "001001260131260214"),
+            Rec(40, 1, "11119903", 9, "0000000000042", 26, "300000000012550"));
+
+        var voucher = Assert.Single(Reader<SoftwarePointFileReader>().Read(In(file)));
+
+        Assert.Equal(("00042", "Fjord AS", 125.50m), (voucher.Debtor.Number, voucher.Debtor.Name, voucher.Amount));
+    }
+
+    [Fact]
     public void SpecterInvoicesAreReadWithTheirCustomers()
     {
         var file = "<invoices><invoice><customerNo>42</customerNo><customerName>Fjord AS</customerName><invoiceNo>1001</invoiceNo><invoiceType>kredit</invoiceType>"
