@@ -39,6 +39,28 @@ public class FileFormatsPtoZTests
             voucher.LedgerTransactions.Select(t => (t.AccountNumber, t.Credit, t.Debit)));
     }
 
+    /// <summary>
+    /// A debtor written to a Predator collection file reads back as a business or a private person, with the same
+    /// identity.
+    /// </summary>
+    [Theory]
+    [InlineData("987654321", null, null, "False")]
+    [InlineData(null, null, "03/15/1985", "True")]
+    public void PredatorCollectionDebtorReadsBackWithItsIdentity(string organisationNumber, string personNumber, string birthDate, string isPrivatePerson)
+    {
+        var debtor = new Debtor { Number = "42", Name = "Fjord", OrganisationNumber = organisationNumber, PersonNumber = personNumber, Address = new Address { Address1 = "Kaia 1", ZipCode = "5003", City = "Bergen", CountryCode = "NO" } };
+        if (birthDate != null)
+            debtor.AddToProperties("Debtor.BirthDate", birthDate);
+        var file = new MemoryStream();
+        new Galsarix.Ics.FileFormats.Predator.PredatorCollectionFileWriter { CreditorNumber = "123" }.Write(file,
+            new[] { new Voucher { NumberFormatted = "1001", Date = new DateTime(2026, 1, 31), Amount = 125.50m, Remainder = 125.50m, Currency = "NOK", Debtor = debtor } });
+
+        var read = Assert.Single(Reader<Galsarix.Ics.FileFormats.Predator.PredatorCollectionFileReader>().Read(new MemoryStream(file.ToArray()))).Debtor;
+
+        Assert.Equal((organisationNumber, personNumber, birthDate, isPrivatePerson),
+            (read.OrganisationNumber, read.PersonNumber, read.Properties.TryGet("Debtor.BirthDate"), read.Properties.TryGet("Debtor.IsPrivatePerson")));
+    }
+
     [Fact]
     public void PrinectBusinessManagerGroupsLinesByVoucherAndSignsCreditNotes()
     {

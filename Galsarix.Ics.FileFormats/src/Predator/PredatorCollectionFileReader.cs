@@ -78,7 +78,7 @@ namespace Galsarix.Ics.FileFormats.Predator
                             }
                         };
 
-                        if (debtorRecord.Category == 'C' /* private */)
+                        if (debtorRecord.Category == PredatorCollectionDebtorCategory.Consumer)
                         {
                             // An identity number ending in six zeros is kept as the person number;
                             // otherwise its first six digits are read as a ddMMyy birth date, e.g.
@@ -96,7 +96,7 @@ namespace Galsarix.Ics.FileFormats.Predator
 
                             voucher.Debtor.AddToProperties("Debtor.IsPrivatePerson", bool.TrueString);
                         }
-                        else if (debtorRecord.Category == 'B' /* organisation */)
+                        else if (debtorRecord.Category == PredatorCollectionDebtorCategory.Business)
                         {
                             voucher.Debtor.OrganisationNumber = debtorRecord.IdentityNumber;
                             voucher.Debtor.AddToProperties("Debtor.IsPrivatePerson", bool.FalseString);
