@@ -46,6 +46,8 @@ public class FileFormatsPtoZTests
     [Theory]
     [InlineData("987654321", null, null, "False")]
     [InlineData(null, null, "03/15/1985", "True")]
+    [InlineData(null, null, "03/15/1980", "True")]
+    [InlineData(null, "8503151234", null, "True")]
     public void PredatorCollectionDebtorReadsBackWithItsIdentity(string organisationNumber, string personNumber, string birthDate, string isPrivatePerson)
     {
         var debtor = new Debtor { Number = "42", Name = "Fjord", OrganisationNumber = organisationNumber, PersonNumber = personNumber, Address = new Address { Address1 = "Kaia 1", ZipCode = "5003", City = "Bergen", CountryCode = "NO" } };

@@ -80,10 +80,10 @@ namespace Galsarix.Ics.FileFormats.Predator
 
                         if (debtorRecord.Category == PredatorCollectionDebtorCategory.Consumer)
                         {
-                            // An identity number ending in six zeros is kept as the person number;
-                            // otherwise its first six digits are read as a ddMMyy birth date, e.g.
-                            // "150385..." gives 15 March 1985.
-                            if (debtorRecord.IdentityNumber.EndsWith("000000"))
+                            // An identity number is kept as the person number unless it ends in
+                            // five zeros, the form of a bare birth date; then its first six digits
+                            // are read as a ddMMyy birth date, e.g. "15038500000" gives 15 March 1985.
+                            if (!debtorRecord.IdentityNumber.EndsWith("00000"))
                             {
                                 // PersonNumber is really Identity number
                                 // https://www.skatteverket.se/privat/folkbokforing/personnummer/tiosiffrigpersonnummer.4.4810c8d31394b218d6e385e.html
