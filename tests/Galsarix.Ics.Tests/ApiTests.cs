@@ -121,6 +121,35 @@ public class ApiTests : IDisposable
         }
     }
 
+    // A login that reports no other active sessions answers with its own session id alone; the queries carry that id.
+    [Fact]
+    public void MonitorG5LoginWithoutActiveSessionsTakesItsSessionId()
+    {
+        var url = "http://127.0.0.1:" + FreePort() + "/";
+        using (var listener = new HttpListener())
+        {
+            listener.Prefixes.Add(url);
+            listener.Start();
+            new System.Threading.Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext context;
+                    try { context = listener.GetContext(); } catch (Exception) { return; }
+                    var body = context.Request.Url.AbsolutePath.EndsWith("/login") ? "{\"SessionId\":\"s1\"}"
+                        : context.Request.Headers["X-Monitor-SessionId"] == "s1" ? "[{\"Id\":7,\"Percentage\":25}]" : "[]";
+                    var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                }
+            }) { IsBackground = true }.Start();
+            var monitor = new MonitorG5Context(url + "m", "u", "p", "NO", "001", null, false, false, null, null, DateTime.MinValue);
+            Assert.Equal(7, MonitorG5Implementation.GetVatRates(monitor).WaitForResult().Single().Id);
+            Assert.Equal("s1", monitor.SessionId);
+        }
+    }
+
     // A delivery of the invoiced order row that is not invoiced yet (no invoice id) is no earlier invoice of that row:
     // the invoice is fetched with its own line.
     [Fact]

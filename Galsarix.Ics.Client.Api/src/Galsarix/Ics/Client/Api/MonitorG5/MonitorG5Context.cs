@@ -160,12 +160,12 @@ namespace Galsarix.Ics.Client.Api.MonitorG5
                     return response.ActiveSessions.First().SessionIdentifier;
                 }
 
-                if (SessionId.IsNullOrEmpty())
+                if (response.SessionId.IsNullOrEmpty())
                 {
                     throw new Exception("Something went wrong while generating session");
                 }
 
-                return SessionId;
+                return response.SessionId;
             }
         }
 
