@@ -121,6 +121,30 @@ public class ApiTests : IDisposable
         }
     }
 
+    // A payment plan row keeps the cents of its amount in company currency.
+    [Fact]
+    public void MonitorG5PaymentPlanRowKeepsItsAmountInCompanyCurrency()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "ApiTests-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(folder, "m", "NO", "001", "api", "v1", "Sales"));
+        File.WriteAllText(Path.Combine(folder, "accounts.txt"), "u:p");
+        File.WriteAllText(Path.Combine(folder, "m", "NO", "001", "api", "v1", "Sales", "CustomerOrderPaymentPlanRows.json"),
+                          "[{\"Id\":\"91\",\"CustomerOrderId\":\"31\",\"Amount\":12.55,\"AmountInCompanyCurrency\":12.55,\"AmountInCompanyCurrencyCurrencyId\":1}]");
+        var url = "http://127.0.0.1:" + FreePort() + "/";
+        var server = new ApiServer.Program(url, folder);
+        server.Start();
+        try
+        {
+            var context = new MonitorG5Context(url + "m", "u", "p", "NO", "001", null, false, false, null, null, DateTime.MinValue);
+            Assert.Equal(12.55m, MonitorG5Implementation.GetCustomerOrderPaymentPlanRows(context, new[] { 31L }).WaitForResult().Single().AmountInCompanyCurrency);
+        }
+        finally
+        {
+            server.Stop();
+            Directory.Delete(folder, true);
+        }
+    }
+
     // A login that reports no other active sessions answers with its own session id alone; the queries carry that id.
     [Fact]
     public void MonitorG5LoginWithoutActiveSessionsTakesItsSessionId()

@@ -51,7 +51,7 @@ namespace Galsarix.Ics.Client.Api.MonitorG5.ApiClasses
         ///     DE-003238769: Amount In Company Currency {0,51} Invoicing domain Invoiced amount in company currency.
         /// </summary>
         [JsonProperty("AmountInCompanyCurrency")]
-        public long AmountInCompanyCurrency { get; init; }
+        public decimal AmountInCompanyCurrency { get; init; }
 
         /// <summary>
         ///     DE-003238770: Amount In Company CurrencyCurrencyId {1} Invoicing domain Adjusting invoiced amount in company
