@@ -92,13 +92,13 @@ namespace Galsarix.Ics.Client.Files
 
 		public void Start()
 		{
-			// Files already present are handled before the grabber is created, so files arriving
-			// in the meantime are only picked up if the grabber reports them later.
-			CopyExistingFiles();
+			// The grabber is enabled before files already present are handled, so files arriving
+			// in the meantime are reported by it.
 			_grabber = new FileGrabber(SourceFolder, FileFilter, Timeout);
 			_grabber.FileReady += GrabberOnFileReady;
 			_grabber.FileFailed += GrabberOnFileFailed;
 			_grabber.IsEnabled = true;
+			CopyExistingFiles();
 		}
 
 		/// <summary>

@@ -219,6 +219,27 @@ public class FilesTests : IDisposable
         Assert.Contains("<NumberFormatted>61</NumberFormatted>", File.ReadAllText(Directory.GetFiles(Path.Combine(_dir, "output"), "*-PostBatchResult.xml").Single()));
     }
 
+    // A file that lands while the files present are being copied is copied too: here the watched schedule that the
+    // first copy runs writes it.
+    [Fact]
+    public void SyncFolderContentCopiesAFileThatLandsDuringTheFirstCopy()
+    {
+        Write("src", "a.pdf", "a");
+        var command = new Galsarix.Ics.ServiceContracts.ExecuteProcessCommand("/bin/sh", "-c \"printf late > late.pdf\"", Path.Combine(_dir, "src"), null);
+        using (var writer = System.Xml.XmlWriter.Create(Path.Combine(_dir, "commands", "next.xml")))
+        {
+            new System.Runtime.Serialization.DataContractSerializer(command.GetType()).WriteObject(writer, command);
+        }
+
+        _container.Resolve<ICommandProcessor>().ProcessCommand(new Galsarix.Ics.ServiceContracts.SyncFolderContentCommand(Path.Combine(_dir, "src"), Path.Combine(_dir, "dst"), "*.pdf", false, 5));
+        for (var i = 0; i < 100 && Directory.GetFiles(Path.Combine(_dir, "dst"), "late-*.pdf").Length == 0; i++)
+        {
+            Thread.Sleep(100);
+        }
+
+        Assert.Single(Directory.GetFiles(Path.Combine(_dir, "dst"), "late-*.pdf"));
+    }
+
     // The folders a SyncFolderContentCommand set are saved and watched again when the service starts anew: a file that
     // came while it was stopped is copied at the start.
     [Fact]

@@ -116,16 +116,16 @@ namespace Galsarix.Ics.Client.Files
         }
 
         /// <summary>
-        /// Existing files are processed before watching starts, so files that arrived while nothing
-        /// was watching are not lost.
+        /// Watching starts before existing files are processed, so files that arrived while nothing
+        /// was watching, or arrive during that scan, are not lost.
         /// </summary>
         public void Start()
         {
-            CopyExistingFiles();
             _grabber = new FileGrabber(SourceFolder, FileFilter, Timeout);
             _grabber.FileReady += GrabberOnFileReady;
             _grabber.FileFailed += GrabberOnFileFailed;
             _grabber.IsEnabled = true;
+            CopyExistingFiles();
         }
 
         /// <summary>
