@@ -24,8 +24,8 @@ namespace Galsarix.Ics.Client.Sql
 		}
 
 		/// <summary>
-		/// Invoices sharing a formatted number come back as one voucher each, since the billing
-		/// address join can give several rows per document.
+		/// Invoices sharing a formatted number, type and document entry come back as one voucher
+		/// each, since the billing address join can give several rows per document.
 		/// </summary>
 		protected override IEnumerable<IVoucher> FetchInvoices(Range range, bool exportOpenOnly)
 		{
@@ -33,7 +33,7 @@ namespace Galsarix.Ics.Client.Sql
 
 			// Grouping keeps the order of the first row in each group, so the query's
 			// InvoiceNumber order is kept.
-			var groups = base.FetchInvoices(range, exportOpenOnly).GroupBy(i => i.NumberFormatted);
+			var groups = base.FetchInvoices(range, exportOpenOnly).GroupBy(i => new { i.NumberFormatted, i.VoucherType, i.SourceEntryId });
 
 			foreach (var g in groups)
 			{

@@ -29,8 +29,8 @@ namespace Galsarix.Ics.Client.Sql
 			// Materialized once so each voucher group does not enumerate the extenders again.
 			var extenders = Extenders.OfType<ISapBusinessOneAddressFilterExtender>().ToCollection();
 			// The address joins can return one row per billing address, so rows sharing a
-			// formatted number are collapsed to a single voucher.
-			foreach (var vgroup in base.FetchInvoices(range, exportOpenOnly).GroupBy(i => i.NumberFormatted))
+			// formatted number, type and document entry are collapsed to a single voucher.
+			foreach (var vgroup in base.FetchInvoices(range, exportOpenOnly).GroupBy(i => new { i.NumberFormatted, i.VoucherType, i.SourceEntryId }))
 			{
 				if (vgroup.Count() > 1)
 				{

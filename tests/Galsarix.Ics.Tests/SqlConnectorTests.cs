@@ -323,6 +323,7 @@ public class SqlConnectorTests
     [InlineData(typeof(ProtagoImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(SanimalisImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(SapBusinessOneImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
+    [InlineData(typeof(SapBusinessOneImplementation), "", "InvoiceNumber,SourceEntryId,CustomerNumber,InvoiceDate,Amount|101,7,1,2024-01-10,125|101,7,1,2024-01-10,125|101,7,1,2024-01-11,-125|101,9,1,2024-01-12,50", "101 1 125 -|101 1 -125 -|101 1 50 -")]
     [InlineData(typeof(TimpexImplementation), "", Generic, "101 1 125 1|102 2 250 1")]
     [InlineData(typeof(TouchSoftImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(UniMicroImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
