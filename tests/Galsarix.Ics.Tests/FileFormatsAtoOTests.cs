@@ -285,6 +285,21 @@ public class FileFormatsAtoOTests
         }
     }
 
+    // A culture without a region still reads: a neutral Danish one takes the Danish customer account, the invariant one the default.
+    [Theory]
+    [InlineData("", "1500")]
+    [InlineData("da", "5600")]
+    public void Gbat10CustomerLineIsFoundUnderACultureWithoutARegion(string culture, string customerAccount)
+    {
+        using (new ThreadCultureOverride(new System.Globalization.CultureInfo(culture)))
+        {
+            var voucher = Assert.Single(CreateReader(typeof(Gbat10FileReader)).Read(In("GBAT10;1;20260131;1;1;2026;" + customerAccount + ";0;1250.00;10;;Fjord AS;Kaia 1;5003;Bergen;1001\n"
+                + "GBAT10;1;20260131;1;1;2026;3000;3;-1250.00;0;;;;;;1001\n")));
+
+            Assert.Equal(("1001", 1250m, "10", "Fjord AS"), (voucher.NumberFormatted, voucher.Amount, voucher.Debtor.Number, voucher.Debtor.Name));
+        }
+    }
+
     // The customers of a file are kept in the account file, so later files without them still find them.
     [Fact]
     public void InfoEasyAccountsArePersistedForLaterFiles()

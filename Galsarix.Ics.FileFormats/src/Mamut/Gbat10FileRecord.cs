@@ -468,9 +468,10 @@ namespace Galsarix.Ics.FileFormats.Mamut
             {
                 // The ledger type depends on the current thread's culture: a Danish culture
                 // switches to the Danish account set, so the same line can classify differently on
-                // different machines or threads. A culture with no region part makes RegionInfo
-                // throw.
-                var country = new RegionInfo(Thread.CurrentThread.CurrentCulture.Name).TwoLetterISORegionName;
+                // different machines or threads. A neutral culture takes the region of its specific
+                // culture ("da" gives DK); the invariant culture has none and keeps the default set.
+                var culture = CultureInfo.CreateSpecificCulture(Thread.CurrentThread.CurrentCulture.Name);
+                var country = string.IsNullOrEmpty(culture.Name) ? null : new RegionInfo(culture.Name).TwoLetterISORegionName;
                 // INFO: Debitor konto
                 if (_customerLedgerAccountNumber.IsNotNullOrEmpty() && AccountNumber == _customerLedgerAccountNumber)
                     return LedgerType.CustomerLedger;
