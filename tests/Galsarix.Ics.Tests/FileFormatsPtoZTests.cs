@@ -77,6 +77,17 @@ public class FileFormatsPtoZTests
         Assert.Equal("Fjord AS", vouchers[0].Debtor.Name);
     }
 
+    // A credit note's invoice number is the credited invoice in the last field, not its product or job flag.
+    [Fact]
+    public void PrinectBusinessManagerCreditNoteGivesTheInvoiceItCredits()
+    {
+        var file = string.Join("\n", "header", Csv(44, 0, "5002", 1, "01.02.2026", 5, "42", 35, "40,00", 36, "10,00", 41, "Credit Note", 42, "P", 43, "5001"));
+
+        var voucher = Assert.Single(Reader<Galsarix.Ics.FileFormats.PrinectBusinessManager.PrinectBusinessManagerFileReader>().Read(In(file)));
+
+        Assert.Equal(("5002", "5001"), (voucher.NumberFormatted, voucher.InvoiceNumber));
+    }
+
     /// <summary>
     /// The customer line (an account not of four digits) gives the voucher its due date, amount and debtor, and in
     /// SyteVo's variant its KID.

@@ -59,6 +59,7 @@ namespace Galsarix.Ics.FileFormats.PrinectBusinessManager
     // 40: Bank account thru pay slip (remittance form) 2    1n                              map to 2 in import package                                                          remittance form. 4n
     // 41: Invoice, Credit note                              35c                             map to "Credit note" in import package
     // 42: Product or Job                                    1c                              map to "P"/"J" in import package
+    // 43: Invoice credited                                                                  the invoice a credit note credits
 
     public class PrinectBusinessManagerRecord : CsvLine, IVoucher, INumberedFormattedAndDated, IInvoiceLine
     {
@@ -70,7 +71,7 @@ namespace Galsarix.Ics.FileFormats.PrinectBusinessManager
         {
         }
         /// <summary>
-        /// This creates an empty record with 44 fields, one more than the highest index (42) that
+        /// This creates an empty record with 44 fields, one more than the highest index (43) that
         /// this class reads or writes.
         /// </summary>
         public PrinectBusinessManagerRecord(int number) : base(number, 44, ';')
@@ -326,13 +327,10 @@ namespace Galsarix.Ics.FileFormats.PrinectBusinessManager
             set => this[41] = (value == VoucherType.Credit) ? "Credit Note" : "Invoice";
         }
         private decimal AmountFactor => VoucherType == VoucherType.Credit ? -1 : 1;
-        /// <summary>
-        /// InvoiceCredited and ProductOrJob both use field 42, so writing one overwrites the other.
-        /// </summary>
         public string InvoiceCredited
         {
-            get => this[42].IfNotNullOrZero();
-            set => this[42] = value;
+            get => this[43].IfNotNullOrZero();
+            set => this[43] = value;
         }
         public string ProductOrJob
         {
@@ -414,7 +412,7 @@ namespace Galsarix.Ics.FileFormats.PrinectBusinessManager
         };
 
         /// <summary>
-        /// For a credit note, the invoice number is taken from field 42 rather than the voucher
+        /// For a credit note, the invoice number is taken from field 43 rather than the voucher
         /// number.
         /// </summary>
         string IVoucher.InvoiceNumber => VoucherType != VoucherType.Credit ? VoucherNumber : InvoiceCredited;
