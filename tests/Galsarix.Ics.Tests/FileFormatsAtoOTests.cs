@@ -163,6 +163,19 @@ public class FileFormatsAtoOTests
         Assert.Equal(("P1", (decimal?)2m, "1"), (row.ProductNumber, row.Quantity, row.Properties["Shipment.ShippedQuantity"]));
     }
 
+    // A complete shipment (CC) leaves no order in progress; an incomplete one (IC) does.
+    [Theory]
+    [InlineData("CC", "false")]
+    [InlineData("IC", "true")]
+    public void EuTerminalenShipmentStatusTellsWhetherTheOrderIsInProgress(string status, string inProgress)
+    {
+        var file = "PICKLISTNOREADY\r\n" + Rec(116, 1, "HEAPL1", 16, "20260131" + status, 56, "O42", 72, "10", 87, "Fjord AS") + "\r\n";
+
+        var shipment = Assert.Single(Reader<Galsarix.Ics.FileFormats.EuTerminalen.EuTerminalenShipmentFileReader>().Read(In(file)));
+
+        Assert.Equal(inProgress, shipment.Properties["OrderInProgress"]);
+    }
+
     // Invoice type 3 and 4 are credit notes: the amounts turn negative.
     [Theory]
     [InlineData("1", 1)]

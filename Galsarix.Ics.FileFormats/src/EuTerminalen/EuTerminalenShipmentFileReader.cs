@@ -82,11 +82,11 @@ namespace Galsarix.Ics.FileFormats.EuTerminalen
 						OrderNumber       = header.OrderNumber,
 					};
 
-					// The value of header.StatusCodeIsComplete is stored under the
-					// "OrderInProgress" key.
+					// An order is in progress until its shipment is complete, so the
+					// "OrderInProgress" key holds the opposite of header.StatusCodeIsComplete.
 					currentVoucher.Properties = currentVoucher.Properties
 						.AddOrCreate("Shipment.Method", header.TransportMode)
-						.AddOrCreate("OrderInProgress", header.StatusCodeIsComplete.ToInvariantCultureString())
+						.AddOrCreate("OrderInProgress", (!header.StatusCodeIsComplete).ToInvariantCultureString())
 						.AddOrCreate("EuTerminalen.Partial", header.IsPartial.ToInvariantCultureString())
 						.AddOrCreate("EuTerminalen.WarehouseCountryCodeIso3", header.WarehouseCountryCodeIso3)
 						.AddOrCreate("EuTerminalen.EdiCarrier",               header.EdiCarrier)
