@@ -328,6 +328,17 @@ public class FileFormatsAtoOTests
         Assert.Equal(("Fjord AS", "Bergen"), (second.Accounts["42"].Name, second.Accounts["42"].Address.City));
     }
 
+    // Each dimension of a transaction is read from its own columns, also the two that sit side by side.
+    [Fact]
+    public void InfoEasyTransactionDimensionsAreReadFromTheirOwnColumns()
+    {
+        var line = Rec(995, 1, "7", 13, "000001001", 31, "20260131", 47, "06", 50, "H", 51, "003000", 57, "100", 60, "200", 66, "300", 72, "400", 128, "125.00");
+
+        var transaction = Assert.Single(Assert.Single(Reader<InfoEasyFileReader>("ReadTransactions", "true").Read(In(line + "\n"))).LedgerTransactions);
+
+        Assert.Equal(new[] { "100", "200", "300", "400" }, new[] { "A", "B", "C", "D" }.Select(d => transaction.Properties["InfoEasy.Dimension" + d]));
+    }
+
     // Rows with a zip code in their address are invoices of their customer; rows without are cash sales.
     [Fact]
     public void InforM3EconomyTransactionsBecomeInvoices()

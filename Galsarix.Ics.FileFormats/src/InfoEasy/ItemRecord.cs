@@ -309,11 +309,11 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		{
 			get
 			{
-				return GetField(66, 72, 868, 876);
+				return GetField(66, 71, 868, 876);
 			}
 			set
 			{
-				SetField(66, 72, 868, 876, value);
+				SetField(66, 71, 868, 876, value);
 			}
 		}
 
@@ -321,8 +321,6 @@ namespace Galsarix.Ics.FileFormats.InfoEasy
 		{
 			get
 			{
-				// Column 72 is also the last column of DimensionC, so writing one of these two
-				// fields can change the other.
 				return GetField(72, 77, 877, 885);
 			}
 			set
