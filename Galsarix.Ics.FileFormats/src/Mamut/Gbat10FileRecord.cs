@@ -359,9 +359,8 @@ namespace Galsarix.Ics.FileFormats.Mamut
         {
             // A code of 0 is reported as null, the same as a blank field.
             get => this[PaymentTermsCodeIndex].ToInt32NullableSafe().IfNotNullOrDefault(0);
-            // "0.0#" writes an integer code as "3.0", which the getter parses with the safe parser
-            // that fails quietly. A PaymentTermsCode written here is then read back as null.
-            init => this[PaymentTermsCodeIndex] = value == null ? (string) null : value.Value.ToString("0.0#", CultureInfo.InvariantCulture);
+            // Written as a whole number, so the getter's integer parse reads the same code back.
+            init => this[PaymentTermsCodeIndex] = value == null ? (string) null : value.Value.ToString("0", CultureInfo.InvariantCulture);
         }
 
         protected virtual int GrossModeIndex => 26;
