@@ -75,7 +75,8 @@ namespace Galsarix.Ics.FileFormats.Datev
 				{
 					throw new System.InvalidOperationException("The value " + value + " is not allowed");
 				}
-				Set(3, value);
+				// A rate keeps up to six decimals, not the two that amounts are written with.
+				Set(3, value?.ToString("0.######", German));
 			}
 		}
 
