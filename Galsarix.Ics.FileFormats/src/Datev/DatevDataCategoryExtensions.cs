@@ -17,14 +17,13 @@ namespace Galsarix.Ics.FileFormats.Datev
 				case DatevDataCategory.RecurringEntries: return "Wiederkehrende Buchungen";
 				case DatevDataCategory.EntryTextConstants: return "Buchungstextkonstanten";
 				case DatevDataCategory.LedgerAccountLabels: return "Kontenbeschriftungen";
+				case DatevDataCategory.AccountNotes: return "Kontonotizen";
 				case DatevDataCategory.CustomersAndVendors: return "Debitoren/Kreditoren";
 				case DatevDataCategory.TextCodes: return "Textschlüssel";
 				case DatevDataCategory.PaymentConditions: return "Zahlungsbedingungen";
 				case DatevDataCategory.MiscellaneousAddresses: return "Diverse Adressen";
 				case DatevDataCategory.AssetAccountingEntryRecords: return "Anlagenbuchführung – Buchungssatzvorlagen";
 				case DatevDataCategory.AssetAccountingBranches: return "Anlagenbuchführung – Filialen";
-				// AccountNotes has a version below but no name here, so asking for its name
-				// throws.
 				default: throw new Exception("Unknown data category " + dataCategory.ToString());
 			}
 		}
