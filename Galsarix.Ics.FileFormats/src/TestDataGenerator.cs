@@ -490,7 +490,7 @@ namespace Galsarix.Ics.FileFormats
                 var ledgerDebitAccount = new LedgerTransaction
                 {
                     AccountNumber = v.Debtor?.Number?.IfNotNullOrZero() ?? throw new NotSupportedException("Debtor.Number was 0. This is not supported."),
-                    Credit = Math.Abs(line.Amount.GetValueOrDefault()),
+                    Debit = Math.Abs(line.Amount.GetValueOrDefault()),
                     VoucherNumber = v.NumberFormatted,
                     Currency = v.Currency,
                     Date = v.Date,
@@ -524,11 +524,11 @@ namespace Galsarix.Ics.FileFormats
                 var creditAccountNumber =
                     matchingVatAccounts.GetRandom().AccountNumber.ToInvariantCultureString().IfNotNullOrZero()
                     ?? throw new NotSupportedException("Failed to get account number");
-                // Debit equals the debtor leg's amount, so each line yields one balanced pair.
+                // Credit equals the debtor leg's amount, so each line yields one balanced pair.
                 var ledgerCreditAccount = new LedgerTransaction
                 {
                     AccountNumber = creditAccountNumber,
-                    Debit = Math.Abs(line.Amount.GetValueOrDefault()),
+                    Credit = Math.Abs(line.Amount.GetValueOrDefault()),
                     VatClass = vatClass,
                     VoucherNumber = v.NumberFormatted,
                     Currency = v.Currency,
