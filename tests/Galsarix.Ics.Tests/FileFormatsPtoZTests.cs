@@ -128,6 +128,28 @@ public class FileFormatsPtoZTests
     }
 
     /// <summary>
+    /// An invoice line's VAT code field holds the file's code: 5 for mid VAT excluded, 8 for low VAT excluded and NONE
+    /// for no VAT, not the enum's own numbers.
+    /// </summary>
+    [Theory]
+    [InlineData("0", 25, 125)]
+    [InlineData("5", 15, 115)]
+    [InlineData("8", 12, 112)]
+    [InlineData("NONE", 0, 100)]
+    public void UniMicroInvoiceLineVatCodeGivesTheLineItsRate(string code, int vatPercentage, int amount)
+    {
+        var file = string.Join("\r\n",
+            Csv(29, 0, "80", 1, "1001", 2, "10001", 3, "1", 4, "999.00", 10, "Fjord AS", 17, "31.01.2026", 18, "14.02.2026"),
+            Csv(23, 0, "81", 1, "10001", 2, "A1", 3, "1", 4, "100.00", 5, "0", 6, "3000", 7, code, 8, "Vare"),
+            Csv(24, 0, "60", 1, "1", 2, "310126", 3, "10001", 7, "Faktura", 8, "125,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"),
+            Csv(21, 0, "60", 1, "1", 2, "310126", 3, "3000", 7, "Salg", 8, "-125,00", 12, "1", 13, "1001", 14, "140226", 15, "NOK"));
+
+        var line = Assert.Single(Assert.Single(Reader<Galsarix.Ics.FileFormats.UniMicro.UniMicroFileReader>().Read(In(file))).Lines);
+
+        Assert.Equal(((decimal)vatPercentage, (decimal)amount), (line.VatPercentage.Value, line.Amount.Value));
+    }
+
+    /// <summary>
     /// A VAT record's rate field is in hundredths of a percent: 2500 is 25 %, the high Norwegian rate.
     /// </summary>
     [Fact]

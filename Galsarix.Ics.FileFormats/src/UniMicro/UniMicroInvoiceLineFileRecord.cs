@@ -62,10 +62,10 @@ namespace Galsarix.Ics.FileFormats.UniMicro
         /// </summary>
         public string AccountNumber { get => this[6].IsNumber() ? this[6].TrimStart('0') : this[6]; set => this[6] = value.MaxLength(10, false, "")?.PadLeft(10, '0'); }
         /// <summary>
-        /// The enum is stored as its integer value, and on read the field is cast back without
-        /// checking that the value is defined.
+        /// Stored as the file's code, which from MidVatExcluded on differs from the enum value; a
+        /// code the format does not have throws on read.
         /// </summary>
-        public UniMicroInvoiceLineVatCode VatCode { get => (UniMicroInvoiceLineVatCode)this[7].ToInt32(); set => this[7] = ((int)value).ToString(); }
+        public UniMicroInvoiceLineVatCode VatCode { get => this[7].ToUniMicroInvoiceLineVatCode(); set => this[7] = value.ToFileCode(); }
         public string ProductText
         {
             get => this[8];

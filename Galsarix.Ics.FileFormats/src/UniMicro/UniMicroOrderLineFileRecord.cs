@@ -74,8 +74,8 @@ namespace Galsarix.Ics.FileFormats.UniMicro
 
 		public UniMicroInvoiceLineVatCode VatCode
 		{
-			get => (UniMicroInvoiceLineVatCode)this[6].ToInt32();
-			set => this[6] = ((int)value).ToString();
+			get => this[6].ToUniMicroInvoiceLineVatCode();
+			set => this[6] = value.ToFileCode();
 		}
 
 		public string ProductText
