@@ -502,6 +502,25 @@ public class FileFormatsPtoZTests
     }
 
     /// <summary>
+    /// A Vitari Connect batch takes a default currency set after the writer is built: lines without a currency carry its
+    /// Visma Business number (46 for SEK).
+    /// </summary>
+    [Fact]
+    public void VitariConnectBatchLinesTakeTheDefaultCurrencySet()
+    {
+        LedgerTransaction T(string account, LedgerType type, decimal amount) => new LedgerTransaction
+            { VoucherNumber = "1001", InvoiceNumber = "1001", Date = new DateTime(2026, 1, 31), AccountNumber = account, LedgerType = type, VoucherType = VoucherType.DebitInvoice, Text = "Faktura" }.SetAmount(amount);
+        var file = new MemoryStream();
+        new Galsarix.Ics.FileFormats.VitariConnect.VismaBusiness.VitariConnectLedgerTransactionsFileWriter(new Galsarix.Ics.FileFormats.VismaBusiness.VismaBusinessTaxCode(), new FileCurrencyRateProvider(null))
+            { ClientId = 7, VoucherSeriesNumber = "1", DefaultCurrencyCode = "SEK" }
+            .Write(file, new[] { new Voucher { LedgerTransactions = new[] { T("42", LedgerType.Ledger, 125m), T("3000", LedgerType.Ledger, -125m) } } });
+
+        var currencies = System.Xml.Linq.XDocument.Load(new MemoryStream(file.ToArray())).Descendants("CurrencyNo").Select(e => e.Value);
+
+        Assert.Equal(new[] { "46", "46" }, currencies);
+    }
+
+    /// <summary>
     /// An invoice written as SG Finans invoice and customer files is read back from both files.
     /// </summary>
     [Fact]

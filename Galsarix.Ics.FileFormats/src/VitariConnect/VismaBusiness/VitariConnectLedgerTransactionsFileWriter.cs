@@ -31,7 +31,15 @@ namespace Galsarix.Ics.FileFormats.VitariConnect.VismaBusiness
 
         private readonly ITaxCodeProvider _taxCodeProvider;
         private readonly Contracts.ICurrencyRateProvider _currencyRateProvider;
-        private readonly Galsarix.Ics.FileFormats.VismaBusiness.IVismaBusinessCurrencyResolver _vismaBusinessCurrencyResolver;
+        /// <summary>
+        /// Built on each use, so it follows a DefaultCurrencyCode set after construction; "NOK"
+        /// when none is set.
+        /// </summary>
+        private Galsarix.Ics.FileFormats.VismaBusiness.IVismaBusinessCurrencyResolver VismaBusinessCurrencyResolver =>
+            new Galsarix.Ics.FileFormats.VismaBusiness.VismaBusinessCurrencyResolver(DefaultCurrencyCode ?? "NOK")
+            {
+                UseVismaBusinessCodes = true
+            };
 
         private static readonly CultureInfo Norwegian = new CultureInfo("nb-NO");
 
@@ -45,13 +53,6 @@ namespace Galsarix.Ics.FileFormats.VitariConnect.VismaBusiness
             _taxCodeProvider = taxCodeProvider ?? throw new ArgumentNullException(nameof(taxCodeProvider));
 
             _currencyRateProvider = currencyRateProvider ?? throw new ArgumentNullException(nameof(currencyRateProvider));
-
-            // DefaultCurrencyCode is read here while the object is still being built, so "NOK" is
-            // used unless the property already holds a value at this point.
-            _vismaBusinessCurrencyResolver = new Galsarix.Ics.FileFormats.VismaBusiness.VismaBusinessCurrencyResolver(DefaultCurrencyCode ?? "NOK")
-            {
-                UseVismaBusinessCodes = true
-            };
         }
 
         /// <summary>
@@ -71,7 +72,7 @@ namespace Galsarix.Ics.FileFormats.VitariConnect.VismaBusiness
                     transaction: lt,
                     debtor: lt.Debtor,
                     taxCodeProvider: _taxCodeProvider,
-                    vismaBusinessCurrencyResolver: _vismaBusinessCurrencyResolver,
+                    vismaBusinessCurrencyResolver: VismaBusinessCurrencyResolver,
                     currencyRates: _currencyRateProvider,
                     webPgValueTemplate: null,
                     dstGrValueTemplate: null,
