@@ -762,10 +762,10 @@ namespace Galsarix.Ics.FileFormats
             {
                 var rowIndex = -1;
                 // Skips the rows before the header, or before the data when there is no header.
-                // Example: with StartRowIndex 3, headers and no footer, the loop stops at rowIndex
-                // 1. The header is then read at index 2, and data starts at index 3. The index is
-                // tested before Read, so no extra row is consumed.
-                while (rowIndex < StartRowIndex - Convert.ToInt16(HasHeaders) - 1 - (HasFooter ? 1 : 0) && reader.Read())
+                // Example: with StartRowIndex 3 and headers, the loop stops at rowIndex 1. The
+                // header is then read at index 2, and data starts at index 3. The index is tested
+                // before Read, so no extra row is consumed.
+                while (rowIndex < StartRowIndex - Convert.ToInt16(HasHeaders) - 1 && reader.Read())
                     rowIndex++;
 
                 if (HasHeaders == true)
@@ -785,8 +785,9 @@ namespace Galsarix.Ics.FileFormats
                     throw new Exception(string.Format(Translations.CouldNotDetermineColumn, Translations.Date));
                 if (!SkipRequireAmountColumn && AmountColumn == null)
                     throw new Exception(string.Format(Translations.CouldNotDetermineColumn, Translations.Amount));
-                // Upper bound on the row index, so the read cannot run past a million rows.
-                while (reader.Read() && rowIndex < 1000000)
+                // Upper bound on the row index, so the read cannot run past a million rows. With
+                // HasFooter the sheet's last row is the footer and is not read.
+                while (reader.Read() && rowIndex < 1000000 && !(HasFooter && rowIndex + 1 == reader.RowCount - 1))
                 {
                     rowIndex++;
                     try

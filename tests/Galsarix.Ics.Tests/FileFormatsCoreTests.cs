@@ -91,6 +91,44 @@ public class FileFormatsCoreTests
     }
 
     /// <summary>
+    /// An .xlsx sheet of the given rows, through the Infragistics stand-in.
+    /// </summary>
+    private static MemoryStream Xlsx(params object[][] rows)
+    {
+        var workbook = new Infragistics.Documents.Excel.Workbook(Infragistics.Documents.Excel.WorkbookFormat.Excel2007);
+        var sheet = workbook.Worksheets.Add("Ark1");
+        for (var r = 0; r < rows.Length; r++)
+            for (var c = 0; c < rows[r].Length; c++)
+                sheet.Rows[r].Cells[c].Value = rows[r][c];
+        var stream = new MemoryStream();
+        workbook.Save(stream);
+        return new MemoryStream(stream.ToArray());
+    }
+
+    private static readonly object[][] SheetWithTitleHeaderAndFooter =
+    {
+        new object[] { "Januar 2026" },
+        new object[] { "Nummer", "Dato", "Beløp" },
+        new object[] { "1001", new DateTime(2026, 1, 30), 125 },
+        new object[] { "1002", new DateTime(2026, 1, 31), 250 },
+        new object[] { "Sum", null, 375 }
+    };
+
+    /// <summary>
+    /// With a footer, the rows before the header are skipped as without one, and the last row is not read as data.
+    /// </summary>
+    [Fact]
+    public void Excel2007InvoicesSkipTheFooter()
+    {
+        var reader = CreateReader(nameof(GenericExcel2007InvoiceFileReader),
+            ("StartRowIndex", "2"), ("HasFooter", "true"), ("InvoiceNumberColumn", "0"), ("InvoiceDateColumn", "1"), ("AmountColumn", "2"));
+
+        var vouchers = reader.Read(Xlsx(SheetWithTitleHeaderAndFooter));
+
+        Assert.Equal(new[] { ("1001", 125m), ("1002", 250m) }, vouchers.Select(v => (v.NumberFormatted, v.Amount)));
+    }
+
+    /// <summary>
     /// An invoice's ledger transactions written as GBAT10 lines come back as one voucher: the
     /// customer ledger line, carrying both lines. The ledger type depends on the culture's region.
     /// </summary>
