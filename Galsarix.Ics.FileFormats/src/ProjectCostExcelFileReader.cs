@@ -78,9 +78,8 @@ namespace Galsarix.Ics.FileFormats
 			using (var reader = ExcelReaderFactory.CreateOpenXmlReader(stream, new ExcelReaderConfiguration { FallbackEncoding = Encoding.Default }))
 			{
 				var rowIndex = -1;
-				// Skips rows before the data start, leaving room for the header row and, with
-				// HasFooter, one more row.
-				while (rowIndex < this.StartRowIndex - Convert.ToInt16(this.HasHeaders) - 1 - (this.HasFooter ? 1 : 0) && reader.Read())
+				// Skips rows before the data start, leaving room for the header row.
+				while (rowIndex < this.StartRowIndex - Convert.ToInt16(this.HasHeaders) - 1 && reader.Read())
 				{
 					rowIndex++;
 				}
@@ -115,8 +114,9 @@ namespace Galsarix.Ics.FileFormats
 					throw new ArgumentNullException(nameof(this.CurrencyCode));
 				}
 
-				// Stops at a million rows even if the sheet goes on.
-				while (reader.Read() && rowIndex < 1000000)
+				// Stops at a million rows even if the sheet goes on. With HasFooter the sheet's last
+				// row is the footer and is not read.
+				while (reader.Read() && rowIndex < 1000000 && !(this.HasFooter && rowIndex + 1 == reader.RowCount - 1))
 				{
 					rowIndex++;
 					try

@@ -129,6 +129,23 @@ public class FileFormatsCoreTests
     }
 
     /// <summary>
+    /// Project costs on the same sheet: the rows before the header are skipped as without a footer, and the footer is
+    /// not read as a cost.
+    /// </summary>
+    [Fact]
+    public void ProjectCostExcelSkipsTheFooter()
+    {
+        var reader = CreateReader(nameof(ProjectCostExcelFileReader),
+            ("StartRowIndex", "2"), ("HasFooter", "true"), ("ProjectCodeColumn", "0"), ("DateColumn", "1"), ("AmountColumn", "2"),
+            ("DebitAccountNumber", "\"4000\""), ("CreditAccountNumber", "\"5000\""), ("CurrencyCode", "\"NOK\""));
+
+        var vouchers = reader.Read(Xlsx(SheetWithTitleHeaderAndFooter));
+
+        Assert.Equal(new[] { ("20260130", "1001", 125m), ("20260131", "1002", 250m) },
+            vouchers.Select(v => (v.NumberFormatted, v.LedgerTransactions.First().ProjectCode, v.LedgerTransactions.First().GetAmount())));
+    }
+
+    /// <summary>
     /// An invoice's ledger transactions written as GBAT10 lines come back as one voucher: the
     /// customer ledger line, carrying both lines. The ledger type depends on the culture's region.
     /// </summary>
