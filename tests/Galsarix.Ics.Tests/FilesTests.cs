@@ -240,6 +240,22 @@ public class FilesTests : IDisposable
         Assert.Single(Directory.GetFiles(Path.Combine(_dir, "dst"), "late-*.pdf"));
     }
 
+    // A file that reached the destination counts as copied even when the watched schedule cannot be run now: here the
+    // server is gone after the sign-in.
+    [Fact]
+    public void SyncFolderItemCountsACopiedFileWhenTheScheduleCannotRunNow()
+    {
+        var client = _container.Resolve<ISynchronizedClient>();
+        client.Run(c => { });
+        _host.Close();
+        Write("src", "a.pdf", "a");
+        Directory.CreateDirectory(Path.Combine(_dir, "dst"));
+        var item = new FolderSynchronizationItem(client, _container.Resolve<ICommandProcessor>(), Path.Combine(_dir, "src"), Path.Combine(_dir, "dst"), "*.pdf", false, 5);
+
+        Assert.True(item.CopyExistingFiles());
+        Assert.Single(Directory.GetFiles(Path.Combine(_dir, "dst"), "a-*.pdf"));
+    }
+
     // The folders a SyncFolderContentCommand set are saved and watched again when the service starts anew: a file that
     // came while it was stopped is copied at the start.
     [Fact]

@@ -175,10 +175,18 @@ namespace Galsarix.Ics.Client.Files
                     }
 
                     // The job is scheduled once per file that actually reached the destination,
-                    // never for one that was skipped.
+                    // never for one that was skipped; if scheduling fails the file still counts
+                    // as moved or copied.
                     if (ScheduleId.HasValue)
                     {
-                        ScheduleNow(_client, _commandProcessor, ScheduleId.Value);
+                        try
+                        {
+                            ScheduleNow(_client, _commandProcessor, ScheduleId.Value);
+                        }
+                        catch (Exception ex)
+                        {
+                            Log.Warn("Failed to schedule job " + ScheduleId.Value + " for file " + targetFile, ex);
+                        }
                     }
                     return true;
                 }
