@@ -157,9 +157,12 @@ namespace Galsarix.Ics.Client.Sql
         }
         protected override void OnInvoiceRead(IDataReader reader, Invoice invoice, List<InvoiceProperty> properties, Range range)
         {
-            // Nothing is changed when domestic currency is off or the invoice is already in the
-            // domestic currency. NOK is used when no domestic currency code is set.
+            // Nothing is changed when domestic currency is off, the invoice is already in the
+            // domestic currency, or it has no domestic amounts (instant invoices), which keep their
+            // own currency and amounts. NOK is used when no domestic currency code is set.
             if (!Settings.UseDomesticCurrency || invoice.Currency == Settings.DomesticCurrencyCode.GetValueOrDefault("NOK"))
+            { return; }
+            if (!reader.ReadDecimal("DomNetAmount").HasValue)
             { return; }
 
             // The foreign amounts are stored as properties before they are overwritten with the
@@ -170,8 +173,7 @@ namespace Galsarix.Ics.Client.Sql
 
             invoice.NetAmount = reader.ReadDecimal("DomNetAmount");
             invoice.VatAmount = reader.ReadDecimal("DomVatAmount");
-            // Instant invoices return a null DomNetAmount, so a foreign-currency instant invoice
-            // fails here.
+            // Instant invoices, whose DomNetAmount is null, returned above and never reach this.
             if (!invoice.NetAmount.HasValue)
             {
                 throw new Exception("Could not get net amount from invoice number " + invoice.NumberFormatted);

@@ -310,6 +310,7 @@ public class SqlConnectorTests
     [InlineData(typeof(HandymanImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(IToolsCrmImplementation), ",'TableName':'Ordre'", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(IfsImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
+    [InlineData(typeof(IfsImplementation), ",'UseDomesticCurrency':true", "CurrencyCode=EUR;DomNetAmount=;DomVatAmount=", "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(InfoEasyImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(JobOfficeImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
     [InlineData(typeof(MamutSqlImplementation), "", Generic, "101 1 125 -|102 2 250 -")]
