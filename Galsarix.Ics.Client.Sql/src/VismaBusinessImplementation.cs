@@ -1412,10 +1412,11 @@ FROM [{connection.Database}].[{Settings.ObjectOwner}].[Ord] o WHERE o.CSOrdNo IN
             StringBuilder sqlCommands = new StringBuilder();
             sqlCommands.AppendLine();
             int blobCounter = 0;
+            int unnumberedCounter = 0;
             foreach (IAttachment attachment in attachments)
             {
                 int attachmentNumber =
-                    (attachment.Properties.TryGet("Attachment.SourceEntryId").ToInt64Nullable(false) ?? 1).ToInt32();
+                    (attachment.Properties.TryGet("Attachment.SourceEntryId").ToInt64Nullable(false) ?? ++unnumberedCounter).ToInt32();
 
                 if (attachment.Properties.TryGet("Attachment.IsDeleted").ToBooleanNullable() ?? false)
                 {

@@ -361,6 +361,15 @@ public class SqlConnectorTests
         Directory.Delete(folder, true);
     }
 
+    // Visma Business numbers the order attachments that lack a source entry id one after another
+    [Fact]
+    public void VismaBusinessNumbersAttachmentsWithoutSourceEntryIdOneAfterAnother()
+    {
+        var command = VismaBusinessImplementation.InsertAttachmentSqlQuery(new System.Data.SqlClient.SqlCommand(), 5001, new[] {
+            new Galsarix.Ics.FileFormats.Attachment(new byte[] { 1 }, "a.pdf", "application/pdf"), new Galsarix.Ics.FileFormats.Attachment(new byte[] { 2 }, "b.pdf", "application/pdf") }, new VismaBusinessSettings(), "db");
+        Assert.Equal("1 2", string.Join(" ", System.Text.RegularExpressions.Regex.Matches(command.CommandText, @"AND \[AttNo\] = (\d+)").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value)));
+    }
+
     // what is read is kept only inside the range, from the start date and up to the maximum rows, whatever the query holds
     [Theory]
     [InlineData("", null, null, "101 1 125 -|102 2 250 -")]
