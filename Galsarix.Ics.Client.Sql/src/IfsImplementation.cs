@@ -190,7 +190,7 @@ namespace Galsarix.Ics.Client.Sql
                 invoice.Amount = invoice.NetAmount.Value;
             }
 
-            invoice.Currency = "NOK";
+            invoice.Currency = Settings.DomesticCurrencyCode.GetValueOrDefault("NOK");
         }
 
         protected override IDbCommand CreateSelectInvoicesCommand(IDbConnection connection, IDbTransaction transaction, bool exportOpenOnly, Range range)

@@ -361,6 +361,15 @@ public class SqlConnectorTests
         Directory.Delete(folder, true);
     }
 
+    // IFS in domestic currency mode gives a foreign invoice its domestic amounts under the domestic currency code set
+    [Fact]
+    public void IfsGivesAForeignInvoiceTheDomesticCurrencySet()
+    {
+        var connector = Connector(typeof(IfsImplementation), "'CultureName':'nb-NO','DomesticCurrencyCode':'SEK','UseDomesticCurrency':true", new Rows(Table(Extra("CurrencyCode=EUR;DomNetAmount=80;DomVatAmount=20"))));
+        var invoice = Run<IEnumerable<IVoucher>>(connector, "FetchInvoiceRanges", Ranges(null, null)).First();
+        Assert.Equal("SEK 100", invoice.Currency + " " + invoice.Amount);
+    }
+
     // Visma Business numbers the order attachments that lack a source entry id one after another
     [Fact]
     public void VismaBusinessNumbersAttachmentsWithoutSourceEntryIdOneAfterAnother()
