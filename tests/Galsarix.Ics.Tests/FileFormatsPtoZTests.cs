@@ -89,6 +89,18 @@ public class FileFormatsPtoZTests
     }
 
     /// <summary>
+    /// A Renlabex invoice row's amount is discounted: the undiscounted amount removes the discount and the net
+    /// discounted amount gives the row amount back.
+    /// </summary>
+    [Fact]
+    public void RenlabexInvoiceRowUndiscountedAmountRemovesTheDiscount()
+    {
+        var row = new Galsarix.Ics.FileFormats.Renlabex.SalesLedgerServices.Models.NewSLSCaseLedgerInvoiceRow { RowAmount = 90m, RowDiscountPercentage = 10m };
+
+        Assert.Equal((100m, 90m), (row.GetUndiscountedAmount(), row.GetNetDiscountAmount()));
+    }
+
+    /// <summary>
     /// The customer line (an account not of four digits) gives the voucher its due date, amount and debtor, and in
     /// SyteVo's variant its KID.
     /// </summary>

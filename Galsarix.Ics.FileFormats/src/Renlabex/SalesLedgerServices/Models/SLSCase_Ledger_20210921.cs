@@ -530,14 +530,14 @@ namespace Galsarix.Ics.FileFormats.Renlabex.SalesLedgerServices.Models
         
         public decimal GetUndiscountedAmount()
         {
-            return ((RowAmount ?? 0M) * (1 - (RowDiscountPercentage ?? 0) / 100)).RoundAmount(2);
+            return ((RowAmount ?? 0M) / (1 - (RowDiscountPercentage ?? 0) / 100)).RoundAmount(2);
         }
 
         public decimal GetUndiscountedVatAmount()
         {
             if (!RowVATCodeValueSpecified)
             {
-                return ((RowVATAmount ?? 0M) * (1 - (RowDiscountPercentage ?? 0) / 100)).RoundAmount(2);
+                return ((RowVATAmount ?? 0M) / (1 - (RowDiscountPercentage ?? 0) / 100)).RoundAmount(2);
             }
 
             return GetUndiscountedAmount() / (100 + RowVATCode.Value) * RowVATCode.Value;
