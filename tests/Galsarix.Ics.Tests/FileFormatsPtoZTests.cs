@@ -393,6 +393,17 @@ public class FileFormatsPtoZTests
     }
 
     /// <summary>
+    /// A line discount with a fractional percent reads back unchanged.
+    /// </summary>
+    [Fact]
+    public void SmartEdgeLineDiscountKeepsItsFractionalPercent()
+    {
+        var line = new Galsarix.Ics.FileFormats.SmartEdge.SmartEdgeLine(1, 68, "1") { LineDiscount = 12.5m };
+
+        Assert.Equal(12.5m, line.LineDiscount);
+    }
+
+    /// <summary>
     /// Invoices of two debtors are written as one XML document holding the cases of both.
     /// </summary>
     [Fact]

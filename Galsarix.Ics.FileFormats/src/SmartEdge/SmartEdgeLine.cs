@@ -607,14 +607,13 @@ namespace Galsarix.Ics.FileFormats.SmartEdge
         }
 
         /// <summary>
-        /// The percentage is stored as a fraction with two decimals. For example, 12.5 is stored as
-        /// 0.125 and rounds to 0.12 using the default to-even rounding, so it reads back as 12. A
-        /// discount of 15 is stored as "0.15".
+        /// The percentage is stored as a fraction with four decimals, so a percent with two
+        /// decimals reads back unchanged. For example, 12.5 is stored as "0.1250".
         /// </summary>
         public decimal LineDiscount
         {
             get { return (GetNumeric(63) * 100) ?? 0; }
-            set { SetNumeric(63, value / 100, 2); }
+            set { SetNumeric(63, value / 100, 4); }
         }
 
         /// <summary>
