@@ -99,9 +99,8 @@ namespace Galsarix.Ics.FileFormats
             int arrayIndex = 0;
             foreach (Match match in matchCollection)
             {
-                // Group 0 includes the leading delimiter, which is why trimming removes
-                // columnDelimiter as well.
-                string content = match.Groups[0].Value;
+                // Group 1 is the field without its leading delimiter.
+                string content = match.Groups[1].Value;
                 if (trim)
                 {
                     content = content.Trim(' ', columnDelimiter);

@@ -62,6 +62,15 @@ public class FileFormatsCoreTests
     }
 
     /// <summary>
+    /// Splitting without trimming gives the fields without their delimiters.
+    /// </summary>
+    [Fact]
+    public void SplitCsvWithoutTrimGivesTheFieldsWithoutDelimiters()
+    {
+        Assert.Equal(new[] { "a", "b", "c" }, "a;b;c".SplitCsv(trim: false));
+    }
+
+    /// <summary>
     /// Invoices written by the Excel writer come back through the worksheet reader (both go
     /// through the Infragistics stand-in) and through the ExcelDataReader reader.
     /// </summary>
