@@ -909,7 +909,7 @@ namespace Galsarix.Ics.FileFormats
 
             var v = new Voucher
             {
-                NumberFormatted = options.CreditorNumber.IfNotNullOrWhiteSpace() ?? (options.InterestNoteNumberRange == null
+                NumberFormatted = options.NumberFormatted.IfNotNullOrWhiteSpace() ?? (options.InterestNoteNumberRange == null
                     ? GetRandomLong(rnd).ToInvariantCultureString()
                     : GetNextInRange(options.InterestNoteNumberRange, r => options.InterestNoteNumberRange = r)
                         .ToInvariantCultureString()),

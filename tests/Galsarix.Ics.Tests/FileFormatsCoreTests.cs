@@ -251,6 +251,18 @@ public class FileFormatsCoreTests
             Assert.Equal(-1250.50m, new CremulPaymentFileReader().Read(Text(cremul)).Single().Amount);
     }
 
+    /// <summary>
+    /// A generated interest note takes its number from the interest note range, not from the creditor number.
+    /// </summary>
+    [Fact]
+    public void TestDataInterestNoteTakesItsNumberFromItsRange()
+    {
+        var invoice = new Voucher { NumberFormatted = "1001", VoucherType = VoucherType.Invoice, Date = new DateTime(2026, 1, 31), Amount = 1000m, Debtor = new Debtor { Number = "42" } };
+        var options = new TestDataGeneratorOptions { CreditorNumber = "7", InterestNoteNumberRange = new Galsarix.Ics.ServiceContracts.Range(500, 599) };
+
+        Assert.Equal("500", TestDataGenerator.GenerateInterestNote(invoice, options).NumberFormatted);
+    }
+
     [Fact]
     public void OcrPaymentsAreWrittenInFixedFieldRecords()
     {
