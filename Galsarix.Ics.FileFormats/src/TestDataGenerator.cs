@@ -1055,7 +1055,7 @@ namespace Galsarix.Ics.FileFormats
                 new LedgerTransaction
                 {
                     AccountNumber = (options?.Accounts.Any(a => a.VatClass == vatClass) ?? false
-                            ? options.Accounts.Single(a => a.VatClass == vatClass).AccountNumber
+                            ? options.Accounts.First(a => a.VatClass == vatClass).AccountNumber
                                 .ToInvariantCultureString()
                             : "3000"),
                     VoucherType = VoucherType.Invoice,

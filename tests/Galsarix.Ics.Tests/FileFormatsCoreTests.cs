@@ -263,6 +263,17 @@ public class FileFormatsCoreTests
         Assert.Equal("500", TestDataGenerator.GenerateInterestNote(invoice, options).NumberFormatted);
     }
 
+    /// <summary>
+    /// With two accounts of the requested VAT class, the sales posting goes to the first of them.
+    /// </summary>
+    [Fact]
+    public void TestDataSalesPostingTakesTheFirstAccountOfItsVatClass()
+    {
+        var invoice = new Voucher { NumberFormatted = "1001", Amount = 100m, Debtor = new Debtor { Number = "42" } };
+
+        Assert.Equal("1901", TestDataGenerator.GetLedgerTransactions(new TestDataGeneratorOptions(), invoice, VatClass.Tax0)[1].AccountNumber);
+    }
+
     [Fact]
     public void OcrPaymentsAreWrittenInFixedFieldRecords()
     {
