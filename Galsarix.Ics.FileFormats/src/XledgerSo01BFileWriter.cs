@@ -197,10 +197,10 @@ namespace Galsarix.Ics.FileFormats
                             ProjectCode = line.ProjectCode.GetValueOrDefault(voucher.ProjectCode),
                             DepartmentCode = line.DepartmentCode,
                             Unit = line.UnitCode.IsNullOrDefault("0", StringComparison.Ordinal) ? null : line.UnitCode,
-                            DiscountPercentage = line.DiscountPercentage,
                             Quantity = line.Quantity,
                             CostPrice = line.Quantity == 0 ? (decimal?)null : line.TotalCostPrice / line.Quantity, //ignore the result if null or zero
                             UnitPrice = UnitPriceGross ?? line.NetUnitPrice,
+                            DiscountPercentage = line.DiscountPercentage,
                             Kid = voucher.Kid,
                             ExternalOrderReference = voucher.OrderNumber,
                             DebtorName = debtor.Name,

@@ -474,6 +474,23 @@ public class FileFormatsPtoZTests
         Assert.Equal(("P1;Prosjekt P1;;;;0;0;0;0", "P2;Prosjekt P2;;;;1;1;0;1"), (lines[1].Substring(0, 25), lines[2].Substring(0, 25)));
     }
 
+    /// <summary>
+    /// A discounted line is written to SO01B with its discount amount worked out from quantity and unit price; a
+    /// discount set before any price leaves the percentage empty.
+    /// </summary>
+    [Fact]
+    public void XledgerSo01BWritesTheDiscountAmountOfADiscountedLine()
+    {
+        var invoice = new Voucher { NumberFormatted = "1001", Date = new DateTime(2026, 1, 31), Currency = "NOK", Debtor = new Debtor { Number = "42", Name = "Fjord AS" },
+            Lines = new[] { new InvoiceLine { ProductNumber = "P1", Quantity = 2, NetUnitPrice = 100m, DiscountPercentage = 10m } } };
+        var file = new MemoryStream();
+
+        new Galsarix.Ics.FileFormats.XledgerSo01BFileWriter().Write(file, new[] { invoice });
+
+        Assert.Equal("000020.00", Encoding.UTF8.GetString(file.ToArray()).Split('\n')[1].Split(';')[30]);
+        Assert.Null(new Galsarix.Ics.FileFormats.Xledger.So01BFileRecord(1) { Discount = 5 }.DiscountPercentage);
+    }
+
     class Processor : Galsarix.Ics.Client.Core.ICommandProcessor
     {
         public string File;

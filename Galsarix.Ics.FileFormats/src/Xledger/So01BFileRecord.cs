@@ -237,9 +237,8 @@ namespace Galsarix.Ics.FileFormats.Xledger
             }
 
             // For example, a discount of 20 on a net amount of 200 gives 20 / 200 × 100 = 10,
-            // written to column 30. A net amount of 0 makes the division throw
-            // DivideByZeroException.
-            if (amount.HasValue && !percentage.HasValue) // (200/200) * 100 = 100
+            // written to column 30. A net amount of 0 leaves column 30 empty.
+            if (amount.HasValue && !percentage.HasValue && CalculatedNetAmount() != 0) // (200/200) * 100 = 100
             {
                 var p = amount;
                 var a = CalculatedNetAmount();
