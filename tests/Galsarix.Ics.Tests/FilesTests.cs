@@ -29,6 +29,8 @@ public class FilesTests : IDisposable
     private readonly ServiceHost _host;
     private readonly UnityContainer _container = new UnityContainer();
 
+    static FilesTests() => ThreadPool.SetMinThreads(64, 64);
+
     public FilesTests()
     {
         Directory.CreateDirectory(_dir);
@@ -209,7 +211,8 @@ public class FilesTests : IDisposable
             new System.Runtime.Serialization.DataContractSerializer(command.GetType()).WriteObject(writer, command);
         }
 
-        Write("src", "c.pdf", "c");
+        // Moved in whole: under Mono the watcher could open a file that is still being written in place.
+        File.Move(Write("", "c.pdf", "c"), Path.Combine(_dir, "src", "c.pdf"));
         for (var i = 0; i < 100 && Directory.GetFiles(Path.Combine(_dir, "output"), "*-PostBatchResult.xml").Length == 0; i++)
         {
             Thread.Sleep(100);

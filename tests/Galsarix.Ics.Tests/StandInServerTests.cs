@@ -25,6 +25,10 @@ public abstract class StandInServerTests : IDisposable
     private readonly string _address;
     private readonly List<IcsService> _services = new List<IcsService>();
 
+    // The parallel tests hold pool threads in calls that wait on other pool threads; Mono adds threads slowly, which
+    // stalled a keep-alive here for seconds. Threads are made on demand up to this number.
+    static StandInServerTests() => ThreadPool.SetMinThreads(64, 64);
+
     protected StandInServerTests(TimeSpan keepAliveInterval, TimeSpan whenActive)
     {
         _folder = Path.Combine(Path.GetTempPath(), GetType().Name + "-" + Guid.NewGuid().ToString("N"));
@@ -43,7 +47,8 @@ public abstract class StandInServerTests : IDisposable
 
     public void Dispose()
     {
-        _services.ForEach(s => s.Stop());
+        // Mono's WCF can throw when the proxy is aborted while a keep-alive opens it (Client.Dispose takes no lock).
+        _services.ForEach(s => { try { s.Stop(); } catch (InvalidOperationException) { } });
         _host.Abort();
         Directory.Delete(_folder, true);
     }
