@@ -47,8 +47,9 @@ public abstract class StandInServerTests : IDisposable
 
     public void Dispose()
     {
-        // Mono's WCF can throw when the proxy is aborted while a keep-alive opens it (Client.Dispose takes no lock).
-        _services.ForEach(s => { try { s.Stop(); } catch (InvalidOperationException) { } });
+        // Mono's WCF can throw when the proxy is aborted while a keep-alive opens it (Client.Dispose takes no lock);
+        // the container's Dispose hands that on inside an AggregateException.
+        _services.ForEach(s => { try { s.Stop(); } catch (Exception e) when (e is InvalidOperationException || e is AggregateException) { } });
         _host.Abort();
         Directory.Delete(_folder, true);
     }
